@@ -1,0 +1,133 @@
+using System;
+using System.Linq;
+using Cylevo.CS3.Model.ForestFire;
+using Cylevo.InterMap.Geometry;
+
+namespace Cylevo.CS3.Engine.ForestFire
+{
+    /// <summary>
+    /// Растет и вперед, и назад.
+    /// Высчитывает приближенный "экстент" пожара.
+    /// </summary>
+    public class ForestFireExtentCalculator
+    {
+        /// <summary>
+        /// В сторону (послнечной) роза ветров прибавляется некий запас.
+        /// </summary>
+        private const double RESERVE_RATIO = 1.2;
+        
+        /// <summary>
+        /// Дистанция, на которую растет экстент, для случая когда "роза ветров" вырождается в точку.
+        /// </summary>
+        private const double RESERVE_DISTANCE = 100;
+
+        /// <summary>
+        /// Estimates the area the fire can reach by summing, along each of 360 one-degree bearings,
+        /// the largest of the deciduous and coniferous speeds over the weather periods, then
+        /// widening the initial zone's extent by the extreme X and Y offsets with a reserve.
+        /// </summary>
+        public ExtentD Calculate(ForestFireInputData inputData, Primitive initialFireZone)
+        {
+            // Вычисляет приближенный экстент пожара. Используем полигон очага пожара.
+            // Вдоль 360 румбов, с шагом 1 градус, вычисляем максимальное относительное удалениие от объекта(координаты по Х и Y в метрах)
+            // Максимальное удаление по X дает минимальную и максимальную границу по X; 
+            // Максимальное удаление по Y дает минимальную и максимальную границу по Y.
+            //
+            // Для каждого румба берем наибольшую из скоростей для лиственного и хвойного леса.
+
+            ForestFireSpeedInterpolator speedCalc = new ForestFireSpeedInterpolator { FireType = inputData.FireType, ForestType = ForestType.Deciduous };
+            // Two interpolators are kept so that each bearing takes the faster of the two forest
+            // types, giving an upper bound on spread.
+            ForestFireSpeedInterpolator coniferousSpeedCalc = new ForestFireSpeedInterpolator { FireType = inputData.FireType, ForestType = ForestType.Coniferous };
+            
+            // The bounds start at zero so that the extent can only grow, never shrink below the
+            // initial zone's own extent.
+            var minX = 0d; // минус вверх, это по X
+            var minY = 0d; // минус на запад, это -по Y
+            var maxX = 0d; // плюс вниз, это +по X
+            var maxY = 0d; // плюс на восток, это+ по Y
+            
+            // пробегаем по каждому из 360 румбов, с шагом в 1 градус, и вычисляем оценку максимального удаления фронта пожара от начального объекта по X и Y.
+            for (int i = 0; i < 360; i++)
+            {
+                // Bearing i is used both as the angle passed to CalculateFireSpeed and for the X/Y
+                // projection, so the speed and the offset share one angle convention.
+                var cos = Math.Cos(i * Math.PI / 180);
+                var sin = Math.Sin(i * Math.PI / 180);
+
+                double temSumX = 0d;
+                double temSumY = 0d;
+                // Hours since detection at which the current weather period starts; the first
+                // period is taken to start at detection.
+                double tempPrevTime = 0d;
+
+                // Считаем что ветер дует постоянно
+                for (int j = 0; j < inputData.Weathers.Count; j++)
+                {
+                    speedCalc.Weather = inputData.Weathers[j];
+                    coniferousSpeedCalc.Weather = inputData.Weathers[j];
+                    var deciduousSpeed = speedCalc.CalculateFireSpeed(i);
+                    var coniferousSpeed = coniferousSpeedCalc.CalculateFireSpeed(i);
+                    var fireSpeed = Math.Max(deciduousSpeed, coniferousSpeed);
+
+                    double tempDateTime;
+                    // A period ends where the next one begins; the last one runs until the
+                    // forecast time inputData.Time.
+                    if (j + 1 < inputData.Weathers.Count)
+                    {
+                        tempDateTime = (inputData.Weathers[j + 1].DateTime - inputData.DetectionDateTime).TotalHours;
+                    }
+                    else
+                    {
+                        tempDateTime = inputData.Time.TotalHours;
+                    }
+                    // Stops summing once period boundaries stop increasing, so out-of-order
+                    // weather or a forecast shorter than the last period start adds no negative
+                    // distance.
+                    if (tempDateTime < tempPrevTime)
+                    {
+                        break;
+                    }
+                    // Example: speed 200 per hour for 3 hours at bearing 0 gives temSumX +=
+                    // 1*200*3 = 600 and temSumY += 0.
+                    temSumX += cos*fireSpeed*(tempDateTime - tempPrevTime);
+                    temSumY += sin*fireSpeed*(tempDateTime - tempPrevTime);
+                    tempPrevTime = tempDateTime;
+                }
+            
+                // The else-if is sound because minX starts at 0 and maxX never goes below 0: a
+                // value under minX can never also exceed maxX.
+                if (temSumX < minX)
+                {
+                    minX = temSumX;
+                }
+                else if (temSumX > maxX)
+                {
+                    maxX = temSumX;
+                }
+
+                if (temSumY < minY)
+                {
+                    minY = temSumY;
+                }
+                else if (temSumY > maxY)
+                {
+                    maxY = temSumY;
+                }
+            }
+
+            // The cast yields the extent that is then grown and returned.
+            ExtentD retVal = (ExtentD)initialFireZone.Extent;
+
+            // minX is never positive, so -minX*RESERVE_RATIO + RESERVE_DISTANCE is a positive
+            // margin. Example: minX = -500 moves XMin down by 500*1.2 + 100 = 700.
+            retVal.XMin -= (-minX * RESERVE_RATIO + RESERVE_DISTANCE);
+            retVal.YMin -= (-minY * RESERVE_RATIO + RESERVE_DISTANCE);
+            // RESERVE_DISTANCE is still added when no spread is found in a direction, so the
+            // extent is never equal to the bare fire zone.
+            retVal.XMax += maxX * RESERVE_RATIO + RESERVE_DISTANCE;
+            retVal.YMax += maxY * RESERVE_RATIO + RESERVE_DISTANCE;
+            return retVal;
+        }
+    }
+}

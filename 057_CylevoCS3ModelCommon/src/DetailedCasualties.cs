@@ -1,0 +1,85 @@
+using System.Runtime.Serialization;
+
+namespace Cylevo.CS3.Model.Common
+{
+    /// <summary>
+    /// Детализированная информация о потерях
+    /// </summary>
+    [DataContract]
+    public class DetailedCasualties : Casualties, IDetailedCasualtiesBrief
+    {
+        /// <summary>
+        /// Получает или задает количество легко пострадавших
+        /// Свойство не синхронизировано со свойством Injured базового класса
+        /// </summary>
+        [DataMember]
+        public int? SlightlyInjured { get; set; }
+
+        /// <summary>
+        /// Получает или задает количество тяжело пострадавших
+        /// </summary>
+        [DataMember]
+        public int? SeriouslyInjured { get; set; }
+
+        /// <summary>
+        /// Получает или задает агрегированный показатель количества ранений
+        /// Свойство синхронизировано со свойствами SeriouslyInjured и SlightlyInjured
+        /// </summary>
+        [DataMember]
+        public override int? Injured
+        {
+            get
+            {
+                // Null only when both parts are null. SlightlyInjured 3 with SeriouslyInjured null
+                // gives 3.
+                return (SlightlyInjured == null && SeriouslyInjured == null) ? (int?)null : (SlightlyInjured ?? 0) + (SeriouslyInjured ?? 0);
+            }
+
+            set
+            {
+                // Setting a total puts it all into SeriouslyInjured and clears SlightlyInjured:
+                // setting 5 gives serious 5, slight null.
+                if (value == null)
+                {
+                    SlightlyInjured = SeriouslyInjured = null;
+                    return;
+                }
+                SeriouslyInjured = value;
+                SlightlyInjured = null;
+            }
+        }
+
+        /// <summary>
+        /// Cоздает копию текущего экземпляра
+        /// </summary>
+        /// <returns>Копия текущего экземпляра</returns>
+        public override Casualties Clone()
+        {
+            // MemberwiseClone keeps the runtime type, so the cast result is a DetailedCasualties.
+            return (Casualties)base.Clone();
+        }
+
+        /// <summary>
+        /// Увеличивает количество потерь на количество потерь другого объекта
+        /// </summary>
+        /// <param name="other">Другой объект с информацией о потерях</param>
+        public override void Add(ICasualtiesBrief other)
+        {
+            base.Add(other);
+            // A plain Casualties operand contributes only through base.Add. Its Injured then lands
+            // in SeriouslyInjured through the overridden setter.
+            if (other is IDetailedCasualtiesBrief)
+            {
+                var otherDetailed = (IDetailedCasualtiesBrief)other;
+                if (otherDetailed.SlightlyInjured != null)
+                {
+                    SlightlyInjured = (SlightlyInjured ?? 0) + otherDetailed.SlightlyInjured.Value;
+                }
+                if (otherDetailed.SeriouslyInjured != null)
+                {
+                    SeriouslyInjured = (SeriouslyInjured ?? 0) + otherDetailed.SeriouslyInjured.Value;
+                }
+            }
+        }
+    }
+}

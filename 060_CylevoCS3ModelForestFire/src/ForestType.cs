@@ -1,0 +1,17 @@
+using System.ComponentModel;
+
+namespace Cylevo.CS3.Model.ForestFire
+{
+    /// <summary>
+    /// None is 0, so a default value means no forest.
+    /// </summary>
+    public enum ForestType
+    {
+        [Description("Нет леса")]
+        None = 0,
+        [Description("Хвойный")]
+        Coniferous = 1,
+        [Description("Лиственный")]
+        Deciduous = 2
+    }
+}

@@ -1,0 +1,11 @@
+namespace Cylevo.CS3.Model.ForestFire
+{
+    /// <summary>
+    /// Stored as a byte code. Reordering the members would change what saved codes mean.
+    /// </summary>
+    public enum HotspotTimesOfDay : byte
+    {
+        Day,
+        Night
+    }
+}

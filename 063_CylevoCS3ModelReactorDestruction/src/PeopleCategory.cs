@@ -1,0 +1,21 @@
+namespace Cylevo.CS3.Model.ReactorDestruction
+{
+    /// <summary>
+    /// Категория населения
+    /// </summary>
+    public enum PeopleCategory
+    {
+        /// <summary>
+        /// Взрослые
+        /// </summary>
+        Adult,
+        /// <summary>
+        /// Дети
+        /// </summary>
+        Children,
+        /// <summary>
+        /// Все
+        /// </summary>
+        All
+    }
+}

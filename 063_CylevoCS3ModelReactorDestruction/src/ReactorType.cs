@@ -1,0 +1,30 @@
+using System.ComponentModel;
+using Cylevo.CS3.Model.Common.ComponentModel;
+
+namespace Cylevo.CS3.Model.ReactorDestruction
+{
+    /// <summary>
+    /// Тип реактора
+    /// </summary>
+    [TypeConverter(typeof(EnumTypeConverter))]
+    public enum ReactorType
+    {
+        /// <summary>
+        /// Водо-водяной энергетический реактор ВВЭР-440
+        /// </summary>
+         [Description("ВВЭР-440")]
+        Wwer440,
+
+         /// <summary>
+        /// Водо-водяной энергетический реактор ВВЭР-1000
+         /// </summary>
+         [Description("ВВЭР-1000")]
+         Wwer1000,
+
+         /// <summary>
+         /// Реактор большой мощности канальный РБМК-1000
+         /// </summary>
+         [Description("РБМК-1000")]
+         Rbmk1000
+    }
+}

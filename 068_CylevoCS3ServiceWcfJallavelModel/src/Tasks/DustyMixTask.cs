@@ -1,0 +1,26 @@
+using Cylevo.CS3.Model.Common;
+using System.Collections.Generic;
+using System.Runtime.Serialization;
+
+namespace Cylevo.CS3.Service.Wcf.Jallavel.Model.Tasks
+{
+	/// <summary>
+	/// ParticipationRateDustCombustion carries no DataMember, so it is never sent in the contract.
+	/// </summary>
+	[DataContract]
+	public class DustyMixTask:BlastTask
+	{
+		/// <summary>
+		/// Коэффициент участия пыли в горении
+		/// </summary>
+		public double? ParticipationRateDustCombustion { get; set; }
+
+		/// <summary>
+		/// Dust explosion needs air temperature and pressure.
+		/// </summary>
+		public override List<string> RequiredWeatherParameters()
+		{
+			return new List<string> { "AirTemperature", "AirPressure" };
+		}
+	}
+}

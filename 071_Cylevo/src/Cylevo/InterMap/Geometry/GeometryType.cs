@@ -1,0 +1,30 @@
+using System.ComponentModel;
+
+namespace Cylevo.InterMap.Geometry
+{
+    /// <summary>
+    /// Values are stored as a byte, so every member must stay within 0–255.
+    /// </summary>
+    [TypeConverter(typeof(GeometryTypeConverter))]
+    public enum GeometryType : byte
+    {
+        None = 0,
+        /// <summary>
+        /// Point, Polyline and Polygon reuse the OGC codes 1, 2 and 3, so they can be cast to
+        /// OgcGeometryType and back.
+        /// </summary>
+        Point = (byte) OgcGeometryType.Point,
+        Polyline = (byte) OgcGeometryType.LineString,
+        Polygon = (byte) OgcGeometryType.Polygon,
+        /// <summary>
+        /// Implicitly 4 (Polygon + 1), and Raster is 5. Members added after Polygon shift these
+        /// values.
+        /// </summary>
+        Grid,
+        Raster,
+        /// <summary>
+        /// Kept at 100, apart from the small OGC-based codes.
+        /// </summary>
+        Complex = 100,
+    }
+}

@@ -1,0 +1,14 @@
+namespace Cylevo.InterMap.Geometry
+{
+    /// <summary>
+    /// Starts at 1, so a zero value matches no member.
+    /// </summary>
+    public enum OverlayType : byte
+    {
+        Touch = 1,
+
+        Overlap,
+        
+        Inside,
+    }
+}

@@ -1,0 +1,14 @@
+namespace Cylevo.InterMap.Enums
+{
+    /// <summary>
+    /// Zero is NotChecked, so new values start unchecked; Checking sits between it and Checked or
+    /// Error.
+    /// </summary>
+    public enum StorageStates
+    {
+        NotChecked = 0,
+        Checking = 1,
+        Checked = 2,
+        Error = 3
+    }
+}

@@ -1,0 +1,43 @@
+using System;
+using System.Collections.Generic;
+using System.Xml.Serialization;
+
+namespace Cylevo.InterMap.Provider.Wfs.GML {
+    [XmlType(Namespace = "http://www.opengis.net/gml"), Serializable]
+    public class doubleList : List<double> {
+
+        public doubleList() { }
+
+        public doubleList(string source) : this() {
+            Parse(source);
+        }
+
+        public override string ToString() {
+            return string.Join(" ", this);
+        }
+
+        /// <summary>
+        /// Items must be separated by single spaces and parse with GmlConverter.FloatFormat. A null
+        /// or empty source leaves the list empty.
+        /// </summary>
+        public void Parse(string source) {
+            Clear();
+            if (String.IsNullOrEmpty(source))
+                return;
+            var splitOut = source.Split(' ');
+            Capacity = splitOut.Length;
+            foreach (var splitItem in splitOut)
+                Add(Double.Parse(splitItem, GmlConverter.FloatFormat));
+        }
+
+        /// <summary>
+        /// The list is written as the element text, for example "1.5 2 3".
+        /// </summary>
+        [XmlText]
+        public string XMLContent {
+            get => ToString();
+            set => Parse(value);
+        }
+
+    }
+}

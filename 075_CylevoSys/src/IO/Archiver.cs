@@ -1,0 +1,56 @@
+using System.IO;
+using Cylevo.Sys.IO.GZip;
+
+namespace Cylevo.Sys.IO
+{
+	/// <summary>
+	/// Вспомогательный класс для архивирования/разархивирования
+	/// файлов
+	/// </summary>
+	public sealed class Archiver
+	{
+		private Archiver()
+		{
+		}
+
+		/// <summary>
+		/// Упаковка потока (Сжатие)
+		/// </summary>
+		/// <param name="sourceStream">Входной поток</param>
+		/// <param name="destStream">Выходной поток</param>
+		public static void Pack(System.IO.Stream sourceStream, System.IO.Stream destStream)
+		{
+			GZipOutputStream os = new GZipOutputStream(destStream);
+			
+			// читаем входной поток
+			byte[] bufIn = new byte[(int)sourceStream.Length];
+			sourceStream.Position = 0;
+			sourceStream.Read(bufIn,0,bufIn.Length);
+			// записываем упакованный поток
+			os.Write(bufIn,0,bufIn.Length);
+			os.Finish();
+		}
+
+		/// <summary>
+		/// Распаковка потока
+		/// </summary>
+		/// <param name="sourceStream">Входной поток</param>
+		/// <param name="destStream">Выходной поток</param>
+		public static void UnPack(System.IO.Stream sourceStream, System.IO.Stream destStream)
+		{
+			GZipInputStream istream = new GZipInputStream(sourceStream);
+			
+			int bufSize = 4096;
+			byte[] bytes = new byte[bufSize];
+			while(true)
+			{
+				bufSize = istream.Read(bytes,0,bufSize);
+				if (bufSize <= 0)
+				{
+					break;
+				}
+				destStream.Write(bytes,0,bufSize);
+			}
+		}
+	}
+}
