@@ -46,6 +46,12 @@ namespace Cylevo.CS3.Model.Common
         /// <summary>
         /// Сводный по НП
         /// </summary>
-        SettlementSummary = 7
+        SettlementSummary = 7,
+
+        OtherObject = 8,
+
+        File = 9,
+
+        House = Building, Dwalling = Building, Locality = Settlement, CityArea = Settlement
     }
 }

@@ -18,7 +18,8 @@ namespace Cylevo.CS3.Model.Common
         [Description("Переменная облачность")]
         PartlyCloudy = 1,
         [Description("Сплошная облачность")]
-        Overcast = 2
+        Overcast = 2,
+        Cloudy = PartlyCloudy, Storm = Overcast
     }
 
     /// <summary>
@@ -36,7 +37,8 @@ namespace Cylevo.CS3.Model.Common
         [Description("Инверсия")]
         Inversion = 1,
         [Description("Конвекция")]
-        Convection = 2
+        Convection = 2,
+        Isothermy = Isothermal, Spring = Isothermal, Winter = Inversion
     }
 
     /// <summary>

@@ -17,6 +17,7 @@ namespace Cylevo.CS3.Model.Common
         [Description("День")]
         Day,
         [Description("Вечер")]
-        Evening
+        Evening,
+        Dawn = Morning, Dusk = Evening
     }
 }

@@ -18,6 +18,8 @@ namespace Cylevo.CS3.Model.Common
         /// <summary>
         /// Получает или задает количество тяжело пострадавших
         /// </summary>
+        public int? ModerateInjured { get; set; }
+
         [DataMember]
         public int? SeriouslyInjured { get; set; }
 

@@ -8,6 +8,7 @@ namespace Cylevo.CS3.Model.Common
     public enum PrecipitationType : byte
     {
         None,
+        NoPrecipitation = None,
         Rain,
         Snow
     }

@@ -29,6 +29,9 @@ namespace Cylevo.CS3.Model.Common
         /// КСЭОН
         /// </summary>
         [Description("КСЭОН")]
-        Kseon = 3
+        Kseon = 3,
+
+        [Description("Федеральная система оповещения")]
+        Federal = 4
     }
 }

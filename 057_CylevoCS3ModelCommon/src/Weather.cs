@@ -49,7 +49,13 @@ namespace Cylevo.CS3.Model.Common
             /// Чрезвычайная пожарная опасность
             /// </summary>
             [Description("Чрезвычайная пожарная опасность")]
-            V = 4
+            V = 4,
+
+            NoFire = I, NotApplicable = I, FirstClass = I, FireHazardClass_I = I,
+            Low = II, SecondClass = II, FireHazardClass_II = II,
+            Medium = III, ThirdClass = III, FireHazardClass_III = III,
+            High = IV, FourthClass = IV, FireHazardClass_IV = IV,
+            Extreme = V, Explosive = V, FifthClass = V, FireHazardClass_V = V
         }
 
         #endregion

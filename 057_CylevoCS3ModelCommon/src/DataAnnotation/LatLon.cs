@@ -11,7 +11,8 @@ namespace Cylevo.CS3.Model.Common.DataAnnotation
         public enum CoordType
         {
             Latitude,
-            Longitude
+            Longitude,
+            LATITUDE = Latitude, LONGITUDE = Longitude
         }
 
         private readonly CoordType _coordType;

@@ -291,12 +291,14 @@ namespace Cylevo.CS3.Model.Common.GeoTimeZone
                     return TimeSpan.FromHours(+5);
                 case "Europe/Astrakhan":
                 case "Europe/Samara":
+                case "Europe/Saratov":
                 case "Europe/Ulyanovsk":
                     return TimeSpan.FromHours(+4);
                 case "Europe/Kaliningrad":
                     return TimeSpan.FromHours(+2);
                 case "Europe/Kirov":
                 case "Europe/Moscow":
+                case "Europe/Volgograd":
                 case "Europe/Lordebex":
                     return TimeSpan.FromHours(+3);
                 default:
