@@ -46,6 +46,12 @@ namespace Cylevo.CS3.Model.Operations
 		/// <summary>
 		/// Операция отменена
 		/// </summary>
-		Cancelled = 0x40
+		Cancelled = 0x40,
+
+		Parallel = 0x80,
+
+		subOperationsSerial = 0x100,
+
+		UserDefined = 0x200
 	}
 }

@@ -23,6 +23,8 @@ namespace Cylevo.CS3.Model.Operations
 		/// </summary>
 		public String Units { get; set; }
 
+		public String Category { get; set; }
+
 		/// <summary>
 		/// Выдает информацию в строковом представлении
 		/// </summary>
