@@ -342,6 +342,105 @@ namespace Cylevo.CS3.Configurations.Tasks
         {
             get { return (String)this["objectsInZoneLayerName"]; }
         }
+
+        [ConfigurationProperty("idFieldName", IsRequired = false, DefaultValue = "Id")]
+        public string IdFieldName
+        {
+            get { return (String)this["idFieldName"]; }
+        }
+
+        [ConfigurationProperty("nameFieldName", IsRequired = false, DefaultValue = "Name")]
+        public string NameFieldName
+        {
+            get { return (String)this["nameFieldName"]; }
+        }
+
+        [ConfigurationProperty("addressFieldName", IsRequired = false, DefaultValue = "Address")]
+        public string AddressFieldName
+        {
+            get { return (String)this["addressFieldName"]; }
+        }
+
+        [ConfigurationProperty("objectTypeFieldName", IsRequired = false, DefaultValue = "ObjectType")]
+        public string ObjectTypeFieldName
+        {
+            get { return (String)this["objectTypeFieldName"]; }
+        }
+
+        [ConfigurationProperty("populationFieldName", IsRequired = false, DefaultValue = "Population")]
+        public string PopulationFieldName
+        {
+            get { return (String)this["populationFieldName"]; }
+        }
+
+        /// <summary>
+        /// Поле населённого пункта: 0 — не считать население по домам (пусто — считать)
+        /// </summary>
+        [ConfigurationProperty("useBuildingFieldName", IsRequired = false, DefaultValue = "UseBuilding")]
+        public string UseBuildingFieldName
+        {
+            get { return (String)this["useBuildingFieldName"]; }
+        }
+
+        /// <summary>
+        /// Поле численности детей (пусто — по доле <see cref="ChildPercent"/>)
+        /// </summary>
+        [ConfigurationProperty("childPopulationField", IsRequired = false, DefaultValue = "")]
+        public string ChildPopulationField
+        {
+            get { return (String)this["childPopulationField"]; }
+        }
+
+        /// <summary>
+        /// Доля детей в населении (0...1)
+        /// </summary>
+        [ConfigurationProperty("childPercent", IsRequired = false, DefaultValue = 0.2)]
+        public Double ChildPercent
+        {
+            get { return (Double)this["childPercent"]; }
+        }
+
+        /// <summary>
+        /// Считать население домов без данных по плотности населения
+        /// </summary>
+        [ConfigurationProperty("calcPopulationFromDensity", IsRequired = false, DefaultValue = false)]
+        public bool CalcPopulationFromDensity
+        {
+            get { return (bool)this["calcPopulationFromDensity"]; }
+        }
+
+        [ConfigurationProperty("populationDensityField", IsRequired = false, DefaultValue = "PopulationDensity")]
+        public string PopulationDensityField
+        {
+            get { return (String)this["populationDensityField"]; }
+        }
+
+        [ConfigurationProperty("fullAreaField", IsRequired = false, DefaultValue = "FullArea")]
+        public string FullAreaField
+        {
+            get { return (String)this["fullAreaField"]; }
+        }
+
+        [ConfigurationProperty("buildingLevelField", IsRequired = false, DefaultValue = "Level")]
+        public string BuildingLevelField
+        {
+            get { return (String)this["buildingLevelField"]; }
+        }
+
+        /// <summary>
+        /// Признак жилого дома: поле и сопоставление значений (жилой — 1)
+        /// </summary>
+        [ConfigurationProperty("isResidental", IsRequired = false)]
+        public PropertyMapping IsResidental
+        {
+            get { return (PropertyMapping)this["isResidental"]; }
+        }
+
+        [ConfigurationProperty("includeLayerObjectsInAffectedAddresserObjects", IsRequired = false, DefaultValue = false)]
+        public bool IncludeLayerObjectsInAffectedAddresserObjects
+        {
+            get { return (bool)this["includeLayerObjectsInAffectedAddresserObjects"]; }
+        }
     }
 
     public class AhovRd90TaskElement : ConfigurationElement

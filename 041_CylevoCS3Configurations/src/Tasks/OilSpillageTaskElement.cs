@@ -73,6 +73,48 @@ namespace Cylevo.CS3.Configurations.Tasks
             get { return (double)this[@"operationTime"]; }
         }
 
+        [ConfigurationProperty(@"riverAverageDepth", IsRequired = false, DefaultValue = 1.0)]
+        public double RiverAverageDepth
+        {
+            get { return (double)this[@"riverAverageDepth"]; }
+        }
+
+        [ConfigurationProperty(@"riverWidthField", IsRequired = false, DefaultValue = "width")]
+        public string RiverWidthField
+        {
+            get { return (string)this[@"riverWidthField"]; }
+        }
+
+        [ConfigurationProperty(@"riverDepthField", IsRequired = false, DefaultValue = "depth")]
+        public string RiverDepthField
+        {
+            get { return (string)this[@"riverDepthField"]; }
+        }
+
+        [ConfigurationProperty(@"riverVelocityField", IsRequired = false, DefaultValue = "velocity")]
+        public string RiverVelocityField
+        {
+            get { return (string)this[@"riverVelocityField"]; }
+        }
+
+        [ConfigurationProperty(@"settlementLayer", IsRequired = false)]
+        public string SettlementLayer
+        {
+            get { return (string)this[@"settlementLayer"]; }
+        }
+
+        [ConfigurationProperty(@"buildingsLayer", IsRequired = false)]
+        public string BuildingsLayerName
+        {
+            get { return (string)this[@"buildingsLayer"]; }
+        }
+
+        [ConfigurationProperty(@"buildingSearchTolerance", IsRequired = false, DefaultValue = 100.0)]
+        public double BuildingSearchTolerance
+        {
+            get { return (double)this[@"buildingSearchTolerance"]; }
+        }
+
         [ConfigurationProperty(@"gridStep", IsRequired = false, DefaultValue = 15.0)]
         public double GridStep
         {
@@ -87,7 +129,7 @@ namespace Cylevo.CS3.Configurations.Tasks
         }
 
         [ConfigurationProperty("settings", IsDefaultCollection = false, IsRequired = false)]
-        [ConfigurationCollection(typeof(ConfigurationElementCollection<SourceElement>), AddItemName = @"setting")]
+        [ConfigurationCollection(typeof(SettingElement), AddItemName = @"setting")]
         public ConfigurationElementCollection<SettingElement> Settings
         {
             get { return (ConfigurationElementCollection<SettingElement>)this[@"settings"]; }

@@ -11,12 +11,12 @@ namespace Cylevo.CS3.Configurations.Tasks
         /// <summary>
         /// Расчет и оценку последствий проводить
         /// </summary>
-        [ConfigurationProperty("сalculationReport", IsRequired = false, DefaultValue = false)]
+        [ConfigurationProperty("calculationReport", IsRequired = false, DefaultValue = false)]
         public bool CalculationReport
         {
             // The indexer key must match the attribute name character for character. Editing only
             // one of the two makes the lookup fail.
-            get { return (bool)this["сalculationReport"]; }
+            get { return (bool)this["calculationReport"]; }
         }
 
         /// <summary>
@@ -99,7 +99,19 @@ namespace Cylevo.CS3.Configurations.Tasks
             get { return (string)this["peopleDamageProviderType"]; }
         }
 
-        [ConfigurationProperty("сisternVolume", IsRequired = false, DefaultValue = 60.0)]
-        public double CisternVolume { get; set; }
+        [ConfigurationProperty("cisternVolume", IsRequired = false, DefaultValue = 60.0)]
+        public double CisternVolume
+        {
+            get { return (double)this["cisternVolume"]; }
+        }
+
+        /// <summary>
+        /// Считать наихудший вариант (без учёта направления ветра)
+        /// </summary>
+        [ConfigurationProperty("calcWorstVariant", IsRequired = false, DefaultValue = false)]
+        public bool CalcWorstVariant
+        {
+            get { return (bool)this["calcWorstVariant"]; }
+        }
     }
 }
