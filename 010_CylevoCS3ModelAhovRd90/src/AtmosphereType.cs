@@ -12,6 +12,9 @@ namespace Cylevo.CS3.Model.AhovRd90
         [Description("Инверсия")]
         Inversion,
         [Description("Конвекция")]
-        Convection
+        Convection,
+        Isothermy = Isothermal, Neutral = Isothermal, TypicalAtmosphere = Isothermal, Spring = Isothermal,
+        LowCellularAtmosphere = Inversion, Winter = Inversion,
+        Disinsersion = Convection, HighCaustatusAtmosphere = Convection, Summer = Convection
     }
 }

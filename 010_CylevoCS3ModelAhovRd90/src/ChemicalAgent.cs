@@ -138,6 +138,11 @@ namespace Cylevo.CS3.Model.AhovRd90
         public string MarkGasMask { get; set; }
 
         /// <summary>
+        /// Коэффициент соразмерности для водяной завесы (NaN — водяная завеса не применяется)
+        /// </summary>
+        public double WaterCurtainAspectRatio { get; set; } = double.NaN;
+
+        /// <summary>
         /// Builds the built-in reference list once; every call to StandartChemicalAgent returns
         /// this same shared list instance.
         /// </summary>

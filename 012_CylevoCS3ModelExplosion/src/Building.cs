@@ -10,15 +10,15 @@ namespace Cylevo.CS3.Model.Explosion
 		private readonly int _floors;
 		private readonly double _ahf;
 
-		public Building(double area, double perimeter, int floors = 1, double ahf = 3.0)
+		public Building(double area, double perimeter, int levelCount = 1, double height = 3.0)
 		{
 			Area = area;
 			Perimeter = perimeter;
 			NumberOfProtectiveStructures = 1;
 			// Fewer than one floor is raised to one, so the default height is never below one
 			// floor's height.
-			_floors = floors < 1 ? 1 : floors;
-			_ahf = ahf;
+			_floors = levelCount < 1 ? 1 : levelCount;
+			_ahf = height;
 			// Length and Width are worked out only here; later changes to Area or Perimeter do not
 			// update them.
 			CalculateLengthAndWidth(perimeter, area, out _length, out _width);
@@ -73,6 +73,7 @@ namespace Cylevo.CS3.Model.Explosion
 		Unknown,
 		Residential,
 		Industrial,
+		Type1 = Residential, Type2 = Industrial
 	}
 	public enum  MaterialType
 	{
@@ -80,5 +81,6 @@ namespace Cylevo.CS3.Model.Explosion
 		Local,
 		Bricks,
 		Panel,
+		Type1 = Local, Type2 = Bricks
 	}
 }

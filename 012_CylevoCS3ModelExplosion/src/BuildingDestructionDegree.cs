@@ -18,6 +18,7 @@ namespace Cylevo.CS3.Model.Explosion
 		[Description("Сильные разрушения")]
 		Extensive,
 		[Description("Полное разрушение")]
-		Complete
+		Complete,
+		Weak = Moderate, Medium = Moderate, Average = Extensive, Strong = Extensive, Heavy = Complete
 	}
 }

@@ -184,6 +184,19 @@ namespace Cylevo.CS3.Model.Oil.OilSpillage {
                 OnPropertyChanged(); 
             }
         }
+        private DateTime _accidentDateTime;
+        /// <summary>
+        /// Дата и время аварии
+        /// </summary>
+        public DateTime AccidentDateTime
+        {
+            get { return _accidentDateTime; }
+            set
+            {
+                _accidentDateTime = value;
+                OnPropertyChanged();
+            }
+        }
         private int _inputCoordSystemCode;
         public int InputCoordSystemCode
         {

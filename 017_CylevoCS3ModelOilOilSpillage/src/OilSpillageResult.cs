@@ -50,6 +50,20 @@ namespace Cylevo.CS3.Model.Oil.OilSpillage {
             }
         }
 
+        private string _oilTraceWkt;
+        /// <summary>
+        /// След нефти на водотоках (WKT)
+        /// </summary>
+        public string OilTraceWkt
+        {
+            get { return _oilTraceWkt; }
+            set
+            {
+                _oilTraceWkt = value;
+                OnPropertyChanged();
+            }
+        }
+
         private int _coordSystemCode;
         public int CoordSystemCode
         {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Cylevo.CS3.Model.Common.Weather;
+using static Cylevo.CS3.Model.Common.Weather;
 using Cylevo.CS3.Model.Common;
 
 namespace Cylevo.CS3.Model.ForestFire

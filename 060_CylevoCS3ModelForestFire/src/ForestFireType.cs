@@ -10,6 +10,7 @@ namespace Cylevo.CS3.Model.ForestFire
         [Description("Верховой")]
         Upper = 1,
         [Description("Низовой")]
-        Lower = 2
+        Lower = 2,
+        Aerial = Upper, Ground = Lower, GroundFire = Lower
     }
 }

@@ -1,6 +1,6 @@
 using System;
 using Cylevo.CS3.Model.Common;
-using Cylevo.CS3.Model.Common.Weather;
+using static Cylevo.CS3.Model.Common.Weather;
 
 namespace Cylevo.CS3.Model.ForestFire
 {

@@ -12,6 +12,7 @@ namespace Cylevo.CS3.Model.ForestFire
         [Description("Хвойный")]
         Coniferous = 1,
         [Description("Лиственный")]
-        Deciduous = 2
+        Deciduous = 2,
+        NoForest = None, Meadow = Coniferous, Script = Deciduous, Arborous = Deciduous
     }
 }

@@ -12,6 +12,7 @@ namespace Cylevo.CS3.Service.Wcf.Jallavel.Model
         Upper = 1,
         [Description("Низовой")]
         Lower = 2,
+        Aerial = Upper, Ground = Lower
     }
 
     public enum ForestType
@@ -38,6 +39,8 @@ namespace Cylevo.CS3.Service.Wcf.Jallavel.Model
         [Description("Высокая пожарная опасность")]
         High = 4,
         [Description("Чрезвычайная пожарная опасность")]
-        Extreme = 5
+        Extreme = 5,
+        Automatic = AutoCalculate, FireHazardClass_I = Absence, FireHazardClass_II = Small,
+        FireHazardClass_III = Middle, FireHazardClass_IV = High, FireHazardClass_V = Extreme
     }
 }
