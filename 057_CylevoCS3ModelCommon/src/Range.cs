@@ -13,6 +13,11 @@ namespace Cylevo.CS3.Model.Common
             
         }
         
+        public Range(double lowerLimit, double upperLimit)
+            : this(lowerLimit, upperLimit, true, true)
+        {
+        }
+
         public Range(double lowerLimit, double upperLimit, bool includeLowerLimit, bool includeUpperLimit)
         {
             UpperLimit = upperLimit;

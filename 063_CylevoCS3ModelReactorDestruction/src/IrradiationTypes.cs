@@ -30,6 +30,9 @@ namespace Cylevo.CS3.Model.ReactorDestruction
         /// Вид облучения не задан
         /// </summary>
         [Description("Вид облучения не задан")]
-        None = 0
+        None = 0,
+        [Description("Облучение кожи от окружающей среды")]
+        SkinFromEnvironment = 4,
+        Gamma = WholeBody, Iodine = CertainOrgans, GammaAndIodine = All
     }
 }

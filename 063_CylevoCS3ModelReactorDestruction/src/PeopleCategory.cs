@@ -16,6 +16,15 @@ namespace Cylevo.CS3.Model.ReactorDestruction
         /// <summary>
         /// Все
         /// </summary>
-        All
+        All,
+        /// <summary>
+        /// Персонал
+        /// </summary>
+        Personnel,
+        /// <summary>
+        /// Не задана
+        /// </summary>
+        Undefined,
+        Adults = Adult, Child = Children, AdultAndChildren = All
     }
 }

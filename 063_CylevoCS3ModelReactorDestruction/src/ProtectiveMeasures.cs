@@ -43,7 +43,12 @@ namespace Cylevo.CS3.Model.ReactorDestruction
         /// Эвакуация или переселение
         /// </summary>
         [Description("Эвакуация или переселение")]
-        EvacuationOrResettlement = 6
+        EvacuationOrResettlement = 6,
 
+        // Те же мероприятия под именами расчёта зон (совпадают критерии принятия решений)
+        Evacuation = ShelterRespiratoryAndSkinProtection, IodineProphylaxisOnEvacuationRoute = IodineProphylaxisForAdult,
+        IodineProphylaxisOnSettlements = IodineProphylaxisForChildrenAndPregnant, ReturnOnHousing = EvacuationForAdult,
+        PartialEvacuation = EvacuationForChildrenAndPregnant, Resettlement = LimitingConsumptionOfFoodAndWater,
+        TemporaryHiding = EvacuationOrResettlement
     }
 }

@@ -25,6 +25,9 @@ namespace Cylevo.CS3.Model.ReactorDestruction
          /// Реактор большой мощности канальный РБМК-1000
          /// </summary>
          [Description("РБМК-1000")]
-         Rbmk1000
+         Rbmk1000,
+
+         Vver440 = Wwer440, WWER1000_Unpleasnoe = Wwer440, Vver = Wwer1000, WWER1000 = Wwer1000,
+         Rbmk = Rbmk1000, RBMK1000 = Rbmk1000
     }
 }
