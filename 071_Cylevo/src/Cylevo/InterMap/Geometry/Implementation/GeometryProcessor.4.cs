@@ -1,5 +1,3 @@
-using Cylevo.InterMap.Geometry.Constants;
-using Cylevo.InterMap.Geometry.Tools;
 using Cylevo.InterMap.Geometry.Utilities;
 using System;
 using System.Collections.Concurrent;
@@ -10,7 +8,6 @@ using System.Security.Permissions;
 using System.Threading.Tasks;
 using Cylevo.InterMap.Geometry;
 using Cylevo.InterMap.Implementation;
-using Cylevo.Geometry;
 
 
 namespace Cylevo.InterMap.Geometry.Implementation

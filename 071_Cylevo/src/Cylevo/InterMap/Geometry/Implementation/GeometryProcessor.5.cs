@@ -183,30 +183,6 @@ namespace Cylevo.InterMap.Geometry.Implementation
         }
 
         /// <summary>
-        /// FirstCount and SecondCount are crossing counts, so an odd count means the point lies
-        /// inside that operand (even-odd rule).
-        /// </summary>
-        private struct CrossSelectionElement
-        {
-            public int CrossIndex;
-            public int FirstCount;
-            public int SecondCount;
-            public int Vertex;
-            public double X;
-            public double Y;
-
-            public bool IsInFirstOperand
-            {
-                get { return (FirstCount&1) != 0; }
-            }
-
-            public bool IsInSecondOperand
-            {
-                get { return (SecondCount&1) != 0; }
-            }
-        }
-
-        /// <summary>
         /// Every line goes in as the First operand, so crosses are found among the lines
         /// themselves.
         /// </summary>

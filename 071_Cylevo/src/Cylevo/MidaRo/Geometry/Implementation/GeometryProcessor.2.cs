@@ -4,7 +4,7 @@ using System.Collections.Concurrent;
 using System.Drawing;
 using System.Threading.Tasks;
 
-namespace Cylevo.MidaRo.Geometry.Implementation
+namespace Cylevo.InterMap.Geometry.Implementation
 {
     internal partial class GeometryProcessor
     {

@@ -5,7 +5,7 @@ using System.Drawing.Drawing2D;
 using System.Threading.Tasks;
 using System.Collections.Concurrent;
 
-namespace Cylevo.MidaRo.Geometry.Implementation {
+namespace Cylevo.InterMap.Geometry.Implementation {
 	internal partial class GeometryProcessor {
 		//
 		// Вырезает область целевого прямоугольника из примитива по методу Сазерленда-Ходжмана.

@@ -1,0 +1,28 @@
+using System;
+
+namespace Cylevo.InterMap.Geometry.Exceptions
+{
+    /// <summary>
+    /// Геометрическая операция не выполнена ни с одной попытки.
+    /// </summary>
+    [Serializable]
+    public class GeometryOperationFailedException : Exception
+    {
+        public GeometryOperationFailedException(Exception innerException, string operationName, params object[] operands)
+            : base(string.Format("Не удалось выполнить геометрическую операцию {0}", operationName), innerException)
+        {
+            OperationName = operationName;
+            Operands = operands;
+        }
+
+        /// <summary>
+        /// Получает имя операции.
+        /// </summary>
+        public string OperationName { get; private set; }
+
+        /// <summary>
+        /// Получает операнды операции.
+        /// </summary>
+        public object[] Operands { get; private set; }
+    }
+}
