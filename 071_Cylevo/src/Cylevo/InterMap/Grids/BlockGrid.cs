@@ -1,9 +1,7 @@
 using System;
 using Cylevo.InterMap.Geometry;
 using System.Diagnostics;
-using Cylevo.InterMap.Common;
 using Cylevo.InterMap.Grids.Implementation;
-using Cylevo.InterMap.Helpers;
 
 namespace Cylevo.InterMap.Grids
 {
@@ -273,6 +271,16 @@ namespace Cylevo.InterMap.Grids
 		/// Возвращает провайдер блоков
 		/// </summary>
 		public IBlockGridProvider BlockProvider { get; private set; }
+
+		/// <summary>
+		/// Название сетки
+		/// </summary>
+		public string Name { get; set; }
+
+		/// <summary>
+		/// Единицы измерения значений
+		/// </summary>
+		public string ValueUnits { get; set; }
 
 		/// <summary>
 		/// Возвращает флаг автоматического расширения сетки при выходе за её пределы.

@@ -245,6 +245,16 @@ namespace Cylevo.InterMap.Grids
 		/// </summary>
 		public IBlockGridFProvider BlockProvider { get; private set; }
 
+		/// <summary>
+		/// Название сетки
+		/// </summary>
+		public string Name { get; set; }
+
+		/// <summary>
+		/// Единицы измерения значений
+		/// </summary>
+		public string ValueUnits { get; set; }
+
 		public bool IsAutoExpand
 		{
 			get { return BlockProvider.IsAutoExpand(); }

@@ -21,5 +21,10 @@ namespace Cylevo.InterMap.Grids
         /// записывается только при изменениии данных
         /// </summary>
         WriteDirty,
+
+        /// <summary>
+        /// То же, что <see cref="ReadOnly"/>
+        /// </summary>
+        Read = ReadOnly,
     }
 }

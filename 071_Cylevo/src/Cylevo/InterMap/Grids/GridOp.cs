@@ -129,6 +129,79 @@ namespace Cylevo.InterMap.Grids
 		}
 	
 		/// <summary>
+		/// Умножение на число всех ячеек расчётного прямоугольника
+		/// </summary>
+		/// <param name="grid">Растровые данные</param>
+		/// <param name="num">На какое число умножаем</param>
+		public static void Mul(IGrid grid, double num)
+		{
+			int startCol = grid.StartCol;
+			int endCol = grid.EndCol;
+
+			for (int row = grid.StartRow; row < grid.EndRow; row++)
+			{
+				for (int col = startCol; col < endCol; col++)
+				{
+					grid[row, col] *= num;
+				}
+			}
+		}
+
+		/// <summary>
+		/// Минимальное и максимальное значения расчётного прямоугольника (значения NaN пропускаются)
+		/// </summary>
+		/// <param name="grid">Растровые данные</param>
+		/// <param name="min">Минимальное значение (NaN, если значений нет)</param>
+		/// <param name="max">Максимальное значение (NaN, если значений нет)</param>
+		public static void MinMax(IGrid grid, out double min, out double max)
+		{
+			min = double.NaN;
+			max = double.NaN;
+			int startCol = grid.StartCol;
+			int endCol = grid.EndCol;
+
+			for (int row = grid.StartRow; row < grid.EndRow; row++)
+			{
+				for (int col = startCol; col < endCol; col++)
+				{
+					double value = grid[row, col];
+					if (double.IsNaN(value))
+						continue;
+					if (!(value >= min))
+						min = value;
+					if (!(value <= max))
+						max = value;
+				}
+			}
+		}
+
+		/// <summary>
+		/// Интервал строк сетки, центры ячеек которых попадают в экстент (в пределах сетки)
+		/// </summary>
+		/// <param name="grid">Сетка</param>
+		/// <param name="extent">Экстент</param>
+		public static IntervalI GetRowsInterval(IGrid grid, ExtentD extent)
+		{
+			double x = grid.StartPoint.X;
+			int start = Math.Max(grid.GetRowIndex(new PointD(x, extent.YMin + grid.StepY * 0.5)), grid.StartRow);
+			int end = Math.Min(grid.GetRowIndex(new PointD(x, extent.YMax + grid.StepY * 0.5)), grid.EndRow);
+			return end > start ? new IntervalI(start, end) : IntervalI.Empty;
+		}
+
+		/// <summary>
+		/// Интервал столбцов сетки, центры ячеек которых попадают в экстент (в пределах сетки)
+		/// </summary>
+		/// <param name="grid">Сетка</param>
+		/// <param name="extent">Экстент</param>
+		public static IntervalI GetColumnsInterval(IGrid grid, ExtentD extent)
+		{
+			double y = grid.StartPoint.Y;
+			int start = Math.Max(grid.GetColIndex(new PointD(extent.XMin + grid.StepX * 0.5, y)), grid.StartCol);
+			int end = Math.Min(grid.GetColIndex(new PointD(extent.XMax + grid.StepX * 0.5, y)), grid.EndCol);
+			return end > start ? new IntervalI(start, end) : IntervalI.Empty;
+		}
+
+		/// <summary>
 		/// Копирование целиком одной сетки в другую
 		/// </summary>
 		/// <param name="dest">Сетка назначения</param>

@@ -26,6 +26,16 @@ namespace Cylevo.InterMap.Grids
         int CoordinateSystemCode { get; }
 
         /// <summary>
+        /// Название сетки
+        /// </summary>
+        string Name { get; }
+
+        /// <summary>
+        /// Единицы измерения значений
+        /// </summary>
+        string ValueUnits { get; }
+
+        /// <summary>
         /// Both indexers have a setter even when IsReadonly is true.
         /// </summary>
         double this[int row, int col] { get; set; }

@@ -17,5 +17,17 @@ namespace Cylevo.InterMap.Grids
         /// Include cells whose values are equal to specified level to result polylines
         /// </summary>
         Equal,
+        /// <summary>
+        /// То же, что <see cref="Greater"/>: область ячеек со значениями больше уровня
+        /// </summary>
+        STANDART = Greater,
+        /// <summary>
+        /// То же, что <see cref="Greater"/>: область ячеек со значениями больше уровня
+        /// </summary>
+        Maximum = Greater,
+        /// <summary>
+        /// То же, что <see cref="Greater"/>: область ячеек со значениями больше уровня
+        /// </summary>
+        Polygon = Greater,
     }
 }

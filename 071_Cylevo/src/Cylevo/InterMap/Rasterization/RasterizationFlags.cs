@@ -11,6 +11,16 @@ namespace Cylevo.InterMap.Rasterization
         None = 0x00,
 
         /// <summary>
+        /// Без сглаживания: бинарная растеризация по порогу (то же, что <see cref="None"/>)
+        /// </summary>
+        AntialiasingOff = None,
+
+        /// <summary>
+        /// Бинарная растеризация по строкам по порогу (то же, что <see cref="None"/>)
+        /// </summary>
+        Rows = None,
+
+        /// <summary>
         /// Enables partially filled results
         /// </summary>
         Fractional = 0x01,

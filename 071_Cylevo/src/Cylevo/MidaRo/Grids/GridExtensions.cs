@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
-using Cylevo.MidaRo.Geometry;
-using Cylevo.MidaRo.Geometry.Exceptions;
+using Cylevo.InterMap.Geometry;
+using Cylevo.InterMap.Geometry.Exceptions;
 
-namespace Cylevo.MidaRo.Grids
+namespace Cylevo.InterMap.Grids
 {
     public static class GridExtensions
     {
@@ -44,6 +44,76 @@ namespace Cylevo.MidaRo.Grids
         public static void SetNeareast(this IGrid grid, double x, double y, double value)
         {
             grid.SetNearest(new PointD(x, y), value);
+        }
+
+        /// <summary>
+        /// Индекс строки, в которую попадает координата y
+        /// </summary>
+        public static int GetRowIndex(this IGrid grid, double y)
+        {
+            return grid.GetRowIndex(new PointD(grid.StartPoint.X, y));
+        }
+
+        /// <summary>
+        /// Индекс столбца, в который попадает координата x
+        /// </summary>
+        public static int GetColIndex(this IGrid grid, double x)
+        {
+            return grid.GetColIndex(new PointD(x, grid.StartPoint.Y));
+        }
+
+        /// <summary>
+        /// Возвращает значение ячейки или null, если ячейка вне сетки
+        /// </summary>
+        public static float? TryGet(this IGridF grid, int row, int col)
+        {
+            if (!grid.Contains(row, col))
+                return null;
+            return grid[row, col];
+        }
+
+        /// <summary>
+        /// Возвращает значение в точке с билинейной интерполяцией или null, если точка вне экстента сетки.
+        /// У краев сетки недостающие соседи заменяются крайними ячейками.
+        /// </summary>
+        public static double? TryGetBilinear(this IGrid grid, double x, double y)
+        {
+            if (grid.StartRow >= grid.EndRow || grid.StartCol >= grid.EndCol || !grid.Extent.Contains(x, y))
+                return null;
+            double u = (y - grid.StartPoint.Y) / grid.StepY - 0.5;
+            double v = (x - grid.StartPoint.X) / grid.StepX - 0.5;
+            int iu = (int)Math.Floor(u);
+            int iv = (int)Math.Floor(v);
+            u -= iu;
+            v -= iv;
+            int r0 = _Clamp(iu, grid.StartRow, grid.EndRow), r1 = _Clamp(iu + 1, grid.StartRow, grid.EndRow);
+            int c0 = _Clamp(iv, grid.StartCol, grid.EndCol), c1 = _Clamp(iv + 1, grid.StartCol, grid.EndCol);
+            double a00 = grid[r0, c0];
+            double a01 = grid[r0, c1];
+            double a10 = grid[r1, c0];
+            double a11 = grid[r1, c1];
+            return (a00 + (a01 - a00) * v) * (1 - u) + (a10 + (a11 - a10) * v) * u;
+        }
+
+        /// <summary>
+        /// Возвращает значение в точке с билинейной интерполяцией или null, если точка вне экстента сетки.
+        /// </summary>
+        public static float? TryGetBilinear(this IGridF grid, double x, double y)
+        {
+            return (float?)((IGrid)grid).TryGetBilinear(x, y);
+        }
+
+        /// <summary>
+        /// Возвращает значение в точке с билинейной интерполяцией или null, если точка вне экстента сетки.
+        /// </summary>
+        public static float? TryGetBilinear(this IGridF grid, PointD point)
+        {
+            return (float?)((IGrid)grid).TryGetBilinear(point.X, point.Y);
+        }
+
+        private static int _Clamp(int index, int start, int end)
+        {
+            return index < start ? start : (index >= end ? end - 1 : index);
         }
 
         /// <summary>

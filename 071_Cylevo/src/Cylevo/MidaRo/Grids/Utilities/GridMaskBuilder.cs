@@ -1,10 +1,10 @@
 using System;
-using Cylevo.MidaRo.Geometry;
-using Cylevo.MidaRo.Grids.Rasterization;
-using Cylevo.MidaRo.Grids.Rasterization.Procedures;
-using Cylevo.MidaRo.Rasterization;
+using Cylevo.InterMap.Geometry;
+using Cylevo.InterMap.Grids.Rasterization;
+using Cylevo.InterMap.Grids.Rasterization.Procedures;
+using Cylevo.InterMap.Rasterization;
 
-namespace Cylevo.MidaRo.Grids.Utilities
+namespace Cylevo.InterMap.Grids.Utilities
 {
     /// <summary>
     /// Класс, позволяющий формировать "маски" для решетки (трафарет, 

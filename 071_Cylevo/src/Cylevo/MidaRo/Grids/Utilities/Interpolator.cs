@@ -1,6 +1,6 @@
 using System;
 
-namespace Cylevo.MidaRo.Grids.Utilities
+namespace Cylevo.InterMap.Grids.Utilities
 {
     public static class Interpolator
     {

@@ -1,0 +1,474 @@
+using System;
+using System.Drawing;
+using Cylevo.InterMap.Geometry;
+using Cylevo.InterMap.Geometry.Exceptions;
+
+namespace Cylevo.InterMap.Grids
+{
+    /// <summary>
+    /// Регулярная сетка значений одинарной точности, целиком хранящаяся в памяти.
+    /// Данные хранятся как [строка, столбец]; строка 0 лежит у StartPoint.Y, столбец 0 - у StartPoint.X.
+    /// </summary>
+    public class GridF : IGrid, IGridF
+    {
+        private float[,] _Data;
+        private double _StartX, _StartY;
+        private double _StepX = 1, _StepY = 1;
+
+        #region Конструкторы
+
+        /// <summary>
+        /// Создает сетку заданного размера (Width - число столбцов, Height - число строк) с шагом 1 от начала координат.
+        /// </summary>
+        public GridF(Size size)
+            : this(new float[size.Height, size.Width])
+        {
+        }
+
+        /// <summary>
+        /// Создает сетку заданного размера в заданной системе координат.
+        /// </summary>
+        public GridF(Size size, int coordinateSystemCode)
+            : this(new float[size.Height, size.Width])
+        {
+            CoordinateSystemCode = coordinateSystemCode;
+        }
+
+        /// <summary>
+        /// Создает сетку заданного размера, растянутую между углами startPoint и endPoint.
+        /// </summary>
+        public GridF(Size size, PointD startPoint, PointD endPoint, int coordinateSystemCode)
+            : this(new float[size.Height, size.Width], startPoint, endPoint, coordinateSystemCode)
+        {
+        }
+
+        /// <summary>
+        /// Создает сетку на массиве данных с шагом 1 от начала координат. Массив не копируется.
+        /// </summary>
+        public GridF(float[,] data)
+            : this(data, new PointD(0, 0), 1, 1, 0)
+        {
+        }
+
+        /// <summary>
+        /// Создает сетку на массиве данных с заданным левым нижним углом и шагами. Массив не копируется.
+        /// </summary>
+        public GridF(float[,] data, PointD startPoint, double stepX, double stepY, int coordinateSystemCode = 0)
+        {
+            if (data == null)
+                throw new ArgumentNullException("data");
+            _Data = data;
+            _StartX = startPoint.X;
+            _StartY = startPoint.Y;
+            _StepX = stepX;
+            _StepY = stepY;
+            CoordinateSystemCode = coordinateSystemCode;
+        }
+
+        /// <summary>
+        /// Создает сетку на массиве данных, покрывающую экстент. Массив не копируется.
+        /// </summary>
+        public GridF(float[,] data, ExtentD extent, int coordinateSystemCode)
+            : this(data, new PointD(extent.XMin, extent.YMin), new PointD(extent.XMax, extent.YMax), coordinateSystemCode)
+        {
+        }
+
+        /// <summary>
+        /// Создает сетку на массиве данных, растянутую между углами startPoint и endPoint. Массив не копируется.
+        /// </summary>
+        public GridF(float[,] data, PointD startPoint, PointD endPoint, int coordinateSystemCode)
+            : this(data, startPoint, 1, 1, coordinateSystemCode)
+        {
+            EndPoint = endPoint;
+        }
+
+        /// <summary>
+        /// Создает сетку с квадратными ячейками заданного шага, покрывающую экстент (левый нижний угол - в XMin, YMin).
+        /// </summary>
+        public GridF(ExtentD extent, double step)
+            : this(new float[(int)Math.Ceiling(extent.Height / step), (int)Math.Ceiling(extent.Width / step)],
+                new PointD(extent.XMin, extent.YMin), step, step, extent.CoordinateSystemCode)
+        {
+        }
+
+        #endregion
+
+        #region Свойства
+
+        /// <summary>
+        /// Возвращает или устанавливает массив данных сетки [строка, столбец]
+        /// </summary>
+        public float[,] Data
+        {
+            get { return _Data; }
+            set
+            {
+                if (value == null)
+                    throw new ArgumentNullException("value");
+                _Data = value;
+            }
+        }
+
+        /// <summary>
+        /// Число столбцов
+        /// </summary>
+        public int Width
+        {
+            get { return _Data.GetLength(1); }
+        }
+
+        /// <summary>
+        /// Число строк
+        /// </summary>
+        public int Height
+        {
+            get { return _Data.GetLength(0); }
+        }
+
+        /// <summary>
+        /// Размер сетки в ячейках
+        /// </summary>
+        public Size Size
+        {
+            get { return new Size(Width, Height); }
+        }
+
+        /// <summary>
+        /// Возвращает или устанавливает левый нижний угол сетки. Шаги при этом не меняются.
+        /// </summary>
+        public PointD StartPoint
+        {
+            get { return new PointD(_StartX, _StartY); }
+            set
+            {
+                _StartX = value.X;
+                _StartY = value.Y;
+            }
+        }
+
+        /// <summary>
+        /// Возвращает или устанавливает правый верхний угол сетки. Установка пересчитывает шаги.
+        /// </summary>
+        public PointD EndPoint
+        {
+            get { return new PointD(_StartX + Width * _StepX, _StartY + Height * _StepY); }
+            set
+            {
+                _StepX = (value.X - _StartX) / Width;
+                _StepY = (value.Y - _StartY) / Height;
+            }
+        }
+
+        /// <summary>
+        /// Шаг сетки по X
+        /// </summary>
+        public double StepX
+        {
+            get { return _StepX; }
+            set { _StepX = value; }
+        }
+
+        /// <summary>
+        /// Шаг сетки по Y
+        /// </summary>
+        public double StepY
+        {
+            get { return _StepY; }
+            set { _StepY = value; }
+        }
+
+        /// <summary>
+        /// Шаг сетки по X
+        /// </summary>
+        [Obsolete("Заменить на StepX")]
+        public double ScaleX
+        {
+            get { return _StepX; }
+        }
+
+        /// <summary>
+        /// Шаг сетки по Y
+        /// </summary>
+        [Obsolete("Заменить на StepY")]
+        public double ScaleY
+        {
+            get { return _StepY; }
+        }
+
+        /// <summary>
+        /// Система координат сетки (0 - условная)
+        /// </summary>
+        public int CoordinateSystemCode { get; set; }
+
+        /// <summary>
+        /// Название сетки
+        /// </summary>
+        public string Name { get; set; }
+
+        /// <summary>
+        /// Единицы измерения значений
+        /// </summary>
+        public string ValueUnits { get; set; }
+
+        /// <summary>
+        /// Флаг сетки только для чтения
+        /// </summary>
+        public bool IsReadonly { get; protected set; }
+
+        /// <summary>
+        /// Сетка в памяти не расширяется
+        /// </summary>
+        public bool IsAutoExpand
+        {
+            get { return false; }
+        }
+
+        public int StartRow
+        {
+            get { return 0; }
+        }
+
+        public int StartCol
+        {
+            get { return 0; }
+        }
+
+        public int EndRow
+        {
+            get { return Height; }
+        }
+
+        public int EndCol
+        {
+            get { return Width; }
+        }
+
+        /// <summary>
+        /// Протяженность сетки
+        /// </summary>
+        public ExtentD Extent
+        {
+            get { return new ExtentD(StartPoint, EndPoint, CoordinateSystemCode); }
+        }
+
+        #endregion
+
+        #region Индексаторы
+
+        /// <summary>
+        /// Возвращает или устанавливает значение сетки по индексу строки и столбца
+        /// </summary>
+        public float this[int row, int col]
+        {
+            get { return _Data[row, col]; }
+            set { _Data[row, col] = value; }
+        }
+
+        /// <summary>
+        /// Возвращает или устанавливает значение сетки по позиции
+        /// </summary>
+        public float this[Pos2I pos]
+        {
+            get { return _Data[pos.Row, pos.Col]; }
+            set { _Data[pos.Row, pos.Col] = value; }
+        }
+
+        #endregion
+
+        #region Методы
+
+        /// <summary>
+        /// Возвращает значение в точке с билинейной интерполяцией по центрам ячеек.
+        /// У краев сетки недостающие соседи заменяются крайними ячейками.
+        /// </summary>
+        public float GetBilinear(PointD point)
+        {
+            _CheckPosition(GetRowIndex(point), GetColIndex(point));
+            double u = (point.Y - _StartY) / _StepY - 0.5;
+            double v = (point.X - _StartX) / _StepX - 0.5;
+            int iu = (int)Math.Floor(u);
+            int iv = (int)Math.Floor(v);
+            u -= iu;
+            v -= iv;
+            int r0 = _Clamp(iu, Height), r1 = _Clamp(iu + 1, Height);
+            int c0 = _Clamp(iv, Width), c1 = _Clamp(iv + 1, Width);
+            double a00 = _Data[r0, c0];
+            double a01 = _Data[r0, c1];
+            double a10 = _Data[r1, c0];
+            double a11 = _Data[r1, c1];
+            return (float)((a00 + (a01 - a00) * v) * (1 - u) + (a10 + (a11 - a10) * v) * u);
+        }
+
+        /// <summary>
+        /// Возвращает значение ячейки, содержащей точку
+        /// </summary>
+        /// <exception cref="PositionOutOfRangeException">Точка вне сетки</exception>
+        public float GetNearest(PointD point)
+        {
+            int row = GetRowIndex(point);
+            int col = GetColIndex(point);
+            _CheckPosition(row, col);
+            return _Data[row, col];
+        }
+
+        /// <summary>
+        /// Устанавливает значение ячейки, содержащей точку
+        /// </summary>
+        /// <exception cref="PositionOutOfRangeException">Точка вне сетки</exception>
+        public void SetNearest(PointD point, float value)
+        {
+            int row = GetRowIndex(point);
+            int col = GetColIndex(point);
+            _CheckPosition(row, col);
+            _Data[row, col] = value;
+        }
+
+        public int GetRowIndex(PointD point)
+        {
+            return (int)Math.Floor((point.Y - _StartY) / _StepY);
+        }
+
+        public int GetColIndex(PointD point)
+        {
+            return (int)Math.Floor((point.X - _StartX) / _StepX);
+        }
+
+        /// <summary>
+        /// Возвращает центр ячейки
+        /// </summary>
+        public PointD GetPoint(int row, int col)
+        {
+            return new PointD(_StartX + (col + 0.5) * _StepX, _StartY + (row + 0.5) * _StepY);
+        }
+
+        /// <summary>
+        /// Блокирует область сетки и возвращает её копию. Изменения копии записываются обратно при <see cref="Unlock(LockedGridF)"/>
+        /// (кроме режима ReadOnly).
+        /// </summary>
+        public LockedGridF Lock(int startRow, int startCol, int numRows, int numCols, GridLockMode lockMode = GridLockMode.ReadWrite)
+        {
+            if (numRows < 0 || numCols < 0)
+                throw new ArgumentOutOfRangeException();
+            if (startRow < 0 || startCol < 0 || startRow + numRows > Height || startCol + numCols > Width)
+                throw new InvalidOperationException("Область вышла за допустимые пределы");
+            var data = new float[numRows, numCols];
+            // WriteDirty не читает данные: вызывающий заполняет все ячейки сам
+            if (lockMode != GridLockMode.WriteDirty)
+                _CopyTo(data, startRow, startCol);
+            var start = new PointD(_StartX + _StepX * startCol, _StartY + _StepY * startRow);
+            return new LockedGridF(this, data, start, _StepX, _StepY, lockMode == GridLockMode.ReadOnly, CoordinateSystemCode);
+        }
+
+        /// <summary>
+        /// Снимает блокировку, записывая данные заблокированной области в сетку.
+        /// </summary>
+        public void Unlock(LockedGridF lockedGrid)
+        {
+            if (!ReferenceEquals(lockedGrid.Owner, this))
+                throw new ArgumentException("Сетка заблокирована другим объектом", "lockedGrid");
+            if (lockedGrid.IsReadonly)
+                return;
+            // Начало области восстанавливается по центру её первой ячейки
+            var start = lockedGrid.GetPoint(0, 0);
+            int startRow = GetRowIndex(start);
+            int startCol = GetColIndex(start);
+            var src = lockedGrid.Data;
+            for (int r = 0; r < src.GetLength(0); r++)
+                for (int c = 0; c < src.GetLength(1); c++)
+                    _Data[startRow + r, startCol + c] = src[r, c];
+        }
+
+        /// <summary>
+        /// Возвращает копию области сетки. Значения приводятся к double.
+        /// </summary>
+        public Grid ToGrid(int startRow, int startCol, int numRows, int numCols)
+        {
+            var data = new double[numRows, numCols];
+            for (int r = 0; r < numRows; r++)
+                for (int c = 0; c < numCols; c++)
+                    data[r, c] = _Data[startRow + r, startCol + c];
+            var start = new PointD(_StartX + _StepX * startCol, _StartY + _StepY * startRow);
+            return new Grid(data, start, _StepX, _StepY, CoordinateSystemCode) { Name = Name, ValueUnits = ValueUnits };
+        }
+
+        /// <summary>
+        /// Возвращает копию области сетки
+        /// </summary>
+        public GridF ToGridF(int startRow, int startCol, int numRows, int numCols)
+        {
+            var data = new float[numRows, numCols];
+            _CopyTo(data, startRow, startCol);
+            var start = new PointD(_StartX + _StepX * startCol, _StartY + _StepY * startRow);
+            return new GridF(data, start, _StepX, _StepY, CoordinateSystemCode) { Name = Name, ValueUnits = ValueUnits };
+        }
+
+        public override string ToString()
+        {
+            var result = string.Format("{0}x{1}; StepX={2}; StepY={3}", Height, Width, _StepX, _StepY);
+            if (CoordinateSystemCode != 0)
+                result += string.Format("; epsg:{0}", CoordinateSystemCode);
+            return result;
+        }
+
+        private void _CopyTo(float[,] dest, int startRow, int startCol)
+        {
+            for (int r = 0; r < dest.GetLength(0); r++)
+                for (int c = 0; c < dest.GetLength(1); c++)
+                    dest[r, c] = _Data[startRow + r, startCol + c];
+        }
+
+        private void _CheckPosition(int row, int col)
+        {
+            if (row < 0 || col < 0 || row >= Height || col >= Width)
+                throw new PositionOutOfRangeException(row, col, this);
+        }
+
+        private static int _Clamp(int index, int count)
+        {
+            return index < 0 ? 0 : (index >= count ? count - 1 : index);
+        }
+
+        #endregion
+
+        #region IGrid
+
+        double IGrid.this[int row, int col]
+        {
+            get { return _Data[row, col]; }
+            set { _Data[row, col] = (float)value; }
+        }
+
+        double IGrid.this[Pos2I pos]
+        {
+            get { return _Data[pos.Row, pos.Col]; }
+            set { _Data[pos.Row, pos.Col] = (float)value; }
+        }
+
+        double IGrid.GetBilinear(PointD point)
+        {
+            return GetBilinear(point);
+        }
+
+        double IGrid.GetNearest(PointD point)
+        {
+            return GetNearest(point);
+        }
+
+        void IGrid.SetNearest(PointD point, double value)
+        {
+            SetNearest(point, (float)value);
+        }
+
+        LockedGrid IGrid.Lock(int startRow, int startCol, int numRows, int numCols, GridLockMode lockMode)
+        {
+            throw new NotSupportedException();
+        }
+
+        void IGrid.Unlock(LockedGrid lockedGrid)
+        {
+            throw new NotSupportedException();
+        }
+
+        #endregion
+    }
+}
