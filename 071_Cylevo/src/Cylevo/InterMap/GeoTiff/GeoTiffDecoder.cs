@@ -155,7 +155,9 @@ namespace Cylevo.InterMap.GeoTiff
 				if (pixScale != null)
 				{
 					double[] pixSizes = pixScale[1].ToDoubleArray();
-					unitsPerMeter *= pixSizes[2];
+					// ScaleZ = 0 (двумерные файлы по спецификации GeoTIFF, так пишет GDAL) - без масштаба
+					if (pixSizes[2] != 0)
+						unitsPerMeter *= pixSizes[2];
 				}
 
 				var grid = new GridF(data, extent, srid);
@@ -289,7 +291,9 @@ namespace Cylevo.InterMap.GeoTiff
 				if (pixScale != null)
 				{
 					double[] pixSizes = pixScale[1].ToDoubleArray();
-					unitsPerMeter *= pixSizes[2];
+					// ScaleZ = 0 (двумерные файлы по спецификации GeoTIFF, так пишет GDAL) - без масштаба
+					if (pixSizes[2] != 0)
+						unitsPerMeter *= pixSizes[2];
 				}
 
 				var grid = new Grid(data, extent, srid);

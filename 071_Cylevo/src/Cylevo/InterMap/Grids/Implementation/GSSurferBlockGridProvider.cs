@@ -214,9 +214,14 @@ namespace Cylevo.InterMap.Grids.Implementation
                     // from the header.
                     if (_NumCols > 0 && _NumRows > 0)
                     {
-                        // Пересчитываем координаты на основании размеров сетки
-                        double dx = (xMax - xMin) / _NumCols;
-                        double dy = (yMax - yMin) / _NumRows;
+                        // Пересчитываем координаты на основании размеров сетки. В заголовке -
+                        // центры крайних ячеек (так пишет GsSurfer6Encoder), поэтому шаг - это
+                        // расстояние между ними на число промежутков, а экстент начинается на
+                        // полшага раньше.
+                        double dx = (xMax - xMin) / (_NumCols - 1);
+                        double dy = (yMax - yMin) / (_NumRows - 1);
+                        xMin -= dx * 0.5;
+                        yMin -= dy * 0.5;
 
                         Step = dx;
 

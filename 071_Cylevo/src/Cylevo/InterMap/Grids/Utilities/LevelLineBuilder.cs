@@ -106,6 +106,8 @@ namespace Cylevo.InterMap.Grids.Utilities
 
             // Отрезки контура ведут от точки выхода из области к точке входа (область слева)
             var next = new Dictionary<long, long>();
+            // Промежуточные точки отрезков у края сетки (по началу отрезка)
+            var via = new Dictionary<long, PointD>();
             int first = isArea ? 0 : 1;
             int lastRow = isArea ? rows : rows - 1;
             int lastCol = isArea ? cols : cols - 1;
@@ -134,10 +136,10 @@ namespace Cylevo.InterMap.Grids.Utilities
                     }
                     if (count == 2)
                     {
-                        if (exits[0])
-                            next[keys[0]] = keys[1];
-                        else
-                            next[keys[1]] = keys[0];
+                        int exit = exits[0] ? 0 : 1;
+                        next[keys[exit]] = keys[1 - exit];
+                        if (isArea && (i == 0 || j == 0 || i == rows || j == cols))
+                            _AddBorderPoint(grid, values, via, i, j, rows, cols, keys[exit], keys[1 - exit], width);
                     }
                     else if (count == 4)
                     {
@@ -168,7 +170,7 @@ namespace Cylevo.InterMap.Grids.Utilities
                 {
                     if (!ends.Contains(start))
                     {
-                        var line = _Trace(grid, values, next, visited, start, width, minDistance);
+                        var line = _Trace(grid, values, next, via, visited, start, width, minDistance);
                         if (line.Count >= 2)
                         {
                             var firstPoint = line[0];
@@ -185,7 +187,7 @@ namespace Cylevo.InterMap.Grids.Utilities
             {
                 if (visited.Contains(start))
                     continue;
-                var ring = _Trace(grid, values, next, visited, start, width, minDistance);
+                var ring = _Trace(grid, values, next, via, visited, start, width, minDistance);
                 if (ring.Count < 3)
                     continue;
                 if (!isArea)
@@ -199,17 +201,20 @@ namespace Cylevo.InterMap.Grids.Utilities
         /// Проходит цепочку отрезков от start, пропуская точки ближе minDistance к предыдущей.
         /// Для кольца последняя точка, совпадающая с первой, также отбрасывается.
         /// </summary>
-        private static List<PointD> _Trace(IGrid grid, double[,] values, Dictionary<long, long> next, HashSet<long> visited,
-            long start, int width, double minDistance)
+        private static List<PointD> _Trace(IGrid grid, double[,] values, Dictionary<long, long> next, Dictionary<long, PointD> via,
+            HashSet<long> visited, long start, int width, double minDistance)
         {
             var points = new List<PointD>();
             long key = start;
             long nextKey;
+            PointD viaPoint;
             while (visited.Add(key))
             {
                 var point = _GetCrossing(grid, values, key, width);
                 if (points.Count == 0 || _Distance(points[points.Count - 1], point) > minDistance)
                     points.Add(point);
+                if (via.TryGetValue(key, out viaPoint) && _Distance(points[points.Count - 1], viaPoint) > minDistance)
+                    points.Add(viaPoint);
                 if (!next.TryGetValue(key, out nextKey))
                     break;
                 key = nextKey;
@@ -217,6 +222,48 @@ namespace Cylevo.InterMap.Grids.Utilities
             if (key == start && points.Count > 1 && _Distance(points[points.Count - 1], points[0]) <= minDistance)
                 points.RemoveAt(points.Count - 1);
             return points;
+        }
+
+        /// <summary>
+        /// Квадрат у края сетки (узлы рамки лежат на шаг за краем, пересечения с ними - на границе экстента).
+        /// Чтобы область шла по границе экстента, отрезок проводится через угол экстента (угловой квадрат)
+        /// или через проекцию внутреннего пересечения на границу (боковой квадрат).
+        /// </summary>
+        private static void _AddBorderPoint(IGrid grid, double[,] values, Dictionary<long, PointD> via,
+            int i, int j, int rows, int cols, long exitKey, long entryKey, int width)
+        {
+            var exit = _GetCrossing(grid, values, exitKey, width);
+            var entry = _GetCrossing(grid, values, entryKey, width);
+            bool isRowBorder = i == 0 || i == rows;
+            bool isColBorder = j == 0 || j == cols;
+            if (isRowBorder && isColBorder)
+            {
+                // Угол экстента - центр углового квадрата
+                var p0 = grid.GetPoint(grid.StartRow + i - 1, grid.StartCol + j - 1);
+                var p2 = grid.GetPoint(grid.StartRow + i, grid.StartCol + j);
+                via[exitKey] = new PointD((p0.X + p2.X) * 0.5, (p0.Y + p2.Y) * 0.5);
+                return;
+            }
+            bool isExitOnBorder = _IsBorderEdge(exitKey, rows, cols, width);
+            if (isExitOnBorder == _IsBorderEdge(entryKey, rows, cols, width))
+                return;
+            // Проекция внутреннего пересечения на границу, на которой лежит другое пересечение
+            var border = isExitOnBorder ? exit : entry;
+            var inner = isExitOnBorder ? entry : exit;
+            via[exitKey] = isRowBorder ? new PointD(inner.X, border.Y) : new PointD(border.X, inner.Y);
+        }
+
+        /// <summary>
+        /// Ребро соединяет узел сетки с узлом рамки
+        /// </summary>
+        private static bool _IsBorderEdge(long key, int rows, int cols, int width)
+        {
+            long node = key >> 1;
+            int i = (int)(node / width);
+            int j = (int)(node % width);
+            int i2 = (key & 1) == 0 ? i : i + 1;
+            int j2 = (key & 1) == 0 ? j + 1 : j;
+            return i == 0 || j == 0 || i2 == rows + 1 || j2 == cols + 1;
         }
 
         /// <summary>
