@@ -154,7 +154,7 @@ namespace Cylevo.InterMap.Geometry
         /// A known geodetic code decides first; otherwise the extent is treated as geodetic if it
         /// lies inside the degree window.
         /// </summary>
-        internal static bool _IsGeodetic(ExtentD extent)
+        internal static bool _IsGeodetic(this ExtentD extent)
         {
             if (extent.CoordinateSystemCode == WGS84_EPSG || extent.CoordinateSystemCode == SK42_EPSG)
                 return true;

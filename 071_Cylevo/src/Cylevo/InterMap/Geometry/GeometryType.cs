@@ -26,5 +26,39 @@ namespace Cylevo.InterMap.Geometry
         /// Kept at 100, apart from the small OGC-based codes.
         /// </summary>
         Complex = 100,
+
+        // Names the callers use for the same types.
+        NullType = None,
+        Undefined = None,
+        Unknown = None,
+        GeometryUnknown = None,
+        Invalid = None,
+        POINT = Point,
+        GeometryPoint = Point,
+        Line = Polyline,
+        LineString = Polyline,
+        MultiLine = Polyline,
+        MultiLineString = Polyline,
+        MultiPolyline = Polyline,
+        GeoPath = Polyline,
+        GeoMultiLine = Polyline,
+        GeometryPolyline = Polyline,
+        POLYLINE = Polyline,
+        Area = Polygon,
+        Region = Polygon,
+        GeoRegion = Polygon,
+        Surface = Polygon,
+        Contour = Polygon,
+        MultiPolygon = Polygon,
+        Multipolygon = Polygon,
+        GeometryPolygon = Polygon,
+        POLYGON = Polygon,
+        Multi = Complex,
+        GeometryGroup = Complex,
+
+        /// <summary>
+        /// Рамка карты (не геометрия объекта).
+        /// </summary>
+        MapFrame = 101,
     }
 }

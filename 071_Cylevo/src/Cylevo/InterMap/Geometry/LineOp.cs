@@ -32,8 +32,8 @@ namespace Cylevo.InterMap.Geometry
             // Arrays are used as they are. Other sequences are copied once.
             var pointsArray = line as PointF[] ?? line.ToArray();
             if(simplifyMode == SimplifyMode.Left)
-                return LineUtilities.SimplifyLine(pointsArray, LineUtilities.SimplifyLineFlags.Left, tolerance);
-            if(simplifyMode == SimplifyMode.Right) return LineUtilities.SimplifyLine(pointsArray, LineUtilities.SimplifyLineFlags.Right, tolerance);
+                return LineUtilities.SimplifyLine(pointsArray, LineUtilities.SimplifyLineFlags.Left, (float)tolerance);
+            if(simplifyMode == SimplifyMode.Right) return LineUtilities.SimplifyLine(pointsArray, LineUtilities.SimplifyLineFlags.Right, (float)tolerance);
             if(simplifyMode == SimplifyMode.Center) throw new System.NotImplementedException();
             throw new System.ArgumentException(string.Format("Недопустимый режим упрощения {0}", simplifyMode));
         }

@@ -10,5 +10,13 @@ namespace Cylevo.InterMap.Geometry
         Overlap,
         
         Inside,
+
+        // Names the callers use for the same checks.
+        Intersects = Touch,
+        Intersect = Touch,
+        INTERSECT = Touch,
+        Contains = Overlap,
+        Within = Inside,
+        LEFT = Inside,
     }
 }

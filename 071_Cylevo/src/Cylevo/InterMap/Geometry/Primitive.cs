@@ -333,7 +333,7 @@ namespace Cylevo.InterMap.Geometry
         /// </summary>
         public bool IntersectsWith(Primitive other)
         {
-            return PrimitiveOp.CheckForOverlay(this, other, OverlayType.Overlap);
+            return PrimitiveOp.CheckForOverlay(this, other, OverlayType.Touch);
         }
 
         /// <summary>
@@ -341,7 +341,7 @@ namespace Cylevo.InterMap.Geometry
         /// </summary>
         public bool IntersectsWith(ExtentD extent)
         {
-            return PrimitiveOp.CheckForOverlay(this, extent, OverlayType.Overlap);
+            return PrimitiveOp.CheckForOverlay(this, extent, OverlayType.Touch);
         }
 
         /// <summary>
@@ -357,7 +357,7 @@ namespace Cylevo.InterMap.Geometry
         /// </summary>
         public bool Contains(ExtentD extent)
         {
-            return PrimitiveOp.CheckForOverlay(extent.ToPrimitive(), this, OverlayType.Inside);
+            return PrimitiveOp.CheckForOverlay(this, extent, OverlayType.Overlap);
         }
 
         /// <summary>

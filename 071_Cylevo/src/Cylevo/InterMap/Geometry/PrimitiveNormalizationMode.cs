@@ -15,6 +15,11 @@ namespace Cylevo.InterMap.Geometry
         Disabled,
 
         /// <summary>
+        /// Режим чтения SHP.
+        /// </summary>
+        ExtendLastPoint,
+
+        /// <summary>
         /// Значение нормализации по умолчанию 
         /// </summary>
         Default = Full

@@ -147,6 +147,7 @@ namespace Cylevo.InterMap.Geometry.Implementation
         [Flags]
         private enum ClipCrossFlags
         {
+            None = 0,
             Visited = 0,
             Left = 1,
             Top = 2,

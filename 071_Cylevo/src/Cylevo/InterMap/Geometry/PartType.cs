@@ -1,0 +1,11 @@
+namespace Cylevo.InterMap.Geometry
+{
+    /// <summary>
+    /// Тип части примитива <see cref="PrimitiveD"/>.
+    /// </summary>
+    public enum PartType
+    {
+        Path,
+        Point,
+    }
+}
