@@ -74,6 +74,12 @@ namespace Cylevo.Tests.Grids
             Assert.Equal(4, GridOp.Min(grid, square), 5);
             Assert.Equal(3, GridOp.Min(grid, square, RasterizationFlags.Threshold25), 5);
             Assert.Throws<System.ArgumentException>(() => GridOp.Min(grid, square, RasterizationFlags.Fractional));
+
+            // отрезок длиной 0.3 внутри клетки [1, 1] не набирает порога, но остается в морфологическом режиме
+            var stroke = new Primitive(GeometryType.Polyline);
+            stroke.AddPart(new[] { new PointD(1.4, 1.5), new PointD(1.7, 1.5) });
+            Assert.Equal(6, GridOp.Max(grid, stroke), 5);
+            Assert.True(double.IsNaN(GridOp.Max(grid, stroke, RasterizationFlags.Threshold50)));
         }
     }
 }
