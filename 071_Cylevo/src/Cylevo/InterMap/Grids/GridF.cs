@@ -281,9 +281,11 @@ namespace Cylevo.InterMap.Grids
         /// Возвращает значение в точке с билинейной интерполяцией по центрам ячеек.
         /// У краев сетки недостающие соседи заменяются крайними ячейками.
         /// </summary>
+        /// <exception cref="PositionOutOfRangeException">Точка вне экстента сетки</exception>
         public float GetBilinear(PointD point)
         {
-            _CheckPosition(GetRowIndex(point), GetColIndex(point));
+            if (!Extent.Contains(point))
+                throw new PositionOutOfRangeException(GetRowIndex(point), GetColIndex(point), this);
             double u = (point.Y - _StartY) / _StepY - 0.5;
             double v = (point.X - _StartX) / _StepX - 0.5;
             int iu = (int)Math.Floor(u);
