@@ -10,5 +10,14 @@ namespace Cylevo.CS3.Model.Evacuation
         /// Null means no capacity was given, which is distinct from a capacity of zero.
         /// </summary>
         public int? Capacity { get; set; }
+        /// <summary>
+        /// Идентификатор ПВР
+        /// </summary>
+        public string Id { get; set; }
+        /// <summary>
+        /// Широта и долгота (WGS 84) точки
+        /// </summary>
+        public double Latitude { get; set; }
+        public double Longitude { get; set; }
     }
 }

@@ -10,5 +10,9 @@ namespace Cylevo.CS3.Model.Evacuation
         /// </summary>
         public Primitive Geometry { get; set; }
         public int NumEvacuees { get; set; }
+        /// <summary>
+        /// Точка, из которой эвакуируют (центр объекта)
+        /// </summary>
+        public PointD Location { get; set; }
     }
 }
