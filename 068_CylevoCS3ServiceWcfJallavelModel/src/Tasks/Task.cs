@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Security;
 
 namespace Cylevo.CS3.Service.Wcf.Jallavel.Model.Tasks
@@ -58,6 +59,14 @@ namespace Cylevo.CS3.Service.Wcf.Jallavel.Model.Tasks
         public virtual bool CheckWeather()
         {
             return true;
+        }
+
+        /// <summary>
+        /// Погодные параметры, необходимые для расчёта. Метод переопределяется в дочерних классах.
+        /// </summary>
+        public virtual List<string> RequiredWeatherParameters()
+        {
+            return new List<string>();
         }
     }
 }
