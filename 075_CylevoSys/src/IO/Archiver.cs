@@ -1,5 +1,5 @@
 using System.IO;
-using Cylevo.Sys.IO.GZip;
+using ICSharpCode.SharpZipLib.GZip;
 
 namespace Cylevo.Sys.IO
 {

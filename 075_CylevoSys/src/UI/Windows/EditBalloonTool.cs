@@ -105,7 +105,7 @@ namespace Cylevo.Sys.UI.Windows
 
 		protected override void SetArrowPoint()
 		{
-			if (AlignOnParent == Position.Bottom)
+			if (AlignOnParent == AlignOnParent.Bottom)
 			    base.SetArrowPoint();
 			else
 			    base.SetArrowPoint();

@@ -3,7 +3,7 @@ using System.Windows.Forms;
 
 namespace Cylevo.Sys.UI.Windows
 {
-    public class TextBoxConstraint:UIControlConstraint
+    public class StringBoxConstraint:UIControlConstraint
     {
         #region " Constructors "
 
@@ -11,7 +11,7 @@ namespace Cylevo.Sys.UI.Windows
         /// Construct with TextBox parameter.
         /// </summary>
         /// <param name="textBox">TextBox with current constraint.</param>
-        public TextBoxConstraint(TextBox textBox)
+        public StringBoxConstraint(TextBox textBox)
             : base(textBox)
         {
         }
