@@ -289,6 +289,14 @@ namespace Cylevo.Sys.Diagnostics
                                 _fileExt));
                     }
 
+                    // Two splits within one second (or one day) would give the same name, and the
+                    // move would fail; a counter inside the brackets keeps every archive.
+                    for (int n = 1; File.Exists(archiveName); n++)
+                    {
+                        archiveName = Path.Combine(_filePath, string.Format("{0} ({1} {2}){3}", _fileBase,
+                            DateTime.Now.ToString(splitByDays ? "yyyy-MM-dd" : "yyyy-MM-dd HH-mm-ss"), n, _fileExt));
+                    }
+
                     // The move is skipped if the live file is gone, and a new empty file is still
                     // created under the same name.
                     if (File.Exists(FilePath))

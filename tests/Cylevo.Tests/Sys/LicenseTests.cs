@@ -1,0 +1,68 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using Cylevo.Sys.Security;
+using Xunit;
+
+namespace Cylevo.Tests.Sys
+{
+    public class LicenseTests
+    {
+        [Fact]
+        public void HardwareIdIsMachineId()
+        {
+            // На Linux код установки — содержимое /etc/machine-id.
+            Assert.Equal(File.ReadAllText("/etc/machine-id"), LicenseProvider.GetHardwareID());
+        }
+
+        [Fact]
+        public void ProtectLicenseFileIsRefusedWithoutKey()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "cylevo." + Guid.NewGuid().ToString("N") + ".lic");
+            File.WriteAllText(file,
+                "<License><Contract>1</Contract><AreaName>Тест</AreaName><AreaWKT>POLYGON EMPTY</AreaWKT>" +
+                "<Components><Component Code=\"ШСКД.00052.02-01\" ExpiredDate=\"2099-01-01\" Name=\"WFS\" /></Components>" +
+                "<Sign>AAAA</Sign></License>");
+            var writer = new StringWriter();
+            var listener = new TextWriterTraceListener(writer);
+            Trace.Listeners.Add(listener);
+            string oldName = Cylevo.Sys.Protect.License.LicenseFileName;
+            try
+            {
+                Cylevo.Sys.Protect.License.LicenseFileName = file;
+                var e = Assert.Throws<UnauthorizedAccessException>(() => Cylevo.Sys.Protect.License.ValidateComponent("ШСКД.00052.02-01"));
+                Assert.Equal("Файл лицензии cylevo.*.lic не обнаружен.", e.Message);
+                listener.Flush();
+                // Файл прочитан, но подпись не сошлась: открытого ключа в сборке нет.
+                Assert.Contains("Нарушена цифровая подпись у файла лицензии " + file, writer.ToString());
+            }
+            finally
+            {
+                Cylevo.Sys.Protect.License.LicenseFileName = oldName;
+                Trace.Listeners.Remove(listener);
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void SecurityLicenseFileIsRefusedWithoutKey()
+        {
+            string file = Path.GetTempFileName();
+            using (var writer = new BinaryWriter(File.Create(file)))
+            {
+                writer.Write(Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("user-name=Тест")));
+                writer.Write(Convert.ToBase64String(new byte[128]));
+            }
+            try
+            {
+                var provider = new LicenseProvider();
+                var e = Assert.Throws<System.ComponentModel.LicenseException>(() => provider.GetLicenseFromFile(file, typeof(LicenseTests), null, true));
+                Assert.Equal(string.Format("Файл лицензии {1} для {0} недействителен.", typeof(LicenseTests).FullName, file), e.Message);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+    }
+}
