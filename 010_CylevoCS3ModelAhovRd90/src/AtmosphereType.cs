@@ -13,8 +13,14 @@ namespace Cylevo.CS3.Model.AhovRd90
         Inversion,
         [Description("Конвекция")]
         Convection,
-        Isothermy = Isothermal, Neutral = Isothermal, TypicalAtmosphere = Isothermal, Spring = Isothermal,
-        LowCellularAtmosphere = Inversion, Winter = Inversion,
-        Disinsersion = Convection, HighCaustatusAtmosphere = Convection, Summer = Convection
+        [Description("Изотермия")] Isothermy = Isothermal,
+        [Description("Изотермия")] Neutral = Isothermal,
+        [Description("Изотермия")] TypicalAtmosphere = Isothermal,
+        [Description("Изотермия")] Spring = Isothermal,
+        [Description("Инверсия")] LowCellularAtmosphere = Inversion,
+        [Description("Инверсия")] Winter = Inversion,
+        [Description("Конвекция")] Disinsersion = Convection,
+        [Description("Конвекция")] HighCaustatusAtmosphere = Convection,
+        [Description("Конвекция")] Summer = Convection
     }
 }

@@ -19,6 +19,10 @@ namespace Cylevo.CS3.Model.Explosion
 		Extensive,
 		[Description("Полное разрушение")]
 		Complete,
-		Weak = Moderate, Medium = Moderate, Average = Extensive, Strong = Extensive, Heavy = Complete
+		[Description("Средние разрушения")] Weak = Moderate,
+		[Description("Средние разрушения")] Medium = Moderate,
+		[Description("Сильные разрушения")] Average = Extensive,
+		[Description("Сильные разрушения")] Strong = Extensive,
+		[Description("Полное разрушение")] Heavy = Complete
 	}
 }

@@ -19,7 +19,8 @@ namespace Cylevo.CS3.Model.Common
         PartlyCloudy = 1,
         [Description("Сплошная облачность")]
         Overcast = 2,
-        Cloudy = PartlyCloudy, Storm = Overcast
+        [Description("Переменная облачность")] Cloudy = PartlyCloudy,
+        [Description("Сплошная облачность")] Storm = Overcast
     }
 
     /// <summary>
@@ -38,7 +39,9 @@ namespace Cylevo.CS3.Model.Common
         Inversion = 1,
         [Description("Конвекция")]
         Convection = 2,
-        Isothermy = Isothermal, Spring = Isothermal, Winter = Inversion
+        [Description("Изотермия")] Isothermy = Isothermal,
+        [Description("Изотермия")] Spring = Isothermal,
+        [Description("Инверсия")] Winter = Inversion
     }
 
     /// <summary>

@@ -18,6 +18,7 @@ namespace Cylevo.CS3.Model.Common
         Day,
         [Description("Вечер")]
         Evening,
-        Dawn = Morning, Dusk = Evening
+        [Description("Утро")] Dawn = Morning,
+        [Description("Вечер")] Dusk = Evening
     }
 }

@@ -51,11 +51,23 @@ namespace Cylevo.CS3.Model.Common
             [Description("Чрезвычайная пожарная опасность")]
             V = 4,
 
-            NoFire = I, NotApplicable = I, FirstClass = I, FireHazardClass_I = I,
-            Low = II, SecondClass = II, FireHazardClass_II = II,
-            Medium = III, ThirdClass = III, FireHazardClass_III = III,
-            High = IV, FourthClass = IV, FireHazardClass_IV = IV,
-            Extreme = V, Explosive = V, FifthClass = V, FireHazardClass_V = V
+            [Description("Отсутствие опасности")] NoFire = I,
+            [Description("Отсутствие опасности")] NotApplicable = I,
+            [Description("Отсутствие опасности")] FirstClass = I,
+            [Description("Отсутствие опасности")] FireHazardClass_I = I,
+            [Description("Малая пожарная опасность")] Low = II,
+            [Description("Малая пожарная опасность")] SecondClass = II,
+            [Description("Малая пожарная опасность")] FireHazardClass_II = II,
+            [Description("Средняя пожарная опасность")] Medium = III,
+            [Description("Средняя пожарная опасность")] ThirdClass = III,
+            [Description("Средняя пожарная опасность")] FireHazardClass_III = III,
+            [Description("Высокая пожарная опасность")] High = IV,
+            [Description("Высокая пожарная опасность")] FourthClass = IV,
+            [Description("Высокая пожарная опасность")] FireHazardClass_IV = IV,
+            [Description("Чрезвычайная пожарная опасность")] Extreme = V,
+            [Description("Чрезвычайная пожарная опасность")] Explosive = V,
+            [Description("Чрезвычайная пожарная опасность")] FifthClass = V,
+            [Description("Чрезвычайная пожарная опасность")] FireHazardClass_V = V
         }
 
         #endregion

@@ -11,6 +11,8 @@ namespace Cylevo.CS3.Model.ForestFire
         Upper = 1,
         [Description("Низовой")]
         Lower = 2,
-        Aerial = Upper, Ground = Lower, GroundFire = Lower
+        [Description("Верховой")] Aerial = Upper,
+        [Description("Низовой")] Ground = Lower,
+        [Description("Низовой")] GroundFire = Lower
     }
 }

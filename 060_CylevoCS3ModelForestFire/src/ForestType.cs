@@ -13,6 +13,9 @@ namespace Cylevo.CS3.Model.ForestFire
         Coniferous = 1,
         [Description("Лиственный")]
         Deciduous = 2,
-        NoForest = None, Meadow = Coniferous, Script = Deciduous, Arborous = Deciduous
+        [Description("Нет леса")] NoForest = None,
+        [Description("Хвойный")] Meadow = Coniferous,
+        [Description("Лиственный")] Script = Deciduous,
+        [Description("Лиственный")] Arborous = Deciduous
     }
 }

@@ -33,6 +33,8 @@ namespace Cylevo.CS3.Model.ReactorDestruction
         None = 0,
         [Description("Облучение кожи от окружающей среды")]
         SkinFromEnvironment = 4,
-        Gamma = WholeBody, Iodine = CertainOrgans, GammaAndIodine = All
+        [Description("Облучение всего тела")] Gamma = WholeBody,
+        [Description("Облучение отдельных органов")] Iodine = CertainOrgans,
+        [Description("Все виды облучения")] GammaAndIodine = All
     }
 }

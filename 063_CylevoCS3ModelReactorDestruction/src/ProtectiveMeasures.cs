@@ -46,9 +46,12 @@ namespace Cylevo.CS3.Model.ReactorDestruction
         EvacuationOrResettlement = 6,
 
         // Те же мероприятия под именами расчёта зон (совпадают критерии принятия решений)
-        Evacuation = ShelterRespiratoryAndSkinProtection, IodineProphylaxisOnEvacuationRoute = IodineProphylaxisForAdult,
-        IodineProphylaxisOnSettlements = IodineProphylaxisForChildrenAndPregnant, ReturnOnHousing = EvacuationForAdult,
-        PartialEvacuation = EvacuationForChildrenAndPregnant, Resettlement = LimitingConsumptionOfFoodAndWater,
-        TemporaryHiding = EvacuationOrResettlement
+        [Description("Размещение населения в укрытии, защита органов дыхания и кожных покровов")] Evacuation = ShelterRespiratoryAndSkinProtection,
+        [Description("Йодная профилактика для взрослого населения")] IodineProphylaxisOnEvacuationRoute = IodineProphylaxisForAdult,
+        [Description("Йодная профилактика для детей и беременных женщин")] IodineProphylaxisOnSettlements = IodineProphylaxisForChildrenAndPregnant,
+        [Description("Эвакуация взрослого населения")] ReturnOnHousing = EvacuationForAdult,
+        [Description("Эвакуация детей и беременных женщин")] PartialEvacuation = EvacuationForChildrenAndPregnant,
+        [Description("Ограничение потребления зараженной пищи и воды")] Resettlement = LimitingConsumptionOfFoodAndWater,
+        [Description("Эвакуация или переселение")] TemporaryHiding = EvacuationOrResettlement
     }
 }

@@ -27,7 +27,11 @@ namespace Cylevo.CS3.Model.ReactorDestruction
          [Description("РБМК-1000")]
          Rbmk1000,
 
-         Vver440 = Wwer440, WWER1000_Unpleasnoe = Wwer440, Vver = Wwer1000, WWER1000 = Wwer1000,
-         Rbmk = Rbmk1000, RBMK1000 = Rbmk1000
+         [Description("ВВЭР-440")] Vver440 = Wwer440,
+         [Description("ВВЭР-440")] WWER1000_Unpleasnoe = Wwer440,
+         [Description("ВВЭР-1000")] Vver = Wwer1000,
+         [Description("ВВЭР-1000")] WWER1000 = Wwer1000,
+         [Description("РБМК-1000")] Rbmk = Rbmk1000,
+         [Description("РБМК-1000")] RBMK1000 = Rbmk1000
     }
 }

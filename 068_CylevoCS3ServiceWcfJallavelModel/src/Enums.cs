@@ -12,7 +12,8 @@ namespace Cylevo.CS3.Service.Wcf.Jallavel.Model
         Upper = 1,
         [Description("Низовой")]
         Lower = 2,
-        Aerial = Upper, Ground = Lower
+        [Description("Верховой")] Aerial = Upper,
+        [Description("Низовой")] Ground = Lower
     }
 
     public enum ForestType
@@ -40,7 +41,11 @@ namespace Cylevo.CS3.Service.Wcf.Jallavel.Model
         High = 4,
         [Description("Чрезвычайная пожарная опасность")]
         Extreme = 5,
-        Automatic = AutoCalculate, FireHazardClass_I = Absence, FireHazardClass_II = Small,
-        FireHazardClass_III = Middle, FireHazardClass_IV = High, FireHazardClass_V = Extreme
+        [Description("Автоматический расчет")] Automatic = AutoCalculate,
+        [Description("Отсутствие опасности")] FireHazardClass_I = Absence,
+        [Description("Малая пожарная опасность")] FireHazardClass_II = Small,
+        [Description("Средняя пожарная опасность")] FireHazardClass_III = Middle,
+        [Description("Высокая пожарная опасность")] FireHazardClass_IV = High,
+        [Description("Чрезвычайная пожарная опасность")] FireHazardClass_V = Extreme
     }
 }
