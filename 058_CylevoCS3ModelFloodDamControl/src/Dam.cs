@@ -17,7 +17,17 @@ namespace Cylevo.CS3.Model.Flood.DamControl
         [System.ComponentModel.Description("Донный водосброс")]
         BottomSpillway,
         [System.ComponentModel.Description("Автоматический водосброс")]
-        AutoSpillway
+        AutoSpillway,
+        [System.ComponentModel.Description("Турбины ГЭС")]
+        Turbine,
+        [System.ComponentModel.Description("Рыбоход")]
+        Fish,
+        [System.ComponentModel.Description("Паводковый водосброс")] Spillway = FreshetSpillway,
+        [System.ComponentModel.Description("Паводковый водосброс")] Regular = FreshetSpillway,
+        [System.ComponentModel.Description("Паводковый водосброс")] Main = FreshetSpillway,
+        [System.ComponentModel.Description("Паводковый водосброс")] EmergencySpillway = FreshetSpillway,
+        [System.ComponentModel.Description("Паводковый водосброс")] Сhannel = FreshetSpillway,
+        [System.ComponentModel.Description("Турбины ГЭС")] ОероГЭС = Turbine
     }
 
     /// <summary>

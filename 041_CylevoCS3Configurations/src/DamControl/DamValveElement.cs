@@ -71,7 +71,18 @@ namespace Cylevo.CS3.Configurations.DamControl
         /// <summary>
         /// Автоматический водосброс
         /// </summary>
-        AutoSpillway
+        AutoSpillway,
 
+        /// <summary>
+        /// Турбины ГЭС
+        /// </summary>
+        Turbine,
+
+        /// <summary>
+        /// Рыбоход
+        /// </summary>
+        Fish,
+
+        Spillway = FreshetSpillway
     }
 }
