@@ -12,6 +12,7 @@ namespace Cylevo.CS3.Model.Hydrology
 		Percent,
 		Permille,
 		Degrees,
-		Radians
+		Radians,
+		Fraction = Tangent, Promille = Permille, IntegerPerMill = Permille, Degree = Degrees, Radian = Radians
 	}
 }
