@@ -91,11 +91,6 @@ namespace Cylevo.CS3.Model.Common
         /// <summary>
         /// Уровень воды в створе, м
         /// </summary>
-        /// <summary>
-        /// Другое имя <see cref="CoordinateSystemCode"/>
-        /// </summary>
-        public int CoordSystemCode { get => CoordinateSystemCode; set => CoordinateSystemCode = value; }
-
         [DataMember]
         public double? WaterLevel { get => _waterLevel; set { _waterLevel = value; OnPropertyChanged(nameof(WaterLevel)); } }
 

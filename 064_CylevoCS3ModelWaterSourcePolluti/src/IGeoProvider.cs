@@ -2,7 +2,6 @@ using System.Drawing;
 using System.Threading.Tasks;
 using Cylevo.InterMap.Geometry;
 using System.Collections.Generic;
-using Cylevo.CS3.Model.Common;
 
 namespace Cylevo.CS3.Model.WaterSourcePollution
 {

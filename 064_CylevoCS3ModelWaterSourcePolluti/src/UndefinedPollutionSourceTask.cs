@@ -85,10 +85,10 @@ namespace Cylevo.CS3.Model.WaterSourcePollution
                 }
                 // A NaN roughness is skipped like null, because NaN fails both range comparisons
                 // and would otherwise pass silently.
-                if (WaterGauge.RoughnessFactor != null && !double.IsNaN(WaterGauge.RoughnessFactor.Value))
+                if (WaterGauge.RoughnessFactor != null && !double.IsNaN((double)WaterGauge.RoughnessFactor))
                 {
                     // Both ends are inclusive: 0 and 1 are accepted, 1.01 is rejected.
-                    if (WaterGauge.RoughnessFactor.Value < 0 || WaterGauge.RoughnessFactor.Value > 1)
+                    if (WaterGauge.RoughnessFactor < 0 || WaterGauge.RoughnessFactor > 1)
                     {
                         errors.Add(new ValidationResult("Проверьте характеристики водомерного створа в точке замера: значение шероховатости должно быть в диапазоне от 0 до 1"));
                     }
