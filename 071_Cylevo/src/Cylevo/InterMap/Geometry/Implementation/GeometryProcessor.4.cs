@@ -1109,8 +1109,9 @@ namespace Cylevo.InterMap.Geometry.Implementation
             {
                 if (_Vertices[i].ForwardCross == 0)
                 {
-                    float x = _Vertices[i].X;
-                    float y = _Vertices[i].Y;
+                    // AddVertex shifts by the offset; A and the result are in input coordinates.
+                    float x = _Vertices[i].X - _OffsetX;
+                    float y = _Vertices[i].Y - _OffsetY;
                     if (IsPtInPolygon(x, y, A, bounds))
                     {
                         result.AddPart(new Part(x, y));

@@ -1534,7 +1534,7 @@ namespace Cylevo.InterMap.Geometry.Implementation
 
 		public Boolean IsInsidePrimitiveRectangle(Primitive primitive, ExtentF extent)
 		{
-			return !primitive.Extent.IsInside(extent);
+			return primitive.Extent.IsInside(extent);
 		}
 		#endregion
 	}

@@ -16,7 +16,8 @@ namespace Cylevo.InterMap.Geometry.Utilities
             ulong value = 0;
             for (int i = 0; i < size; i++)
             {
-                value = (value << 8) | bytes[offset + i];
+                // On a little-endian machine the bytes come most significant first.
+                value = (value << 8) | bytes[offset + (BitConverter.IsLittleEndian ? i : size - 1 - i)];
             }
             return value;
         }

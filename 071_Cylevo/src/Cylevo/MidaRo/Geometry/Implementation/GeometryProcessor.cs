@@ -41,6 +41,7 @@ namespace Cylevo.InterMap.Geometry.Implementation {
 			//
 			// Текущее состояние пересечений окна вывода с контуром - пуст.
 			_ClipCrossesCount = 0;
+			_PointsCount = 0;
 
 			for (int i = 0; i < primitiveLength; i++) {
 				PointF[] vertices = primitive[i].Points;
