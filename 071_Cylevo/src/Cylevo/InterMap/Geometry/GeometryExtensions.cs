@@ -103,5 +103,13 @@ namespace Cylevo.InterMap.Geometry
                 throw new NotSupportedException();
             }
         }
+
+        /// <summary>
+        /// Переводит массив точек в точки двойной точности.
+        /// </summary>
+        public static PointD[] ToArrayOfPointD(this PointF[] points)
+        {
+            return Array.ConvertAll(points, point => (PointD)point);
+        }
     }
 }

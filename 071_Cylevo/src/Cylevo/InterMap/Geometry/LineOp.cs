@@ -41,7 +41,7 @@ namespace Cylevo.InterMap.Geometry
         /// <summary>
         /// Rejects step ≤ 0 before locking anything.
         /// </summary>
-        public static PointF[] BuildChain(IEnumerable<PointF> line, double step, double shift = 0)
+        public static PointF[] BuildChain(this IEnumerable<PointF> line, double step, double shift = 0)
         {
             if(step <= 0)
                 throw new System.ArgumentOutOfRangeException("step", "Параметр step должен быть положительным");
@@ -116,7 +116,7 @@ namespace Cylevo.InterMap.Geometry
         /// Sums the straight segment lengths in double. An empty line or a single point gives 0.
         /// For example, (0,0),(3,4),(3,10) gives 5 + 6 = 11.
         /// </summary>
-        public static double Length(IEnumerable<PointF> line)
+        public static double Length(this IEnumerable<PointF> line)
         {
             using(var enumerator = line.GetEnumerator())
             {
