@@ -298,36 +298,57 @@ namespace Cylevo.InterMap.Geometry.Implementation
 
         /// <summary>
         /// +1 for a ring inside an even number of the other rings of the polygon, -1 for a hole.
+        /// Rings may touch at vertices, so the middle of an edge that does not lie on the other
+        /// ring is tested.
         /// </summary>
         private static int _GetRingSign(Primitive polygon, int index)
         {
             PointF[] ring = polygon[index].Points;
-            if (ring.Length == 0) return 1;
-
             bool isHole = false;
             for (int i = 0; i < polygon.Count; i++)
             {
-                if (i != index && polygon[i].Count >= 3 && _IsInRing(ring[0], polygon[i].Points))
+                if (i == index || polygon[i].Count < 3) continue;
+
+                for (int k = 0; k < ring.Length; k++)
                 {
-                    isHole = !isHole;
+                    PointF s = ring[k];
+                    PointF e = ring[(k + 1) % ring.Length];
+                    bool isOnBoundary;
+                    bool isInside = _IsInRing(new PointF((s.X + e.X) / 2, (s.Y + e.Y) / 2), polygon[i].Points, out isOnBoundary);
+                    if (!isOnBoundary)
+                    {
+                        if (isInside) isHole = !isHole;
+                        break;
+                    }
                 }
             }
 
             return isHole ? -1 : 1;
         }
 
-        private static bool _IsInRing(PointF point, PointF[] ring)
+        private static bool _IsInRing(PointF point, PointF[] ring, out bool isOnBoundary)
         {
             bool result = false;
             for (int i = 0, j = ring.Length - 1; i < ring.Length; j = i++)
             {
-                if ((ring[i].Y > point.Y) != (ring[j].Y > point.Y) &&
-                    point.X < (double)(ring[j].X - ring[i].X) * (point.Y - ring[i].Y) / (ring[j].Y - ring[i].Y) + ring[i].X)
+                PointF a = ring[j];
+                PointF b = ring[i];
+                double det = (double)(b.X - a.X) * (point.Y - a.Y) - (double)(b.Y - a.Y) * (point.X - a.X);
+                if (det == 0 && Math.Min(a.X, b.X) <= point.X && point.X <= Math.Max(a.X, b.X) &&
+                    Math.Min(a.Y, b.Y) <= point.Y && point.Y <= Math.Max(a.Y, b.Y))
+                {
+                    isOnBoundary = true;
+                    return false;
+                }
+
+                if ((a.Y > point.Y) != (b.Y > point.Y) &&
+                    point.X < (double)(a.X - b.X) * (point.Y - b.Y) / (a.Y - b.Y) + b.X)
                 {
                     result = !result;
                 }
             }
 
+            isOnBoundary = false;
             return result;
         }
 
