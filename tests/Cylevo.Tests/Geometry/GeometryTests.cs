@@ -174,6 +174,8 @@ namespace Cylevo.Tests.Geometry
             Assert.False(PrimitiveOp.CheckForSelfCrosses(A));
 
             Assert.Equal(12, Holed.GetArea(), 6);
+            // A triangle (area 1) touching the square (area 4) at (0,1) is no hole of it.
+            Assert.Equal(5, Primitive.FromWkt("MULTIPOLYGON(((0 0, 2 0, 2 2, 0 2, 0 0)), ((0 1, -1 0, -1 2, 0 1)))").GetArea(), 6);
             Assert.Equal(24, Holed.GetPerimeter(), 6); // 16 + 8
             Assert.Equal(new PointF(2, 2), Holed.GetCenter());
 
