@@ -10,7 +10,7 @@ namespace Cylevo.InterMap.Geometry
     /// <summary>
     /// Геометрический примитив: точки, линии или полигоны, состоящие из частей (<see cref="Part"/>).
     /// </summary>
-    public class Primitive : IList<Part>, ICloneable
+    public class Primitive : IList<Part>
     {
         private readonly List<Part> _Parts = new List<Part>();
 
@@ -280,11 +280,6 @@ namespace Cylevo.InterMap.Geometry
             return clone;
         }
 
-        object ICloneable.Clone()
-        {
-            return Clone();
-        }
-
         /// <summary>
         /// Преобразует примитив в другую систему координат.
         /// </summary>
@@ -389,11 +384,6 @@ namespace Cylevo.InterMap.Geometry
         public PointD ToPointD()
         {
             return _Parts[0][0];
-        }
-
-        public override string ToString()
-        {
-            return ToWkt();
         }
 
         #endregion
