@@ -1184,10 +1184,10 @@ namespace Cylevo.InterMap.Geometry.Utilities
 			// Dumps the failing input under a Lines folder next to the application. The file is
 			// one of 100 random names, so an earlier dump may be overwritten. File.OpenWrite does
 			// not truncate, so older bytes can remain past the end of a shorter dump.
-			string path = Path.GetDirectoryName( AppDomain.CurrentDomain.BaseDirectory ) + @"\Lines";
+			string path = Path.Combine( AppDomain.CurrentDomain.BaseDirectory, "Lines" );
 
 			Random random = new Random();
-			string level = path + @"\line" + random.Next( 100 ) + ".dat";
+			string level = Path.Combine( path, "line" + random.Next( 100 ) + ".dat" );
 
 			Directory.CreateDirectory( path );
 			Stream stream = File.OpenWrite( level );
