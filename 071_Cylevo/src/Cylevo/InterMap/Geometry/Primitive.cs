@@ -21,13 +21,6 @@ namespace Cylevo.InterMap.Geometry
         private bool _IsExtentValid;
 
         /// <summary>
-        /// Создает пустой примитив без типа геометрии.
-        /// </summary>
-        public Primitive()
-        {
-        }
-
-        /// <summary>
         /// Создает пустой примитив.
         /// </summary>
         /// <param name="geometryType">Тип геометрии.</param>
