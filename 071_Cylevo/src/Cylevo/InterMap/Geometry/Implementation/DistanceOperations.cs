@@ -148,16 +148,10 @@ namespace Cylevo.InterMap.Geometry.Implementation
         #region Distance to a point
 
         /// <summary>
-        /// Расстояние до полигона: 0 для точки внутри, иначе до ближайшей точки контура.
+        /// Расстояние до ближайшей точки контура полигона.
         /// </summary>
         public double GetDistancePolygon(out PointF nearestPoint, PointF point, Primitive polygon)
         {
-            if (ContourOperations.IsPointInsidePolygon(point, polygon, true))
-            {
-                nearestPoint = point;
-                return 0;
-            }
-
             return _GetDistanceToLines(out nearestPoint, point, polygon, true);
         }
 
@@ -229,8 +223,8 @@ namespace Cylevo.InterMap.Geometry.Implementation
             {
                 foreach (PointF p in part.Points)
                 {
-                    PointF nearest;
-                    double d = GetDistancePolygon(out nearest, p, a);
+                    PointF nearest = p;
+                    double d = ContourOperations.IsPointInsidePolygon(p, a, true) ? 0 : GetDistancePolygon(out nearest, p, a);
                     if (d < best)
                     {
                         best = d;
