@@ -1,5 +1,3 @@
-using Cylevo.InterMap.Geometry.Constants;
-using Cylevo.InterMap.Geometry.Tools;
 using Cylevo.InterMap.Geometry.Utilities;
 using System;
 using System.Collections.Concurrent;
@@ -10,7 +8,6 @@ using System.Security.Permissions;
 using System.Threading.Tasks;
 using Cylevo.InterMap.Geometry;
 using Cylevo.InterMap.Implementation;
-using Cylevo.Geometry;
 
 
 namespace Cylevo.InterMap.Geometry.Implementation
@@ -1112,8 +1109,9 @@ namespace Cylevo.InterMap.Geometry.Implementation
             {
                 if (_Vertices[i].ForwardCross == 0)
                 {
-                    float x = _Vertices[i].X;
-                    float y = _Vertices[i].Y;
+                    // AddVertex shifts by the offset; A and the result are in input coordinates.
+                    float x = _Vertices[i].X - _OffsetX;
+                    float y = _Vertices[i].Y - _OffsetY;
                     if (IsPtInPolygon(x, y, A, bounds))
                     {
                         result.AddPart(new Part(x, y));

@@ -5,7 +5,7 @@ using System.Drawing.Drawing2D;
 using System.Threading.Tasks;
 using System.Collections.Concurrent;
 
-namespace Cylevo.MidaRo.Geometry.Implementation {
+namespace Cylevo.InterMap.Geometry.Implementation {
 	internal partial class GeometryProcessor {
 		//
 		// Вырезает область целевого прямоугольника из примитива по методу Сазерленда-Ходжмана.
@@ -41,6 +41,7 @@ namespace Cylevo.MidaRo.Geometry.Implementation {
 			//
 			// Текущее состояние пересечений окна вывода с контуром - пуст.
 			_ClipCrossesCount = 0;
+			_PointsCount = 0;
 
 			for (int i = 0; i < primitiveLength; i++) {
 				PointF[] vertices = primitive[i].Points;
