@@ -147,6 +147,7 @@ namespace Cylevo.InterMap.Geometry.Implementation
         [Flags]
         private enum ClipCrossFlags
         {
+            None = 0,
             Visited = 0,
             Left = 1,
             Top = 2,
@@ -179,30 +180,6 @@ namespace Cylevo.InterMap.Geometry.Implementation
                 Y = y;
                 ClipVertex = clipVertex;
                 Next = -1;
-            }
-        }
-
-        /// <summary>
-        /// FirstCount and SecondCount are crossing counts, so an odd count means the point lies
-        /// inside that operand (even-odd rule).
-        /// </summary>
-        private struct CrossSelectionElement
-        {
-            public int CrossIndex;
-            public int FirstCount;
-            public int SecondCount;
-            public int Vertex;
-            public double X;
-            public double Y;
-
-            public bool IsInFirstOperand
-            {
-                get { return (FirstCount&1) != 0; }
-            }
-
-            public bool IsInSecondOperand
-            {
-                get { return (SecondCount&1) != 0; }
             }
         }
 
