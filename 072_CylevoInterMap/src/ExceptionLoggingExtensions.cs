@@ -1,7 +1,7 @@
 using Cylevo.Diagnostics;
 using System;
 
-namespace Cylevo.InterMap
+namespace Cylevo
 {
     /// <summary>
     /// Thin wrappers so a caught exception can be logged at trace, warning or error level with one
@@ -9,17 +9,17 @@ namespace Cylevo.InterMap
     /// </summary>
     internal static class ExceptionLoggingExtensions
     {
-        public static void Ignore(this Exception ex, string reasonFormat, params object[] args)
+        public static void Ignore(this Exception ex, string reasonFormat = null, params object[] args)
         {
             Log.Trace(ex, reasonFormat, args);
         }
 
-        public static void LogWarning(this Exception ex, string format, params object[] args)
+        public static void LogWarning(this Exception ex, string format = null, params object[] args)
         {
             Log.Warn(ex, format, args);
         }
 
-        public static void LogError(this Exception ex, string format, params object[] args)
+        public static void LogError(this Exception ex, string format = null, params object[] args)
         {
             Log.Error(ex, format, args);
         }

@@ -33,7 +33,22 @@ namespace Cylevo.InterMap
 			///</summary>
 			Reindex = 1,
 
-			DisableChangeNotification = 2
+			DisableChangeNotification = 2,
+
+			///<summary>
+			///Добавление объектов
+			///</summary>
+			Insert = 4,
+
+			///<summary>
+			///Изменение объектов
+			///</summary>
+			Update = 8,
+
+			///<summary>
+			///Удаление объектов
+			///</summary>
+			Delete = 16
 		}
 
 		///<summary>
@@ -119,7 +134,7 @@ namespace Cylevo.InterMap
 						{
 							var byteLenght = br.ReadInt32();
 							var fieldbytes = br.ReadBytes(byteLenght);
-							var stream = new MemoryStream();
+							var stream = new MemoryStream(fieldbytes);
 							var formater = new BinaryFormatter();
 							value = formater.Deserialize(stream);
 							stream.Close();

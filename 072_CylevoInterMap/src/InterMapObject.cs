@@ -1,6 +1,5 @@
 using Cylevo.InterMap.Resources;
 using Cylevo.InterMap.Managers;
-using Cylevo.InterMap.Layers;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -161,6 +161,7 @@ namespace Cylevo.InterMap
             // public LoadData overloads.
             command.Error += command_Error;
             command.Layer = this;
+            command.Geometry = geometry;
             command.CacheInfo = cacheInfo;
             command.CoordSystem = viewCoordSys;
             command.Extent = box;

@@ -151,7 +151,7 @@ namespace Cylevo.InterMap
 				dataSpatialObject != null &&
 				_coordSystem.Code != dataSpatialObject.Code)
 			{
-				return source.Transform(dataSpatialObject.Code, _coordSystem.Code);
+				return source.Transform(GeoTransform.Construct(dataSpatialObject, _coordSystem));
 			}
 			return source;
 		}

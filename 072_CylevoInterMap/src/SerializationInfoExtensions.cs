@@ -48,6 +48,14 @@ namespace Cylevo.InterMap
             }
         }
         /// <summary>
+        /// Возвращает значение поля с именем <paramref name="name"/> либо значение по умолчанию типа <typeparamref name="T"/>.
+        /// </summary>
+        public static T TryGetValue<T>(this SerializationInfo serializationInfo, string name)
+        {
+            return TryGetValue(serializationInfo, name, default(T));
+        }
+
+        /// <summary>
         /// Выполняет десериализацию содержимого <paramref name="serializationInfo"/> с учётом следующих исключительных ситуаций.
         /// <para/>
         /// <para>При отсутствии поля с заданным именем, не приводит возникновению ошибки, а регистрирует в журнале событие</para>

@@ -199,8 +199,8 @@ namespace Cylevo.InterMap.Addresser
         {
             // TryGetValue is an extension outside this class; the fields are filled from the
             // entries named "dic" and "list", the same names GetObjectData writes.
-            info.TryGetValue(dicSerializationName, out _dic);
-            info.TryGetValue(listSerializationName, out _list);
+            info.TryGetValue(dicSerializationName, ref _dic);
+            info.TryGetValue(listSerializationName, ref _list);
         }
 
         #region ISerializable

@@ -293,8 +293,8 @@ namespace Cylevo.InterMap.Addresser
         {
             // The map is not read back because it is never written; only the child dictionary and
             // the table link are restored.
-            info.TryGetValue(fieldDicSerializationName, out _fieldDic);
-            info.TryGetValue(tableLinkSerializationName, out _tableLink);
+            info.TryGetValue(fieldDicSerializationName, ref _fieldDic);
+            info.TryGetValue(tableLinkSerializationName, ref _tableLink);
 
             // The wrapper must be rebuilt here because it is marked NonSerialized and would
             // otherwise stay null.

@@ -9,6 +9,10 @@ namespace Cylevo.InterMap.Enums
         NotChecked = 0,
         Checking = 1,
         Checked = 2,
-        Error = 3
+        Error = 3,
+
+        // Имена, под которыми состояния используются в хранилище.
+        None = NotChecked,
+        Ok = Checked
     }
 }

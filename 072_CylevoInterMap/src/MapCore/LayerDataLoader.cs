@@ -132,7 +132,7 @@ namespace Cylevo.InterMap.MapCore
 						continue;
 					}
 
-					if (layer.LayerType == Enums.LayerType.Virtual)
+					if (layer.LayerType == LayerType.Virtual)
 					{
 						ProgressIncrementedHandler(2); //Значок + "Чтение данных"
 						continue;

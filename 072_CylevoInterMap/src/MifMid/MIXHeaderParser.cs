@@ -1,4 +1,3 @@
-using DorreLix.IO;
 using Cylevo.InterMap.Geometry;
 
 namespace Cylevo.InterMap.MifMid

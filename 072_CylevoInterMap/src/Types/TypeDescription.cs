@@ -5,7 +5,7 @@ using Cylevo.InterMap.Managers;
 using System.IO;
 using System.Diagnostics;
 
-namespace Cylevo.InterMap.Types
+namespace Cylevo.InterMap.Managers
 {
 	/// <summary>
 	/// Представляет описание типа.
