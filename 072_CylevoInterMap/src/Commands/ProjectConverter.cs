@@ -385,7 +385,7 @@ namespace Cylevo.InterMap.Commands
             if (objectType == typeof(Symbol))
             {
                 string symbolType = jobj["symbolType"].Value<string>();
-                Type sType = Type.GetType($"Cylevo.InterMap.{symbolType}, Cylevo.InterMap.Kernel");
+                Type sType = typeof(Symbol).Assembly.GetType($"Cylevo.InterMap.{symbolType}");
                 var symbol = (Symbol)Activator.CreateInstance(sType);
 
                 ReadCollection(() => symbol.Renderers, jobj["renderers"].CreateReader(), typeof(Renderer), serializer);
