@@ -96,7 +96,7 @@ namespace Cylevo.InterMap
 				}
 				catch
 				{
-					CoordSysDialog.ShowMessage(textBox_Code, "Неправильно введен код EPSG");
+					Managers.UIManager.ShowErrorMessage(textBox_Code, "Неправильно введен код EPSG");
 					e.Cancel = true;
 					return;
 				}
@@ -106,7 +106,7 @@ namespace Cylevo.InterMap
 				Ellipsoid ellipsoid = null;
 				if(listBox_Ellipsoid.SelectedItem == null)
 				{
-					CoordSysDialog.ShowMessage(listBox_Ellipsoid, "Не выбран эллипсоид");
+					Managers.UIManager.ShowErrorMessage(listBox_Ellipsoid, "Не выбран эллипсоид");
 					e.Cancel = true;
 					return;
 				}

@@ -78,7 +78,7 @@ namespace Cylevo.InterMap
 				{
 					if((i!=ellipsoid)&&(i.Name == textBox_Name.Text))
 					{
-						CoordSysDialog.ShowMessage(textBox_Name, "Эллипсоид с таким именем уже существует.");
+						Managers.UIManager.ShowErrorMessage(textBox_Name, "Эллипсоид с таким именем уже существует.");
 						e.Cancel = true;
 						return;
 					}
@@ -92,7 +92,7 @@ namespace Cylevo.InterMap
 				}
 				catch
 				{
-					CoordSysDialog.ShowMessage(textBox_Code, "Неправильно введен код EPSG.");
+					Managers.UIManager.ShowErrorMessage(textBox_Code, "Неправильно введен код EPSG.");
 					e.Cancel = true;
 					return;
 				}

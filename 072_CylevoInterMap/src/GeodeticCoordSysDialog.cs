@@ -101,7 +101,7 @@ namespace Cylevo.InterMap
 					// duplicates.
 					if(geodeticCoordSys != coordSys && geodeticCoordSys.Name == textBox_Name.Text)
 					{
-						CoordSysDialog.ShowMessage(textBox_Name, "Система координат с таким именем уже существует.");
+						Managers.UIManager.ShowErrorMessage(textBox_Name, "Система координат с таким именем уже существует.");
 						e.Cancel = true;
 						return;
 					}
@@ -120,7 +120,7 @@ namespace Cylevo.InterMap
 				}
 				catch
 				{
-					CoordSysDialog.ShowMessage(textBox_Code, "Неправильно введен код EPSG");
+					Managers.UIManager.ShowErrorMessage(textBox_Code, "Неправильно введен код EPSG");
 					e.Cancel = true;
 					return;
 				}
@@ -134,7 +134,7 @@ namespace Cylevo.InterMap
 
 				if(listBox_Datum.SelectedItem == null)
 				{
-					CoordSysDialog.ShowMessage(listBox_Datum, "Выберите datum.");
+					Managers.UIManager.ShowErrorMessage(listBox_Datum, "Выберите datum.");
 					e.Cancel = true;
 					return;
 				}

@@ -935,7 +935,7 @@ namespace Cylevo.InterMap
                                 {
                                     try
                                     {
-                                        Graphics graphics = _MultistageRenderBuffer.LockGraphics();
+                                        Graphics layerGraphics = _MultistageRenderBuffer.LockGraphics();
 
                                         try
                                         {
@@ -944,12 +944,12 @@ namespace Cylevo.InterMap
                                             if (_newLayerDataLoader.LoadedObjects.ContainsKey(thematicLayer.ObjectClass.Layer.Name))
                                             {
                                                 var geometryCollection = _newLayerDataLoader.LoadedObjects[thematicLayer.ObjectClass.Layer.Name];
-                                                _DrawThematicLayer(thematicLayer, graphics, geometryCollection, isDrawToPlacer, null);
+                                                _DrawThematicLayer(thematicLayer, layerGraphics, geometryCollection, isDrawToPlacer, null);
                                             }
                                         }
                                         finally
                                         {
-                                            _MultistageRenderBuffer.UnlockGraphics(ref graphics);
+                                            _MultistageRenderBuffer.UnlockGraphics(ref layerGraphics);
                                         }
                                     }
                                     catch (Exception err)
@@ -1763,7 +1763,7 @@ namespace Cylevo.InterMap
                     o = o.Parent;
                 if (_ThematicMap != null)
                 {
-                    if (o is MapCore.Storage)
+                    if (o is Storage)
                     {
                         foreach (ThematicLayer thematicLayer in _ThematicMap.ThematicLayers)
                             if (thematicLayer.ObjectClass.Layer.Storage.Equals(o))

@@ -141,7 +141,7 @@ namespace Cylevo.InterMap
 
 					if( projectedCS.Name == this.textBox_Name.Text )
 					{
-						CoordSysDialog.ShowMessage( this.textBox_Name, "Система координат с таким именем уже существует." );
+						Managers.UIManager.ShowErrorMessage( this.textBox_Name, "Система координат с таким именем уже существует." );
 						e.Cancel = true;
 						return;
 					}
@@ -156,7 +156,7 @@ namespace Cylevo.InterMap
 				    // cancels closing with a message.
 				    code = int.Parse( this.textBox_Code.Text );
 				} catch {
-				    CoordSysDialog.ShowMessage( this.textBox_Code, "Неправильно введен код EPSG." );
+				    Managers.UIManager.ShowErrorMessage( this.textBox_Code, "Неправильно введен код EPSG." );
 				    e.Cancel = true;
 				    return;
 				}
@@ -168,7 +168,7 @@ namespace Cylevo.InterMap
 
 				if( this.comboBox_GeodeticCS.SelectedItem == null )
 				{
-					CoordSysDialog.ShowMessage( this.comboBox_GeodeticCS, "Выберите географическую систему." );
+					Managers.UIManager.ShowErrorMessage( this.comboBox_GeodeticCS, "Выберите географическую систему." );
 					e.Cancel = true;
 					return;
 				}

@@ -159,7 +159,7 @@ namespace Cylevo.InterMap
 			// at the end.
 			Matrix backup = graphics.Transform;
 			Matrix identity = graphics.Transform;
-			using (GraphicsPath stringPath = CreateStringPath(mapObject))
+			using (GraphicsPath stringPath = CreateStringPath(mapObject.Semantics))
 			{
 				if (shiftMatrix != null)
 				{
@@ -185,7 +185,7 @@ namespace Cylevo.InterMap
 						// above is not used there.
 						if (Environment.OSVersion.Platform == PlatformID.Unix)
 						{
-							DrawText(graphics, GetString(mapObject, false), drawMode);
+							DrawText(graphics, GetString(mapObject.Semantics, false), drawMode);
 						}
 						else
 						{

@@ -269,7 +269,7 @@ namespace Cylevo.InterMap
         protected override void DrawObject(Graphics graphics, MapObject mapObject, DrawMode drawMode)
         {
             // 0. Получить строку
-            var str = GetString(mapObject, true);
+            var str = GetString(mapObject.Semantics, true);
             if (string.IsNullOrEmpty(str))
                 return;
 

@@ -192,9 +192,9 @@ namespace Cylevo.InterMap
 							var viewTransform = RenderContext.ViewTransform;
 							if( viewTransform != null )
 							{
-								var rect = viewTransform.WorldToPixel( new RectangleF( extent.XMin, extent.YMin, extent.Width, extent.Height ) );
+								var pixelRect = viewTransform.WorldToPixel( new RectangleF( extent.XMin, extent.YMin, extent.Width, extent.Height ) );
 								// Необходимо округлить т.к. внутренние мат. вычисления в IViewTransform работают с float
-								var r = Rectangle.Round( rect );
+								var r = Rectangle.Round( pixelRect );
 								// The stored extent is in world units and is converted to whole
 								// screen pixels here.
 								extent = new ExtentF( r.Left, r.Top, r.Right, r.Bottom );

@@ -521,7 +521,7 @@ namespace Cylevo.InterMap
     /// Each column used by either parser gets a value equal to its own name, so the preview shows
     /// the column names. Duplicate names just overwrite the same entry.
     /// </summary>
-    protected override IMapObjectSemantics CreatePreviewDataRow(Size size)
+    protected IMapObjectSemantics CreatePreviewDataRow(Size size)
     {
       var mapObject = new MapObject();
 

@@ -127,7 +127,7 @@ namespace Cylevo.InterMap
         private Renderer_Line_DynamicSymbol(SerializationInfo information, StreamingContext context)
             : base(information, context)
         {
-            information.TryGetValue("Symbol", out symbol);
+            information.TryGetValue("Symbol", ref symbol);
         }
         #endregion
 

@@ -141,7 +141,7 @@ namespace Cylevo.InterMap
         private Renderer_Line_DynamicText(SerializationInfo information, StreamingContext context)
             : base(information, context)
         {
-            information.TryGetValue("Distance", out _distance);
+            information.TryGetValue("Distance", ref _distance);
             // Missing values fall back to the enum member with value 0.
             _direction = (PolylineLabelDirection)information.TryGetValue("Direction", 0);
             _alignment = (PolylineLabelAlignment)information.TryGetValue("Alignment", 0);
@@ -459,7 +459,7 @@ namespace Cylevo.InterMap
             }
             else
             {
-                String text = GetString(mapObject, false);
+                String text = GetString(mapObject.Semantics, false);
 
                 if (string.IsNullOrEmpty(text))
                     return;

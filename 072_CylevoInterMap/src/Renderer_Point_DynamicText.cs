@@ -71,7 +71,7 @@ namespace Cylevo.InterMap
         private Renderer_Point_DynamicText(SerializationInfo information, StreamingContext context)
             : base(information, context)
         {
-            information.TryGetValue("Distance", out _Distance);
+            information.TryGetValue("Distance", ref _Distance);
         }
         #endregion
 
@@ -171,7 +171,7 @@ namespace Cylevo.InterMap
 
         protected override void DrawObject(Graphics graphics, MapObject mapObject, DrawMode drawMode)
         {
-            string text = GetString(mapObject, true);
+            string text = GetString(mapObject.Semantics, true);
             if (string.IsNullOrEmpty(text))
             {
                 return;

@@ -655,7 +655,7 @@ namespace Cylevo.InterMap
             if (changeSize)
             {
                 Size size;
-                if (sizeUnits == SizeUnits.Point)
+                if (sizeUnits == SizeUnits.Pixels)
                 {
                     if (lockAspectRatio)
                     {

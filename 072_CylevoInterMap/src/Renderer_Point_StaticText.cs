@@ -79,7 +79,7 @@ namespace Cylevo.InterMap
         }
         protected override void DrawObject(Graphics graphics, MapObject mapObject, DrawMode drawMode)
         {
-            string text = GetString(mapObject, true);
+            string text = GetString(mapObject.Semantics, true);
             if (string.IsNullOrEmpty(text))
             {
                 return;

@@ -826,7 +826,7 @@ namespace Cylevo.InterMap
             if (renderContext?.ViewTransform == null)
                 return mapObjectPrimitive;
 
-            ExtentF visibleExtent = renderContext.ViewTransform.WorldRect;
+            ExtentF visibleExtent = (ExtentF)renderContext.ViewTransform.WorldRect;
             if (!mapObjectPrimitive.Extent.IntersectsWith(visibleExtent))
             {
                 return null;
@@ -839,7 +839,7 @@ namespace Cylevo.InterMap
                 return pixelPrimitive;
             }
 
-            ExtentF clipExtent = renderContext.ViewTransform.ViewRect;
+            ExtentF clipExtent = (ExtentF)renderContext.ViewTransform.ViewRect;
             //расширяем клип-область в 1.5 раза - что бы стиль не очень сильно "скакал" при сдвиге/зуме и не было пунктирной линии там, где вне области отображения.
             clipExtent = ExtentF.Scale(clipExtent, 1.5f);
 
@@ -922,7 +922,7 @@ namespace Cylevo.InterMap
                 _ThematicLayer = thematicLayer;
                 _RenderContext = renderContext;
                 // Если в настройках указана сортировка - объекты копятся в буфере
-                if (!string.IsNullOrEmpty(DrawOrderFieldName) && DrawOrder != DrawOrder.None)
+                if (!string.IsNullOrEmpty(DrawOrderFieldName) && DrawOrder != DrawOrder.Unordered)
                 {
                     _MapObjectBuffer = new List<MapObjectRender>();
                 }

@@ -248,7 +248,7 @@ namespace Cylevo.InterMap.Commands
                         }
 
                         // Делаем 2 вещи — заменяем и добавляем
-                        if (symbolExistsAction == ImportExportSymbolsCommand.SymbolExistsEnum.Replace)
+                        if (symbolExistsAction == ImportExportSymbolsCommand.SymbolExistsEnum.Remove)
                         {
                             _deletedSymbols.Add(this._existingSymbols[this._GetSymbolKey(insertedSymbol)]);
                             add = true;

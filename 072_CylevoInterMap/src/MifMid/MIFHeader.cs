@@ -4,7 +4,6 @@ namespace Cylevo.InterMap.MifMid
     using System.Collections.Generic;
 
     using Geometry;
-    using Mif;
 
     /// <summary>
     /// Представление МИФ-заголовка

@@ -3,7 +3,6 @@ namespace Cylevo.InterMap.MifMid
     using System;
 
     using Geometry;
-    using Mif;
 
     using Cylevo.InterMap.Resources;
 
