@@ -47,7 +47,7 @@ namespace Cylevo.CS3.Model.Hydrology
 			{
 				// Reading this throws when MapObject is null; an empty name falls back to the
 				// object's Id.
-				var name = this.MapObject.Semantics.TryGetValue(RIVER_NAME_DEFAULT_SEMANTIC);
+				var name = this.MapObject.Semantics.TryGetValue<string>(RIVER_NAME_DEFAULT_SEMANTIC);
 				return string.IsNullOrEmpty(name) ? this.MapObject.Id : name;
 			}
 		}
