@@ -6,13 +6,8 @@ namespace Cylevo.CS3.Model.Operations
 	/// <summary>
 	/// Ресурс с указанием потребного количества
 	/// </summary>
-	public class ResourceAmount : ICloneable
+	public class ResourceAmount : Resource, ICloneable
 	{
-		/// <summary>
-		/// Тип ресурса
-		/// </summary>
-		public ResourceType Type { get; set; }
-
 		/// <summary>
 		/// Количество
 		/// </summary>
