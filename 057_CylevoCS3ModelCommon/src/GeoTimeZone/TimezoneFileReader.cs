@@ -9,6 +9,11 @@ namespace Cylevo.CS3.Model.Common.GeoTimeZone
     /// по 5-символьному геохешу ('-' в позиции — любой символ), за хешем — номер строки
     /// с названием пояса в GeoTimeZone.TZL.dat. Нумерация строк с 1.
     /// </summary>
+    /// <remarks>
+    /// Индекс покрывает территорию России ячейками геохеша длиной до 4 знаков; пояс ячейки взят
+    /// по данным пакета npm @photostructure/tz-lookup 11.7.0 (границы timezone-boundary-builder).
+    /// Вне индекса TimeZoneLookup определяет пояс по долготе.
+    /// </remarks>
     public static class TimezoneFileReader
     {
         private const string TIMEZONE_INDEX_FILE = "GeoTimeZone.TZ.dat";
