@@ -15,7 +15,7 @@ namespace Cylevo.Sys.UI.Windows
 	}
 
 	/// <summary>
-	/// Базовый диалог с кнопками "ОК", "Отмена" и "Применить" в правом нижнем углу.
+	/// Базовый диалог с кнопками "ОК", "Отмена" и "Применить" в правом нижнем углу (их размещает OnLayout).
 	/// Кнопка "ОК" закрывает диалог с результатом OK, только если ValidateUserInput вернул истину;
 	/// при закрытии вызывается OnClosing(DialogClosingEventArgs).
 	/// </summary>
@@ -84,6 +84,26 @@ namespace Cylevo.Sys.UI.Windows
 			e.Cancel = args.Cancel;
 		}
 
+		/// <summary>
+		/// Видимые кнопки стоят в правом нижнем углу справа налево: "Применить", "Отмена", "ОК",
+		/// с полями 9 (справа) и 10 (снизу) точек и промежутком 6 точек.
+		/// </summary>
+		protected override void OnLayout(LayoutEventArgs levent)
+		{
+			base.OnLayout(levent);
+			int x = ClientSize.Width - 9;
+			foreach (Button button in new Button[] { btnApply, btnCancel, btnOK })
+			{
+				if (button == null || !button.Visible)
+				{
+					continue;
+				}
+				x -= button.Width;
+				button.Location = new System.Drawing.Point(x, ClientSize.Height - 10 - button.Height);
+				x -= 6;
+			}
+		}
+
 		private void btnOK_Click(object sender, EventArgs e)
 		{
 			if (ValidateUserInput())
@@ -101,7 +121,6 @@ namespace Cylevo.Sys.UI.Windows
 			// 
 			// btnOK
 			// 
-			this.btnOK.Anchor = System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right;
 			this.btnOK.FlatStyle = System.Windows.Forms.FlatStyle.System;
 			this.btnOK.Location = new System.Drawing.Point(125, 233);
 			this.btnOK.Name = "btnOK";
@@ -112,7 +131,6 @@ namespace Cylevo.Sys.UI.Windows
 			// 
 			// btnCancel
 			// 
-			this.btnCancel.Anchor = System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right;
 			this.btnCancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
 			this.btnCancel.FlatStyle = System.Windows.Forms.FlatStyle.System;
 			this.btnCancel.Location = new System.Drawing.Point(207, 233);
@@ -123,7 +141,6 @@ namespace Cylevo.Sys.UI.Windows
 			// 
 			// btnApply
 			// 
-			this.btnApply.Anchor = System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right;
 			this.btnApply.FlatStyle = System.Windows.Forms.FlatStyle.System;
 			this.btnApply.Location = new System.Drawing.Point(43, 233);
 			this.btnApply.Name = "btnApply";

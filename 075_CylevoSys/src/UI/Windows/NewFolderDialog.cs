@@ -48,14 +48,6 @@ namespace Cylevo.Sys.UI.Windows
 			this.textBox_FolderName = new System.Windows.Forms.TextBox();
 			this.SuspendLayout();
 			// 
-			// btnOK
-			// 
-			this.btnOK.Location = new System.Drawing.Point(125, 64);
-			// 
-			// btnCancel
-			// 
-			this.btnCancel.Location = new System.Drawing.Point(207, 64);
-			// 
 			// label
 			// 
 			this.label.AutoSize = true;
