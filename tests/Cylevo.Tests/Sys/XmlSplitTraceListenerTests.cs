@@ -17,22 +17,27 @@ namespace Cylevo.Tests.Sys
             {
                 var listener = new XmlSplitTraceListener(file);
                 listener.Attributes["maxFileSizeKB"] = "1";
-                // Первое событие больше 1 КБ: файл переполнен, и следующее событие пишется уже в новый файл.
+                // Каждое событие больше 1 КБ переполняет файл, и следующее событие пишется уже в новый;
+                // два переключения подряд (в одну секунду) дают два разных архива.
                 listener.TraceEvent(new TraceEventCache(), "test", TraceEventType.Information, 1, new string('a', 1100));
                 listener.Flush();
-                listener.TraceEvent(new TraceEventCache(), "test", TraceEventType.Information, 2, "второе событие");
+                listener.TraceEvent(new TraceEventCache(), "test", TraceEventType.Information, 2, new string('b', 1100));
+                listener.Flush();
+                listener.TraceEvent(new TraceEventCache(), "test", TraceEventType.Information, 3, "третье событие");
                 listener.Flush();
                 listener.Close();
 
                 string[] archives = Directory.GetFiles(dir, "trace (*).svclog");
-                Assert.Single(archives);
-                string archived = File.ReadAllText(archives[0]);
+                Assert.Equal(2, archives.Length);
+                string archived = File.ReadAllText(archives[0]) + File.ReadAllText(archives[1]);
                 Assert.Contains("<E2ETraceEvent", archived);
                 Assert.Contains(new string('a', 1100), archived);
+                Assert.Contains(new string('b', 1100), archived);
 
                 string live = File.ReadAllText(file);
-                Assert.Contains("второе событие", live);
+                Assert.Contains("третье событие", live);
                 Assert.DoesNotContain("aaaa", live);
+                Assert.DoesNotContain("bbbb", live);
             }
             finally
             {
