@@ -67,11 +67,11 @@ namespace Cylevo.Sys.Utilities
 		}
 
 		/// <summary>
-		/// Заливает область отсечения шахматной клеткой, на фоне которой видна прозрачность.
+		/// Заливает видимую область шахматной клеткой, на фоне которой видна прозрачность.
 		/// </summary>
 		public static void DrawCheckedRect(Graphics graphics)
 		{
-			RectangleF bounds = graphics.ClipBounds;
+			RectangleF bounds = graphics.VisibleClipBounds;
 			graphics.FillRectangle(Brushes.White, bounds);
 			int left = (int)Math.Floor(bounds.Left / CHECK_SIZE);
 			int top = (int)Math.Floor(bounds.Top / CHECK_SIZE);

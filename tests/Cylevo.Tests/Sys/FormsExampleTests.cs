@@ -11,8 +11,8 @@ namespace Cylevo.Tests.Sys
     public class FormsExampleTests
     {
         /// <summary>
-        /// Пример библиотеки WinForms: окно сообщения об ошибке, диалог выбора файла проекта и
-        /// TreeComboBox открываются под X (xvfb), снимок окон сохраняется в /tmp/cylevo-sys-forms.png.
+        /// Пример библиотеки WinForms: окно сообщения об ошибке, диалог выбора файла проекта,
+        /// TreeComboBox и поле цвета открываются под X (xvfb), снимок окон сохраняется в /tmp/cylevo-sys-forms.png.
         /// </summary>
         [Fact]
         public void OpensErrorReportConnectionDialogAndTreeComboBox()
@@ -21,12 +21,14 @@ namespace Cylevo.Tests.Sys
             var files = new FileConnectionUserControl();
             files.ConnectionString = Path.Combine(Path.GetTempPath(), "project.imp");
             var connection = new ConnectionDialog(new IConnectionUserControl[] { files }, ConnectionDialog.Mode.Read);
-            var treeForm = new Form { Text = "TreeComboBox", ClientSize = new Size(260, 60) };
+            var treeForm = new Form { Text = "TreeComboBox", ClientSize = new Size(260, 80) };
             var tree = new TreeComboBox { Location = new Point(10, 10), Width = 240 };
             TreeNode root = tree.TreeDropDown.Nodes.Add("Карта");
             root.Nodes.Add("Реки").Tag = "rivers";
             root.Nodes.Add("Дороги").Tag = "roads";
             treeForm.Controls.Add(tree);
+            // Поле цвета рисует полупрозрачный цвет на шахматном фоне (Painting.DrawCheckedRect).
+            treeForm.Controls.Add(new ColorControl { Location = new Point(10, 45), Size = new Size(60, 24), Color = Color.FromArgb(128, Color.Red) });
             Form[] forms = { error, connection, treeForm };
             try
             {
