@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Cylevo.CS3.Model.Common.Weather;
+using static Cylevo.CS3.Model.Common.Weather;
 using Cylevo.CS3.Model.ForestFire;
 
 namespace Cylevo.CS3.Source.ForestFire
@@ -137,10 +137,9 @@ namespace Cylevo.CS3.Source.ForestFire
                 // throw KeyNotFoundException.
                 return _frontSpeeds[FireHazardClass.Low][forestType][speedIndex1];
             }
-            // Any class ordered above High reuses the High tables, so this relies on the enum's
-            // numeric order. Only classes below Low other than NoFire fall through to the
-            // exception.
-            if (weatherFireHazardClass >= FireHazardClass.High)
+            // Any class above Low (the third and higher) reuses the High tables (class 3), so
+            // this relies on the enum's numeric order.
+            if (weatherFireHazardClass > FireHazardClass.Low)
             {
                 int speedIndex2 = indexOf(windSpeed);
                 return _frontSpeeds[FireHazardClass.High][forestType][speedIndex2];
@@ -163,7 +162,7 @@ namespace Cylevo.CS3.Source.ForestFire
                 int speedIndex1 = indexOf(windSpeed);
                 return _flankSpeeds[FireHazardClass.Low][forestType][speedIndex1];
             }
-            if (weatherFireHazardClass >= FireHazardClass.High)
+            if (weatherFireHazardClass > FireHazardClass.Low)
             {
                 int speedIndex2 = indexOf(windSpeed);
                 return _flankSpeeds[FireHazardClass.High][forestType][speedIndex2];
@@ -187,7 +186,7 @@ namespace Cylevo.CS3.Source.ForestFire
                 int speedIndex1 = indexOf(windSpeed);
                 return _rearSpeeds[FireHazardClass.Low][forestType][speedIndex1];
             }
-            if (weatherFireHazardClass >= FireHazardClass.High)
+            if (weatherFireHazardClass > FireHazardClass.Low)
             {
                 int speedIndex2 = indexOf(windSpeed);
                 return _rearSpeeds[FireHazardClass.High][forestType][speedIndex2];
