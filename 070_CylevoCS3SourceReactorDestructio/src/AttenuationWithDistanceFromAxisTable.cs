@@ -70,7 +70,8 @@ namespace Cylevo.CS3.Source.ReactorDestruction
 		
 		public new double Interpolate(double distanceOnAxis, double distanceFromAxis)
 		{
-			return base.Interpolate(distanceOnAxis, distanceFromAxis);
+			// Строки таблицы - удаление от оси, столбцы - расстояние по оси
+			return base.Interpolate(distanceFromAxis, distanceOnAxis);
 		}
 		
 		#endregion

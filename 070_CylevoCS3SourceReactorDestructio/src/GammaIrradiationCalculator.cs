@@ -170,7 +170,7 @@ namespace Cylevo.CS3.Source.ReactorDestruction
             }
             else
             {
-                GammaRadiationTable table = ZoneDepthTable.GetTable(inputData.ReactorType, inputData.Weather.Wind.Speed.Value, inputData.Weather.AtmosphereState.Value);
+                ZoneDepthTable table = ZoneDepthTable.GetTable(inputData.ReactorType, inputData.Weather.Wind.Speed.Value, inputData.Weather.AtmosphereState.Value);
                 // Dose is multiplied by k0 before the lookup, the same way k0 enters the
                 // first-hour rate in the other branch.
                 rZone = table.Interpolate(Dose * k0, t2);

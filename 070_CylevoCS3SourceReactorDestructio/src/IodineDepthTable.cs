@@ -5,6 +5,7 @@ using System.IO;
 
 using Cylevo.CS3.Model.Common;
 using Cylevo.CS3.Model.ReactorDestruction;
+using PeopleCategory = Cylevo.CS3.Model.ReactorDestruction.PeopleCategory;
 using Cylevo.CS3.Source.ReactorDestruction.Utils;
 
 namespace Cylevo.CS3.Source.ReactorDestruction

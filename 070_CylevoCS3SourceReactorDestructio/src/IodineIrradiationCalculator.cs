@@ -1,6 +1,7 @@
 using System;
 
 using Cylevo.CS3.Model.ReactorDestruction;
+using PeopleCategory = Cylevo.CS3.Model.ReactorDestruction.PeopleCategory;
 using Cylevo.CS3.Model.Common;
 
 namespace Cylevo.CS3.Source.ReactorDestruction

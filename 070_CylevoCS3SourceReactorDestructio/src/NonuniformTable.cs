@@ -59,23 +59,23 @@ namespace Cylevo.CS3.Source.ReactorDestruction
                 if (this._GetInfiniteCount(val00, val01, val10, val11) == 1)
                 {
                     // With one infinite corner, a finite replacement is substituted only when the
-                    // point lies in the half of the cell away from that corner; otherwise the
-                    // infinite value is returned.
+                    // point lies in the half of the cell away from that corner (the plane through
+                    // the three finite corners); otherwise the infinite value is returned.
                     if (double.IsInfinity(val00) && ((factorRow + factorCol) >= 1.0))
                     {
-                        val00 = val11 - val01 - val10;
+                        val00 = val01 + val10 - val11;
                     }
                     else if (double.IsInfinity(val01) && ((factorRow - factorCol) >= 0.0))
                     {
-                        val01 = val10 - val00 - val11;
+                        val01 = val00 + val11 - val10;
                     }
                     else if (double.IsInfinity(val10) && ((factorRow - factorCol) <= 0.0))
                     {
-                        val10 = val01 - val00 - val11;
+                        val10 = val00 + val11 - val01;
                     }
                     else if (double.IsInfinity(val11) && ((factorRow + factorCol) <= 1.0))
                     {
-                        val11 = val00 - val01 - val10;
+                        val11 = val01 + val10 - val00;
                     }
                     else
                     {

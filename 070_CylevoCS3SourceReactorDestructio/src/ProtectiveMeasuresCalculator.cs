@@ -1,4 +1,5 @@
 using Cylevo.CS3.Model.ReactorDestruction;
+using PeopleCategory = Cylevo.CS3.Model.ReactorDestruction.PeopleCategory;
 using Cylevo.CS3.Source.ReactorDestruction.Utils;
 using System;
 using Cylevo.CS3.Model.Common;

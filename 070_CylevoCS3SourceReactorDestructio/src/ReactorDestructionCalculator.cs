@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Cylevo.CS3.Model.Common;
 using Cylevo.CS3.Model.ReactorDestruction;
+using PeopleCategory = Cylevo.CS3.Model.ReactorDestruction.PeopleCategory;
 using Cylevo.CS3.Source.ReactorDestruction.Utils;
 
 namespace Cylevo.CS3.Source.ReactorDestruction
@@ -308,6 +309,10 @@ namespace Cylevo.CS3.Source.ReactorDestruction
 			// An unreachable (infinite) dose threshold gives a zone of zero depth.
 			if (double.IsPositiveInfinity(dose))
 				return 0;
+			// Для взрослых и детей вместе зона - большая из двух
+			else if (peopleCategory == PeopleCategory.AdultAndChildren)
+				return Math.Max(GetIodineIrradiationZoneDepth(dose, reactorType, PeopleCategory.Adult, atmosphereState, windSpeed),
+					GetIodineIrradiationZoneDepth(dose, reactorType, PeopleCategory.Children, atmosphereState, windSpeed));
 			else
 			{
 				var table = IodineDepthTable.GetTable(reactorType);

@@ -102,9 +102,11 @@ namespace Cylevo.CS3.Source.ReactorDestruction
 			else
 				throw new InvalidCaseException();
 
-			// The table name must match the embedded file name exactly; it uses the enum names
-			// plus the snapped wind speed.
-			return string.Format("{0}-{1}-{2}mps-Depth", reactorType, atmosphereState, curWindSpeed);
+			// The table name must match the embedded file name exactly. The enum members have
+			// synonyms, so the names are spelled out rather than taken from ToString().
+			string reactorName = reactorType == ReactorType.Rbmk ? "Rbmk" : "Vver";
+			string atmosphereName = atmosphereState == AtmosphereState.Isothermy ? "Isothermy" : atmosphereState == AtmosphereState.Inversion ? "Inversion" : "Convection";
+			return string.Format("{0}-{1}-{2}mps-Depth", reactorName, atmosphereName, curWindSpeed);
 		}
 
 		public double Coefficient
