@@ -1,0 +1,39 @@
+using Cylevo.CS3.Model.ForestFire;
+using Cylevo.CS3.Source.ForestFire;
+using Xunit;
+using FireHazardClass = Cylevo.CS3.Model.Common.Weather.FireHazardClass;
+
+namespace Cylevo.Tests.Engines
+{
+    public class ForestFireSpeedTests
+    {
+        [Fact]
+        public void SpeedsForHighHazardConiferousForest()
+        {
+            // Ветер 3.2 м/с ближе к 3 м/с (8-й столбец), класс IV - таблицы класса 3, хвойный лес -
+            // таблицы "HightHazard": фронт 62, фланг 30, тыл 16.5 м/ч.
+            Assert.Equal(62, ForestFireSpeedCalculator.CalcFrontSpeed(FireHazardClass.IV, ForestFireType.Upper, ForestType.Coniferous, 3.2));
+            Assert.Equal(30, ForestFireSpeedCalculator.CalcFlankSpeed(FireHazardClass.IV, ForestFireType.Upper, ForestType.Coniferous, 3.2));
+            Assert.Equal(16.5, ForestFireSpeedCalculator.СalcRearSpeed(FireHazardClass.IV, ForestFireType.Upper, ForestType.Coniferous, 3.2));
+        }
+
+        [Fact]
+        public void HazardClassesPickTables()
+        {
+            // Лиственный лес, ветер 1 м/с (4-й столбец): класс II - 10 м/ч, классы III и V - таблица
+            // класса 3, 18 м/ч; класс I - пожара нет.
+            Assert.Equal(10, ForestFireSpeedCalculator.CalcFrontSpeed(FireHazardClass.II, ForestFireType.Upper, ForestType.Deciduous, 1));
+            Assert.Equal(18, ForestFireSpeedCalculator.CalcFrontSpeed(FireHazardClass.III, ForestFireType.Upper, ForestType.Deciduous, 1));
+            Assert.Equal(18, ForestFireSpeedCalculator.CalcFrontSpeed(FireHazardClass.V, ForestFireType.Upper, ForestType.Deciduous, 1));
+            Assert.Equal(0, ForestFireSpeedCalculator.CalcFrontSpeed(FireHazardClass.I, ForestFireType.Upper, ForestType.Deciduous, 1));
+        }
+
+        [Theory]
+        [InlineData(5, 120)]
+        [InlineData(5.5, 450)]
+        public void GroundFireFrontSpeedStepsAtFiveMetresPerSecond(double wind, double speed)
+        {
+            Assert.Equal(speed, ForestFireSpeedCalculator.CalcFrontSpeed(FireHazardClass.III, ForestFireType.Ground, ForestType.Coniferous, wind));
+        }
+    }
+}
