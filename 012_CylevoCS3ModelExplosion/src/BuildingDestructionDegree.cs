@@ -18,6 +18,11 @@ namespace Cylevo.CS3.Model.Explosion
 		[Description("Сильные разрушения")]
 		Extensive,
 		[Description("Полное разрушение")]
-		Complete
+		Complete,
+		[Description("Средние разрушения")] Weak = Moderate,
+		[Description("Средние разрушения")] Medium = Moderate,
+		[Description("Сильные разрушения")] Average = Extensive,
+		[Description("Сильные разрушения")] Strong = Extensive,
+		[Description("Полное разрушение")] Heavy = Complete
 	}
 }

@@ -10,6 +10,9 @@ namespace Cylevo.CS3.Model.ForestFire
         [Description("Верховой")]
         Upper = 1,
         [Description("Низовой")]
-        Lower = 2
+        Lower = 2,
+        [Description("Верховой")] Aerial = Upper,
+        [Description("Низовой")] Ground = Lower,
+        [Description("Низовой")] GroundFire = Lower
     }
 }

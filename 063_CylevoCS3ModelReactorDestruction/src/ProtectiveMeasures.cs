@@ -43,7 +43,15 @@ namespace Cylevo.CS3.Model.ReactorDestruction
         /// Эвакуация или переселение
         /// </summary>
         [Description("Эвакуация или переселение")]
-        EvacuationOrResettlement = 6
+        EvacuationOrResettlement = 6,
 
+        // Те же мероприятия под именами расчёта зон (совпадают критерии принятия решений)
+        [Description("Размещение населения в укрытии, защита органов дыхания и кожных покровов")] Evacuation = ShelterRespiratoryAndSkinProtection,
+        [Description("Йодная профилактика для взрослого населения")] IodineProphylaxisOnEvacuationRoute = IodineProphylaxisForAdult,
+        [Description("Йодная профилактика для детей и беременных женщин")] IodineProphylaxisOnSettlements = IodineProphylaxisForChildrenAndPregnant,
+        [Description("Эвакуация взрослого населения")] ReturnOnHousing = EvacuationForAdult,
+        [Description("Эвакуация детей и беременных женщин")] PartialEvacuation = EvacuationForChildrenAndPregnant,
+        [Description("Ограничение потребления зараженной пищи и воды")] Resettlement = LimitingConsumptionOfFoodAndWater,
+        [Description("Эвакуация или переселение")] TemporaryHiding = EvacuationOrResettlement
     }
 }
