@@ -137,7 +137,7 @@ namespace Cylevo.CS3.Engine.Common
         /// <summary>
         /// Получить шаг растра
         /// </summary>
-        public override double GetStep()
+        public double GetStep()
         {
             return GridStep;
         }

@@ -4,6 +4,7 @@ using Cylevo.CS3.Engine.Common.Services;
 using Cylevo.CS3.Model.Common;
 using Cylevo.InterMap;
 using Cylevo.InterMap.Geometry;
+using PrimitiveFactory = Cylevo.InterMap.Geometry.PrimitiveFactory;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -83,7 +84,7 @@ namespace Cylevo.CS3.Engine.Common.Calculators
                 else
                 {
                     Trace.TraceInformation("Поиск населенных пунктов в зоне ЧС по слою " + property.SettlementLayerName + ".");
-                    mapObjects = _geoService.GetIntersection(property.SettlementLayerName, geometryFilter, CommonSettings.Instance.DefaultCS, excludeFields: FULL_GEOMETRY_FIELD_NAME).ToList();
+                    mapObjects = _geoService.GetIntersection(property.SettlementLayerName, geometryFilter, CommonSettings.Instance.DefaultCS, originalGeometryFieldName: FULL_GEOMETRY_FIELD_NAME).ToList();
                 }
                 foreach (var mapObject in mapObjects)
                 {
@@ -177,7 +178,7 @@ namespace Cylevo.CS3.Engine.Common.Calculators
             {
                 CancellationToken.ThrowIfCancellationRequested();
                 Trace.WriteLine("Определяем численность населения " + affectedPeopleString + "для слоя '" + layerName + "'.");
-                var mapObjectIntersected = _geoService.GetIntersection(layerName, geometry, CommonSettings.Instance.DefaultCS, excludeFields: FULL_GEOMETRY_FIELD_NAME).ToArray();
+                var mapObjectIntersected = _geoService.GetIntersection(layerName, geometry, CommonSettings.Instance.DefaultCS, originalGeometryFieldName: FULL_GEOMETRY_FIELD_NAME).ToArray();
                 var mapObject = mapObjectIntersected.FirstOrDefault();
                 if (mapObject != null)
                 {
@@ -268,12 +269,12 @@ namespace Cylevo.CS3.Engine.Common.Calculators
             var mapObjectIntersected = new MapObject[0];
             if (property.IncludeBuilding && !string.IsNullOrEmpty(property.BuildingsLayerName))
             {
-                mapObjectBuildings = _geoService.GetIntersection(property.BuildingsLayerName, settlement.Geometry, CommonSettings.Instance.DefaultCS, excludeFields: FULL_GEOMETRY_FIELD_NAME).ToArray();
+                mapObjectBuildings = _geoService.GetIntersection(property.BuildingsLayerName, settlement.Geometry, CommonSettings.Instance.DefaultCS, originalGeometryFieldName: FULL_GEOMETRY_FIELD_NAME).ToArray();
                 // When the clipped settlement holds no buildings, the full settlement outline is
                 // queried instead. Those results only decide calcPopFromDensity; the loop below
                 // walks mapObjectBuildings, which stays empty in that case.
                 if (mapObjectBuildings.Length == 0)
-                    mapObjectIntersected = _geoService.GetIntersection(property.BuildingsLayerName, settlementGeometry, CommonSettings.Instance.DefaultCS, excludeFields: FULL_GEOMETRY_FIELD_NAME).ToArray();
+                    mapObjectIntersected = _geoService.GetIntersection(property.BuildingsLayerName, settlementGeometry, CommonSettings.Instance.DefaultCS, originalGeometryFieldName: FULL_GEOMETRY_FIELD_NAME).ToArray();
                 else
                     mapObjectIntersected = mapObjectBuildings;
             }

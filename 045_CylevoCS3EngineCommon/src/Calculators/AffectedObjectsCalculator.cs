@@ -232,7 +232,7 @@ namespace Cylevo.CS3.Engine.Common.Calculators
 
                 // Only AffectedAddressObject results are attached; other types the update function
                 // returns are dropped.
-                settlementInfo.AddChilds(objectsInZone.Where(o=> o is AffectedAddressObject).Cast<AffectedAddressObject>());
+                settlementInfo.AddChilds(objectsInZone.Where(o=> o is AffectedAddressObject).Cast<AffectedAddressObject>().ToList());
 
                 // считаем потери на открытой местности.
                 if (affectedPeopleBriefInOpenAreaCalculator != null)

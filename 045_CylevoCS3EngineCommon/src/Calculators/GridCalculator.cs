@@ -268,8 +268,8 @@ namespace Cylevo.CS3.Engine.Common.Calculators
                 _Pen = new Pen(Color.White, 1f);
                 _Brush = new SolidBrush(Color.White);
 
-                RectangleF gridExtent = RectangleF.FromLTRB(_Grid.StartPoint.X,
-                        _Grid.StartPoint.Y, _Grid.EndPoint.X, _Grid.EndPoint.Y);
+                RectangleF gridExtent = RectangleF.FromLTRB((float)_Grid.StartPoint.X,
+                        (float)_Grid.StartPoint.Y, (float)_Grid.EndPoint.X, (float)_Grid.EndPoint.Y);
 
                 _IntersectionCount = 0;
                 _SumCount = 0;
@@ -586,8 +586,8 @@ namespace Cylevo.CS3.Engine.Common.Calculators
                 throw new Exception("Не был вызван метод GridMaskCalculator.Begin");
             }
 
-            RectangleF viewportRect = RectangleF.FromLTRB(_Grid.StartPoint.X,
-                _Grid.StartPoint.Y, _Grid.EndPoint.X, _Grid.EndPoint.Y);
+            RectangleF viewportRect = RectangleF.FromLTRB((float)_Grid.StartPoint.X,
+                (float)_Grid.StartPoint.Y, (float)_Grid.EndPoint.X, (float)_Grid.EndPoint.Y);
 
             RectangleF extent = (RectangleF)primitive.Extent;
             {

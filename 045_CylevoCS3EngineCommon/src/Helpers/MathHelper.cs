@@ -6,7 +6,7 @@ namespace Cylevo.CS3.Engine.Common.Helpers
         /// Квадрат числа.
         /// </summary>
         /// <param name="x">Число.</param>
-        public static double Sqr(double x)
+        public static double Sqr(this double x)
         {
             return x * x;
         }
