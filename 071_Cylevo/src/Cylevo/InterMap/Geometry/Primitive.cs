@@ -278,7 +278,10 @@ namespace Cylevo.InterMap.Geometry
         /// </summary>
         public Primitive Transform(IGeoTransform geoTransform)
         {
-            return geoTransform.Transform(this);
+            var result = Clone();
+            Cylevo.InterMap.Implementation.PrimitiveTransformConveyor.Instance.Transform(result, geoTransform);
+            result.CoordinateSystemCode = geoTransform.CodeTo;
+            return result;
         }
 
         public double GetArea()
