@@ -8,6 +8,10 @@ namespace Cylevo.CS3.Engine.Common
         Unknown,
         Forest,
         ForestFireBarrier,
-        Rivers
+        Rivers,
+        ForestLayer,
+        ForestCoverGridGenerated,
+        Hydrography,
+        Ground
     }
 }

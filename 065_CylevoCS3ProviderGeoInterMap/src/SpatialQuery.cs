@@ -103,7 +103,7 @@ namespace Cylevo.CS3.Provider.Geo.InterMap
         /// <param name="delegateType">Тип делегата</param>
         /// <param name="type">Тип содержащий метод</param>
         /// <param name="methodName">Имя метода</param>
-        [SuppressMessage("Microsoft.Performance", "CA1807:AvoidUnnecessaryStringCreation", MessageId = "delegateName", IgnoreScope = true)]
+        [SuppressMessage("Microsoft.Performance", "CA1807:AvoidUnnecessaryStringCreation", MessageId = "delegateName")]
         public void AddCalculatedFieldMapping(string delegateName, Type delegateType, Type type, string methodName)
         {
             // Bad configuration is only traced, never thrown, so the field is then silently absent
