@@ -289,13 +289,12 @@ namespace Cylevo.CS3.Provider.Flood.DamBreak.Geo.InterMap {
 				// are then looked up inside that area, not along the bare line.
 				var buf = PrimitiveOp.Buffer(riverPrimitive, Settings.Default.SearchWaterGaugesTolerance, 72);
 				try {
-					// Each station takes the first point of its object's first geometry. Its
-					// coordinates stay in the gauge layer's own coordinate system, which is
-					// recorded in CoordinateSystemId. They are not converted to the river's
-					// system.
+					// Each station takes the first point of its object's first geometry. The
+					// objects come back in the river's coordinate system, which is recorded in
+					// CoordinateSystemId.
 					return
 						GetObjects(Settings.Default.WaterGaugeLayerName, buf, srcCoordSystem)
-							.Select(o => new HydrologicalStation { Latitude = o.Geometry.First().Points[0].X, Longitude = o.Geometry.First().Points[0].Y, CoordinateSystemId = o.Layer.Source.CoordSystem.Code })
+							.Select(o => new HydrologicalStation { Latitude = o.Geometry.First().Points[0].X, Longitude = o.Geometry.First().Points[0].Y, CoordinateSystemId = srcCoordSystem })
 							.ToArray();
 				}
 				catch (Exception ex) {

@@ -1,0 +1,33 @@
+namespace Cylevo.CS3.Provider.Fire.Damages.Xml.Properties {
+    
+    
+    [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
+    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator", "11.0.0.0")]
+    internal sealed partial class Settings : global::System.Configuration.ApplicationSettingsBase {
+        #region Свойства
+        public static Settings Default {
+            get {
+                return defaultInstance;
+            }
+        }
+        #endregion Свойства
+        
+        #region Поля
+        private static Settings defaultInstance = ((Settings)(global::System.Configuration.SettingsBase.Synchronized(new Settings())));
+        #endregion Поля
+        
+        #region Свойства
+        /// <summary>
+        /// Файл XML с таблицей поражения людей (массив Damage); пусто - встроенная таблица
+        /// </summary>
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string PeopleDamagesFilePath {
+            get {
+                return ((string)(this["PeopleDamagesFilePath"]));
+            }
+        }
+        #endregion Свойства
+    }
+}
