@@ -21,6 +21,10 @@ namespace Cylevo.InterMap.Internal
 {
 }
 
+namespace Cylevo.InterMap.Kernel.database_structures
+{
+}
+
 namespace Cylevo.InterMap.Managers.ServiceManagers
 {
 }

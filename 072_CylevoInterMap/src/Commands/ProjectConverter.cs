@@ -226,7 +226,7 @@ namespace Cylevo.InterMap.Commands
 
             if (objectType == typeof(Project))
             {
-                IProjectProvider prv = Project.LastProject.ProjectProvider;
+                IProjectProvider prv = Project.LastProject?.ProjectProvider;
                 project = new Project();
                 project.ProjectProvider = prv;
                 Read(project, jobj, () => project.Name);

@@ -1,0 +1,107 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using Cylevo.InterMap;
+using Cylevo.InterMap.Commands;
+using Cylevo.InterMap.Managers;
+using Newtonsoft.Json;
+using Xunit;
+
+namespace Cylevo.Tests.InterMap
+{
+    public class ProjectTests : IDisposable
+    {
+        private const string PROJECT_JSON = @"{
+  ""name"": ""Город"", ""description"": ""Дома"",
+  ""symbols"": [ { ""name"": ""Дом"", ""folder"": """", ""symbolType"": ""PointSymbol"", ""renderers"": [] } ],
+  ""storages"": [ { ""name"": ""Сервер WFS"", ""providerName"": ""WFS Provider"", ""enabled"": true,
+    ""layers"": [ { ""name"": ""Дома"", ""caching"": true, ""filter"": """", ""maxSelectedScale"": 1, ""layerType"": ""Standart"",
+      ""enabled"": true, ""sourceTableName"": ""houses"", ""popupTemplate"": null, ""searchColumns"": [ ""NAME"" ], ""popupFields"": [],
+      ""objectClasses"": [ { ""name"": ""Жилые"", ""filter"": ""TYPE = 1"", ""searchMember"": false, ""selectable"": true, ""enabled"": true, ""symbolName"": ""Дом"" } ] } ] } ],
+  ""maps"": []
+}";
+
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "intermap-projects-" + Guid.NewGuid().ToString("N"));
+
+        public ProjectTests()
+        {
+            Directory.CreateDirectory(_folder);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(_folder, true);
+        }
+
+        private static Project Open(string fileName)
+        {
+            var command = new ProjectOpenCommand { ProjectProvider = new FileProjectProvider(fileName) };
+            command.Error += (sender, e) => throw e.Exception;
+            command.Execute();
+            return command.Project;
+        }
+
+        private static void AssertStorageWithObjectClass(Project project)
+        {
+            Storage storage = (Storage)project.Storages.Cast<InterMapObject>().Single();
+            Assert.Equal("Сервер WFS", storage.Name);
+            Assert.Equal("WFS Provider", storage.ProviderName);
+            Layer layer = (Layer)storage.Layers.Cast<InterMapObject>().Single();
+            Assert.Equal("Дома", layer.Name);
+            Assert.Equal(new[] { "NAME" }, layer.SearchColumns);
+            ObjectClass objectClass = (ObjectClass)layer.ObjectClasses.Cast<InterMapObject>().Single();
+            Assert.Equal("Жилые", objectClass.Name);
+            Assert.Equal("TYPE = 1", objectClass.Filter);
+            Assert.Equal("Дом", objectClass.Symbol.Name);
+        }
+
+        [Fact]
+        public void ItmjProjectIsSavedAndLoadedBack()
+        {
+            string source = Path.Combine(_folder, "source.itmj");
+            File.WriteAllText(source, PROJECT_JSON, Encoding.UTF8);
+            Project project = Open(source);
+            AssertStorageWithObjectClass(project);
+
+            // Записывается с настройками чтения ProjectOpenCommand, но ссылки сохраняются только
+            // у объектов: списки полей слоя ProjectConverter читает как простые массивы JSON.
+            var settings = new JsonSerializerSettings
+            {
+                PreserveReferencesHandling = PreserveReferencesHandling.Objects,
+                Formatting = Formatting.Indented,
+                ContractResolver = new ContractResolverWithPrivates(),
+                Converters = { new ProjectConverter(), new Newtonsoft.Json.Converters.StringEnumConverter() }
+            };
+            string saved = Path.Combine(_folder, "saved.itmj");
+            File.WriteAllText(saved, JsonConvert.SerializeObject(project, settings), Encoding.UTF8);
+
+            Project loaded = Open(saved);
+            Assert.Equal("Город", loaded.Name);
+            AssertStorageWithObjectClass(loaded);
+            // Поставщика "WFS Provider" нет (или он отказывает без лицензии), источник слоя не
+            // найден, но имя его таблицы сохраняется.
+            Assert.Equal("houses", ((Layer)((Storage)loaded.Storages.Cast<InterMapObject>().Single()).Layers.Cast<InterMapObject>().Single()).SourceTableName);
+        }
+
+        [Fact]
+        public void ItmProjectIsSavedAndLoadedBack()
+        {
+            string source = Path.Combine(_folder, "source.itmj");
+            File.WriteAllText(source, PROJECT_JSON, Encoding.UTF8);
+            Project project = Open(source);
+
+            // Блок данных .itm (GZip + BinaryFormatter) строит ProjectManager.ToDataBlock;
+            // открытой команды сохранения в коде нет, поэтому метод вызывается через отражение.
+            MethodInfo toDataBlock = typeof(ProjectManager).GetMethod("ToDataBlock", BindingFlags.NonPublic | BindingFlags.Static);
+            string saved = Path.Combine(_folder, "saved.itm");
+            new FileProjectProvider(saved).SaveDataBlock((byte[])toDataBlock.Invoke(null, new object[] { project }));
+
+            Project loaded = Open(saved);
+            Assert.Equal("Город", loaded.Name);
+            AssertStorageWithObjectClass(loaded);
+            Assert.Same(loaded, ((Storage)loaded.Storages.Cast<InterMapObject>().Single()).OwnerProject);
+        }
+    }
+}
