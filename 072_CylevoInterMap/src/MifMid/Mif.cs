@@ -448,11 +448,13 @@ namespace Cylevo.InterMap.MifMid
         /// <returns></returns>
         private string _ReadLineFromChars(BinaryReader reader)
         {
-            // Same line rule as in Mid: the LF of a CRLF pair is left unread, but each record read
-            // starts with a fresh seek.
+            // The LF of a CRLF pair ending the previous line is skipped, so a record of several
+            // lines reads the same from CRLF and LF files.
             StringBuilder stringBuilder = new StringBuilder();
 
             char sym = reader.ReadChar();
+            if (sym == '\n')
+                sym = reader.ReadChar();
             while (sym != '\r' && sym != '\n')
             {
                 stringBuilder.Append(sym);
@@ -766,8 +768,7 @@ namespace Cylevo.InterMap.MifMid
         /// <param name="fileName">Имя Mif-файла</param>
         public void Open(string fileName, bool mifId)
         {
-            // The separator is hard-coded as a backslash, so the built names assume Windows paths.
-            string separator = "\\"; //  Разделитель (для построения имени mid-файла в дальнейшем)
+            string separator = Path.DirectorySeparatorChar.ToString(); //  Разделитель (для построения имени mid-файла в дальнейшем)
             string filePath = string.Empty; //  Имя Mif-файла
 
             // получение имени файла и проверка его существования

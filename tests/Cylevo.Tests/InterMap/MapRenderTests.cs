@@ -1,0 +1,118 @@
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using Cylevo.InterMap;
+using Cylevo.InterMap.Commands;
+using Cylevo.InterMap.Geometry;
+using Xunit;
+
+namespace Cylevo.Tests.InterMap
+{
+    public class MapRenderTests
+    {
+        /// <summary>
+        /// Собирает проект: хранилище с поставщиком в памяти, по слою на таблицу, тематическую
+        /// карту из тематических слоёв этих классов объектов.
+        /// </summary>
+        internal static ThematicMap CreateThematicMap(MemoryDataProvider provider, params (string table, Symbol symbol)[] layers)
+        {
+            var project = new Project();
+            var storage = new Storage { DataProvider = provider };
+            project.Storages.Add(storage);
+            var map = new Map();
+            project.Maps.Add(map);
+            // Данные в метрах (EPSG:3857); у новой карты система координат берётся из
+            // SpatialObject.DefaultSpatialObject, которую задаёт приложение.
+            map.CoordSystem = CoordinateSystem.FromCode(3857);
+            var thematicMap = new ThematicMap();
+            map.ThematicMaps.Add(thematicMap);
+
+            foreach (var (table, symbol) in layers)
+            {
+                var layer = new Layer { Name = table };
+                storage.Layers.Add(layer);
+                layer.Source = new Source(table);
+                var objectClass = new ObjectClass { Name = table };
+                layer.ObjectClasses.Add(objectClass);
+                objectClass.Symbol = symbol;
+
+                var thematicLayer = new ThematicLayer { Name = table };
+                thematicMap.ThematicLayers.Add(thematicLayer);
+                new SetThematicLayerPropertiesCommand { ThematicLayer = thematicLayer, NewObjectClass = objectClass }.Execute();
+            }
+            return thematicMap;
+        }
+
+        internal static MemoryDataProvider CreateData()
+        {
+            var provider = new MemoryDataProvider();
+            provider.Add("zones", PrimitiveFactory.Polygon(new PointF(100, 100), new PointF(100, 400), new PointF(400, 400), new PointF(400, 100)), "NAME", "Зона");
+            provider.Add("rivers", PrimitiveFactory.Polyline(new PointF(600, 100), new PointF(600, 900)), "NAME", "Река");
+            provider.Add("towns", PrimitiveFactory.Point(800, 800), "NAME", "Город");
+            return provider;
+        }
+
+        private static Symbol Fill(Color color, bool withLabel)
+        {
+            var symbol = new FillSymbol();
+            symbol.Renderers.Add(new Renderer_Fill { BrushColor = color });
+            if (withLabel)
+                symbol.Renderers.Add(new Renderer_Fill_DynamicText { Value = "[NAME]", FillColor = Color.Black, FontSize = 10, FontFamilyName = "DejaVu Sans" });
+            return symbol;
+        }
+
+        [Fact]
+        public void ThematicMapIsRenderedToPngWithLabels()
+        {
+            var line = new LineSymbol();
+            line.Renderers.Add(new Renderer_Line { PenColor = Color.Blue, PenWidth = 5 });
+            var town = new PointSymbol();
+            town.Renderers.Add(new Renderer_Point_TrueTypeSymbol { FontFamilyName = "DejaVu Sans", Value = "#9679", FontSize = 14, FillColor = Color.Green });
+            town.Renderers.Add(new Renderer_Point_DynamicText { Value = "[NAME]", FontSize = 10, FillColor = Color.Black, FontFamilyName = "DejaVu Sans" });
+
+            ThematicMap thematicMap = CreateThematicMap(CreateData(),
+                ("zones", Fill(Color.Red, true)), ("rivers", line), ("towns", town));
+
+            using (var renderer = new MapRenderer(200, 200) { ThematicMap = thematicMap })
+            {
+                // 1000 x 1000 м на 200 пикселах: 5 м на пиксел, ось Y вверх, пиксел = (x / 5, 200 - y / 5).
+                renderer.ViewTransform.ZoomToExtent(new ExtentD(0, 0, 1000, 1000));
+                using (Bitmap bitmap = renderer.RenderToBitmap())
+                {
+                    string path = Path.Combine(Path.GetTempPath(), "intermap-render.png");
+                    bitmap.Save(path, ImageFormat.Png);
+                    using (var png = new Bitmap(path))
+                    {
+                        // Угол зоны (120, 380) м -> пиксел (24, 124): заливка красным.
+                        Assert.Equal(Color.Red.ToArgb(), png.GetPixel(24, 124).ToArgb());
+                        // Река x = 600 м -> столбец 120, середина y = 500 м -> строка 100: синее перо.
+                        Assert.Equal(Color.Blue.ToArgb(), png.GetPixel(120, 100).ToArgb());
+                        // Вне объектов изображение прозрачно: при отрисовке на заданный графический
+                        // объект буфер фон не заливает.
+                        Assert.Equal(0, png.GetPixel(190, 190).A);
+                        // Подпись зоны - чёрный текст внутри зоны (пикселы 20..80 x 120..180).
+                        Assert.True(CountDark(png, new Rectangle(20, 120, 60, 60)) > 0);
+                        // Знак города (160, 40): зелёный; подпись города - чёрный текст рядом.
+                        Assert.True(Count(png, new Rectangle(150, 30, 20, 20), c => c.G > 100 && c.R < 100 && c.B < 100) > 0);
+                        Assert.True(CountDark(png, new Rectangle(100, 0, 100, 80)) > 0);
+                    }
+                }
+            }
+        }
+
+        internal static int CountDark(Bitmap bitmap, Rectangle rect)
+        {
+            return Count(bitmap, rect, c => c.R < 80 && c.G < 80 && c.B < 80 && c.A > 200);
+        }
+
+        internal static int Count(Bitmap bitmap, Rectangle rect, System.Func<Color, bool> predicate)
+        {
+            int count = 0;
+            for (int y = rect.Top; y < rect.Bottom; y++)
+                for (int x = rect.Left; x < rect.Right; x++)
+                    if (predicate(bitmap.GetPixel(x, y)))
+                        count++;
+            return count;
+        }
+    }
+}
