@@ -1,5 +1,5 @@
-// Пространства имён, которые файлы сборки называют в директивах using, но типов которых код не
-// использует.
+// Пространства имён Cylevo.InterMap (и пространства имён, которые называют файлы этой сборки),
+// которые файлы называют в директивах using, но типов которых код не использует.
 
 namespace Cylevo.InterMap.Annotation
 {
@@ -30,6 +30,26 @@ namespace Cylevo.InterMap.Managers.ServiceManagers
 }
 
 namespace Cylevo.InterMap.Parameters
+{
+}
+
+namespace Cylevo.InterMap.Projections
+{
+}
+
+namespace Cylevo.InterMap.Provider.Wms
+{
+}
+
+namespace Cylevo.InterMap.Providers.Common
+{
+}
+
+namespace Cylevo.InterMap.Providers.Common.InterMap
+{
+}
+
+namespace Cylevo.InterMap.Providers.Common.UI
 {
 }
 
