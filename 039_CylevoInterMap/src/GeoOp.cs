@@ -216,7 +216,7 @@ namespace Cylevo.InterMap
             if (primitive.CoordinateSystemCode == 0)
             {
                 PointF fnearestPoint;
-                var result = PrimitiveOp.GetDistance(out fnearestPoint, point, primitive);
+                var result = PrimitiveOp.GetDistance(out fnearestPoint, (PointF)point, primitive);
                 nearestPoint = (PointD)fnearestPoint;
                 return result;
             }
@@ -276,7 +276,7 @@ namespace Cylevo.InterMap
             else if (primitive.CoordinateSystemCode == 0 || primitive.CoordinateSystemCode == coordinateSystemCode)
             {
                 PointF fNearestPoint;
-                var result = PrimitiveOp.GetDistance(out fNearestPoint, point, primitive);
+                var result = PrimitiveOp.GetDistance(out fNearestPoint, (PointF)point, primitive);
                 nearestPoint = (PointD)fNearestPoint;
                 if (coordinateSystemCode == WEB_MERCATOR)
                 {
