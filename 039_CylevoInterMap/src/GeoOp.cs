@@ -1287,11 +1287,11 @@ namespace Cylevo.InterMap
             var result = GeoDistance(pts[0], pts[1]);
             var safe = GeoDistance(pts[2], pts[3]);
             // The factor is the geometric mean of the east-west and north-south ground lengths of
-            // a 2000-unit cross, divided by the 1000-unit half-span. Each ground length is about
+            // a 2000-unit cross, divided by the 2000-unit span. Each ground length is about
             // 2·delta·k, so the result is k, the number of metres per projected unit at this
             // point. Example: at 60° latitude each arm spans about 1000 m of ground over 2000
             // units, so the result is about 0.5.
-            return Math.Sqrt(result * safe) / delta;
+            return Math.Sqrt(result * safe) / (2 * delta);
         }
 
         /// <summary>
