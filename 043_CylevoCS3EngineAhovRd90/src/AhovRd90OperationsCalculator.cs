@@ -316,7 +316,7 @@ namespace Cylevo.CS3.Engine.AhovRd90
                     Status = OperationStatus.Parallel,
                     CycleDuration = TimeSpan.FromMinutes(timeOfCistenrWorkCycle),
                     NumCycles = numRounds,
-                    ForcesAndEquipment = new Resource[]
+                    ForcesAndEquipment = new ResourceAmount[]
                     {
                         new ResourceAmount
                         {
@@ -324,7 +324,7 @@ namespace Cylevo.CS3.Engine.AhovRd90
                             Amount = cisternQuantity
                         }
                     },
-                    Resources = new List<Resource>
+                    Resources = new List<ResourceAmount>
                     {
                         new ResourceAmount
                         {

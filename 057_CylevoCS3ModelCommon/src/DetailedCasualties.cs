@@ -1,3 +1,4 @@
+using System;
 using System.Runtime.Serialization;
 
 namespace Cylevo.CS3.Model.Common
@@ -59,6 +60,56 @@ namespace Cylevo.CS3.Model.Common
         {
             // MemberwiseClone keeps the runtime type, so the cast result is a DetailedCasualties.
             return (Casualties)base.Clone();
+        }
+
+        /// <summary>
+        /// Округление детализированных потерь в большую сторону
+        /// </summary>
+        /// <param name="killed">Количество погибших</param>
+        /// <param name="seriouslyInjured">Количество тяжело пострадавших</param>
+        /// <param name="moderateInjured">Количество пострадавших средней тяжести</param>
+        /// <param name="slightlyInjured">Количество легко пострадавших</param>
+        /// <param name="maxSum">Предельное значение суммарных потерь</param>
+        /// <returns>Округленные потери</returns>
+        public static DetailedCasualties Round(double? killed, double? seriouslyInjured, double? moderateInjured, double? slightlyInjured, int maxSum)
+        {
+            // Как и Casualties.Round: каждая категория округляется вверх, а при превышении maxSum
+            // уменьшается не более чем на единицу, начиная с самой легкой.
+            var values = new[] { slightlyInjured, moderateInjured, seriouslyInjured, killed };
+            var rounded = new int?[values.Length];
+            int sum = 0;
+            for (int i = 0; i < values.Length; i++)
+            {
+                if (values[i] != null && !(values[i] > -1))
+                {
+                    throw new ArgumentException(i == 3 ? "killed" : "injured");
+                }
+                if (values[i] != null)
+                {
+                    rounded[i] = (int)Math.Ceiling(values[i].Value);
+                    sum += rounded[i].Value;
+                }
+            }
+            for (int i = 0; i < rounded.Length && sum > maxSum; i++)
+            {
+                if ((rounded[i] != null) && (rounded[i] > 0))
+                {
+                    rounded[i]--;
+                    sum--;
+                }
+            }
+            if (sum > maxSum)
+            {
+                throw new ArgumentException("maxSum", "После округления суммарные потери превышают предельное значение");
+            }
+
+            return new DetailedCasualties
+            {
+                SlightlyInjured = rounded[0],
+                ModerateInjured = rounded[1],
+                SeriouslyInjured = rounded[2],
+                Killed = rounded[3]
+            };
         }
 
         /// <summary>

@@ -12,6 +12,7 @@ namespace Cylevo.CS3.Engine.AhovRd90.Calculators
     using Cylevo.CS3.Model.AhovRd90;
     using Cylevo.CS3.Model.Common;
 	using Cylevo.InterMap.Geometry;
+	using PrimitiveFactory = Cylevo.InterMap.Geometry.PrimitiveFactory;
     
 	/// <summary>
 	/// Калькулятор потерь населения.
@@ -350,7 +351,7 @@ namespace Cylevo.CS3.Engine.AhovRd90.Calculators
                         task, 
                         isPopulationInformed,
                         true),
-                isSupportCalculation: false);
+                includeBuilding: false);
 
             accidentZonePopulation.AddRange(ruralAccidentZonePopulation);
 
