@@ -50,7 +50,7 @@ namespace Cylevo.CS3.Engine.Oil.OilSpillage
                 }
                 // The buffer distance is applied after transforming, so it is read in the units of
                 // DefaultCS rather than of the task's own coordinate system.
-                geom = PrimitiveOp.Buffer(geom, (float)CommonSettings.Instance.TaskSettings.OilSpillageTask.BuildingSearchTolerance);
+                geom = PrimitiveOp.Buffer(geom, (float)CommonSettings.Instance.TaskSettings.OilSpillageTask.BuildingSearchTolerance, PrimitiveOp.BufferDefaultQuality);
 
                 populationList = calculator.Calculate(task.InputData.AccidentDateTime, geom, CommonSettings.Instance.DefaultCS);
             }
@@ -75,7 +75,7 @@ namespace Cylevo.CS3.Engine.Oil.OilSpillage
                 {
                     geom = geoProvider.Transform(geom, task.Result.CoordSystemCode, CommonSettings.Instance.DefaultCS);
                 }
-                geom = PrimitiveOp.Buffer(geom, (float)CommonSettings.Instance.TaskSettings.OilSpillageTask.BuildingSearchTolerance);
+                geom = PrimitiveOp.Buffer(geom, (float)CommonSettings.Instance.TaskSettings.OilSpillageTask.BuildingSearchTolerance, PrimitiveOp.BufferDefaultQuality);
                 var oilPopulationList = calculator.Calculate(task.InputData.AccidentDateTime, geom, CommonSettings.Instance.DefaultCS).ToArray();
                 // The Where is evaluated lazily while AddRange runs, so the trace ids are checked
                 // against the zone list; an id already present is skipped, which keeps the zone

@@ -7,6 +7,7 @@ using Cylevo.CS3.Engine.Common.Services;
 using Cylevo.CS3.Model.Oil.OilSpillage;
 using Cylevo.InterMap.Geometry;
 using Cylevo.InterMap.Grids;
+using PrimitiveFactory = Cylevo.InterMap.Geometry.PrimitiveFactory;
 
 namespace Cylevo.CS3.Engine.Oil.OilSpillage
 {

@@ -100,7 +100,7 @@ namespace Cylevo.CS3.Engine.Oil.OilSpillage
                     // Holds the level of the previous step so the rise in level can be turned into
                     // added volume.
                     var prevMinLevel = minLevel;
-                    _Queue.Dequeue(ref minLevel, ref pos);
+                    _Queue.Dequeue(out minLevel, out pos);
 
                     // Each cell is keyed by its top-left node. A node touches the four cells that
                     // meet at it, and each of them enters the pool at the current level.
@@ -255,7 +255,7 @@ namespace Cylevo.CS3.Engine.Oil.OilSpillage
                 var pos = default(Pos2I);
                 while (_Queue.Count > 0)
                 {
-                    _Queue.Dequeue(ref h22, ref pos);
+                    _Queue.Dequeue(out h22, out pos);
 
                     // Nodes outside the grid get a height above the level. They are then never
                     // queued and act as walls.
@@ -377,7 +377,7 @@ namespace Cylevo.CS3.Engine.Oil.OilSpillage
                 var pos = default(Pos2I);
                 while (_Queue.Count > 0)
                 {
-                    _Queue.Dequeue(ref dequeuedLevel, ref pos);
+                    _Queue.Dequeue(out dequeuedLevel, out pos);
 
                     var h11 = relief.TryGet(pos.Row - 1, pos.Col - 1) ?? _level + 1;
                     var h12 = relief.TryGet(pos.Row - 1, pos.Col) ?? _level + 1;

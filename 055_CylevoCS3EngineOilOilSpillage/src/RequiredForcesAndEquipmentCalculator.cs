@@ -39,7 +39,8 @@ namespace Cylevo.CS3.Engine.Oil.OilSpillage
                     {
                         landDamageZone = geoService.Transform(landDamageZone, inputData.CoordSystemCode, coordSystemCode);
                     }
-                    inputData.LandDamageZoneArea = PrimitiveOp.GetArea(landDamageZone);
+                    // Площадь задается в гектарах (м² / 10000).
+                    inputData.LandDamageZoneArea = PrimitiveOp.GetArea(landDamageZone) / 10000;
                 }
                 else
                 {

@@ -65,7 +65,7 @@ namespace Cylevo.CS3.Engine.Oil.OilSpillage
 
                 while (_Queue.Count > 0)
                 {
-                    _Queue.Dequeue(ref distance, ref riverNetJoint);
+                    _Queue.Dequeue(out distance, out riverNetJoint);
 
                     if (riverNetJoint.OutflowSegments == null)
                     {
