@@ -4,7 +4,6 @@ using System.Linq;
 using Cylevo.CS3.Engine.Common.Helpers;
 using Cylevo.InterMap;
 using Cylevo.InterMap.Geometry;
-using PrimitiveFactory = Cylevo.InterMap.Geometry.PrimitiveFactory;
 
 namespace Cylevo.CS3.Engine.Common
 {

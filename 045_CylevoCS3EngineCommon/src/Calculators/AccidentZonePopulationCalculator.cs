@@ -77,8 +77,8 @@ namespace Cylevo.CS3.Engine.Common.Calculators
         /// <param name="includeBuilding"> Использовать ли населения зданий. </param>
         public static List<AccidentZonePopulation> Calculate(IGeoService geoProvider, string settlementLayerName, string buildingsLayerName,
                                                              string wkt, int coordSystemCode, DateTime accidentDateTime,
-                                                             Func<MapObject, int, AffectedPeopleBrief> affectedPeopleBriefCalculator,
-                                                             Func<Primitive, double?, AffectedPeopleBrief, AffectedPeopleBrief> affectedPeopleBriefInOpenAreaCalculator,
+                                                             Func<MapObject, int, AffectedPeopleBrief> affectedPeopleBriefCalculator = null,
+                                                             Func<Primitive, double?, AffectedPeopleBrief, AffectedPeopleBrief> affectedPeopleBriefInOpenAreaCalculator = null,
                                                              bool includeBuilding = true)
         {
             // The zone comes in as WKT in coordSystemCode; all later intersections are done in the

@@ -4,7 +4,6 @@ using Cylevo.CS3.Engine.Common.Services;
 using Cylevo.CS3.Model.Common;
 using Cylevo.InterMap;
 using Cylevo.InterMap.Geometry;
-using PrimitiveFactory = Cylevo.InterMap.Geometry.PrimitiveFactory;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

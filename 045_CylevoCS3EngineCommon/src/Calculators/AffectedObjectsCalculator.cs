@@ -57,9 +57,9 @@ namespace Cylevo.CS3.Engine.Common.Calculators
         /// <param name="includeBuilding"> Использовать ли населения зданий. </param>
         public static List<AffectedObject> Calculate(IGeoService geoProvider, string settlementLayerName,
             string buildingsLayerName, string wkt, int coordSystemCode, DateTime accidentDateTime,
-            Func<MapObject, int, AffectedPeopleBrief> affectedPeopleBriefCalculator,
-            Func<Primitive, double?, AffectedPeopleBrief, AffectedPeopleBrief> affectedPeopleBriefInOpenAreaCalculator,
-            Func<MapObject, AffectedObject, AffectedObject> updateAffectedObject,
+            Func<MapObject, int, AffectedPeopleBrief> affectedPeopleBriefCalculator = null,
+            Func<Primitive, double?, AffectedPeopleBrief, AffectedPeopleBrief> affectedPeopleBriefInOpenAreaCalculator = null,
+            Func<MapObject, AffectedObject, AffectedObject> updateAffectedObject = null,
             bool includeBuilding = true)
         {
             // The zone comes in as WKT in coordSystemCode; all later intersections are done in the

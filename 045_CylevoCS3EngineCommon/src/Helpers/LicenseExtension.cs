@@ -62,7 +62,7 @@ namespace Cylevo.CS3.Engine.Common.Helpers
         {
             // The coordinates are narrowed to float, which loses precision beyond about 7
             // significant digits.
-            license.CheckComponent(componentId, Cylevo.InterMap.Geometry.PrimitiveFactory.Point((float)longitude, (float)latitude));
+            license.CheckComponent(componentId, PrimitiveFactory.Point((float)longitude, (float)latitude));
         }
     }
 }

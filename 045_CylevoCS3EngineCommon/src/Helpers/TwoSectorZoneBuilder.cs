@@ -75,7 +75,7 @@ namespace Cylevo.CS3.Engine.Common.Helpers
                 _AddSector(res, center, backwardSectorRadius, azimuthRadians + Math.PI - backwardSectorSweepAngleRadians / 2, backwardSectorSweepAngleRadians, backwardSectorPointsCount);
             }
 
-            return Cylevo.InterMap.Geometry.PrimitiveFactory.Polygon(CoordinateSystemCode, res.ToArray());
+            return PrimitiveFactory.Polygon(CoordinateSystemCode, res.ToArray());
         }
 
         private void _AddSector(List<PointD> points, PointD center, double radius, double startAngle, double sweepAngle, int numPoints)
