@@ -7,21 +7,15 @@ namespace Proj4Net
     /// </summary>
     public class CoordinateReferenceSystem
     {
-        internal CoordinateReferenceSystem(string name, string parameters, Projection.Projection projection,
+        internal CoordinateReferenceSystem(string name, Projection.Projection projection,
             ProjNet.CoordinateSystems.CoordinateSystem coordinateSystem)
         {
             Name = name;
-            Parameters = parameters;
             Projection = projection;
             CoordinateSystem = coordinateSystem;
         }
 
-        public string Name { get; private set; }
-
-        /// <summary>
-        /// Строка параметров proj4
-        /// </summary>
-        public string Parameters { get; private set; }
+        internal string Name { get; private set; }
 
         public Projection.Projection Projection { get; private set; }
 

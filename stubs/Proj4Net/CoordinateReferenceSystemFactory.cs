@@ -63,7 +63,7 @@ namespace Proj4Net
             try
             {
                 var coordinateSystem = (ProjNet.CoordinateSystems.CoordinateSystem)_Factory.CreateFromWkt(wkt);
-                return new CoordinateReferenceSystem(name, parameters, projection, coordinateSystem);
+                return new CoordinateReferenceSystem(name, projection, coordinateSystem);
             }
             catch (Exception e)
             {

@@ -1,6 +1,6 @@
 // Заменитель библиотеки Proj4Net: разбор строки proj4 ("+proj=tmerc +lon_0=39 ...") и перевод её в WKT
 // для пакета ProjNET. Поддерживаются проекции, которые есть в каталогах: longlat, tmerc, utm, merc
-// (merc на сфере с +nadgrids=@null - Web Mercator), эллипсоиды WGS84, krass, +a/+b/+rf и +towgs84.
+// (только merc на сфере с +nadgrids=@null - Web Mercator), эллипсоиды WGS84, krass, +a/+b/+rf и +towgs84.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -67,8 +67,6 @@ namespace Proj4Net
             {
                 case "longlat":
                 case "latlong":
-                case "lonlat":
-                case "latlon":
                     projection = new Projection.LongLatProjection(proj);
                     return _GeogCS(name, a, rf, _GetToWgs84(p));
 
@@ -107,20 +105,7 @@ namespace Proj4Net
                             "false_easting", _Get(p, "x_0", 0),
                             "false_northing", _Get(p, "y_0", 0));
                     }
-                    double latTs = _Get(p, "lat_ts", 0);
-                    if (latTs != 0)
-                    {
-                        return _ProjCS(name, _GeogCS(name, a, rf, _GetToWgs84(p)), "Mercator_2SP",
-                            "standard_parallel_1", latTs,
-                            "central_meridian", _Get(p, "lon_0", 0),
-                            "false_easting", _Get(p, "x_0", 0),
-                            "false_northing", _Get(p, "y_0", 0));
-                    }
-                    return _ProjCS(name, _GeogCS(name, a, rf, _GetToWgs84(p)), "Mercator_1SP",
-                        "central_meridian", _Get(p, "lon_0", 0),
-                        "scale_factor", _Get(p, "k_0", _Get(p, "k", 1)),
-                        "false_easting", _Get(p, "x_0", 0),
-                        "false_northing", _Get(p, "y_0", 0));
+                    throw new Proj4NetException("Поддерживается только сферический Меркатор (Web Mercator)");
 
                 default:
                     throw new Proj4NetException("Не поддерживается проекция +proj=" + proj);

@@ -17,7 +17,7 @@ namespace Proj4Net.Projection
         /// <summary>
         /// Значение параметра +proj, например "tmerc"
         /// </summary>
-        public string Name { get; private set; }
+        internal string Name { get; private set; }
 
         /// <summary>
         /// Проекция для южного полушария (+south)
