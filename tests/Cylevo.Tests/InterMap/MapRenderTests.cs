@@ -100,6 +100,22 @@ namespace Cylevo.Tests.InterMap
             }
         }
 
+        [Fact]
+        public void MetafileRecordingEndsWithoutError()
+        {
+            ThematicMap thematicMap = CreateThematicMap(CreateData(), ("zones", Fill(Color.Red, false)));
+            using (var renderer = new MapRenderer(200, 200) { ThematicMap = thematicMap })
+            using (var stream = new MemoryStream())
+            {
+                renderer.ViewTransform.ZoomToExtent(new ExtentD(0, 0, 1000, 1000));
+                renderer.RenderToMetafile(stream);
+                // Под Mono (libgdiplus) запись EMF проходит без ошибок, но в поток ничего не
+                // записывается; в .NET на Windows метафайл не пуст.
+                bool isMono = System.Type.GetType("Mono.Runtime") != null;
+                Assert.Equal(isMono, stream.Length == 0);
+            }
+        }
+
         internal static int CountDark(Bitmap bitmap, Rectangle rect)
         {
             return Count(bitmap, rect, c => c.R < 80 && c.G < 80 && c.B < 80 && c.A > 200);
