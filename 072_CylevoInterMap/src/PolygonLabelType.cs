@@ -5,14 +5,14 @@ namespace Cylevo.InterMap
     /// </summary>
     public enum PolygonLabelType
     {
-        /// <summary>Размещение не выполнялось.</summary>
-        None,
-
         /// <summary>Подпись не размещена.</summary>
-        NotPlaced,
+        None = 0,
+
+        /// <summary>Подпись не размещена (то же, что None).</summary>
+        NotPlaced = None,
 
         /// <summary>Первый вариант подписи внутри полигона.</summary>
-        FirstInside,
+        FirstInside = 1,
 
         /// <summary>Первый вариант подписи в центре полигона.</summary>
         FirstOnCenter,

@@ -47,6 +47,8 @@ namespace Cylevo.Tests.InterMap
         {
             var provider = new MemoryDataProvider();
             provider.Add("zones", PrimitiveFactory.Polygon(new PointF(100, 100), new PointF(100, 400), new PointF(400, 400), new PointF(400, 100)), "NAME", "Зона");
+            // Зона 5 x 5 пикселов: подпись в ней не помещается.
+            provider.Add("zones", PrimitiveFactory.Polygon(new PointF(500, 500), new PointF(500, 525), new PointF(525, 525), new PointF(525, 500)), "NAME", "Малая зона");
             provider.Add("rivers", PrimitiveFactory.Polyline(new PointF(600, 100), new PointF(600, 900)), "NAME", "Река");
             provider.Add("towns", PrimitiveFactory.Point(800, 800), "NAME", "Город");
             return provider;
@@ -92,6 +94,8 @@ namespace Cylevo.Tests.InterMap
                         Assert.Equal(0, png.GetPixel(190, 190).A);
                         // Подпись зоны - чёрный текст внутри зоны (пикселы 20..80 x 120..180).
                         Assert.True(CountDark(png, new Rectangle(20, 120, 60, 60)) > 0);
+                        // Неразмещённая подпись малой зоны не рисуется (в том числе в начале координат вида).
+                        Assert.Equal(0, CountDark(png, new Rectangle(0, 0, 60, 20)));
                         // Знак города (160, 40): зелёный; подпись города - чёрный текст рядом.
                         Assert.True(Count(png, new Rectangle(150, 30, 20, 20), c => c.G > 100 && c.R < 100 && c.B < 100) > 0);
                         Assert.True(CountDark(png, new Rectangle(100, 0, 100, 80)) > 0);
