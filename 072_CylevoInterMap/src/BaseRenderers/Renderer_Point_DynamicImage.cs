@@ -68,10 +68,15 @@ namespace Cylevo.InterMap.BaseRenderers
         }
 
         /// <summary>
-        /// Размещает изображение у каждой точки объекта и рисует его в найденном месте.
+        /// Размещает изображение у каждой точки объекта и рисует его в найденном месте
+        /// (при включённой кластеризации объект рисуется в составе кластера).
         /// </summary>
         protected override void DrawObject(Graphics graphics, MapObject mapObject, DrawMode drawMode)
         {
+            // Объекты, принятые в кластеры, рисуются в EndDraw изображением кластера.
+            if (IsClusteringEnabled && Clusterizer.AddObject(graphics, mapObject, drawMode))
+                return;
+
             ObjectHolder<Image> im = null;
             ObjectHolder<Bitmap> bb = null;
             try
