@@ -1,0 +1,54 @@
+using System;
+using System.IO;
+using Cylevo.CS3.Engine.Common;
+using Cylevo.CS3.Provider.Relief.File;
+using Cylevo.InterMap.Geometry;
+using Xunit;
+
+namespace Cylevo.Tests.Providers
+{
+    public class FileReliefServiceTests
+    {
+        [Fact]
+        public void SurferGridGivesHeightsAndBlockGrid()
+        {
+            // Surfer 6 (DSBB) 32x32 (меньше 32 ячеек поставщик блоков 32x32 отбрасывает): центры крайних ячеек 5 и 315,
+            // то есть экстент 0..320 с шагом 10; высота - плоскость z = 100 + 0,5x + 0,25y, которую билинейная
+            // интерполяция воспроизводит точно: z(100, 200) = 100 + 50 + 50 = 200.
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".grd");
+            using (var writer = new BinaryWriter(File.Create(path)))
+            {
+                writer.Write(new[] { (byte)'D', (byte)'S', (byte)'B', (byte)'B' });
+                writer.Write((short)32);
+                writer.Write((short)32);
+                foreach (double bound in new[] { 5.0, 315, 5, 315, 0, 1000 })
+                    writer.Write(bound);
+                for (int row = 0; row < 32; row++)
+                    for (int col = 0; col < 32; col++)
+                        writer.Write((float)(100 + 0.5 * (5 + 10 * col) + 0.25 * (5 + 10 * row)));
+            }
+            try
+            {
+                var relief = new FileReliefService(path, 3857);
+                Assert.Equal(3857, relief.CoordSystemCode);
+                Assert.Equal(10, relief.GridStep, 9);
+                Assert.Equal(new ExtentD(0, 0, 320, 320), relief.GetExtent());
+                Assert.Equal(200, relief.ReliefPointAsync(new PointD(100, 200)).Result, 4);
+                Assert.True(double.IsNaN(relief.ReliefPointAsync(new PointD(400, 200)).Result));
+
+                // Ячейка [строка 2, столбец 3] (центр (35, 25)) вырезки 40x40 м от (20, 10).
+                var matrix = relief.ReliefMatrixAsync(new SpatialMatrixProperties(new ExtentD(20, 10, 60, 50), 4, 4)).Result;
+                Assert.Equal(4, matrix.Width);
+                Assert.Equal(100 + 0.5 * 55 + 0.25 * 35, matrix[2, 3], 4);
+
+                var blockGrid = relief.GetReliefBlockGrid();
+                Assert.Equal(200, blockGrid.GetBilinear(new PointD(100, 200)), 3);
+                Assert.Equal(100 + 0.5 * 315 + 0.25 * 5, blockGrid[0, 31], 3);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+    }
+}
