@@ -26,5 +26,10 @@ namespace Cylevo.CS3.Engine.Common
         /// концентрацией, определённой за N+1 итерацию
         /// </summary>
         LinearInterpolation,
+        
+        /// <summary>
+        /// Поиск величины (аргумента), при которой функция принимает заданное значение: середина найденного интервала
+        /// </summary>
+        FindMagnitute = Middle,
     }
 }
