@@ -51,7 +51,8 @@ namespace Cylevo.InterMap.Provider.Wfs
             }
             else // _version == WfsVersion.WFS_1_1_0
             {
-                result_collection = xml.Descendants(XmlHelper.GML + "featureMembers").FirstOrDefault();
+                // Объекты приходят в одном gml:featureMembers или каждый в своём gml:featureMember
+                result_collection = xml.Descendants(XmlHelper.GML + "featureMembers").FirstOrDefault() ?? xml.Descendants(XmlHelper.WFS + "FeatureCollection").FirstOrDefault();
             }
 
             // When no collection element is found, the result is an empty table that still has its

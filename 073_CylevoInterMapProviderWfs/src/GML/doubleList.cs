@@ -17,14 +17,14 @@ namespace Cylevo.InterMap.Provider.Wfs.GML {
         }
 
         /// <summary>
-        /// Items must be separated by single spaces and parse with GmlConverter.FloatFormat. A null
-        /// or empty source leaves the list empty.
+        /// Items are separated by spaces (repeated and trailing spaces are skipped) and parse with
+        /// GmlConverter.FloatFormat. A null or empty source leaves the list empty.
         /// </summary>
         public void Parse(string source) {
             Clear();
             if (String.IsNullOrEmpty(source))
                 return;
-            var splitOut = source.Split(' ');
+            var splitOut = source.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
             Capacity = splitOut.Length;
             foreach (var splitItem in splitOut)
                 Add(Double.Parse(splitItem, GmlConverter.FloatFormat));

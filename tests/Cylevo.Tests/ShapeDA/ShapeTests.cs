@@ -1,0 +1,96 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using Cylevo.InterMap.Geometry;
+using Cylevo.InterMap.ShapeDA;
+using Xunit;
+
+namespace Cylevo.Tests.ShapeDA
+{
+    /// <summary>
+    /// Shape-файлы пишет ogr2ogr (у Shape запись закрыта и не вызывается), читает Shape и Dbf.
+    /// Исходные данные - GeoJSON тестового WFS-сервера (Wfs/Data).
+    /// </summary>
+    public class ShapeTests : IDisposable
+    {
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "cylevo-shp-" + Guid.NewGuid().ToString("N"));
+
+        public ShapeTests()
+        {
+            Directory.CreateDirectory(_dir);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(_dir, true);
+        }
+
+        private string MakeShape(string layer, string encoding)
+        {
+            string src = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Wfs", "Data", layer + ".geojson");
+            string dst = Path.Combine(_dir, layer + ".shp");
+            var psi = new ProcessStartInfo("ogr2ogr", $"-f \"ESRI Shapefile\" -lco ENCODING={encoding} \"{dst}\" \"{src}\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardError = true
+            };
+            using (var process = Process.Start(psi))
+            {
+                string error = process.StandardError.ReadToEnd();
+                process.WaitForExit();
+                Assert.True(process.ExitCode == 0, error);
+            }
+            return dst;
+        }
+
+        [Fact]
+        public void PointsWithDbfInCp1251AreRead()
+        {
+            string path = MakeShape("settlements", "CP1251");
+            // ogr2ogr указывает кодировку в .cpg; в заголовок DBF (байт 29) пишем код 201 - Russian Windows,
+            // как в DBF, сохранённых русскими ГИС
+            using (var dbf = File.OpenWrite(Path.ChangeExtension(path, "dbf")))
+            {
+                dbf.Position = 29;
+                dbf.WriteByte(201);
+            }
+            using (var shape = new Shape())
+            {
+                shape.Open(path);
+
+                Assert.Equal(Shape.ShapeFileType.TypePoint, shape.ShapeType);
+                Assert.Equal(3, shape.Count);
+                // точки (30.25 59.5), (30.75 59.25), (30.5 59.75)
+                Assert.Equal(new ExtentD(30.25, 59.25, 30.75, 59.75), shape.Extent);
+
+                PrimitiveD point = shape.GetPrimitive(2);
+                Assert.Equal(GeometryType.Point, point.GeometryType);
+                Assert.Equal(1, point.Count);
+                Assert.Equal("Берёзово", point.DataRow["name"]);
+                Assert.Equal(350, point.DataRow["population"]);
+                Assert.Equal(7.25, point.DataRow["height"]);
+            }
+        }
+
+        [Fact]
+        public void PolygonWithHoleIsReadInMemoryModeWithShapeId()
+        {
+            MakeShape("lakes", "UTF-8");
+            using (var shape = new Shape(true))
+            {
+                // без расширения: файл ищется по имени в каталоге
+                shape.Open(Path.Combine(_dir, "lakes"), true);
+
+                Assert.Equal(Shape.ShapeFileType.TypePolygon, shape.ShapeType);
+                PrimitiveD lake = shape.GetPrimitive(1);
+                Assert.Equal(GeometryType.Polygon, lake.GeometryType);
+                // внешний контур и дырка
+                Assert.Equal(2, lake.Count);
+                // SHAPE_ID - номер записи с нуля
+                Assert.Equal(0, lake.DataRow["SHAPE_ID"]);
+                Assert.Equal("Круглое", lake.DataRow["name"]);
+                Assert.Equal(4.5, lake.DataRow["depth"]);
+            }
+        }
+    }
+}
