@@ -1,0 +1,107 @@
+using System.Linq;
+using Cylevo.InterMap.Geometry;
+using Cylevo.InterMap.Provider.Wfs;
+using Cylevo.InterMap.Provider.Wfs.GML;
+using Xunit;
+
+namespace Cylevo.Tests.Wfs
+{
+    /// <summary>
+    /// WfsClient (за проверкой лицензии WfsProvider) против MapServer с данными Wfs/Data/*.geojson.
+    /// В WFS 1.1.0 и 2.0.0 EPSG:4326 отдаётся в порядке осей EPSG: широта, долгота.
+    /// В 2.0.0 MapServer называет слои с префиксом пространства имён: "ms:lakes".
+    /// </summary>
+    public class WfsClientTests : Xunit.IClassFixture<WfsServerFixture>
+    {
+        private readonly WfsServerFixture _server;
+
+        public WfsClientTests(WfsServerFixture server)
+        {
+            _server = server;
+        }
+
+        [Theory]
+        [InlineData(WfsVersion.WFS_1_1_0, "")]
+        [InlineData(WfsVersion.WFS_2_0_0, "ms:")]
+        public void CapabilitiesAndFeatureTypeDescribeLayers(WfsVersion version, string prefix)
+        {
+            var client = new WfsClient(_server.Url, version);
+
+            var layers = client.GetCapabilities();
+            Assert.Equal(new[] { "lakes", "roads", "settlements" }.Select(n => prefix + n), layers.Keys.OrderBy(k => k));
+            WfsLayer settlements = layers[prefix + "settlements"];
+            Assert.Equal(4326, settlements.EpsgCode);
+            // охват точек: долгота 30.25..30.75, широта 59.25..59.75
+            Assert.Equal(new[] { 30.25, 59.25 }, settlements.Feature.WGS84BoundingBox.LowerCorner);
+            Assert.Equal(new[] { 30.75, 59.75 }, settlements.Feature.WGS84BoundingBox.UpperCorner);
+
+            client.DescribeFeatureType(settlements);
+            Assert.True(settlements.IsFieldsReady);
+            Assert.Equal("msGeometry", settlements.SpatialField);
+            Assert.Equal(typeof(GeometryPropertyType), settlements.NestedFields["msGeometry"]);
+            Assert.Equal(typeof(string), settlements.NestedFields[WfsLayer.COLUMN_ID]);
+            Assert.Equal(typeof(long), settlements.NestedFields["population"]);
+            Assert.Equal(typeof(double), settlements.NestedFields["height"]);
+            Assert.Equal(typeof(string), settlements.NestedFields["name"]);
+        }
+
+        [Fact]
+        public void GetFeatureReadsPointsWithAttributes()
+        {
+            var client = new WfsClient(_server.Url, WfsVersion.WFS_1_1_0);
+            WfsLayer layer = client.GetCapabilities()["settlements"];
+            client.DescribeFeatureType(layer);
+
+            var table = client.GetFeature(layer);
+
+            Assert.Equal(3, table.Rows.Count);
+            var row = table.Rows[1];
+            Assert.Equal("settlements.2", row[WfsLayer.COLUMN_ID]);
+            Assert.Equal("Берёзово", row["name"]);
+            Assert.Equal(350L, row["population"]);
+            Assert.Equal(7.25, row["height"]);
+            var point = (PointType)((GeometryPropertyType)row["msGeometry"])._Geometry;
+            Assert.Equal(new[] { 59.25, 30.75 }, point.pos);
+        }
+
+        [Fact]
+        public void GetFeatureVersion2ReadsPolygonWithHole()
+        {
+            var client = new WfsClient(_server.Url, WfsVersion.WFS_2_0_0);
+            WfsLayer layer = client.GetCapabilities()["ms:lakes"];
+            client.DescribeFeatureType(layer);
+
+            var table = client.GetFeature(layer);
+
+            var row = table.Rows.Cast<System.Data.DataRow>().Single();
+            Assert.Equal("Круглое", row["name"]);
+            Assert.Equal(4.5, row["depth"]);
+            // GML 3.2 MultiSurface -> один полигон: внешний контур и дырка по 5 точек (замкнутые)
+            Primitive lake = CylevoHelper.ToPrimitive(row[layer.SpatialField], 4326);
+            Assert.Equal(GeometryType.Polygon, lake.GeometryType);
+            Assert.Equal(2, lake.Count);
+            Assert.Equal(5, lake[0].Count);
+            Assert.Equal(new PointD(59.0, 30.0), lake[0][0]);
+            Assert.Equal(new PointD(59.25, 30.0), lake[0][1]);
+            Assert.Equal(new PointD(59.0625, 30.0625), lake[1][0]);
+        }
+
+        // Рамка вокруг Озёрков (30.5 59.75). MapServer читает bbox без указания СК в WFS 1.1.0
+        // как долготу, широту, а в 2.0.0 - в порядке осей EPSG:4326 (широта, долгота).
+        [Theory]
+        [InlineData(WfsVersion.WFS_1_1_0, "settlements", 30.4, 59.7, 30.6, 59.8)]
+        [InlineData(WfsVersion.WFS_2_0_0, "ms:settlements", 59.7, 30.4, 59.8, 30.6)]
+        public void GetFeatureLimitsByCountAndBox(WfsVersion version, string name, double x1, double y1, double x2, double y2)
+        {
+            var client = new WfsClient(_server.Url, version);
+            WfsLayer layer = client.GetCapabilities()[name];
+            client.DescribeFeatureType(layer);
+
+            // maxFeatures (1.1.0) / count (2.0.0)
+            Assert.Equal(2, client.GetFeature(layer, 2).Rows.Count);
+            var table = client.GetFeature(layer, bbox: new[] { x1, y1, x2, y2 }, propertyName: new[] { "name" });
+            Assert.Equal("Озёрки", table.Rows.Cast<System.Data.DataRow>().Single()["name"]);
+            Assert.Equal(new[] { "name" }, table.Columns.Cast<System.Data.DataColumn>().Select(c => c.ColumnName));
+        }
+    }
+}
