@@ -7,12 +7,11 @@ namespace Cylevo.InterMap.Provider.Wfs
     {
         /// <summary>
         /// Возвращает true, если первой идёт ось X (восток), второй - Y (север);
-        /// false - для географических систем (широта, долгота) и систем с первой осью на север или юг.
+        /// false - для географических систем координат, у которых первой идёт широта.
         /// </summary>
         public static bool IsNormalOrder(int epsg)
         {
-            CoordinateSystem cs = CoordinateSystem.FromCode(epsg);
-            return cs.Type != CoordinateSystemType.Geodetic && cs.XAxis == GeoAxis.East;
+            return !CoordinateSystem.IsGeodetic(epsg);
         }
     }
 }
