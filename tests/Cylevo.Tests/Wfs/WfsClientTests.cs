@@ -103,5 +103,14 @@ namespace Cylevo.Tests.Wfs
             Assert.Equal("Озёрки", table.Rows.Cast<System.Data.DataRow>().Single()["name"]);
             Assert.Equal(new[] { "name" }, table.Columns.Cast<System.Data.DataColumn>().Select(c => c.ColumnName));
         }
+
+        [Fact]
+        public void ServerErrorIsReportedWithStatus()
+        {
+            var client = new WfsClient(_server.Url.Replace("mapserv", "missing"), WfsVersion.WFS_1_1_0);
+
+            var e = Assert.Throws<System.Exception>(() => client.GetCapabilities());
+            Assert.Contains("Ответ сервера - NotFound", e.Message);
+        }
     }
 }
