@@ -31,11 +31,11 @@ namespace Cylevo.InterMap
 		{
 			try
 			{
-				_backColor = (Color)information.GetValue("BackColor", typeof(Color));
-				_highlightColor = (Color)information.GetValue("HighlightColor", typeof(Color));
-				information.TryGetValue("TranslateToTranslit", ref _translateToTranslit);
 				_thematicLayers = information.GetValue("ThematicLayers", typeof(ThematicLayers)) as ThematicLayers;
 				_thematicLayers.Parent = this;
+				information.TryGetValue("BackColor", ref _backColor);
+				information.TryGetValue("HighlightColor", ref _highlightColor);
+				information.TryGetValue("TranslateToTranslit", ref _translateToTranslit);
 			}
 			catch (Exception exc)
 			{

@@ -48,8 +48,8 @@ namespace Cylevo.Tests.InterMap
             var provider = new MemoryDataProvider();
             provider.Add("zones", PrimitiveFactory.Polygon(new PointF(100, 100), new PointF(100, 400), new PointF(400, 400), new PointF(400, 100)), "NAME", "Зона");
             // Зона 5 x 5 пикселов: подпись в ней не помещается.
-            provider.Add("zones", PrimitiveFactory.Polygon(new PointF(500, 500), new PointF(500, 525), new PointF(525, 525), new PointF(525, 500)), "NAME", "Малая зона");
-            provider.Add("rivers", PrimitiveFactory.Polyline(new PointF(600, 100), new PointF(600, 900)), "NAME", "Река");
+            provider.Add("zones", PrimitiveFactory.Polygon(new PointF(50, 850), new PointF(50, 875), new PointF(75, 875), new PointF(75, 850)), "NAME", "Малая зона");
+            provider.Add("rivers", PrimitiveFactory.Polyline(new PointF(500, 450), new PointF(950, 450)), "NAME", "Река");
             provider.Add("towns", PrimitiveFactory.Point(800, 800), "NAME", "Город");
             return provider;
         }
@@ -68,6 +68,7 @@ namespace Cylevo.Tests.InterMap
         {
             var line = new LineSymbol();
             line.Renderers.Add(new Renderer_Line { PenColor = Color.Blue, PenWidth = 5 });
+            line.Renderers.Add(new Renderer_Line_DynamicText { Value = "[NAME]", FontSize = 10, FillColor = Color.Black, FontFamilyName = "DejaVu Sans" });
             var town = new PointSymbol();
             town.Renderers.Add(new Renderer_Point_TrueTypeSymbol { FontFamilyName = "DejaVu Sans", Value = "#9679", FontSize = 14, FillColor = Color.Green });
             town.Renderers.Add(new Renderer_Point_DynamicText { Value = "[NAME]", FontSize = 10, FillColor = Color.Black, FontFamilyName = "DejaVu Sans" });
@@ -87,18 +88,20 @@ namespace Cylevo.Tests.InterMap
                     {
                         // Угол зоны (120, 380) м -> пиксел (24, 124): заливка красным.
                         Assert.Equal(Color.Red.ToArgb(), png.GetPixel(24, 124).ToArgb());
-                        // Река x = 600 м -> столбец 120, середина y = 500 м -> строка 100: синее перо.
-                        Assert.Equal(Color.Blue.ToArgb(), png.GetPixel(120, 100).ToArgb());
+                        // Река y = 450 м -> строка 110, x = 750 м -> столбец 150: синее перо.
+                        Assert.Equal(Color.Blue.ToArgb(), png.GetPixel(150, 110).ToArgb());
                         // Вне объектов изображение прозрачно: при отрисовке на заданный графический
                         // объект буфер фон не заливает.
                         Assert.Equal(0, png.GetPixel(190, 190).A);
                         // Подпись зоны - чёрный текст внутри зоны (пикселы 20..80 x 120..180).
                         Assert.True(CountDark(png, new Rectangle(20, 120, 60, 60)) > 0);
+                        // Подпись реки - чёрные буквы вдоль линии (строки 85..135).
+                        Assert.True(CountDark(png, new Rectangle(100, 85, 100, 50)) > 0);
                         // Неразмещённая подпись малой зоны не рисуется (в том числе в начале координат вида).
                         Assert.Equal(0, CountDark(png, new Rectangle(0, 0, 60, 20)));
                         // Знак города (160, 40): зелёный; подпись города - чёрный текст рядом.
                         Assert.True(Count(png, new Rectangle(150, 30, 20, 20), c => c.G > 100 && c.R < 100 && c.B < 100) > 0);
-                        Assert.True(CountDark(png, new Rectangle(100, 0, 100, 80)) > 0);
+                        Assert.True(CountDark(png, new Rectangle(100, 0, 100, 60)) > 0);
                     }
                 }
             }
