@@ -7,7 +7,6 @@ using Cylevo.CS3.Engine.Common.Services;
 using Cylevo.CS3.Model.Oil.OilSpillage;
 using Cylevo.InterMap.Geometry;
 using Cylevo.InterMap.Grids;
-using PrimitiveFactory = Cylevo.InterMap.Geometry.PrimitiveFactory;
 
 namespace Cylevo.CS3.Engine.Oil.OilSpillage
 {

@@ -12,7 +12,6 @@ namespace Cylevo.CS3.Engine.AhovRd90.Calculators
     using Cylevo.CS3.Model.AhovRd90;
     using Cylevo.CS3.Model.Common;
 	using Cylevo.InterMap.Geometry;
-	using PrimitiveFactory = Cylevo.InterMap.Geometry.PrimitiveFactory;
     
 	/// <summary>
 	/// Калькулятор потерь населения.
