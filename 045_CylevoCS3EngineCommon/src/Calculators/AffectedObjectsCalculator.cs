@@ -57,9 +57,9 @@ namespace Cylevo.CS3.Engine.Common.Calculators
         /// <param name="includeBuilding"> Использовать ли населения зданий. </param>
         public static List<AffectedObject> Calculate(IGeoService geoProvider, string settlementLayerName,
             string buildingsLayerName, string wkt, int coordSystemCode, DateTime accidentDateTime,
-            Func<MapObject, int, AffectedPeopleBrief> affectedPeopleBriefCalculator,
-            Func<Primitive, double?, AffectedPeopleBrief, AffectedPeopleBrief> affectedPeopleBriefInOpenAreaCalculator,
-            Func<MapObject, AffectedObject, AffectedObject> updateAffectedObject,
+            Func<MapObject, int, AffectedPeopleBrief> affectedPeopleBriefCalculator = null,
+            Func<Primitive, double?, AffectedPeopleBrief, AffectedPeopleBrief> affectedPeopleBriefInOpenAreaCalculator = null,
+            Func<MapObject, AffectedObject, AffectedObject> updateAffectedObject = null,
             bool includeBuilding = true)
         {
             // The zone comes in as WKT in coordSystemCode; all later intersections are done in the
@@ -232,7 +232,7 @@ namespace Cylevo.CS3.Engine.Common.Calculators
 
                 // Only AffectedAddressObject results are attached; other types the update function
                 // returns are dropped.
-                settlementInfo.AddChilds(objectsInZone.Where(o=> o is AffectedAddressObject).Cast<AffectedAddressObject>());
+                settlementInfo.AddChilds(objectsInZone.Where(o=> o is AffectedAddressObject).Cast<AffectedAddressObject>().ToList());
 
                 // считаем потери на открытой местности.
                 if (affectedPeopleBriefInOpenAreaCalculator != null)
