@@ -54,6 +54,9 @@ namespace Cylevo.InterMap
                 _filter = information.GetString("Filter");
                 _maxSelectedScale = information.GetSingle("MaxSelectedScale");
                 _source = information.GetValue("Source", typeof (Source)) as Source;
+                _onSourceCoordChange = source_OnChangeCoordSys;
+                if (_source != null)
+                    _source.OnChangeCoordSys += _onSourceCoordChange;
                 _objectClasses = information.GetValue("ObjectClasses", typeof (ObjectClasses)) as ObjectClasses;
                 // The geometry collection is not serialized; it starts empty and is reloaded from
                 // the source.
@@ -93,6 +96,7 @@ namespace Cylevo.InterMap
             _caching = true;
             _filter = string.Empty;
             _layerType = LayerType.Standart;
+            _onSourceCoordChange = source_OnChangeCoordSys;
             _geometryCollection = new GeometryCollection(this);
             _geometryCollection.Changed += _GeometryCollection_Changed;
             _objectClasses = new ObjectClasses

@@ -102,11 +102,6 @@ namespace Cylevo.InterMap
             set { _semantics[fieldName] = value; }
         }
 
-        public T TryGetValue<T>(string fieldName)
-        {
-            return _semantics.TryGetValue<T>(fieldName);
-        }
-
         /// <summary>
         /// Копия объекта с копией геометрии и семантики, не входящая ни в одну коллекцию.
         /// </summary>
@@ -155,11 +150,6 @@ namespace Cylevo.InterMap
         public void Dispose()
         {
             _layer = null;
-        }
-
-        public override string ToString()
-        {
-            return Id;
         }
     }
 }

@@ -30,10 +30,8 @@ namespace Cylevo.InterMap
 		void CreateIndex(Source source, object indexParameters);
 
 		/// <summary>
-		/// Настройки поставщика в двоичном виде (хранятся в проекте).
+		/// Восстанавливает настройки поставщика, сохранённые в проекте в двоичном виде.
 		/// </summary>
-		byte[] Serialize();
-
 		void Deserialize(byte[] data);
 
 		DataColumn[] GetColumns(string tableName, bool system);
