@@ -12,6 +12,15 @@ namespace Cylevo.CS3.Model.AhovRd90
         [Description("Инверсия")]
         Inversion,
         [Description("Конвекция")]
-        Convection
+        Convection,
+        [Description("Изотермия")] Isothermy = Isothermal,
+        [Description("Изотермия")] Neutral = Isothermal,
+        [Description("Изотермия")] TypicalAtmosphere = Isothermal,
+        [Description("Изотермия")] Spring = Isothermal,
+        [Description("Инверсия")] LowCellularAtmosphere = Inversion,
+        [Description("Инверсия")] Winter = Inversion,
+        [Description("Конвекция")] Disinsersion = Convection,
+        [Description("Конвекция")] HighCaustatusAtmosphere = Convection,
+        [Description("Конвекция")] Summer = Convection
     }
 }

@@ -18,7 +18,9 @@ namespace Cylevo.CS3.Model.Common
         [Description("Переменная облачность")]
         PartlyCloudy = 1,
         [Description("Сплошная облачность")]
-        Overcast = 2
+        Overcast = 2,
+        [Description("Переменная облачность")] Cloudy = PartlyCloudy,
+        [Description("Сплошная облачность")] Storm = Overcast
     }
 
     /// <summary>
@@ -36,7 +38,10 @@ namespace Cylevo.CS3.Model.Common
         [Description("Инверсия")]
         Inversion = 1,
         [Description("Конвекция")]
-        Convection = 2
+        Convection = 2,
+        [Description("Изотермия")] Isothermy = Isothermal,
+        [Description("Изотермия")] Spring = Isothermal,
+        [Description("Инверсия")] Winter = Inversion
     }
 
     /// <summary>

@@ -17,6 +17,8 @@ namespace Cylevo.CS3.Model.Common
         [Description("День")]
         Day,
         [Description("Вечер")]
-        Evening
+        Evening,
+        [Description("Утро")] Dawn = Morning,
+        [Description("Вечер")] Dusk = Evening
     }
 }

@@ -30,6 +30,11 @@ namespace Cylevo.CS3.Model.ReactorDestruction
         /// Вид облучения не задан
         /// </summary>
         [Description("Вид облучения не задан")]
-        None = 0
+        None = 0,
+        [Description("Облучение кожи от окружающей среды")]
+        SkinFromEnvironment = 4,
+        [Description("Облучение всего тела")] Gamma = WholeBody,
+        [Description("Облучение отдельных органов")] Iodine = CertainOrgans,
+        [Description("Все виды облучения")] GammaAndIodine = All
     }
 }
