@@ -1,5 +1,5 @@
-// Пространства имён Cylevo.InterMap (и пространства имён, которые называют файлы этой сборки),
-// которые файлы называют в директивах using, но типов которых код не использует.
+// Пространства имён, которые файлы сборки называют в директивах using, но типов которых код не
+// использует (пустое пространство имён видно только внутри сборки).
 
 namespace Cylevo.InterMap.Annotation
 {
@@ -21,35 +21,11 @@ namespace Cylevo.InterMap.Internal
 {
 }
 
-namespace Cylevo.InterMap.Kernel.database_structures
-{
-}
-
 namespace Cylevo.InterMap.Managers.ServiceManagers
 {
 }
 
 namespace Cylevo.InterMap.Parameters
-{
-}
-
-namespace Cylevo.InterMap.Projections
-{
-}
-
-namespace Cylevo.InterMap.Provider.Wms
-{
-}
-
-namespace Cylevo.InterMap.Providers.Common
-{
-}
-
-namespace Cylevo.InterMap.Providers.Common.InterMap
-{
-}
-
-namespace Cylevo.InterMap.Providers.Common.UI
 {
 }
 
