@@ -7,6 +7,7 @@ using Xunit;
 
 namespace Cylevo.Tests.InterMap
 {
+    [Collection("Cylevo.Sys.Protect.License")]
     public class DataProviderManagerTests
     {
         [Fact]

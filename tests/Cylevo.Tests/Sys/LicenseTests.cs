@@ -6,6 +6,7 @@ using Xunit;
 
 namespace Cylevo.Tests.Sys
 {
+    [Collection("Cylevo.Sys.Protect.License")]
     public class LicenseTests
     {
         [Fact]
@@ -27,8 +28,11 @@ namespace Cylevo.Tests.Sys
             var listener = new TextWriterTraceListener(writer);
             Trace.Listeners.Add(listener);
             string oldName = Cylevo.Sys.Protect.License.LicenseFileName;
+            // Лицензия ищется один раз на процесс: сбрасываем то, что нашли проверки других тестов.
+            var instance = typeof(Cylevo.Sys.Protect.License).GetField("_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
             try
             {
+                instance.SetValue(null, null);
                 Cylevo.Sys.Protect.License.LicenseFileName = file;
                 var e = Assert.Throws<UnauthorizedAccessException>(() => Cylevo.Sys.Protect.License.ValidateComponent("ШСКД.00052.02-01"));
                 Assert.Equal("Файл лицензии cylevo.*.lic не обнаружен.", e.Message);
@@ -39,6 +43,7 @@ namespace Cylevo.Tests.Sys
             finally
             {
                 Cylevo.Sys.Protect.License.LicenseFileName = oldName;
+                instance.SetValue(null, null);
                 Trace.Listeners.Remove(listener);
                 File.Delete(file);
             }
