@@ -12,6 +12,7 @@ using Cylevo.CS3.Model.Common;
 using Cylevo.CS3.Model.ReactorDestruction;
 
 using Cylevo.CS3.Source.ReactorDestruction;
+using PeopleCategory = Cylevo.CS3.Model.ReactorDestruction.PeopleCategory;
 
 using Cylevo.InterMap.Geometry;
 
