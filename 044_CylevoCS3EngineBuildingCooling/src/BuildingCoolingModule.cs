@@ -607,7 +607,7 @@ namespace Cylevo.CS3.Engine.BuildingCooling
       var settlement = geoProvider.GetIntersection(
                                        CommonSettings.Instance.TaskSettings.BuildingCoolingTask.SettlementLayerName,
                                        geometry, CommonSettings.Instance.DefaultCS,
-                                       fieldNames: FULL_GEOMETRY_FIELD_NAME)
+                                       originalGeometryFieldName: FULL_GEOMETRY_FIELD_NAME)
                                  .FirstOrDefault();
 
       string id = string.Empty;

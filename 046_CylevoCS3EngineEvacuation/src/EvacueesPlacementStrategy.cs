@@ -6,11 +6,13 @@ namespace Cylevo.CS3.Engine.Evacuation
 
     /// <summary>
     /// How evacuees are assigned to evacuation objects: minimizing total distance, or filling
-    /// objects in their listed order.
+    /// objects in their listed order, or sending each object to its nearest point with room and
+    /// placing the rest again over the points left.
     /// </summary>
     public enum EvacueesPlacementStrategy
     {
         SumDistanceMinimization,
-        ByEvacuationObjectOrder
+        ByEvacuationObjectOrder,
+        RepeatByRest
     }
 }

@@ -226,6 +226,7 @@ namespace Cylevo.CS3.Engine.Evacuation
                 resources.Add(new ResourceNorm()
                 {
                     Type = norm.Type,
+                    Units = norm.Units,
                     Minimum = Math.Ceiling(norm.Minimum * evacuationFactor * numEvacuees),
                     Maximum = Math.Ceiling(norm.Maximum * evacuationFactor * numEvacuees),
                 });

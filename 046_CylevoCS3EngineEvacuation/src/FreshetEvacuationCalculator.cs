@@ -122,11 +122,12 @@ namespace Cylevo.CS3.Engine.Evacuation
         }
 
         /// <summary>
-        /// A polygon uses its first vertex, a multipolygon its centre; other geometry types throw.
+        /// A point or a polygon uses its first vertex, a multipolygon its centre; other geometry
+        /// types throw.
         /// </summary>
         private PointD _GetPoint(Primitive geometry)
         {
-            if (geometry.GeometryType == GeometryType.Polygon)
+            if (geometry.GeometryType == GeometryType.Point || geometry.GeometryType == GeometryType.Polygon)
             {
                 return (PointD)geometry[0][0];
             }

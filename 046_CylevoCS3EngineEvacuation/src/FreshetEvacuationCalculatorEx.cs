@@ -44,6 +44,10 @@ namespace Cylevo.CS3.Engine.Evacuation
         /// Passed to the road graph as MaxOffroadDistance before the road distance matrix is built.
         /// </summary>
         public double MaxDistanceFromEvacuationPointToRoad { get; set; } = 500.0;
+        /// <summary>
+        /// Стратегия распределения эвакуируемых по пунктам эвакуации
+        /// </summary>
+        public EvacueesPlacementStrategy EvacueesPlacementStrategy { get; set; } = EvacueesPlacementStrategy.SumDistanceMinimization;
 
         public ExtentD Extent { get; private set; }
         List<EvacuationRoute> _Routes = new List<EvacuationRoute>();
@@ -134,48 +138,8 @@ namespace Cylevo.CS3.Engine.Evacuation
             _CalculateDistanceMatrices(_Routes, inputData.EvacuationPoints, inputData.EvacueeObjects,
                 waterDistanceMatrix, roadDistanceMatrix, offroadDistanceMatrix, weightMatrix);
 
-            // Построение входных данных для алгоритма потоков (для использования существующей библиотеки, реализовано максимальное паросочетание на геометрии
-            // фактически, решение данной задачи не отличается от паросочетания.
-            int csFirstIndex = FROM_VERTICES_OFFSET;
-            // Vertex layout: 0 source, 1 sink, then one vertex per evacuee object, then one per
-            // evacuation point.
-            int esFirstIndex = csFirstIndex + numEvacueeObjects;
-
-            FlowGraph graph = new FlowGraph(FROM_VERTICES_OFFSET + numEvacueeObjects + numEvacuationPoints);
-            FlowGraphEdge[,] edgeMatrix = new FlowGraphEdge[numEvacueeObjects, numEvacuationPoints];
-
-            // Соединенное истока с объектами эвакуации
-            for (int i = 0; i < numEvacueeObjects; i++)
-            {
-                // Source arc capacity is the number of people in the object, so flow through an
-                // object never exceeds its population.
-                graph.AddEdge(START_VERTEX, csFirstIndex + i, inputData.EvacueeObjects[i].NumEvacuees, 0);
-            }
-
-            // Соединение объектов эвакуации с пунктами эвакуации
-            for (int i = 0; i < numEvacueeObjects; i++)
-            {
-                for (int j = 0; j < numEvacuationPoints; j++)
-                {
-                    if (weightMatrix[i, j] < float.PositiveInfinity)
-                    {
-                        edgeMatrix[i, j] = graph.AddEdge(csFirstIndex + i, esFirstIndex + j, INFINITE_CAPACITY, (int)(weightMatrix[i, j] * WEIGHT_SCALE));
-                    }
-                }
-            }
-
-            // Соединение мощности стоков с пунктами эвакуации
-            for (int i = 0; i < numEvacuationPoints; i++)
-            {
-                // A point with no Capacity is treated as unlimited.
-                graph.AddEdge(esFirstIndex + i, END_VERTEX, inputData.EvacuationPoints[i].Capacity ?? INFINITE_CAPACITY, 0);
-            }
-
-            // Вычисление максимального потока в графе
-            MinCostMaxFlow mcmf = new MinCostMaxFlow();
-            // Edges are added with zero flow, which satisfies the initial-flow check inside
-            // FindMinCostMaxFlow.
-            mcmf.FindMinCostMaxFlow(graph, START_VERTEX, END_VERTEX);
+            // Распределение эвакуируемых по пунктам эвакуации согласно стратегии
+            int[,] flowMatrix = _PlaceEvacuees(inputData, weightMatrix);
 
             FreshetEvacuationResult result = new FreshetEvacuationResult();
             for (int i = 0; i < numEvacueeObjects; i++)
@@ -185,10 +149,9 @@ namespace Cylevo.CS3.Engine.Evacuation
                 for (int j = 0; j < numEvacuationPoints; j++)
                 {
                     PointD evaucuationPointDestination = inputData.EvacuationPoints[j].Point;
-                    FlowGraphEdge flowEdge = edgeMatrix[i, j];
                     // A positive flow means some people of object i go to point j; the arc only
                     // exists where the pair had a route, so _Arcs[i, j] is set.
-                    if (flowEdge != null && flowEdge.Flow > 0)
+                    if (flowMatrix[i, j] > 0)
                     {
                         var route = _Arcs[i, j];
 
@@ -209,7 +172,7 @@ namespace Cylevo.CS3.Engine.Evacuation
                         {
                             Source = inputData.EvacueeObjects[i],
                             Target = inputData.EvacuationPoints[j],
-                            NumPeople = flowEdge.Flow,
+                            NumPeople = flowMatrix[i, j],
                             WaterDistance = waterDistanceMatrix[i, j],
                             OffroadDistance = offroadDistanceMatrix[i, j],
                             RoadDistance = roadDistanceMatrix[i, j],
@@ -221,6 +184,117 @@ namespace Cylevo.CS3.Engine.Evacuation
                 }
             }
             return result;
+        }
+
+        /// <summary>
+        /// Распределяет эвакуируемых по пунктам эвакуации: возвращает число людей от каждого
+        /// объекта к каждому пункту.
+        /// </summary>
+        private int[,] _PlaceEvacuees(FreshetEvacuationInputData inputData, float[,] weightMatrix)
+        {
+            int numEvacueeObjects = inputData.EvacueeObjects.Count;
+            int numEvacuationPoints = inputData.EvacuationPoints.Count;
+            int[,] flowMatrix = new int[numEvacueeObjects, numEvacuationPoints];
+            // Остаток людей в объектах и свободные места в пунктах (без вместимости - без ограничения)
+            int[] rest = inputData.EvacueeObjects.Select(o => o.NumEvacuees).ToArray();
+            int[] room = inputData.EvacuationPoints.Select(p => p.Capacity ?? INFINITE_CAPACITY).ToArray();
+            var objects = Enumerable.Range(0, numEvacueeObjects);
+            switch (EvacueesPlacementStrategy)
+            {
+                case EvacueesPlacementStrategy.SumDistanceMinimization:
+                    // Все объекты сразу: минимум суммарной стоимости маршрутов
+                    _AddFlow(flowMatrix, rest, room, weightMatrix, objects, (i, j) => true);
+                    break;
+                case EvacueesPlacementStrategy.ByEvacuationObjectOrder:
+                    // Объекты по порядку: каждый занимает ближайшие пункты, где остались места
+                    foreach (int i in objects)
+                    {
+                        _AddFlow(flowMatrix, rest, room, weightMatrix, new[] { i }, (k, j) => true);
+                    }
+                    break;
+                case EvacueesPlacementStrategy.RepeatByRest:
+                    // Каждый объект направляется в ближайший пункт, где есть места; не поместившиеся
+                    // распределяются снова по оставшимся пунктам, пока есть кого и куда размещать
+                    while (true)
+                    {
+                        int[] nearest = objects.Select(i => rest[i] == 0 ? -1 : Enumerable.Range(0, numEvacuationPoints)
+                                                            .Where(j => room[j] > 0 && weightMatrix[i, j] < float.PositiveInfinity)
+                                                            .OrderBy(j => weightMatrix[i, j])
+                                                            .DefaultIfEmpty(-1)
+                                                            .First())
+                                               .ToArray();
+                        if (nearest.All(j => j == -1))
+                            break;
+                        _AddFlow(flowMatrix, rest, room, weightMatrix, objects.Where(i => nearest[i] != -1), (i, j) => j == nearest[i]);
+                    }
+                    break;
+            }
+            return flowMatrix;
+        }
+
+        /// <summary>
+        /// Поток минимальной стоимости от выбранных объектов к разрешенным для них пунктам
+        /// эвакуации с учетом остатков людей и мест; добавляет его к матрице потоков.
+        /// </summary>
+        private void _AddFlow(int[,] flowMatrix, int[] rest, int[] room, float[,] weightMatrix, IEnumerable<int> objects, Func<int, int, bool> isAllowed)
+        {
+            int numEvacueeObjects = rest.Length;
+            int numEvacuationPoints = room.Length;
+            // Построение входных данных для алгоритма потоков (для использования существующей библиотеки, реализовано максимальное паросочетание на геометрии
+            // фактически, решение данной задачи не отличается от паросочетания.
+            int csFirstIndex = FROM_VERTICES_OFFSET;
+            // Vertex layout: 0 source, 1 sink, then one vertex per evacuee object, then one per
+            // evacuation point.
+            int esFirstIndex = csFirstIndex + numEvacueeObjects;
+
+            FlowGraph graph = new FlowGraph(FROM_VERTICES_OFFSET + numEvacueeObjects + numEvacuationPoints);
+            FlowGraphEdge[,] edgeMatrix = new FlowGraphEdge[numEvacueeObjects, numEvacuationPoints];
+
+            // Соединенное истока с объектами эвакуации
+            foreach (int i in objects)
+            {
+                // Source arc capacity is the number of people left in the object, so flow through
+                // an object never exceeds its population.
+                graph.AddEdge(START_VERTEX, csFirstIndex + i, rest[i], 0);
+            }
+
+            // Соединение объектов эвакуации с пунктами эвакуации
+            foreach (int i in objects)
+            {
+                for (int j = 0; j < numEvacuationPoints; j++)
+                {
+                    if (weightMatrix[i, j] < float.PositiveInfinity && isAllowed(i, j))
+                    {
+                        edgeMatrix[i, j] = graph.AddEdge(csFirstIndex + i, esFirstIndex + j, INFINITE_CAPACITY, (int)(weightMatrix[i, j] * WEIGHT_SCALE));
+                    }
+                }
+            }
+
+            // Соединение мощности стоков с пунктами эвакуации
+            for (int j = 0; j < numEvacuationPoints; j++)
+            {
+                // A point with no Capacity is treated as unlimited (room starts at INFINITE_CAPACITY).
+                graph.AddEdge(esFirstIndex + j, END_VERTEX, room[j], 0);
+            }
+
+            // Вычисление максимального потока в графе
+            MinCostMaxFlow mcmf = new MinCostMaxFlow();
+            // Edges are added with zero flow, which satisfies the initial-flow check inside
+            // FindMinCostMaxFlow.
+            mcmf.FindMinCostMaxFlow(graph, START_VERTEX, END_VERTEX);
+
+            for (int i = 0; i < numEvacueeObjects; i++)
+            {
+                for (int j = 0; j < numEvacuationPoints; j++)
+                {
+                    if (edgeMatrix[i, j] != null && edgeMatrix[i, j].Flow > 0)
+                    {
+                        flowMatrix[i, j] += edgeMatrix[i, j].Flow;
+                        rest[i] -= edgeMatrix[i, j].Flow;
+                        room[j] -= edgeMatrix[i, j].Flow;
+                    }
+                }
+            }
         }
 
         private void _CalculateExtent(FreshetEvacuationInputData inputData)
