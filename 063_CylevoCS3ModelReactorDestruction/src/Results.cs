@@ -22,7 +22,13 @@ namespace Cylevo.CS3.Model.ReactorDestruction
         /// </summary>
         public double Azimuth { get; set; }
 
-        public bool IsEmpty { get; set; }
+        /// <summary>
+        /// Зоны нет: расчёт дал нулевую глубину
+        /// </summary>
+        public bool IsEmpty
+        {
+            get { return Depth <= 0; }
+        }
     }
 
     [Serializable]

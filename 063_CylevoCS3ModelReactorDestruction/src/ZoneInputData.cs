@@ -67,7 +67,7 @@ namespace Cylevo.CS3.Model.ReactorDestruction
         /// Точка маршрута; мощность дозы и время её измерения задаются вместе или не задаются
         /// </summary>
         [Serializable]
-        public class RoutePoint
+        public struct RoutePoint
         {
             public RoutePoint(double x, double y)
             {
