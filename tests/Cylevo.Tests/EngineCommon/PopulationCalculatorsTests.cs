@@ -10,6 +10,7 @@ using static Cylevo.Tests.Providers.MapData;
 
 namespace Cylevo.Tests.EngineCommon
 {
+    [Collection(Providers.CommonSettingsCollection.Name)]
     public class PopulationCalculatorsTests
     {
         // Зона 200x100 м покрывает половину каждого пункта. В "Дальнем" нет домов: его 1000 жителей берутся

@@ -6,6 +6,7 @@ using Xunit;
 
 namespace Cylevo.Tests.Models
 {
+    [Collection(Cylevo.Tests.Providers.CommonSettingsCollection.Name)]
     public class CommonSettingsTests
     {
         private static readonly string SampleFile =

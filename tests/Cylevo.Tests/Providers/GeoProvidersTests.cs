@@ -14,6 +14,7 @@ using WaterPollutionGeoProvider = Cylevo.CS3.Provider.WaterSourcePollution.Geo.I
 
 namespace Cylevo.Tests.Providers
 {
+    [Collection(CommonSettingsCollection.Name)]
     public class GeoProvidersTests
     {
         [Fact]

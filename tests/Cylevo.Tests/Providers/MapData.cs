@@ -7,9 +7,6 @@ using Cylevo.CS3.Configurations;
 using Cylevo.InterMap;
 using Cylevo.InterMap.Geometry;
 
-// Настройки CommonSettings.Instance общие для процесса: тесты, которые их загружают, не должны идти параллельно.
-[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
-
 namespace Cylevo.Tests.Providers
 {
     /// <summary>
@@ -49,6 +46,16 @@ namespace Cylevo.Tests.Providers
         public Dictionary<object, int> GetUniqueValues(string tableName, string fieldName) => throw new NotSupportedException();
         public bool IsIndexed(Source source) => false;
         public void SaveChanges(Layer layer) => throw new NotSupportedException();
+    }
+
+    /// <summary>
+    /// Тесты, загружающие настройки района: CommonSettings.Instance общие для процесса, поэтому такие тесты
+    /// идут в одной коллекции, не параллельно.
+    /// </summary>
+    [Xunit.CollectionDefinition(Name)]
+    public class CommonSettingsCollection
+    {
+        public const string Name = "CommonSettings";
     }
 
     /// <summary>
