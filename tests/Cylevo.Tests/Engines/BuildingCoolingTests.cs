@@ -18,7 +18,7 @@ namespace Cylevo.Tests.Engines
     /// кирпичный дом A (100 чел.) у J0 и панельный дом B (50 чел.) у J2, в 300 м от дороги; ПВР P1 (30
     /// мест) у J3 и P2 (100 мест) у J2.
     /// </summary>
-    [Collection("CommonSettings.Engines")]
+    [Collection(Providers.CommonSettingsCollection.Name)]
     public class BuildingCoolingTests
     {
         public BuildingCoolingTests()

@@ -78,6 +78,23 @@ namespace Cylevo.Tests.Engines
         }
 
         [Fact]
+        public void StraightRouteWithoutRoadsFromPoint()
+        {
+            // Без сети дорог - по прямой: от дома-точки (0, 0) до ПВР (300, 400) 500 м; в ПВР 8 мест
+            // из 10 нужных.
+            var result = new FreshetEvacuationCalculator().Calculate(new FreshetEvacuationInputData
+            {
+                EvacueeObjects = { new EvacueeObject { Name = "H", Geometry = PrimitiveFactory.Point(0, 0), NumEvacuees = 10 } },
+                EvacuationPoints = { new EvacuationPoint { Name = "P", Point = new PointD(300, 400), Capacity = 8 } },
+                FloodZone = new Primitive(GeometryType.Polygon, 0)
+            });
+
+            var route = result.Routes.Single();
+            Assert.Equal(8, route.NumPeople);
+            Assert.Equal(500, route.RoadDistance, 3);
+        }
+
+        [Fact]
         public void SupplyNormsForEvacuees()
         {
             // 100 человек, 2 % детей до года, 55 % женщин; 10 суток с 10 января - зима.

@@ -14,7 +14,7 @@ namespace Cylevo.Tests.Engines
     /// Модуль аварии на АЭС (056): реактор ВВЭР-1000 в начале координат системы расчётов (3857),
     /// ветер северный (0°) 5 м/с - изотермия, след идёт на юг (-Y).
     /// </summary>
-    [Collection("CommonSettings.Engines")]
+    [Collection(Providers.CommonSettingsCollection.Name)]
     public class ReactorEngineTests
     {
         private readonly EvacuationGeoService _geo = new EvacuationGeoService();
