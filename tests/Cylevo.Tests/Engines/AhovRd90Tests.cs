@@ -18,16 +18,7 @@ using Xunit;
 
 namespace Cylevo.Tests.Engines
 {
-    /// <summary>
-    /// Тесты, которые загружают свои настройки района (CommonSettings.Instance общий для всех):
-    /// выполняются отдельно от остальных.
-    /// </summary>
-    [CollectionDefinition("CommonSettings.Engines", DisableParallelization = true)]
-    public class EngineSettingsCollection
-    {
-    }
-
-    [Collection("CommonSettings.Engines")]
+    [Collection(Providers.CommonSettingsCollection.Name)]
     public class AhovRd90Tests
     {
         // Выброс задан в WGS 84; X0, Y0 - он же в системе координат расчетов образца настроек (3857).

@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Cylevo.Tests.Engines
 {
-    [Collection("CommonSettings.Engines")]
+    [Collection(Providers.CommonSettingsCollection.Name)]
     public class OilSpillageTests : IDisposable
     {
         private const double X0 = 4400000, Y0 = 7900000;
