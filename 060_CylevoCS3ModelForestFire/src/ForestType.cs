@@ -12,6 +12,10 @@ namespace Cylevo.CS3.Model.ForestFire
         [Description("Хвойный")]
         Coniferous = 1,
         [Description("Лиственный")]
-        Deciduous = 2
+        Deciduous = 2,
+        [Description("Нет леса")] NoForest = None,
+        [Description("Хвойный")] Meadow = Coniferous,
+        [Description("Лиственный")] Script = Deciduous,
+        [Description("Лиственный")] Arborous = Deciduous
     }
 }

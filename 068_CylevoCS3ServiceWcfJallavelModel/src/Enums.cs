@@ -12,6 +12,8 @@ namespace Cylevo.CS3.Service.Wcf.Jallavel.Model
         Upper = 1,
         [Description("Низовой")]
         Lower = 2,
+        [Description("Верховой")] Aerial = Upper,
+        [Description("Низовой")] Ground = Lower
     }
 
     public enum ForestType
@@ -38,6 +40,12 @@ namespace Cylevo.CS3.Service.Wcf.Jallavel.Model
         [Description("Высокая пожарная опасность")]
         High = 4,
         [Description("Чрезвычайная пожарная опасность")]
-        Extreme = 5
+        Extreme = 5,
+        [Description("Автоматический расчет")] Automatic = AutoCalculate,
+        [Description("Отсутствие опасности")] FireHazardClass_I = Absence,
+        [Description("Малая пожарная опасность")] FireHazardClass_II = Small,
+        [Description("Средняя пожарная опасность")] FireHazardClass_III = Middle,
+        [Description("Высокая пожарная опасность")] FireHazardClass_IV = High,
+        [Description("Чрезвычайная пожарная опасность")] FireHazardClass_V = Extreme
     }
 }
