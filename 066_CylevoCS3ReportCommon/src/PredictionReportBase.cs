@@ -7,7 +7,7 @@ using Cylevo.InterMap.Geometry;
 using Cylevo.InterMap.Provider.Wms;
 using Cylevo.CS3.Configurations;
 using Cylevo.CS3.Configurations.Reports;
-using Cylevo.CS3.WordReportGenerator;
+using Cylevo.CS3;
 using Cylevo.CS3.Model.Common;
 using Cylevo.CS3.Model.Operations;
 

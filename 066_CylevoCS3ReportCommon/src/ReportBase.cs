@@ -1,6 +1,6 @@
 using System.Globalization;
 using System.IO;
-using Cylevo.CS3.WordReportGenerator;
+using Cylevo.CS3;
 
 namespace Cylevo.CS3.Report.Common
 {

@@ -34,7 +34,7 @@ namespace OxyPlot.WindowsForms
                     // The model is refreshed, data included, before rendering so the image
                     // reflects current series values.
                     model.Update(true);
-                    model.Render(rc, width / scale, height / scale);
+                    model.Render(rc, new OxyRect(0, 0, width / scale, height / scale));
                     // Saving stays inside the Graphics scope, after all drawing has been issued to
                     // the bitmap.
                     bmp.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
