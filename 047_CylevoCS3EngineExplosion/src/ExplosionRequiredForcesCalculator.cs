@@ -10,7 +10,6 @@ namespace Cylevo.CS3.Engine.Explosion
  using Model.Common;
  using Model.Explosion;
  using Model.Operations;
- using Service.Wcf.Weather;
 
  /// <summary>
  ///   Калькулятор для обеспечения ЭВ при проведении СДНиАСР после взрывов.

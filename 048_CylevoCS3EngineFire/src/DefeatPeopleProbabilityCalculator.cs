@@ -18,6 +18,16 @@ namespace Cylevo.CS3.Engine.Fire
         public string Comments { get; set; }
         public bool IsEmpty { get; set; }
         public double ExtendedValue { get; set; }
+
+        /// <summary>
+        /// Интенсивность теплового излучения с обратной (наветренной) стороны, кВт/м2
+        /// </summary>
+        public double ThermalRadiationIntensityBack { get; set; }
+
+        /// <summary>
+        /// Время воздействия излучения с обратной (наветренной) стороны, с
+        /// </summary>
+        public double LifetimeBack { get; set; }
     }
 
     /// <summary>

@@ -12,6 +12,7 @@ namespace Cylevo.CS3.Engine.Fire
     using Cylevo.CS3.Model.Fire;
     using Cylevo.InterMap;
     using Cylevo.InterMap.Geometry;
+    using PrimitiveFactory = Cylevo.InterMap.Geometry.PrimitiveFactory;
 
     /// <summary>
     /// Builds fire hazard zones from thermal radiation sampled at growing distances from the fire
@@ -286,6 +287,147 @@ namespace Cylevo.CS3.Engine.Fire
             result.AccidentZonePopulations = accidentZonePopulations;
 
             return result;
+        }
+
+        /// <summary>
+        /// Зоны с учётом направления ветра. Излучение с подветренной стороны (пламя наклонено к точке)
+        /// задаёт радиус зоны по ветру, излучение с обратной стороны - радиус против ветра. Без
+        /// направления ветра (наихудший вариант) зоны строятся кругами по подветренной стороне.
+        /// Пострадавшие объекты сводятся в численность населения в зоне аварии.
+        /// </summary>
+        public static FireResult CreateResult(Func<double, object, double?, double?, ThermalRadiationValue> waveCalculator,
+                                              object context,
+                                              FireInputData inputData,
+                                              IGeoService geoService,
+                                              IObjectProvider<MaterialCharacteristics> materialProvider,
+                                              IPeopleDamageProvider peopleDamageProvider,
+                                              double spillageRadius,
+                                              Func<FireResult, object, AffectedObject[]> affectedObjectsCalculator,
+                                              double? windDirection)
+        {
+            var result = new FireResult() { CoordSystemCode = inputData.OutputCoordSystemCode };
+            var thermalRadiation = new List<ThermalRadiationValue>();
+            for (double radius = inputData.CalculationRadiusStep; radius <= inputData.MaxCalculationRadius; radius += inputData.CalculationRadiusStep)
+                thermalRadiation.Add(waveCalculator(radius, context, null, null));
+            var thermalRadiationBack = getBackValues(thermalRadiation);
+
+            foreach (var materialName in materialProvider.GetNames())
+            {
+                var intensity = materialProvider.GetObject(materialName).IntensityThermalRadiationFire;
+                result.FireZones.Add(directZone(createFireZone(thermalRadiation, materialName, intensity, inputData, geoService),
+                                                createFireZone(thermalRadiationBack, materialName, intensity, inputData, geoService),
+                                                inputData, geoService, windDirection));
+            }
+
+            foreach (var peopleName in peopleDamageProvider.GetNames())
+            {
+                var intensity = peopleDamageProvider.GetPeopleDamage(peopleName).IntensityThermalRadiationFire;
+                result.PeopleZones.Add(directZone(createFireZone(thermalRadiation, peopleName, intensity, inputData, geoService),
+                                                  createFireZone(thermalRadiationBack, peopleName, intensity, inputData, geoService),
+                                                  inputData, geoService, windDirection));
+            }
+
+            var emergencyZone = result.PeopleZones.Where(z => z.IsEmpty == false)
+                                                  .OrderByDescending(z => z.Radius)
+                                                  .FirstOrDefault();
+            if (emergencyZone != null)
+            {
+                result.EmergencyZoneWkt = emergencyZone.Wkt;
+                result.CoordSystemCode = emergencyZone.CoordSystemCode;
+            }
+
+            const string safeZoneTitle = "зона, вне границ которой интенсивность теплового излучения меньше 4 кВт/м2";
+            var safeZoneBack = createFireZone(thermalRadiationBack, safeZoneTitle, SAFE_THERMINAL_RADIATION_VALUE, inputData, geoService);
+            var safeZone = directZone(createFireZone(thermalRadiation, safeZoneTitle, SAFE_THERMINAL_RADIATION_VALUE, inputData, geoService),
+                                      safeZoneBack, inputData, geoService, windDirection);
+
+            // Второй проход до границы безопасной зоны: время воздействия - время выхода из зоны
+            // по каждой стороне.
+            var thermalRadiationFor100Prob = new List<ThermalRadiationValue>();
+            for (double radius = inputData.CalculationRadiusStep; radius <= safeZone.Radius; radius += inputData.CalculationRadiusStep)
+                thermalRadiationFor100Prob.Add(waveCalculator(radius, context, safeZone.Radius, safeZoneBack.Radius));
+            var thermalRadiationFor100ProbBack = getBackValues(thermalRadiationFor100Prob);
+
+            var defaultCS = CommonSettings.Instance.DefaultCS;
+            var spillageCenter = geoService.Transform(new PointF((float)inputData.Longitude, (float)inputData.Latitude), inputData.InputCoordSystemCode, defaultCS);
+            var spillagePrimitive = PrimitiveFactory.Circle(spillageCenter, (float)spillageRadius, 0.1f, GeometryType.MultiPolygon);
+            var thermalRadiationValue = thermalRadiationFor100Prob.FirstOrDefault();
+            result.PeopleProbabilityZones.Add(new FireProbabilityZone()
+            {
+                Title = string.Format("Зона {0}% вероятности поражения человека", 100),
+                Value = 100,
+                CoordSystemCode = inputData.OutputCoordSystemCode,
+                Wkt = geoService.Transform(spillagePrimitive, defaultCS, inputData.OutputCoordSystemCode).ToWkt(),
+                IsEmpty = false,
+                Radius = spillageRadius,
+                ThermalRadiationIntensity = (thermalRadiationValue != null) ?
+                                                thermalRadiationValue.ThermalRadiationIntensity : double.NaN
+            });
+
+            DefeatPeopleProbabilityCalculator.Calculate(thermalRadiationFor100Prob);
+            DefeatPeopleProbabilityCalculator.Calculate(thermalRadiationFor100ProbBack);
+
+            for (double probability = 90; probability > 0; probability -= 10)
+                result.PeopleProbabilityZones.Add(directZone(createProbabilityZone(thermalRadiationFor100Prob, probability, inputData, geoService),
+                                                             createProbabilityZone(thermalRadiationFor100ProbBack, probability, inputData, geoService),
+                                                             inputData, geoService, windDirection));
+
+            var safePrimitive = geoService.Transform(Primitive.FromWkt(safeZone.Wkt, 0), inputData.OutputCoordSystemCode, defaultCS);
+
+            result.AccidentZonePopulations = affectedObjectsCalculator(result, safePrimitive)
+                .OfType<AffectedAddressObject>()
+                .Select(toAccidentZonePopulation)
+                .ToArray();
+
+            return result;
+        }
+
+        /// <summary>
+        /// Значения излучения с обратной стороны в том виде, в котором их читают расчёты зон.
+        /// </summary>
+        private static List<ThermalRadiationValue> getBackValues(IEnumerable<ThermalRadiationValue> thermalRadiation)
+        {
+            return thermalRadiation.Select(v => new ThermalRadiationValue
+            {
+                Distance = v.Distance,
+                ThermalRadiationIntensity = v.ThermalRadiationIntensityBack,
+                Lifetime = v.LifetimeBack,
+                Comments = v.Comments,
+                IsEmpty = v.IsEmpty
+            }).ToList();
+        }
+
+        /// <summary>
+        /// Заменяет круг зоны зоной из двух секторов: по ветру - радиус зоны, против ветра - радиус
+        /// зоны с обратной стороны. Без направления ветра зона остаётся кругом.
+        /// </summary>
+        private static T directZone<T>(T zone, T zoneBack, FireInputData inputData, IGeoService geoService, double? windDirection)
+            where T : FireZone
+        {
+            if (!windDirection.HasValue || zone.IsEmpty)
+                return zone;
+
+            var defaultCS = CommonSettings.Instance.DefaultCS;
+            var center = geoService.Transform(new PointF((float)inputData.Longitude, (float)inputData.Latitude), inputData.InputCoordSystemCode, defaultCS);
+            // Направление ветра - откуда он дует, пламя наклонено в обратную сторону.
+            var primitive = new TwoSectorZoneBuilder { CoordinateSystemCode = defaultCS }
+                .TwoSectorZone(new PointD(center.X, center.Y), windDirection.Value + 180, zone.Radius,
+                               zoneBack.IsEmpty ? 0 : Math.Min(zoneBack.Radius, zone.Radius));
+            zone.Wkt = geoService.Transform(primitive, defaultCS, inputData.OutputCoordSystemCode).ToWkt();
+
+            return zone;
+        }
+
+        private static AccidentZonePopulation toAccidentZonePopulation(AffectedAddressObject affectedObject)
+        {
+            return new AccidentZonePopulation
+            {
+                Name = affectedObject.Name,
+                AffectedArea = affectedObject.AffectedArea,
+                AffectedPeopleInfo = affectedObject.AffectedPeopleInfo,
+                PopulationInAccidentZone = affectedObject.PopulationInAccidentZone,
+                ChildObjects = affectedObject.ChildObjects.OfType<AffectedAddressObject>().Select(toAccidentZonePopulation).ToList()
+            };
         }
 
         public static FireZone CreateResult(Func<object, double> calculator, 

@@ -34,7 +34,7 @@ namespace Cylevo.Tests.Models
             Assert.Equal("Реки", settings.TaskSettings.FreshetTask.RiverLayerName);
             // Атрибут не задан — значение по умолчанию.
             Assert.Equal("Name", settings.TaskSettings.AccidentZonePopulationTask.NameFieldName);
-            Assert.Equal("1.6", EngineTaskElement.FromConfiguration("Взрыв").GetSettingValue("SafetyValvePresure"));
+            Assert.Equal("1600000", EngineTaskElement.FromConfiguration("Взрыв").GetSettingValue("SafetyValvePresure"));
             Assert.Null(EngineTaskElement.FromConfiguration("Пожар"));
         }
 
