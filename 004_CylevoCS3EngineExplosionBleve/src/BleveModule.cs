@@ -60,16 +60,17 @@ namespace Cylevo.CS3.Engine.Explosion.Bleve
 
                 // The superheat ratio Cp*ΔT/L must be at least 0.35 for the method to apply; below
                 // that the case is refused with NotSupportedException.
-                if (chemicalAgent.HeatCapacity * (T - chemicalAgent.BoilingTemperature + 273.15) / chemicalAgent.EvaporationHeat < 0.35)
+                if (chemicalAgent.HeatCapacity * (T - chemicalAgent.BoilingTemperature - 273.15) / chemicalAgent.EvaporationHeat < 0.35)
                 {
                     throw new NotSupportedException();
                 }
             }
 
             // Converts the gas mass to a TNT-equivalent mass: Cэфф times the mass times the
-            // superheat above the boiling point, divided by Q0. For example, 1000 kg superheated
-            // by 45.2 degrees gives 500*1000*45.2/4.52e6 = 5 kg.
-            var mэкв = Cэфф * task.InputData.Mass * (task.InputData.Temperature - chemicalAgent.BoilingTemperature) / Q0;
+            // superheat above the boiling point (the temperature is in kelvin, the boiling point in
+            // degrees Celsius), divided by Q0. For example, 1000 kg superheated by 45.2 degrees
+            // gives 500*1000*45.2/4.52e6 = 5 kg.
+            var mэкв = Cэфф * task.InputData.Mass * (task.InputData.Temperature - chemicalAgent.BoilingTemperature - 273.15) / Q0;
 
             task.Result = ExplosionCalculator.CreateResult(calculateWaveValue, new { Task = task, mпр = mэкв }, task.InputData, geoService);
 

@@ -77,7 +77,10 @@ namespace Cylevo.CS3.Engine.Explosion
                 // polygon stops later zones from counting it again.
                 if (that.GeometryType == GeometryType.Point)
                 {
-                    that = new Primitive(GeometryType.Polygon);
+                    if (!inter.IsEmpty)
+                    {
+                        that = new Primitive(GeometryType.Polygon);
+                    }
                 }
                 else
                 {
