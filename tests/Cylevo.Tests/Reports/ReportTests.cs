@@ -5,8 +5,12 @@ using System.IO;
 using System.Linq;
 using System.Net.Sockets;
 using System.Threading;
+using Cylevo.CS3;
 using Cylevo.CS3.Configurations;
+using Cylevo.CS3.Engine.Fire.PoolFire;
+using Cylevo.CS3.Model.Common;
 using Cylevo.CS3.Model.Evacuation;
+using Cylevo.CS3.Model.Fire.PoolFire;
 using Cylevo.CS3.Model.Flood.Freshet;
 using Cylevo.CS3.Model.Operations;
 using Cylevo.CS3.Report.Common;
@@ -21,8 +25,7 @@ using DW = DocumentFormat.OpenXml.Drawing.Wordprocessing;
 
 namespace Cylevo.Tests.Reports
 {
-    // Тесты меняют общие настройки CommonSettings.Instance.
-    [Collection("CommonSettings")]
+    [Collection(Cylevo.Tests.Providers.CommonSettingsCollection.Name)]
     public class ReportTests
     {
         private static readonly string BaseDirectory = AppDomain.CurrentDomain.BaseDirectory;
@@ -119,6 +122,48 @@ namespace Cylevo.Tests.Reports
                 server.Kill();
                 server.WaitForExit();
                 Directory.Delete(work, true);
+            }
+        }
+
+        [Fact]
+        public void PoolFireCalculationReportFromEmbeddedTemplateHoldsModelValues()
+        {
+            // Расчёт, как в PoolFireModule.CreateReport за проверкой лицензии: бензин, пролив 100 м², ветер 2 м/с, 30 м.
+            var fuel = new Fuel { Name = "Бензин", IsOilProduct = true, HeatOfCombustion = 44000, FuelBurnMassFlowRate = 0.06, FuelVaporDensity = 3.1 };
+            var inputData = new PoolFireInputData { StraitArea = 100, AmbientAirDensity = 1.2, Weather = new Weather { Wind = new Wind { Speed = 2 } } };
+            var model = new CalculationModel { InputData = inputData, Fuel = fuel, g = 9.81, d = PoolFireCalculator.d(100), distance = 30 };
+            model.u0 = PoolFireCalculator.u0(2, fuel.FuelBurnMassFlowRate, model.g, model.d, fuel.FuelVaporDensity);
+            model.L_Formula = (model.u0 < 1) ? "П3.59.1" : "П3.59";
+            model.L = PoolFireCalculator.L(fuel.FuelBurnMassFlowRate, inputData.AmbientAirDensity, model.g, model.d, model.u0);
+            model.Ef = PoolFireCalculator.Ef(model.d);
+            model.tay = PoolFireCalculator.tay(model.distance, model.d);
+
+            Stream template = typeof(PoolFireModule).Assembly.GetManifestResourceStream(typeof(PoolFireModule).Namespace + ".CalculationReport.docx");
+            Assert.NotNull(template);
+            var generator = WordReportGenerator.FromTempalate(template);
+            generator.DefaultNumericFormat = "0.####";
+            generator.NoDataMarker = "-";
+            generator.IsIgnoreKeyNotFoundError = true;
+            generator.CultureInfo = new System.Globalization.CultureInfo("Ru");
+            generator.CultureInfo.NumberFormat.NumberDecimalSeparator = ".";
+            using (var output = new MemoryStream())
+            {
+                generator.GenerateReport(model, output);
+                using (var document = WordprocessingDocument.Open(output, false))
+                {
+                    string[] paragraphs = document.MainDocumentPart.Document.Body.Elements<Paragraph>().Select(p => p.InnerText).ToArray();
+                    Assert.Contains("Вещество: Бензин", paragraphs);
+                    Assert.Contains("Скорость ветра w, м/с: 2", paragraphs);
+                    // d = √(4·100/π) = 11.28379; u* = 2 / (0.06·9.81·11.28379/3.1)^(1/3) = 1.55141 ≥ 1 — формула П3.59:
+                    // L = 55·d·(0.06/1.2/√(9.81·d))^0.67·u*^0.21 = 18.89724.
+                    Assert.Contains("Эффективный диаметр пролива d, м: 11.2838", paragraphs);
+                    Assert.Contains("Безразмерная скорость ветра u*: 1.5514", paragraphs);
+                    Assert.Contains("Длина пламени L, м (формула П3.59): 18.8972", paragraphs);
+                    // Ef = 140·e^(−0.12d) + 20·(1 − e^(−0.12d)) = 50.98294; τ = e^(−0.0007·(30 − d/2)) = 0.98309.
+                    Assert.Contains("Среднеповерхностная плотность излучения пламени Ef, кВт/м²: 50.9829", paragraphs);
+                    Assert.Contains("Коэффициент пропускания атмосферы τ: 0.9831", paragraphs);
+                    Assert.Empty(document.MainDocumentPart.Document.Descendants<SimpleField>());
+                }
             }
         }
 
