@@ -37,6 +37,7 @@ namespace Cylevo.Tests.Engines
         public double mпр { get; set; }
     }
 
+    [Collection(Providers.CommonSettingsCollection.Name)]
     public class ExplosionTests
     {
         private const string TaskSettings =

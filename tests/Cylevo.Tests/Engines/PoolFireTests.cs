@@ -28,6 +28,7 @@ namespace Cylevo.Tests.Engines
         public Fuel Characteristics { get; set; }
     }
 
+    [Collection(Providers.CommonSettingsCollection.Name)]
     public class PoolFireTests
     {
         private static readonly Fuel Petrol = new Fuel { Name = "Бензин", IsOilProduct = true, Density = 740, FuelBurnMassFlowRate = 0.06, FuelVaporDensity = 3.1 };
