@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using Cylevo.CS3.Configurations;
 using Cylevo.CS3.Engine.Common.Calculators;
-using Cylevo.CS3.Engine.Common.Connection;
 using Cylevo.CS3.Engine.Common.Helpers;
 using Cylevo.CS3.Engine.Common.Services;
 using Cylevo.CS3.Engine.ForestFire;

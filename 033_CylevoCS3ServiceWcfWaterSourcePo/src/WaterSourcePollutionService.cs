@@ -5,6 +5,7 @@ using Cylevo.CS3.Engine.WaterSourcePollution;
 using Cylevo.CS3.Model.Common;
 using Cylevo.CS3.Model.Common.Helpers;
 using Cylevo.CS3.Model.WaterSourcePollution;
+using WaterGauge = Cylevo.CS3.Model.WaterSourcePollution.WaterGauge;
 
 namespace Cylevo.CS3.Service.Wcf.WaterSourcePollution
 {

@@ -511,7 +511,7 @@ namespace Cylevo.CS3.Engine.ForestFire
             double timeRemoved = 0;
             while (_queue.Count > 0)
             {
-                _queue.Dequeue(ref timeRemoved, ref posRemoved);
+                _queue.Dequeue(out timeRemoved, out posRemoved);
                 // A cell can be queued several times; only the entry that matches its stored,
                 // smallest time is expanded.
                 if (timeRemoved > FireGrid[posRemoved])

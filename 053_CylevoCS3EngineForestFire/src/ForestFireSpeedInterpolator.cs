@@ -81,6 +81,11 @@ namespace Cylevo.CS3.Engine.ForestFire
 
 		public ForestFireType FireType { get; set; }
 
+		/// <summary>
+		/// Алгоритм расчёта скоростей на фронте, флангах и в тылу (по умолчанию табличный)
+		/// </summary>
+		public IForestFireSpeedCalculator ForestFireSpeedCalculator { get; set; } = new TableForestFireSpeedCalculator();
+
         /// <summary>
         /// Вычислить скорость огня.
         /// </summary>

@@ -2,13 +2,14 @@ using System.Drawing;
 using System.Threading.Tasks;
 using Cylevo.InterMap.Geometry;
 using System.Collections.Generic;
+using Cylevo.CS3.Engine.Common.Services;
 
 namespace Cylevo.CS3.Model.WaterSourcePollution
 {
 	/// <summary>
 	/// Интерфейс для поиска рек по геометрии и проекциям географических координат.
 	/// </summary>
-	public interface IGeoProvider
+	public interface IGeoProvider : IGeoService
 	{
 		/// <summary>
 		/// Преобразует координаты из исходной проекции в проекцию карты.

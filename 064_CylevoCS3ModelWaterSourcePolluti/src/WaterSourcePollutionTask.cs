@@ -122,7 +122,7 @@ namespace Cylevo.CS3.Model.WaterSourcePollution
         public int CoordSystemCode { get; set; }
 
         [DataMember]
-        public List<AffectedObject> AffectedObjects { get; set; }
+        public AffectedObject[] AffectedObjects { get; set; }
     }
 
     /// <summary>
