@@ -94,6 +94,9 @@ namespace Cylevo.Tests.Engines
             int row = Enumerable.Range(0, fireGrid.EndRow).OrderBy(r => Math.Abs(fireGrid.GetPoint(r, 0).Y)).First();
             int col = Enumerable.Range(0, fireGrid.EndCol).First(c => fireGrid.GetPoint(row, c).X > 20);
             Assert.Equal((fireGrid.GetPoint(row, col).X - 20) / 62, fireGrid[row, col], 4);
+            // Узлы внутри очага горят с начала.
+            int inside = Enumerable.Range(0, fireGrid.EndCol).OrderBy(c => Math.Abs(fireGrid.GetPoint(row, c).X)).First();
+            Assert.Equal(0, fireGrid[row, inside]);
 
             var zoneCalculator = new ForestFireZoneCalculator { CoordinateSystemCode = 3857, IsFillExtendedParameters = true };
             var result = zoneCalculator.Calculate(input, geoService, fireGrid, gridCalculator.ForestGrid);

@@ -182,9 +182,10 @@ namespace Cylevo.Tests.Geometry
             PointF nearest;
             Assert.Equal(2, PrimitiveOp.GetDistance(out nearest, new PointF(6, 1), Holed), 6);
             Assert.Equal(new PointF(4, 1), nearest);
-            // (0.5, 2) lies inside, 0.5 from the outer ring and 0.5 from the hole.
+            // (0.5, 2) lies inside, 0.5 from the outer ring and 0.5 from the hole: its distance to the
+            // polygon is 0 (053 burns such cells at time 0), the oriented one -0.5.
             Assert.Equal(-0.5, PrimitiveOp.GetOrientedDistance(out nearest, new PointF(0.5f, 2), Holed), 6);
-            Assert.Equal(0.5, PrimitiveOp.GetDistance(out nearest, new PointF(0.5f, 2), Holed), 6);
+            Assert.Equal(0, PrimitiveOp.GetDistance(out nearest, new PointF(0.5f, 2), Holed), 6);
         }
 
         [Fact]

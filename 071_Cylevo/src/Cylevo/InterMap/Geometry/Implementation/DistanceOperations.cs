@@ -148,11 +148,12 @@ namespace Cylevo.InterMap.Geometry.Implementation
         #region Distance to a point
 
         /// <summary>
-        /// Расстояние до ближайшей точки контура полигона.
+        /// Расстояние до полигона: 0 для точки внутри или на контуре; nearestPoint — ближайшая точка контура.
         /// </summary>
         public double GetDistancePolygon(out PointF nearestPoint, PointF point, Primitive polygon)
         {
-            return _GetDistanceToLines(out nearestPoint, point, polygon, true);
+            double distance = _GetDistanceToLines(out nearestPoint, point, polygon, true);
+            return ContourOperations.IsPointInsidePolygon(point, polygon, true) ? 0 : distance;
         }
 
         /// <summary>
