@@ -1,5 +1,6 @@
 using System.Drawing;
 using System.Threading.Tasks;
+using Cylevo.CS3.Engine.Common.Services;
 using Cylevo.InterMap.Geometry;
 using System.Collections.Generic;
 
@@ -8,7 +9,7 @@ namespace Cylevo.CS3.Model.WaterSourcePollution
 	/// <summary>
 	/// Интерфейс для поиска рек по геометрии и проекциям географических координат.
 	/// </summary>
-	public interface IGeoProvider
+	public interface IGeoProvider : IGeoService
 	{
 		/// <summary>
 		/// Преобразует координаты из исходной проекции в проекцию карты.

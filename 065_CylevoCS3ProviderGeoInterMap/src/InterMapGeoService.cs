@@ -1,5 +1,6 @@
 using Cylevo.CS3.Configurations;
 using Cylevo.CS3.Configurations.Tasks;
+using Cylevo.CS3.Configurations.ValueConverters;
 using Cylevo.CS3.Engine.Common;
 using Cylevo.CS3.Engine.Common.Services;
 using Cylevo.InterMap;
@@ -236,7 +237,11 @@ namespace Cylevo.CS3.Provider.Geo.InterMap
                     CoordinateSystemCode = coordSystemCode
                 };
                 foreach (MappingElement mapping in sourceElement.Mappings)
-                    query.AddMapping(mapping.Source, mapping.Key, null, null, null);
+                    query.AddMapping(mapping.Source, mapping.Key,
+                        mapping.Converter != null ? (ValueConverter)Activator.CreateInstance(mapping.Converter) : null,
+                        mapping.ResultType, mapping.StringFormat);
+                foreach (CalculatedFieldElement field in sourceElement.CalculatedFields)
+                    query.AddCalculatedFieldMapping(field.Name, field.DelegateType, field.Type, field.Method);
                 queries.Add(query);
             }
             return queries;

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using Cylevo.CS3.Engine.Common;
+using Cylevo.CS3.Engine.Common.Calculators;
+using Cylevo.CS3.Model.Common;
 using Cylevo.CS3.Provider.Geo.InterMap;
 using Cylevo.CS3.Provider.Population;
 using Cylevo.InterMap;
@@ -41,6 +43,38 @@ namespace Cylevo.Tests.Providers
             var grid = service.Covering(GeoLayerType.ForestLayer, new SpatialMatrixProperties(new ExtentD(0, 0, 40, 40, 3857), 4, 4) { CoordSystemCode = 3857 }).Result;
             for (int row = 0; row < 4; row++)
                 Assert.Equal(new double[] { 1, 1, 0, 0 }, Enumerable.Range(0, 4).Select(col => grid[row, col]));
+        }
+
+        [Fact]
+        public void InterMapGeoServiceAppliesConfiguredConverterAndPopulationField()
+        {
+            // Преобразователь 041 даёт 1 для типа "ж" в любом регистре, иначе 2; поле Population - делегат
+            // PopulationHelper.GetPopulationDayNight: с 8 до 20 ч поле PEOPLE_DAY, иначе PEOPLE_NIG.
+            LoadSettings(new Dictionary<string, MapObject[]>
+                {
+                    ["Объекты"] = new[]
+                    {
+                        Object("POLYGON((0 0, 10 0, 10 10, 0 10, 0 0))", "Id", "a", "TYPE", "Ж", "PEOPLE_DAY", 120, "PEOPLE_NIG", 15),
+                        Object("POLYGON((20 0, 30 0, 30 10, 20 10, 20 0))", "Id", "b", "TYPE", "н", "PEOPLE_DAY", 7, "PEOPLE_NIG", 3)
+                    }
+                },
+                "<accidentZonePopulationTask objectsInZoneLayerName=\"Объекты\"/>",
+                "<mapping key=\"Residential\" source=\"TYPE\" converter=\"Cylevo.CS3.Configurations.ValueConverters.LordebexDataBuildingConverter, Cylevo.CS3.Configurations\"/>" +
+                "<calculatedFields><field name=\"Population\" delegateType=\"Cylevo.CS3.Engine.Common.GetPopulationByTime, Cylevo.CS3.Engine.Common\"" +
+                " type=\"Cylevo.CS3.Engine.Common.PopulationHelper, Cylevo.CS3.Engine.Common\" method=\"GetPopulationDayNight\"/></calculatedFields>");
+            var zone = Primitive.FromWkt("POLYGON((-5 -5, 35 -5, 35 15, -5 15, -5 -5))");
+            zone.CoordinateSystemCode = 3857;
+
+            var objects = new InterMapGeoService().GetIntersection("Объекты", zone).OrderBy(o => o.Semantics.TryGetValue<string>("Id")).ToList();
+            Assert.Equal(new[] { 1, 2 }, objects.Select(o => o.Semantics.TryGetValue<int>("Residential")));
+            Assert.All(objects, o => Assert.IsType<GetPopulationByTime>(o.Semantics["Population"]));
+
+            var calculator = new AffectedObjectCalculator();
+            Func<DateTime, IEnumerable<int?>> populationAt = time => calculator
+                .CalculateForObjectInZone(zone, time, new AffectedObjectCalculatorProperties(), (id, type) => false)
+                .Cast<AffectedAddressObject>().OrderBy(o => o.Id).Select(o => o.PopulationInAccidentZone);
+            Assert.Equal(new int?[] { 120, 7 }, populationAt(new DateTime(2024, 1, 10, 10, 0, 0)));
+            Assert.Equal(new int?[] { 15, 3 }, populationAt(new DateTime(2024, 1, 10, 22, 0, 0)));
         }
 
         [Fact]

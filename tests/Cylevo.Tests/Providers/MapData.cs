@@ -78,14 +78,15 @@ namespace Cylevo.Tests.Providers
 
         /// <summary>
         /// Кладёт слои (имя слоя = имя источника) в новый набор и загружает настройки района
-        /// (defaultCS 3857) с этими слоями и дополнительными настройками задач.
+        /// (defaultCS 3857) с этими слоями, дополнительными настройками задач и содержимым элементов source
+        /// (сопоставления и вычисляемые поля).
         /// </summary>
-        public static void LoadSettings(Dictionary<string, MapObject[]> layers, string taskSettings = "")
+        public static void LoadSettings(Dictionary<string, MapObject[]> layers, string taskSettings = "", string sourceXml = "")
         {
             string set = Guid.NewGuid().ToString("N");
             MapDataProvider.Sets[set] = layers;
             string layersXml = string.Concat(layers.Keys.Select(name =>
-                $"<layer name=\"{name}\" type=\"{typeof(MapDataProvider).AssemblyQualifiedName}\" initString=\"{set}\"><source name=\"{name}\"/></layer>"));
+                $"<layer name=\"{name}\" type=\"{typeof(MapDataProvider).AssemblyQualifiedName}\" initString=\"{set}\"><source name=\"{name}\">{sourceXml}</source></layer>"));
             string file = Path.Combine(Path.GetTempPath(), "Cylevo.CS3." + set + ".config");
             File.WriteAllText(file,
                 "<Cylevo.Configuration defaultCS=\"3857\"><providers>" +
