@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Linq;
 using Geometry = Cylevo.InterMap.Geometry;
-using Projection = Cylevo.InterMap.ProjectionEngine.Projection;
 
 namespace Cylevo.InterMap.Routing
 {
@@ -402,7 +401,7 @@ namespace Cylevo.InterMap.Routing
                             }
                             if (!vertexContainsPointDictionary.TryGetValue(vertexToIndex, out toIn))
                             {
-                                var toPoint = linePoints[linePoints.Count - 1];
+                                var toPoint = linePoints[linePoints.Length - 1];
                                 toIn = zoneObstacle.Geometry.Contains(toPoint);
                                 vertexContainsPointDictionary[vertexToIndex] = toIn;
                             }

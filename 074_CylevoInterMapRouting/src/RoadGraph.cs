@@ -6,7 +6,6 @@ using System.Runtime.InteropServices;
 using Cylevo.InterMap.Geometry;
 using Cylevo.InterMap.Kernel;
 using Cylevo.InterMap.ProjectionEngine;
-using Cylevo.InterMap.Kernel.database_structures;
 namespace Cylevo.InterMap.Routing
 {
     public class RoadGraph
