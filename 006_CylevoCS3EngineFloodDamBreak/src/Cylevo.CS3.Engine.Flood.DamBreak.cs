@@ -10,6 +10,7 @@ using Cylevo.CS3.Model.Common;
 using Cylevo.CS3.Model.Common.Helpers;
 using Cylevo.CS3.Model.Flood.DamBreak;
 using Cylevo.CS3.Model.Waterworks;
+using Cylevo.InterMap;
 using Cylevo.InterMap.Geometry;
 using Cylevo.InterMap.Grids;
 using Cylevo.InterMap.Grids.Rasterization;
@@ -528,7 +529,7 @@ namespace Cylevo.CS3.Engine.Flood.DamBreak
                 if (buildingDistance > 0)
                 {
                     // Вычислить наивысшую точку воды в точке расположения здания
-                    double waterHeight = GridHelper.GetValue(floodGrid, buildingLocation.X, buildingLocation.Y);
+                    double waterHeight = GridHelper.GetValue(floodGrid, buildingLocation.X, buildingLocation.Y, 0);
                     double waveVelocity = calculateWaveVelocity(task.Result, buildingDistance);
 
                     // A 400 by 400 relief window around the building is requested with 10 by 10
@@ -538,7 +539,7 @@ namespace Cylevo.CS3.Engine.Flood.DamBreak
                         ExtentHelper.Expand(buildingLocation, 200, 200)), 10, 10));
                     if (relief != null)
                     {
-                        double minRelief = GridHelper.GetValue(relief, buildingLocation.X, buildingLocation.Y);
+                        double minRelief = GridHelper.GetValue(relief, buildingLocation.X, buildingLocation.Y, 0);
                         BuildingDestruction bd = calculateBuildingDestruction(building, geoProvider, waterHeight, waveVelocity);
                         task.Result.Buildings.Add(bd);
                     }

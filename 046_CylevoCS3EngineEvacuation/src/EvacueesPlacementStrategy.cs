@@ -1,7 +1,6 @@
 namespace Cylevo.CS3.Engine.Evacuation
 {
     using Cylevo.CS3.Model.Evacuation;
-    using Cylevo.CS3.Model.Utils;
     using Cylevo.InterMap.Geometry;
     using Cylevo.InterMap.Routing;
 

@@ -5,7 +5,6 @@ using Cylevo.CS3.Engine.Common.Services;
 using Cylevo.CS3.Engine.Evacuation;
 using Cylevo.CS3.Model.Evacuation;
 using Cylevo.CS3.Model.Flood.Freshet;
-using Cylevo.CS3.Model.Flood.Freshet.Helpers;
 using Cylevo.CS3.Model.Operations;
 using Cylevo.InterMap;
 using Cylevo.InterMap.Geometry;
@@ -627,7 +626,7 @@ namespace Cylevo.CS3.Engine.Flood.Freshet
             {
                 // An empty filter string is passed, so the town's whole geometry is the only
                 // spatial constraint.
-                int townPop = populationProvider.GetPopulationBySpatialFilter(layerName, townObject.Geometry.ToWkt(), coordSystemCode, "", withCounter: false);
+                int townPop = populationProvider.GetPopulationBySpatialFilter(layerName, townObject.Geometry.ToWkt(), coordSystemCode, "");
                 firstTownPopEvacueeObjectList.Add(new EvacueeObject { Geometry = townObject.Geometry, NumEvacuees = townPop, Location = (PointD)townObject.Geometry.GetCenter() });
             }
             return firstTownPopEvacueeObjectList;
@@ -650,7 +649,7 @@ namespace Cylevo.CS3.Engine.Flood.Freshet
                     // When that count is 0, the settlement's own value is used instead.
                     int pop = populationProvider.GetPopulationBySpatialFilter(CommonSettings.Instance.TaskSettings.FreshetTask.BuildingsLayerName,
                         pair.Key, coordSystemCode,
-                        "", withCounter: false);
+                        "");
                     var evacueeobj = new EvacueeObject
                     {
                         Geometry = Primitive.FromWkt(pair.Key, WKTImportFlags.None)
@@ -685,7 +684,7 @@ namespace Cylevo.CS3.Engine.Flood.Freshet
                 evacuationPoint.Latitude = point.Y;
                 evacuationPoint.Longitude = point.X;
                 return evacuationPoint;
-            }).Where(o => o.Point.ToPointF().IsPointInside(floodZone, true)).ToList();
+            }).Where(o => PrimitiveOp.IsPointInside(o.Point.ToPointF(), floodZone, true)).ToList();
         }
 
         #region Координаты.

@@ -8,7 +8,6 @@ using Cylevo.CS3.Engine.Common.Helpers;
 using Cylevo.CS3.Engine.Common.Services;
 using Cylevo.CS3.Engine.Evacuation;
 using Cylevo.CS3.Engine.FloodZone;
-using Cylevo.CS3.Engine.FloodZone.Interfaces;
 using Cylevo.CS3.Model.Evacuation;
 using Cylevo.CS3.Model.Flood.Freshet;
 using Cylevo.CS3.Model.Operations;
@@ -711,7 +710,7 @@ namespace Cylevo.CS3.Engine.Flood.Freshet
                     _FloodZoneTownPopulation = townsGeometryUnion == null ? 0 : populationProvider.GetPopulationBySpatialFilter(populationLayerName
                         , townsGeometryUnion.ToWkt()
                         , defaultCs
-                        , null, useLinkToLayer: false);
+                        , null);
                 }
             }
             Trace.WriteLine($@"площадь затопленной городской застройки {_FloodedTownArea}");
