@@ -3,7 +3,6 @@ using Cylevo.InterMap;
 using Cylevo.InterMap.Geometry;
 using Cylevo.InterMap.Grids;
 using Cylevo.InterMap.Grids.Utilities;
-using Cylevo.InterMap.Projections;
 using System;
 using System.Collections.Generic;
 using System.Linq;

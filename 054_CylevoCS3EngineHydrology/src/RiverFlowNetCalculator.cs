@@ -8,7 +8,6 @@ using Cylevo.CS3.Engine.Common.Services;
 using Cylevo.CS3.Model.Hydrology;
 using Cylevo.InterMap;
 using Cylevo.InterMap.Geometry;
-using Cylevo.InterMap.Geometry.Extensions;
 
 namespace Cylevo.CS3.Engine.Hydrology
 {

@@ -385,5 +385,37 @@ namespace Cylevo.CS3.Engine.Hydrology
 		{
 			return Math.Sqrt(dx * dx + dy * dy);
 		}
+
+		/// <summary>
+		/// Наименьшая высота рельефа в клетках 3x3 вокруг точки (русло лежит в понижении);
+		/// клетки за пределами сетки пропускаются, NaN - если ни одной не нашлось.
+		/// </summary>
+		private double _GetMinLevel(PointD point)
+		{
+			int rowIndex = ReliefGrid.GetRowIndex(point);
+			int colIndex = ReliefGrid.GetColIndex(point);
+
+			double level = double.PositiveInfinity;
+
+			for (int dr = -1; dr <= 1; dr++)
+			{
+				for (int dc = -1; dc <= 1; dc++)
+				{
+					if (!ReliefGrid.Contains(rowIndex + dr, colIndex + dc))
+					{
+						continue;
+					}
+
+					double l = ReliefGrid[rowIndex + dr, colIndex + dc];
+
+					if (l < level)
+					{
+						level = l;
+					}
+				}
+			}
+
+			return double.IsPositiveInfinity(level) ? double.NaN : level;
+		}
 	}
 }

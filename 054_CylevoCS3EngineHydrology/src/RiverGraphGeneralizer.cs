@@ -94,7 +94,7 @@ namespace Cylevo.CS3.Engine.Hydrology
 					double headLength = 0;
 					int v = -1;
 
-					_Queue.Dequeue(ref headLength, ref v);
+					_Queue.Dequeue(out headLength, out v);
 
 					var vs = _Vertices[v];
 
@@ -157,7 +157,7 @@ namespace Cylevo.CS3.Engine.Hydrology
 					double headLength = 0;
 					int v = -1;
 
-					_Queue.Dequeue(ref headLength, ref v);
+					_Queue.Dequeue(out headLength, out v);
 					bool isStopVertexFound = false;
 
 					// Поиск уже отмеченной вершины выше по основному руслу

@@ -75,7 +75,7 @@ namespace Cylevo.CS3.Engine.Hydrology
 			{
 				double priority = 0;
 				Node node = null;
-				_Queue.Dequeue(ref priority, ref node);
+				_Queue.Dequeue(out priority, out node);
 
 				if (node.IsVisited)
 				{

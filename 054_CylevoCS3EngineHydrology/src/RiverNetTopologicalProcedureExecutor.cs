@@ -75,7 +75,7 @@ namespace Cylevo.CS3.Engine.Hydrology
 					int priority = 0;
 					TJoint joint = null;
 
-					_Queue.Dequeue(ref priority, ref joint);
+					_Queue.Dequeue(out priority, out joint);
 
 					// The sort index serves as the visit key, so a joint reached along several
 					// paths is processed once.
@@ -179,7 +179,7 @@ namespace Cylevo.CS3.Engine.Hydrology
 					int priority = 0;
 					TJoint joint = null;
 
-					_Queue.Dequeue(ref priority, ref joint);
+					_Queue.Dequeue(out priority, out joint);
 
 					if (_VisitedJoints.Contains(priority))
 					{
