@@ -1,0 +1,76 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Cylevo.CS3.Engine.FloodZone;
+using Cylevo.CS3.Provider.Relief.File;
+using Cylevo.InterMap;
+using Cylevo.InterMap.Geometry;
+using Cylevo.InterMap.Grids;
+using Xunit;
+using static Cylevo.Tests.Providers.MapData;
+
+namespace Cylevo.Tests.Engines
+{
+    public class FloodZoneTests
+    {
+        /// <summary>
+        /// Рельеф 32x32 ячейки с шагом 10 м (экстент 0..320, EPSG:3857) - долина вдоль оси Y:
+        /// z = 100 + 0,1·|x - 160| в центрах ячеек (5, 15, ... 315), так что столбцы 15 и 16 (x = 155, 165)
+        /// лежат на 100,5 м, 14 и 17 - на 101,5 м, 13 и 18 - на 102,5 м. Файл Surfer 6 (DSBB) во временной папке.
+        /// </summary>
+        internal static string WriteValleyRelief()
+        {
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".grd");
+            using (var writer = new BinaryWriter(File.Create(path)))
+            {
+                writer.Write(new[] { (byte)'D', (byte)'S', (byte)'B', (byte)'B' });
+                writer.Write((short)32);
+                writer.Write((short)32);
+                foreach (double bound in new[] { 5.0, 315, 5, 315, 100, 116 })
+                    writer.Write(bound);
+                for (int row = 0; row < 32; row++)
+                    for (int col = 0; col < 32; col++)
+                        writer.Write((float)(100 + 0.1 * Math.Abs(5 + 10 * col - 160)));
+            }
+            return path;
+        }
+
+        [Fact]
+        public void FloodGridFillsValleyUpToWaterLevel()
+        {
+            LoadSettings(new Dictionary<string, MapObject[]>(), "<freshetTask calculationDistance=\"30\"/>");
+            string path = WriteValleyRelief();
+            try
+            {
+                var relief = new FileReliefService(path, 3857);
+
+                // Уровень 102 м (Балтийская система) в точке (155, 155): вода стоит в столбцах 14..17
+                // (рельеф 101,5 и 100,5 м), глубина 102 - 100,5 = 1,5 м и 102 - 101,5 = 0,5 м; столбцы 13 и 18
+                // (102,5 м) - берег. Вода доходит до ячеек ближе радиуса 30 м: по долине строки 13..17 (до 20 м),
+                // строка 12 (30 м) суха, а ячейка (строка 13, столбец 17) - через две диагонали, 28,3 м - залита.
+                // Сетка результата - от строки и столбца перед залитыми (строка 12, столбец 13: x 130, y 120)
+                // до последних залитых (строка 17, столбец 17).
+                Grid grid = new FloodGridCalculator().CalcFloodGrid(relief, new[] { new FloodPoint(155, 155, 102) });
+
+                Assert.Equal(1.5, GridOp.Max(grid), 4);
+                Assert.Equal(1.5, grid.GetNearest(new PointD(165, 155)), 4);
+                Assert.Equal(0.5, grid.GetNearest(new PointD(145, 155)), 4);
+                Assert.Equal(0.5, grid.GetNearest(new PointD(175, 135)), 4);
+                Assert.Equal(double.NegativeInfinity, grid.GetNearest(new PointD(155, 125)));
+                Assert.Equal(double.NegativeInfinity, grid.GetNearest(new PointD(135, 155)));
+                Assert.Equal(new PointD(130, 120), grid.StartPoint);
+                Assert.Equal(6, grid.Height);
+                Assert.Equal(5, grid.Width);
+
+                // Относительный уровень 1,5 м над рельефом в точке (100,5 м) - тот же уровень 102 м.
+                Grid relative = new FloodGridCalculator().CalcFloodGrid(relief,
+                    new[] { new FloodPoint(155, 155, 1.5, HeightSystem.Relative) });
+                Assert.Equal(grid.Data, relative.Data);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+    }
+}
