@@ -212,9 +212,7 @@ namespace Cylevo.CS3.Engine.Flood.Freshet
         {
             var pointF = PrimitiveHelper.ToPrimitiveFromWkt(pointInWkt)[0][0];
             var pointD = PointD.FromPointF(pointF);
-            // The transformed point is not assigned back, so the lookup uses pointD as passed to
-            // Transform.
-            geoService.Transform(pointD, code, CommonSettings.Instance.DefaultCS);
+            pointD = geoService.Transform(pointD, code, CommonSettings.Instance.DefaultCS);
             double result = -1;
             const int maxBlocks = 32;
             const int cacheSize = 1000000;

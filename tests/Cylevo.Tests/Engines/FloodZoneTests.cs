@@ -14,32 +14,40 @@ namespace Cylevo.Tests.Engines
     public class FloodZoneTests
     {
         /// <summary>
-        /// Рельеф 32x32 ячейки с шагом 10 м (экстент 0..320, EPSG:3857) - долина вдоль оси Y:
-        /// z = 100 + 0,1·|x - 160| в центрах ячеек (5, 15, ... 315), так что столбцы 15 и 16 (x = 155, 165)
-        /// лежат на 100,5 м, 14 и 17 - на 101,5 м, 13 и 18 - на 102,5 м. Файл Surfer 6 (DSBB) во временной папке.
+        /// Сетка 32x32 ячейки с шагом step (EPSG:3857, экстент 0..32·step) в файле Surfer 6 (DSBB):
+        /// значение ячейки - value(строка, столбец).
         /// </summary>
-        internal static string WriteValleyRelief()
+        internal static string WriteGrid(string path, double step, Func<int, int, double> value)
         {
-            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".grd");
             using (var writer = new BinaryWriter(File.Create(path)))
             {
                 writer.Write(new[] { (byte)'D', (byte)'S', (byte)'B', (byte)'B' });
                 writer.Write((short)32);
                 writer.Write((short)32);
-                foreach (double bound in new[] { 5.0, 315, 5, 315, 100, 116 })
+                foreach (double bound in new[] { step / 2, 31.5 * step, step / 2, 31.5 * step, 0, 200 })
                     writer.Write(bound);
                 for (int row = 0; row < 32; row++)
                     for (int col = 0; col < 32; col++)
-                        writer.Write((float)(100 + 0.1 * Math.Abs(5 + 10 * col - 160)));
+                        writer.Write((float)value(row, col));
             }
             return path;
+        }
+
+        /// <summary>
+        /// Рельеф - долина вдоль оси Y: z = 100 + |столбец - 15,5|, так что столбцы 15 и 16 лежат на 100,5 м,
+        /// 14 и 17 - на 101,5 м, 13 и 18 - на 102,5 м и т. д.; файл во временной папке.
+        /// </summary>
+        internal static string WriteValleyRelief(double step)
+        {
+            return WriteGrid(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".grd"), step,
+                (row, col) => 100 + Math.Abs(col - 15.5));
         }
 
         [Fact]
         public void FloodGridFillsValleyUpToWaterLevel()
         {
             LoadSettings(new Dictionary<string, MapObject[]>(), "<freshetTask calculationDistance=\"30\"/>");
-            string path = WriteValleyRelief();
+            string path = WriteValleyRelief(10);
             try
             {
                 var relief = new FileReliefService(path, 3857);

@@ -1,0 +1,159 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Cylevo.CS3.Configurations;
+using Cylevo.CS3.Model.Flood.Freshet;
+using Cylevo.CS3.Service.Wcf.Flood.Freshet;
+using Cylevo.InterMap;
+using Cylevo.InterMap.Geometry;
+using Cylevo.Tests.Providers;
+using Xunit;
+using static Cylevo.Tests.Providers.MapData;
+
+namespace Cylevo.Tests.Engines
+{
+    public class FreshetTests
+    {
+        private const string Taiga = "Глухие, сплошь заросшие, труднопроходимые поймы таежного типа"; // 0,2
+
+        /// <summary>
+        /// Настройки района (defaultCS 3857) со слоями <see cref="MapDataProvider"/>, рельефом из файла
+        /// Surfer и поставщиком населения - как их читают службы (ProviderHelpers).
+        /// </summary>
+        internal static void LoadFloodSettings(Dictionary<string, MapObject[]> layers, string reliefPath, string taskSettings)
+        {
+            string set = Guid.NewGuid().ToString("N");
+            MapDataProvider.Sets[set] = layers;
+            string file = Path.Combine(Path.GetTempPath(), "Cylevo.CS3." + set + ".config");
+            File.WriteAllText(file,
+                "<Cylevo.Configuration defaultCS=\"3857\"><providers>" +
+                "<geoProvider type=\"Cylevo.CS3.Provider.Geo.InterMap.InterMapGeoService, Cylevo.CS3.Provider.Geo.InterMap\"><layers>" +
+                string.Concat(layers.Keys.Select(name =>
+                    $"<layer name=\"{name}\" type=\"{typeof(MapDataProvider).AssemblyQualifiedName}\" initString=\"{set}\"><source name=\"{name}\"/></layer>")) +
+                "</layers></geoProvider>" +
+                $"<reliefProvider type=\"Cylevo.CS3.Provider.Relief.File.FileReliefService, Cylevo.CS3.Provider.Relief.File\" initString=\"{reliefPath}\" coordSystemCode=\"3857\"/>" +
+                "<populationProvider type=\"Cylevo.CS3.Provider.Population.PopulationProvider, Cylevo.CS3.Provider.Population\"/>" +
+                "</providers><taskSettings>" + taskSettings + "</taskSettings></Cylevo.Configuration>");
+            try
+            {
+                Assert.True(CommonSettings.FromXml(file));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        private static WaterGauge Gauge(string code, double y, double depth, double width, double speed, double level, double area)
+        {
+            return new WaterGauge
+            {
+                Code = code, Longitude = 1650, Latitude = y, CoordSystemCode = 3857, FlowDepth = depth, FlowWidth = width,
+                FlowSpeed = speed, WaterLevel = level, CatchmentArea = area
+            };
+        }
+
+        [Fact]
+        public void ServiceCalculatesWaveAlongGaugesAndFloodZone()
+        {
+            // Река по дну долины (x = 1650, рельеф 100,5 м, шаг 100 м), створы в 0, 1 и 2,5 км ниже первого.
+            string relief = FloodZoneTests.WriteValleyRelief(100);
+            try
+            {
+                LoadFloodSettings(new Dictionary<string, MapObject[]> { ["Реки"] = new[] { Object("LINESTRING(1650 0, 1650 3200)") } },
+                    relief, "<freshetTask riverLayerName=\"Реки\"/>");
+                var task = new FreshetTask();
+                task.InputData.CoordSystemCode = 3857;
+                task.InputData.MaximumDailyPrecipitation = 50;
+                task.InputData.RainwaterIrrigatedFactor = 0.5;
+                task.InputData.FormValleysFactor = 1;
+                task.InputData.RoughnessFactorName = Taiga;
+                task.InputData.FlowRateInFirstWaterGauge = 10;
+                task.InputData.MaximumFlowRateInFirstWaterGauge = 5000;
+                task.InputData.WaterGauges.Add(Gauge("0", 250, 2, 50, 1.0, 100.5, 100));
+                task.InputData.WaterGauges.Add(Gauge("1", 1250, 2, 60, 0.8, 100.4, 120));
+                task.InputData.WaterGauges.Add(Gauge("2", 2750, 2.5, 70, 0.7, 100.3, 150));
+
+                task = new FreshetService().ExecuteTask(task);
+
+                Assert.True(task.IsResult);
+                var gauges = task.Result.WaterGaugesResult;
+                Assert.Equal(new[] { 0.0, 1.0, 2.5 }, gauges.Select(g => Math.Round(g.Distance, 6)));
+                // Створ 0 (k = 1, τ = 0,2): W = X·F·n·1000 = 50·100·0,5·1000 = 2,5e6 м3;
+                // Tx = 4,324·W/(3,6·Qm·k^0,667) = 4,324·2,5e6/(3,6·5000) = 600,5556 ч;
+                // Hm = Hb·(τ·Qm/Qb)^(1/(k+1,667)) = 2·100^0,374953 = 11,2444 м; Zm = 100,5 + 11,2444 - 2 = 109,7444 м.
+                Assert.Equal(0, gauges[0].WaveFrontLagTime);
+                Assert.Equal(600.5556, gauges[0].WaveTailLagTime, 4);
+                Assert.Equal(11.2444, gauges[0].MaximumFloodingDepth, 4);
+                Assert.Equal(109.7444, gauges[0].WaterLevelAtMaximumFloodingDepth, 4);
+                // Створ 1, L = 1 км: Cf = (9,81·2/2)^0,5 = 3,132092; Tf = 0 + 2·1/(3,6·(1 + 3,132092)) = 0,134449 ч;
+                // Tx = 600,5556 + 2·1/(3,6·0,8) = 601,25 ч; Qm = 2·W/(3,6·(Tx - Tf)) = 2·3e6/(3,6·601,115551) = 2772,6228 м3/с;
+                // Qb = Hb·Bb·Vb/((k+1)·τ) = 2·60·0,8/0,4 = 240; Hm = 2·(0,2·2772,6228/240)^0,374953 = 2,737815 м.
+                Assert.Equal(0.134449, gauges[1].WaveFrontLagTime, 6);
+                Assert.Equal(601.25, gauges[1].WaveTailLagTime, 4);
+                Assert.Equal(2772.6228, gauges[1].MaximumFlowRate, 3);
+                Assert.Equal(2.7378, gauges[1].MaximumFloodingDepth, 4);
+                // Створ 2, L = 1,5 км: Cf = (9,81·2,5/2)^0,5 = 3,501785; Tf = 0,134449 + 3/(3,6·(0,8 + 3,501785)) = 0,328167 ч;
+                // Tx = 601,25 + 3/(3,6·0,7) = 602,440476 ч; Qm = 2·3,75e6/(3,6·602,112309) = 3460,0411 м3/с;
+                // Hm = 2,5·(0,2·3460,0411/306,25)^0,374953 = 3,393803 м; скорость гребня 0,65·0,7·(Hm/Hb)^(2/3) = 0,557839 м/с.
+                Assert.Equal(0.328167, gauges[2].WaveFrontLagTime, 6);
+                Assert.Equal(602.440476, gauges[2].WaveTailLagTime, 5);
+                Assert.Equal(3460.0411, gauges[2].MaximumFlowRate, 3);
+                Assert.Equal(3.3938, gauges[2].MaximumFloodingDepth, 4);
+                Assert.Equal(0.5578, gauges[2].WaveCrestSpeed, 4);
+                // Площадь участка S = Bm·L/1000, Bm = Bb·Hm/Hb: 60·2,737815/2·1/1000 + 70·3,393803/2,5·1,5/1000 = 0,224674.
+                Assert.Equal(0.22467, task.Result.TotalFloodingArea, 5);
+
+                // Зона затопления: уровень 109,74 м у створа 0 заливает долину до столбцов 7..24 (рельеф до 109,5 м).
+                Assert.Equal(3857, task.Result.CoordSystemCode);
+                var zone = Primitive.FromWkt(task.Result.FloodZoneWkt);
+                Assert.True(PrimitiveOp.IsPointInside(new System.Drawing.PointF(1650, 250), zone));
+                Assert.True(PrimitiveOp.IsPointInside(new System.Drawing.PointF(850, 250), zone));
+                Assert.False(PrimitiveOp.IsPointInside(new System.Drawing.PointF(550, 250), zone));
+            }
+            finally
+            {
+                File.Delete(relief);
+            }
+        }
+
+        [Fact]
+        public void ZoneTaskRefusesWithoutLicence()
+        {
+            string relief = FloodZoneTests.WriteValleyRelief(100);
+            try
+            {
+                LoadFloodSettings(new Dictionary<string, MapObject[]>(), relief, "<freshetTask/>");
+                var service = new FreshetService();
+                Assert.Throws<UnauthorizedAccessException>(() => service.ExecuteFreshetZoneTask(service.CreateFreshetZoneTask(), "zone"));
+            }
+            finally
+            {
+                File.Delete(relief);
+            }
+        }
+
+        [Fact]
+        public void DepthOfFloodingIsReadFromSavedGridAtPointInCalculationSystem()
+        {
+            // Сетка глубин, которую расчёт зоны сохраняет под ключом задачи (%TEMP%/ключ.grd, EPSG:3857):
+            // глубина = столбец/10. Точка передана в WGS 84: x = 1650 м - долгота 1650/6378137·180/π = 0,0148222°,
+            // y = 1050 м - широта 0,0094323°; это центр ячейки (строка 10, столбец 16), глубина 1,6 м.
+            string key = Guid.NewGuid().ToString("N");
+            string relief = FloodZoneTests.WriteValleyRelief(100);
+            string depths = FloodZoneTests.WriteGrid(Path.Combine(Path.GetTempPath(), key + ".grd"), 100, (row, col) => col / 10.0);
+            try
+            {
+                LoadFloodSettings(new Dictionary<string, MapObject[]>(), relief, "<freshetTask/>");
+                double depth = new FreshetService().GetDepthOfFlooding(key, "POINT(0.0148222 0.0094323)", 4326);
+                Assert.Equal(1.6, depth, 3);
+            }
+            finally
+            {
+                File.Delete(relief);
+                File.Delete(depths);
+            }
+        }
+    }
+}
