@@ -262,10 +262,7 @@ namespace Cylevo.CS3.Engine.Hydrology
                 double _width = riverCrossSection.Width.Value;
                 double _depth = riverCrossSection.MaxDepth.Value;
 
-                // This is inconsistent with _QuadricCoefficientByWidthAndDepth (4h/b²). With b =
-                // 10 and h = 2 this gives 1.25 against 0.8, so the width implied by a and h
-                // differs from Width.
-                return _width / (2.0 * _depth * _depth);
+                return _QuadricCoefficientByWidthAndDepth(_width, _depth);
             }
 
             throw new NotSupportedException();
