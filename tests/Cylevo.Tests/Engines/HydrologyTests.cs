@@ -1,54 +1,73 @@
+using System.Collections.Generic;
 using System.Linq;
 using Cylevo.CS3.Engine.Hydrology;
 using Cylevo.CS3.Model.Hydrology;
+using Cylevo.InterMap;
+using Cylevo.InterMap.Geometry;
 using Xunit;
+using static Cylevo.Tests.Providers.MapData;
 
 namespace Cylevo.Tests.Engines
 {
     public class HydrologyTests
     {
-        private static RiverCrossSection Section(double width, double depth, double roughness, double slope, double level,
-            double leftIsolineDistance, double leftIsolineLevel, double rightIsolineDistance, double rightIsolineLevel)
-        {
-            return new RiverCrossSection
-            {
-                Width = width, MaxDepth = depth, Roughness = roughness, Slope = slope, Level = level,
-                LeftIsolineDistance = leftIsolineDistance, LeftIsolineLevel = leftIsolineLevel,
-                RightIsolineDistance = rightIsolineDistance, RightIsolineLevel = rightIsolineLevel,
-                LeftCoastRoughness = 0.05, RightCoastRoughness = 0.05
-            };
-        }
-
         [Fact]
-        public void FloodLevelsOnTwoSectionRiverFollowGaucklerManning()
+        public void FloodTaskRoutesMeasuredFlowsDownTheRiverNet()
         {
+            // Река (0 0)-(5000 0)-(10000 0) с притоком (5000 -3000)-(5000 0), створы A (3000 0) и B (7000 0); расход
+            // 139,45009 м3/с измерен на реке выше A, 135,27979 м3/с - на притоке, так что через B идёт 274,72988 м3/с.
             // Русло - парабола y = a·x² шириной b и глубиной h (a = 4h/b²): площадь 2bh/3, смоченный периметр - длина дуги.
             // Выше бровки (Level) к руслу добавляется прямоугольник b·dh, а на поймах - треугольники шириной
             // dh·(расстояние до изолинии - b/2)/(отметка изолинии - Level). Расход Q = A·R^(2/3)·(i/1000)^0,5/n, R = A/P.
             // Створ A: b 40, h 2, n 0,03, i 0,5‰, Level 100, изолинии 220 м/102 м и 120 м/104 м, поймы n 0,05.
             // При dh = 1: русло A = 53,3333 + 40 = 93,3333, P = 40,26509, Q = 121,84450; поймы 100 м (A 50, P 100,005)
-            // и 25 м (A 12,5, P 25,01999): 14,08588 и 3,51971; всего 139,45009 м3/с.
+            // и 25 м (A 12,5, P 25,01999): 14,08588 и 3,51971; всего 139,45009 м3/с - уровень 101 м.
             // Створ B: b 50, h 2,5, n 0,035, i 0,4‰, Level 98, изолинии 325 м/100 м и 225 м/101 м. При dh = 1,5:
             // русло A = 83,3333 + 75 = 158,3333, P = 50,33136, Q = 194,24809; поймы 225 м и 100 м: 55,71920 и 24,76260;
-            // всего 274,72988 м3/с, то есть приток между створами 135,27979 м3/с.
-            var sections = new[]
+            // всего 274,72988 м3/с - уровень 99,5 м.
+            MapObject section(double x, double width, double depth, double roughness, double slope, double level,
+                double leftDistance, double leftLevel, double rightDistance, double rightLevel) =>
+                Object($"POINT({x} 0)", "RiverWidth", width, "MaxDepth", depth, "Roughness", roughness, "Slope", slope,
+                    "Level", level, "LeftIsolineDistance", leftDistance, "LeftIsolineLevel", leftLevel, "RightIsolineDistance",
+                    rightDistance, "RightIsolineLevel", rightLevel, "LeftCoastRoughness", 0.05, "RightCoastRoughness", 0.05);
+            MapObject river(string id, string wkt)
             {
-                Section(40, 2, 0.03, 0.5, 100, 220, 102, 120, 104),
-                Section(50, 2.5, 0.035, 0.4, 98, 325, 100, 225, 101)
+                var line = Object(wkt);
+                line.Id = id;
+                return line;
+            }
+            LoadSettings(new Dictionary<string, MapObject[]>
+            {
+                ["Реки"] = new[] { river("1", "LINESTRING(0 0, 5000 0)"), river("2", "LINESTRING(5000 0, 10000 0)"), river("3", "LINESTRING(5000 -3000, 5000 0)") },
+                ["Створы"] = new[] { section(3000, 40, 2, 0.03, 0.5, 100, 220, 102, 120, 104), section(7000, 50, 2.5, 0.035, 0.4, 98, 325, 100, 225, 101) },
+                ["Водохранилища"] = new[] { Object("LINESTRING(0 5000, 100 5000)") }
+            }, "<gaucklerManningFloodTask coordinateSystemCode=\"3857\"/>");
+            var task = new GaucklerManningFloodTask
+            {
+                InputData = new GaucklerManningFloodInputData
+                {
+                    FlowMeasurements = new[]
+                    {
+                        new NumericMeasurementInPoint { Point = new PointD(1000, 0), CoordinateSystemCode = 3857, Value = 139.45009 },
+                        new NumericMeasurementInPoint { Point = new PointD(5000, -2000), CoordinateSystemCode = 3857, Value = 135.27979 }
+                    }
+                }
             };
 
-            var states = new GaucklerManningFloodCalculator().CalculateFlood(sections, 139.45009, null, new[] { 0, 135.27979 });
+            task = new GaucklerManningFloodTaskCalculator().Calculate(task);
 
+            Assert.True(task.IsResult);
+            var states = task.Result.RiverCrossSectionStates;
+            Assert.Equal(new[] { 3000.0, 7000.0 }, states.Select(state => state.RiverCrossSection.Location.X));
             Assert.Equal(new[] { 101.0, 99.5 }, states.Select(state => System.Math.Round(state.Level.Value, 3)));
             Assert.Equal(new[] { 3.0, 4.0 }, states.Select(state => System.Math.Round(state.MaxDepth.Value, 3)));
-            Assert.Equal(139.45009, states[0].Flow.Value, 2);
             Assert.Equal(274.72988, states[1].Flow.Value, 2);
 
             // Меженный расход (по бровку): 2bh/3·R^(2/3)·(i/1000)^0,5/n = 53,3333·(53,3333/40,26509)^(2/3)·0,022361/0,03
             // = 47,94491 м3/с - уровень равен отметке бровки.
             var flowCalculator = new GaucklerManningFlowCalculator();
-            Assert.Equal(47.94491, flowCalculator.FlowByLevel(sections[0], 100), 4);
-            Assert.Equal(100, flowCalculator.LevelByFlow(sections[0], 47.94491), 3);
+            Assert.Equal(47.94491, flowCalculator.FlowByLevel(states[0].RiverCrossSection, 100), 4);
+            Assert.Equal(100, flowCalculator.LevelByFlow(states[0].RiverCrossSection, 47.94491), 3);
         }
     }
 }
