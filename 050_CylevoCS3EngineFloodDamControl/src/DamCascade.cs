@@ -91,7 +91,7 @@ namespace Cylevo.CS3.Engine.Flood.DamControl
                 hydroObjects.Add(dam);
                 // Add throws if one object appears twice. Links are resolved only after every dam
                 // and river exists, so Next may point forward.
-                if (damElement.Next != null) hydroObjectNextNameDict.Add(dam, damElement.Next);
+                if (!string.IsNullOrEmpty(damElement.Next)) hydroObjectNextNameDict.Add(dam, damElement.Next);
                 // Ids and short names share one lookup. If a dam and a river use the same key, the
                 // later entry wins, and rivers are added after dams.
                 if (damElement.Id != null) hydroObjectNamesDict[damElement.Id] = dam;
@@ -107,7 +107,7 @@ namespace Cylevo.CS3.Engine.Flood.DamControl
                 };
 
                 hydroObjects.Add(river);
-                if (riverElement.Next != null) hydroObjectNextNameDict.Add(river, riverElement.Next);
+                if (!string.IsNullOrEmpty(riverElement.Next)) hydroObjectNextNameDict.Add(river, riverElement.Next);
                 if (riverElement.Id != null) hydroObjectNamesDict[riverElement.Id] = river;
                 if (riverElement.ShortName != null) hydroObjectNamesDict[riverElement.ShortName] = river;
             }

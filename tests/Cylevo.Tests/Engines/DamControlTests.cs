@@ -1,0 +1,72 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Cylevo.CS3.Configurations;
+using Cylevo.CS3.Engine.Flood.DamControl;
+using Cylevo.CS3.Engine.Flood.DamControl.ValveControllers;
+using Cylevo.CS3.Model.Flood.DamControl;
+using Cylevo.InterMap;
+using Xunit;
+using static Cylevo.Tests.Providers.MapData;
+
+namespace Cylevo.Tests.Engines
+{
+    public class DamControlTests
+    {
+        [Fact]
+        public void CascadeStepFollowsValveSettingsAndTables()
+        {
+            // Каскад из настроек: Верхнее (В) сбрасывает в Нижнее (Н); у обоих таблицы TagilTables: объём
+            // H 100/101/102/103/104 м - 0/1/3/6/10 млн м3, водосброс H 100/102/104 м - 0/50/100 м3/с при открытии 0,5
+            // и 0/100/200 м3/с при открытии 1.
+            const string dam = "umo=\"100.5\" npu=\"102\" fpu=\"103.5\" volumeTableFileName=\"Водохранилище-Объём.txt\"";
+            const string valve = "<valve id=\"1\" spillwayType=\"Spillway\" valveTableFileName=\"Водохранилище-Водосброс.txt\"/>";
+            LoadSettings(new Dictionary<string, MapObject[]>(),
+                "<damControlTask lowWaterInflow=\"100\"><dams>" +
+                $"<dam id=\"1\" name=\"Верхнее\" shortName=\"В\" next=\"Н\" {dam}>{valve}</dam>" +
+                $"<dam id=\"2\" name=\"Нижнее\" shortName=\"Н\" {dam}>{valve}</dam>" +
+                "</dams></damControlTask>");
+            DamCascade cascade = DamCascade.FromConfiguration(CommonSettings.Instance.TaskSettings.DamControlTask);
+
+            var dams = cascade.HydroObjects.Cast<Dam>().ToArray();
+            Assert.Equal(5e5, dams[0].MinVolume, 3);     // 100,5 м: 0 + (1 - 0)·0,5 = 0,5 млн м3
+            Assert.Equal(200, dams[0].MaxOutflow);        // правый нижний угол таблицы водосброса
+            Assert.Same(dams[1], dams[0].Next);
+
+            var initialStates = dams.Select(d => (HydroObjectState)d.CreateState()).ToArray();
+            var start = new DateTime(2024, 4, 20, 6, 0, 0);
+            foreach (var (state, level) in initialStates.Cast<DamState>().Zip(new[] { 102.5, 101.5 }, (s, l) => (s, l)))
+            {
+                state.Level = level;
+                state.Volume = cascade.GetVolumeTable(state.Object).VolumeByLevel(level); // 4,5 и 2 млн м3
+            }
+            // Приток 100 м3/с делится 1 : 0,5.
+            var simulation = new DamCascadeSimulation
+            {
+                DamCascade = cascade,
+                InitialStates = initialStates,
+                Inflow = new DiscreteInfow { LowWaterInflow = 100, Distribution = new[] { 1, 0.5 } }
+            };
+            simulation.Reset(start);
+            var states = simulation.States.Cast<DamState>().ToArray();
+            // Затвор Верхнего открыт на 0,75, Нижнего закрыт (записи положений затворов).
+            FixedPositionValveController.FromValveRecords(new[] { new ValveRecord { DamId = "1", ValveId = "1", Position = 0.75 } }, states[0])
+                .ControlDamValves(TimeSpan.FromHours(1));
+            FixedPositionValveController.FromValveRecords(new[] { new ValveRecord { DamId = "2", ValveId = "1", Position = 0 } }, states[1])
+                .ControlDamValves(TimeSpan.FromHours(1));
+
+            simulation.DoStep();
+
+            // Верхнее, 102,5 м, открытие 0,75: по открытию 75 (102 м) и 150 (104 м), по уровню 75 + 0,25·75 = 93,75 м3/с;
+            // объём 4,5e6 + (100 - 93,75)·3600 = 4 522 500 м3, уровень 102 + 1 522 500/3e6 = 102,5075 м.
+            Assert.Equal(93.75, states[0].Outflow, 9);
+            Assert.Equal(4522500, states[0].Volume, 3);
+            Assert.Equal(102.5075, states[0].Level, 9);
+            // Нижнее: 50 + 93,75 = 143,75 м3/с, сброса нет; объём 2e6 + 143,75·3600 = 2 517 500 м3, уровень 101,75875 м.
+            Assert.Equal(143.75, states[1].Inflow, 9);
+            Assert.Equal(0, states[1].Outflow);
+            Assert.Equal(101.75875, states[1].Level, 9);
+            Assert.Equal(start.AddHours(1), simulation.CurrentTime);
+        }
+    }
+}
