@@ -13,19 +13,26 @@ namespace Cylevo.Tests.Engines
 {
     public class DamControlTests
     {
-        [Fact]
-        public void CascadeStepFollowsValveSettingsAndTables()
+        /// <summary>
+        /// Каскад в настройках: Верхнее (В, id 1) сбрасывает в Нижнее (Н, id 2); у обоих таблицы TagilTables: объём
+        /// H 100/101/102/103/104 м - 0/1/3/6/10 млн м3, водосброс H 100/102/104 м - 0/50/100 м3/с при открытии 0,5
+        /// и 0/100/200 м3/с при открытии 1.
+        /// </summary>
+        private static void LoadCascadeSettings()
         {
-            // Каскад из настроек: Верхнее (В) сбрасывает в Нижнее (Н); у обоих таблицы TagilTables: объём
-            // H 100/101/102/103/104 м - 0/1/3/6/10 млн м3, водосброс H 100/102/104 м - 0/50/100 м3/с при открытии 0,5
-            // и 0/100/200 м3/с при открытии 1.
             const string dam = "umo=\"100.5\" npu=\"102\" fpu=\"103.5\" volumeTableFileName=\"Водохранилище-Объём.txt\"";
             const string valve = "<valve id=\"1\" spillwayType=\"Spillway\" valveTableFileName=\"Водохранилище-Водосброс.txt\"/>";
             LoadSettings(new Dictionary<string, MapObject[]>(),
-                "<damControlTask lowWaterInflow=\"100\"><dams>" +
+                "<damControlTask lowWaterInflow=\"100\" highWaterInflow=\"300\"><dams>" +
                 $"<dam id=\"1\" name=\"Верхнее\" shortName=\"В\" next=\"Н\" {dam}>{valve}</dam>" +
                 $"<dam id=\"2\" name=\"Нижнее\" shortName=\"Н\" {dam}>{valve}</dam>" +
                 "</dams></damControlTask>");
+        }
+
+        [Fact]
+        public void CascadeStepFollowsValveSettingsAndTables()
+        {
+            LoadCascadeSettings();
             DamCascade cascade = DamCascade.FromConfiguration(CommonSettings.Instance.TaskSettings.DamControlTask);
 
             var dams = cascade.HydroObjects.Cast<Dam>().ToArray();
@@ -67,6 +74,45 @@ namespace Cylevo.Tests.Engines
             Assert.Equal(0, states[1].Outflow);
             Assert.Equal(101.75875, states[1].Level, 9);
             Assert.Equal(start.AddHours(1), simulation.CurrentTime);
+        }
+        [Fact]
+        public void ModuleEstimatesMomentaryStateAndPlansValves()
+        {
+            LoadCascadeSettings();
+            var t0 = new DateTime(2024, 4, 20, 6, 0, 0);
+            var input = new DamControlInputData
+            {
+                ExpectedFreshetVolume = 5e6,
+                DamLevelMeasurements = new[]
+                {
+                    new DamLevelMeasurement { DamId = "1", DateTime = t0, Level = 102.0 },
+                    new DamLevelMeasurement { DamId = "1", DateTime = t0.AddHours(2), Level = 102.01 },
+                    new DamLevelMeasurement { DamId = "2", DateTime = t0, Level = 101.0 },
+                    new DamLevelMeasurement { DamId = "2", DateTime = t0.AddHours(2), Level = 101.1 }
+                },
+                ValveRecords = new[]
+                {
+                    new ValveRecord { DamId = "1", ValveId = "1", DateTime = t0, Position = 0.5 },
+                    new ValveRecord { DamId = "2", ValveId = "1", DateTime = t0, Position = 0 }
+                },
+                PreFloodingDamLevels = new DamLevelMeasurement[0]
+            };
+
+            // Верхнее: за 2 ч уровень 102 -> 102,01 м, объём 3e6 -> 3,03e6 м3 (+4,1667 м3/с); сброс при открытии 0,5 -
+            // 50 м3/с на 102 м и 50 + 0,005·50 = 50,25 м3/с на 102,01 м; приток = сброс 50 + 4,1667 = 54,1667 м3/с.
+            var state = DamControlModule.Execute(new MomentaryDamStateTask { InputData = input }).Result.DamStates[0];
+            Assert.Equal(102.01, state.Level);
+            Assert.Equal(3.03e6, state.Volume, 3);
+            Assert.Equal(50.25, state.Outflow, 9);
+            Assert.Equal(54.1667, state.Inflow, 3);
+
+            // План на паводок: положения паводковых водосбросов обоих водохранилищ на текущий час и
+            // моделирование на 14 суток с шагом 1 ч.
+            var control = DamControlModule.Execute(new DamControlTask { InputData = input });
+            Assert.True(control.IsResult);
+            Assert.Equal(new[] { "1", "2" }, control.Result.ValvePositionsToSet.Select(record => record.DamId));
+            Assert.All(control.Result.ValvePositionsToSet, record => Assert.InRange(record.Position, 0, 1));
+            Assert.Equal(14 * 24, control.Result.TimeSeries.Count);
         }
     }
 }
