@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using Cylevo.CS3.Configurations;
 using Cylevo.CS3.Model.Flood.Freshet;
+using Cylevo.CS3.Model.Operations;
 using Cylevo.CS3.Service.Wcf.Flood.Freshet;
 using Cylevo.InterMap;
 using Cylevo.InterMap.Geometry;
@@ -153,6 +154,67 @@ namespace Cylevo.Tests.Engines
             {
                 File.Delete(relief);
                 File.Delete(depths);
+            }
+        }
+        [Fact]
+        public void ServicePlansRescueAndEvacuationForces()
+        {
+            string relief = FloodZoneTests.WriteValleyRelief(100);
+            try
+            {
+                LoadFloodSettings(new Dictionary<string, MapObject[]>
+                {
+                    ["Города"] = new[] { Object("POLYGON((1000 1000, 2000 1000, 2000 2000, 1000 2000, 1000 1000))") },
+                    ["Дома"] = new[]
+                    {
+                        Object("POLYGON((1100 1100, 1200 1100, 1200 1200, 1100 1200, 1100 1100))", "Population", 600),
+                        Object("POLYGON((1500 1500, 1600 1500, 1600 1600, 1500 1600, 1500 1500))", "Population", 400)
+                    },
+                    ["НП"] = new[]
+                    {
+                        Object("POLYGON((3000 500, 3200 500, 3200 700, 3000 700, 3000 500))", "Population", 120),
+                        Object("POLYGON((3000 2300, 3200 2300, 3200 2500, 3000 2500, 3000 2300))", "Population", 80)
+                    },
+                    ["Реки"] = new[] { Object("LINESTRING(-500 1500, 4500 1500)") },
+                    ["ПВР"] = new[] { Object("POINT(6000 1500)", "Capacity", 5000, "NAME", "ПВР-1") }
+                }, relief, "<freshetTask townLayerName=\"Города\" settlementLayerName=\"НП\" buildingsLayerName=\"Дома\" " +
+                    "riverLayerName=\"Реки\" evacuationPointsLayerName=\"ПВР\"/>");
+
+                var forces = new FreshetService().GetRequiredForces("POLYGON((0 0, 4000 0, 4000 3000, 0 3000, 0 0))", 3857,
+                    new TransportType[0], new TransportType[0]);
+
+                // Зона 4x3 км (12 км2, периметр 14 км), в ней город 1 км2 (дома 600 + 400 чел.), два села (120 и 80 чел.)
+                // и река 5 км. Разведка (2 смены, экипаж 4, по 24 ч): город ceil(8,4·1·1,25·1,5·2/(24·4)) = 1,
+                // река ceil(0,28·5·2/(24·4)·1,5·1,25) = 1, воздух ceil(0,013·12·1,25·2/(24·4)) = 1.
+                // Город: санитарные потери ceil(0,05·1000) = 50, медпомощь ceil(0,0033·50) = 1, порядок ceil(0,0033·1000) = 4,
+                // спасение ceil(0,0033·1000) = 4; по одной группе на каждое из двух сёл.
+                Assert.Equal(1, forces.FloodedCityArea.Value, 6);
+                Assert.Equal(1000, forces.TownPopulation);
+                Assert.Equal(200, forces.RuralPopulation);
+                Assert.Equal(1, forces.ResearchOnWaterForces);
+                Assert.Equal(1, forces.ResearchOnWaterForcesForRiver);
+                Assert.Equal(1, forces.AerialReconnaissanceForces);
+                Assert.Equal(1 + 2, forces.MedicalAid);
+                Assert.Equal(4 + 2, forces.PublicOrderForces);
+                Assert.Equal(4 + 2, forces.PowerOfSalvation);
+
+                // Эвакуация за 240 мин (4 ч) в ПВР (6000 1500) от первой вершины объекта; по воде - до границы зоны x = 4000,
+                // плавсредство 9 км/ч, 10 чел., посадка 5 мин; автобус 30 км/ч, 40 чел.; циклы ×1,875, потребность ×1,2.
+                // Город из (1000 2000): 5024,94 м, по воде 0,6 - 3014,96 м; цикл (6,02993·1,45/9 + 5/60)·1,875 = 1,97779 ч,
+                // плавсредств ceil(1000·1,97779·1,2/10/4) = 60; по суше (4,01995/30 + 5/60)·1,875 = 0,40750 ч,
+                // автобусов ceil(1000·0,40750·1,2/40/4) = 4. Село 120 чел. из (3000 500): 3162,28 м, по воде 1/3 -
+                // ceil(120·0,79310·1,2/10/4) = 3 и 1; село 80 чел. из (3000 2300): 3104,83 м - ceil(80·0,78153·1,2/10/4) = 2 и 1.
+                Assert.Equal(240, forces.EvacuationTime);
+                Assert.Equal(1200, forces.EvacuationOperation.Amount);
+                Assert.Equal(60 + 3 + 2, forces.NFloatingCrafts);
+                Assert.Equal(4 + 1 + 1, forces.NCars);
+                var water = (TransportationOperation)forces.EvacuationOperation.Suboperations[0].Suboperations[0];
+                Assert.Equal(3014.96, water.RouteLength, 2);
+                Assert.Equal(1.97779, water.CycleDuration.Value.TotalHours, 5);
+            }
+            finally
+            {
+                File.Delete(relief);
             }
         }
     }
