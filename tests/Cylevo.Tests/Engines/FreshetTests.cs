@@ -5,6 +5,9 @@ using System.Linq;
 using Cylevo.CS3.Configurations;
 using Cylevo.CS3.Model.Flood.Freshet;
 using Cylevo.CS3.Model.Operations;
+using Cylevo.CS3.Engine.Flood.Freshet;
+using Cylevo.CS3.Provider.Geo.InterMap;
+using Cylevo.CS3.Provider.Population;
 using Cylevo.CS3.Service.Wcf.Flood.Freshet;
 using Cylevo.InterMap;
 using Cylevo.InterMap.Geometry;
@@ -156,35 +159,46 @@ namespace Cylevo.Tests.Engines
                 File.Delete(depths);
             }
         }
+
+        /// <summary>
+        /// Зона затопления 4x3 км для расчёта операций; в ней город 1 км2 (дома 600 + 400 чел.), два села (120 и 80 чел.)
+        /// и река 5 км, ПВР - за зоной.
+        /// </summary>
+        private const string OperationsZone = "POLYGON((0 0, 4000 0, 4000 3000, 0 3000, 0 0))";
+
+        private static void LoadOperationsMap(string relief)
+        {
+            LoadFloodSettings(new Dictionary<string, MapObject[]>
+            {
+                ["Города"] = new[] { Object("POLYGON((1000 1000, 2000 1000, 2000 2000, 1000 2000, 1000 1000))") },
+                ["Дома"] = new[]
+                {
+                    Object("POLYGON((1100 1100, 1200 1100, 1200 1200, 1100 1200, 1100 1100))", "Population", 600),
+                    Object("POLYGON((1500 1500, 1600 1500, 1600 1600, 1500 1600, 1500 1500))", "Population", 400)
+                },
+                ["НП"] = new[]
+                {
+                    Object("POLYGON((3000 500, 3200 500, 3200 700, 3000 700, 3000 500))", "Population", 120),
+                    Object("POLYGON((3000 2300, 3200 2300, 3200 2500, 3000 2500, 3000 2300))", "Population", 80)
+                },
+                ["Реки"] = new[] { Object("LINESTRING(-500 1500, 4500 1500)") },
+                ["ПВР"] = new[] { Object("POINT(6000 1500)", "Capacity", 5000, "NAME", "ПВР-1") }
+            }, relief, "<freshetTask townLayerName=\"Города\" settlementLayerName=\"НП\" buildingsLayerName=\"Дома\" " +
+                "riverLayerName=\"Реки\" evacuationPointsLayerName=\"ПВР\"/>");
+        }
+
         [Fact]
         public void ServicePlansRescueAndEvacuationForces()
         {
             string relief = FloodZoneTests.WriteValleyRelief(100);
             try
             {
-                LoadFloodSettings(new Dictionary<string, MapObject[]>
-                {
-                    ["Города"] = new[] { Object("POLYGON((1000 1000, 2000 1000, 2000 2000, 1000 2000, 1000 1000))") },
-                    ["Дома"] = new[]
-                    {
-                        Object("POLYGON((1100 1100, 1200 1100, 1200 1200, 1100 1200, 1100 1100))", "Population", 600),
-                        Object("POLYGON((1500 1500, 1600 1500, 1600 1600, 1500 1600, 1500 1500))", "Population", 400)
-                    },
-                    ["НП"] = new[]
-                    {
-                        Object("POLYGON((3000 500, 3200 500, 3200 700, 3000 700, 3000 500))", "Population", 120),
-                        Object("POLYGON((3000 2300, 3200 2300, 3200 2500, 3000 2500, 3000 2300))", "Population", 80)
-                    },
-                    ["Реки"] = new[] { Object("LINESTRING(-500 1500, 4500 1500)") },
-                    ["ПВР"] = new[] { Object("POINT(6000 1500)", "Capacity", 5000, "NAME", "ПВР-1") }
-                }, relief, "<freshetTask townLayerName=\"Города\" settlementLayerName=\"НП\" buildingsLayerName=\"Дома\" " +
-                    "riverLayerName=\"Реки\" evacuationPointsLayerName=\"ПВР\"/>");
+                LoadOperationsMap(relief);
 
-                var forces = new FreshetService().GetRequiredForces("POLYGON((0 0, 4000 0, 4000 3000, 0 3000, 0 0))", 3857,
+                var forces = new FreshetService().GetRequiredForces(OperationsZone, 3857,
                     new TransportType[0], new TransportType[0]);
 
-                // Зона 4x3 км (12 км2, периметр 14 км), в ней город 1 км2 (дома 600 + 400 чел.), два села (120 и 80 чел.)
-                // и река 5 км. Разведка (2 смены, экипаж 4, по 24 ч): город ceil(8,4·1·1,25·1,5·2/(24·4)) = 1,
+                // Зона 12 км2. Разведка (2 смены, экипаж 4, по 24 ч): город ceil(8,4·1·1,25·1,5·2/(24·4)) = 1,
                 // река ceil(0,28·5·2/(24·4)·1,5·1,25) = 1, воздух ceil(0,013·12·1,25·2/(24·4)) = 1.
                 // Город: санитарные потери ceil(0,05·1000) = 50, медпомощь ceil(0,0033·50) = 1, порядок ceil(0,0033·1000) = 4,
                 // спасение ceil(0,0033·1000) = 4; по одной группе на каждое из двух сёл.
@@ -216,6 +230,24 @@ namespace Cylevo.Tests.Engines
             {
                 File.Delete(relief);
             }
+        }
+        [Fact]
+        public void RepairOperationsFollowFloodedPlaces()
+        {
+            // Рельеф калькулятору не нужен: в настройках только имя файла.
+            LoadOperationsMap("relief.grd");
+            var result = new FreshetRepairOperationsCalculator().Calculate(
+                new FreshetRepairOperationsInputData { FloodZoneWkt = OperationsZone, FloodZoneCoordSystemCode = 3857 },
+                new InterMapGeoService(), new PopulationProvider());
+
+            // 1 город и 2 села; смена 4 ч, 2 смены, коэффициенты 1,5·1,25. ЛЭП 2 км на пункт: 6 км,
+            // ceil(375·6·1,875·2/(4·25)) = 85 звеньев; связь 1,5 км на пункт: ceil(100·4,5·1,875·2/(4·25)) = 17;
+            // водопровод ceil(1,25·1 км2) = 2 аварии: ceil(30·2·1,875·2/(4·25)) = 3.
+            Assert.Equal(1000, result.FloodZoneTownPopulation);
+            Assert.Equal(1, result.FloodedTownArea, 6);
+            Assert.Equal(85, result.MagistralPowerLinesSquadsNumber);
+            Assert.Equal(17, result.CommunicationLinkSquadsNumber);
+            Assert.Equal(3, result.WaterSupplyNetworkSquadsNumber);
         }
     }
 }
