@@ -350,7 +350,7 @@ namespace Cylevo.CS3.Engine.AhovRd90.Calculators
                         task, 
                         isPopulationInformed,
                         true),
-                isSupportCalculation: false);
+                includeBuilding: false);
 
             accidentZonePopulation.AddRange(ruralAccidentZonePopulation);
 
