@@ -272,22 +272,22 @@ namespace Cylevo.CS3.Engine.Flood.DamControl
             }
             if (!string.IsNullOrEmpty(damElement.ShortName))
             {
-                return mapObjects.FirstOrDefault(mapObject => mapObject.TryGetValue<string>("ShortName") == damElement.ShortName);
+                return mapObjects.FirstOrDefault(mapObject => mapObject.Semantics.TryGetValue<string>("ShortName") == damElement.ShortName);
             }
             return null;
         }
 
         private void _ReadDamFromMapObject(Dam dam, MapObject mapObject)
         {
-            dam.Id = mapObject.TryGetValue<string>("Id");
-            dam.ShortName = mapObject.TryGetValue<string>("ShortName");
-            dam.Name = mapObject.TryGetValue<string>("Name");
-            dam.MinLevel = mapObject.TryGetValue<double>("UMO");
-            dam.OptimalLevel = mapObject.TryGetValue<double>("NPU");
-            dam.MaxLevel = mapObject.TryGetValue<double>("FPU");
-            dam.HeightSystemCorrection = mapObject.TryGetValue<double>("HeightSystemCorrection");
-            dam.Latitude = mapObject.TryGetValue<double>("Latitude");
-            dam.Longitude = mapObject.TryGetValue<double>("Longitude");
+            dam.Id = mapObject.Semantics.TryGetValue<string>("Id");
+            dam.ShortName = mapObject.Semantics.TryGetValue<string>("ShortName");
+            dam.Name = mapObject.Semantics.TryGetValue<string>("Name");
+            dam.MinLevel = mapObject.Semantics.TryGetValue<double>("UMO");
+            dam.OptimalLevel = mapObject.Semantics.TryGetValue<double>("NPU");
+            dam.MaxLevel = mapObject.Semantics.TryGetValue<double>("FPU");
+            dam.HeightSystemCorrection = mapObject.Semantics.TryGetValue<double>("HeightSystemCorrection");
+            dam.Latitude = mapObject.Semantics.TryGetValue<double>("Latitude");
+            dam.Longitude = mapObject.Semantics.TryGetValue<double>("Longitude");
         }
 
         private Valve _ValveFromConfigurationElement(DamValveElement damValveElement, Dam dam)
