@@ -10,6 +10,7 @@ using Xunit;
 
 namespace Cylevo.Tests.Engines
 {
+    [Collection(Providers.CommonSettingsCollection.Name)]
     public class DamBreakTests
     {
         private const double G = 9.80665, Godd = 1.51;

@@ -11,6 +11,7 @@ using static Cylevo.Tests.Providers.MapData;
 
 namespace Cylevo.Tests.Engines
 {
+    [Collection(Providers.CommonSettingsCollection.Name)]
     public class FloodZoneTests
     {
         /// <summary>

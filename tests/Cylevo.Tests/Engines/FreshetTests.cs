@@ -17,6 +17,7 @@ using static Cylevo.Tests.Providers.MapData;
 
 namespace Cylevo.Tests.Engines
 {
+    [Collection(Providers.CommonSettingsCollection.Name)]
     public class FreshetTests
     {
         private const string Taiga = "Глухие, сплошь заросшие, труднопроходимые поймы таежного типа"; // 0,2
