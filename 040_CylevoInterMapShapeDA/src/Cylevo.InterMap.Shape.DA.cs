@@ -595,6 +595,110 @@ namespace Cylevo.InterMap.ShapeDA
             }
         }
 
+        /// <summary>Записывает таблицу в DBF-файл (dBASE III): числа - поля N, даты - поля D, остальное - поля C</summary>
+        /// <param name="dataTable">Таблица с данными</param>
+        /// <param name="FileName">Имя файла</param>
+        /// <param name="encoding">Кодировка строк; её код пишется в заголовок</param>
+        public static void Write(DataTable dataTable, string FileName, Encoding encoding)
+        {
+            int fieldCount = dataTable.Columns.Count;
+            int recordCount = dataTable.Rows.Count;
+            DBFField[] fields = new DBFField[fieldCount];
+            string[,] texts = new string[recordCount, fieldCount];
+
+            //  Значения полей в виде текста, длина поля - по самому длинному значению
+            for (int j = 0; j < fieldCount; j++)
+            {
+                Type type = dataTable.Columns[j].DataType;
+                bool isReal = type == typeof(double) || type == typeof(float) || type == typeof(decimal);
+                bool isNumber = isReal || type == typeof(int) || type == typeof(long) || type == typeof(short) || type == typeof(byte);
+                string name = dataTable.Columns[j].ColumnName;
+                DBFField Field = new DBFField();
+                Field.Name = name.Length > 10 ? name.Substring(0, 10) : name;
+                Field.Type = isNumber ? "N" : type == typeof(DateTime) ? "D" : "C";
+                Field.Length = 1;
+                Field.Decimal = (byte)(isReal ? 1 : 0);
+                for (int i = 0; i < recordCount; i++)
+                {
+                    object value = dataTable.Rows[i][j];
+                    string text = string.Empty;
+                    if (value != DBNull.Value)
+                    {
+                        if (isReal)
+                            text = Convert.ToDouble(value).ToString("0.###############", NumberFormatInfo.InvariantInfo);
+                        else if (type == typeof(DateTime))
+                            text = ((DateTime)value).ToString("yyyyMMdd", CultureInfo.InvariantCulture);
+                        else
+                            text = Convert.ToString(value, CultureInfo.InvariantCulture);
+                    }
+                    int length = Math.Min(Field.Type == "C" ? encoding.GetByteCount(text) : text.Length, 254);
+                    Field.Length = (byte)Math.Max(Field.Length, length);
+                    // Число знаков после точки - наибольшее среди значений
+                    if (isReal && text.IndexOf('.') >= 0)
+                        Field.Decimal = (byte)Math.Max(Field.Decimal, text.Length - text.IndexOf('.') - 1);
+                    texts[i, j] = text;
+                }
+                if (isReal)
+                    Field.Length = (byte)Math.Max(Field.Length, Field.Decimal + 2);
+                fields[j] = Field;
+            }
+
+            using (BinaryWriter writer = new BinaryWriter(new FileStream(FileName, FileMode.Create, FileAccess.Write)))
+            {
+                //  Заголовок: версия, дата изменения, количество записей, длины заголовка и записи, кодовая страница
+                DateTime today = DateTime.Today;
+                writer.Write((byte)3);
+                writer.Write(new byte[] { (byte)(today.Year - 1900), (byte)today.Month, (byte)today.Day });
+                writer.Write(recordCount);
+                writer.Write((short)(32 + 32 * fieldCount + 1));
+                short recordLength = 1;
+                foreach (DBFField Field in fields)
+                    recordLength += Field.Length;
+                writer.Write(recordLength);
+                writer.Write(new byte[17]);
+                byte codePage = 0;
+                foreach (KeyValuePair<int, Encoding> pair in CODEPAGE_TABLE)
+                {
+                    if (pair.Value.CodePage == encoding.CodePage)
+                    {
+                        codePage = (byte)pair.Key;
+                        break;
+                    }
+                }
+                writer.Write(codePage);
+                writer.Write(new byte[2]);
+
+                //  Описания полей
+                foreach (DBFField Field in fields)
+                {
+                    byte[] name = new byte[11];
+                    encoding.GetBytes(Field.Name, 0, Field.Name.Length, name, 0);
+                    writer.Write(name);
+                    writer.Write((byte)Field.Type[0]);
+                    writer.Write(0);
+                    writer.Write(Field.Length);
+                    writer.Write(Field.Decimal);
+                    writer.Write(new byte[14]);
+                }
+                writer.Write((byte)0x0D);
+
+                //  Записи: признак удаления, затем значения полей (строки - влево, числа - вправо, дополнение пробелами)
+                for (int i = 0; i < recordCount; i++)
+                {
+                    writer.Write((byte)' ');
+                    for (int j = 0; j < fieldCount; j++)
+                    {
+                        byte[] bytes = encoding.GetBytes(fields[j].Type == "N" ? texts[i, j].PadLeft(fields[j].Length) : texts[i, j]);
+                        byte[] field = new byte[fields[j].Length];
+                        for (int k = 0; k < field.Length; k++)
+                            field[k] = k < bytes.Length ? bytes[k] : (byte)' ';
+                        writer.Write(field);
+                    }
+                }
+                writer.Write((byte)0x1A);
+            }
+        }
+
         /// <summary>Количество записей</summary>
         public int Count
         {

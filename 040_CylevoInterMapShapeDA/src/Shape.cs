@@ -475,6 +475,24 @@ namespace Cylevo.InterMap.ShapeDA
             Open(fileName, false);
         }
 
+        /// <summary>
+        /// Создаёт файлы .shp и .shx для записи объектов (putXYPoint, putPolyline, putPolygon).
+        /// Заголовки с типом <see cref="ShapeType"/>, длиной и охватом дописываются при закрытии.
+        /// </summary>
+        public void Create(string fileName)
+        {
+            this.shapeStream = new FileStream(Path.ChangeExtension(fileName, EXT_SHP), FileMode.Create, FileAccess.ReadWrite);
+            this.indexStream = new FileStream(Path.ChangeExtension(fileName, "shx"), FileMode.Create, FileAccess.ReadWrite);
+            m_BinaryWriterShape = new BinaryWriter(this.shapeStream);
+            m_BinaryWriterIndex = new BinaryWriter(this.indexStream);
+            //Охват расширяется записями, поэтому начинается с пустого
+            shapeHeader.BndBoxXmin = shapeHeader.BndBoxYmin = double.MaxValue;
+            shapeHeader.BndBoxXmax = shapeHeader.BndBoxYmax = double.MinValue;
+            //Место под заголовки: записи идут с 100-го байта
+            _WriteShapeHeader();
+            _WriteIndexHeader();
+        }
+
         #region IDisposable Members
 
         public void Dispose()
@@ -514,11 +532,13 @@ namespace Cylevo.InterMap.ShapeDA
             // the bounding box and lengths are final.
             if (m_BinaryWriterShape != null)
             {
+                shapeHeader.FileLength = (uint)(shapeStream.Length / 2);
                 _WriteShapeHeader();
                 m_BinaryWriterShape.Close();
             }
             if (m_BinaryWriterIndex != null)
             {
+                indexHeader.FileLength = (uint)(indexStream.Length / 2);
                 _WriteIndexHeader();
                 m_BinaryWriterIndex.Close();
             }
@@ -793,7 +813,7 @@ namespace Cylevo.InterMap.ShapeDA
 		}
 
         //запись полилинии в свой файл
-        private void putPolyline(ShpPolyline ShpPolyline)
+        public void putPolyline(ShpPolyline ShpPolyline)
         {
             m_RecordCount++;
 
@@ -851,7 +871,7 @@ namespace Cylevo.InterMap.ShapeDA
         }
 
         //запись полигона в свой файл
-        private void putPolygon(ShpPolygon ShpPolygon)
+        public void putPolygon(ShpPolygon ShpPolygon)
         {
             m_RecordCount++;
 
@@ -899,7 +919,7 @@ namespace Cylevo.InterMap.ShapeDA
                 shapeHeader.BndBoxYmax = ShpPolygon.Box.YMax;            
         }
 
-        private void putXYPoint(ShpPoint ShpPoint)
+        public void putXYPoint(ShpPoint ShpPoint)
         {
             m_RecordCount++;
             // The record size is taken from the marshalled size of ShpPoint, so its layout decides

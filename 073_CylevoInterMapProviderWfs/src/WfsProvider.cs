@@ -400,7 +400,7 @@ namespace Cylevo.InterMap.Provider.Wfs {
         /// Built on first use from the current settings, and kept until InitString is assigned
         /// again.
         /// </summary>
-        WfsClient WfsClient => _wfsClient ?? (_wfsClient = new WfsClient(this.Url, this.Version, this.User, this.Password, this.IsTrace, this.AuthMode));
+        internal WfsClient WfsClient => _wfsClient ?? (_wfsClient = new WfsClient(this.Url, this.Version, this.User, this.Password, this.IsTrace, this.AuthMode));
 
         LayersCollection _layers;
         WfsClient _wfsClient;
