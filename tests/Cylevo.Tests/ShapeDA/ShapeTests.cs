@@ -8,7 +8,7 @@ using Xunit;
 namespace Cylevo.Tests.ShapeDA
 {
     /// <summary>
-    /// Shape-файлы пишет ogr2ogr (у Shape запись закрыта и не вызывается), читает Shape и Dbf.
+    /// Shape-файлы пишет ogr2ogr (запись самого Shape проверяет ShapeImport), читает Shape и Dbf.
     /// Исходные данные - GeoJSON тестового WFS-сервера (Wfs/Data).
     /// </summary>
     public class ShapeTests : IDisposable
