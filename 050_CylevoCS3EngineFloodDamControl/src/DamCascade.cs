@@ -91,7 +91,7 @@ namespace Cylevo.CS3.Engine.Flood.DamControl
                 hydroObjects.Add(dam);
                 // Add throws if one object appears twice. Links are resolved only after every dam
                 // and river exists, so Next may point forward.
-                if (damElement.Next != null) hydroObjectNextNameDict.Add(dam, damElement.Next);
+                if (!string.IsNullOrEmpty(damElement.Next)) hydroObjectNextNameDict.Add(dam, damElement.Next);
                 // Ids and short names share one lookup. If a dam and a river use the same key, the
                 // later entry wins, and rivers are added after dams.
                 if (damElement.Id != null) hydroObjectNamesDict[damElement.Id] = dam;
@@ -107,7 +107,7 @@ namespace Cylevo.CS3.Engine.Flood.DamControl
                 };
 
                 hydroObjects.Add(river);
-                if (riverElement.Next != null) hydroObjectNextNameDict.Add(river, riverElement.Next);
+                if (!string.IsNullOrEmpty(riverElement.Next)) hydroObjectNextNameDict.Add(river, riverElement.Next);
                 if (riverElement.Id != null) hydroObjectNamesDict[riverElement.Id] = river;
                 if (riverElement.ShortName != null) hydroObjectNamesDict[riverElement.ShortName] = river;
             }
@@ -272,22 +272,22 @@ namespace Cylevo.CS3.Engine.Flood.DamControl
             }
             if (!string.IsNullOrEmpty(damElement.ShortName))
             {
-                return mapObjects.FirstOrDefault(mapObject => mapObject.TryGetValue<string>("ShortName") == damElement.ShortName);
+                return mapObjects.FirstOrDefault(mapObject => mapObject.Semantics.TryGetValue<string>("ShortName") == damElement.ShortName);
             }
             return null;
         }
 
         private void _ReadDamFromMapObject(Dam dam, MapObject mapObject)
         {
-            dam.Id = mapObject.TryGetValue<string>("Id");
-            dam.ShortName = mapObject.TryGetValue<string>("ShortName");
-            dam.Name = mapObject.TryGetValue<string>("Name");
-            dam.MinLevel = mapObject.TryGetValue<double>("UMO");
-            dam.OptimalLevel = mapObject.TryGetValue<double>("NPU");
-            dam.MaxLevel = mapObject.TryGetValue<double>("FPU");
-            dam.HeightSystemCorrection = mapObject.TryGetValue<double>("HeightSystemCorrection");
-            dam.Latitude = mapObject.TryGetValue<double>("Latitude");
-            dam.Longitude = mapObject.TryGetValue<double>("Longitude");
+            dam.Id = mapObject.Semantics.TryGetValue<string>("Id");
+            dam.ShortName = mapObject.Semantics.TryGetValue<string>("ShortName");
+            dam.Name = mapObject.Semantics.TryGetValue<string>("Name");
+            dam.MinLevel = mapObject.Semantics.TryGetValue<double>("UMO");
+            dam.OptimalLevel = mapObject.Semantics.TryGetValue<double>("NPU");
+            dam.MaxLevel = mapObject.Semantics.TryGetValue<double>("FPU");
+            dam.HeightSystemCorrection = mapObject.Semantics.TryGetValue<double>("HeightSystemCorrection");
+            dam.Latitude = mapObject.Semantics.TryGetValue<double>("Latitude");
+            dam.Longitude = mapObject.Semantics.TryGetValue<double>("Longitude");
         }
 
         private Valve _ValveFromConfigurationElement(DamValveElement damValveElement, Dam dam)
