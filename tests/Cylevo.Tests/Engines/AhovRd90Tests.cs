@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading.Tasks;
 using Cylevo.CS3.Configurations;
 using Cylevo.CS3.Engine.AhovRd90;
 using Cylevo.CS3.Engine.AhovRd90.Calculators;
@@ -13,7 +12,6 @@ using Cylevo.CS3.Model.Common;
 using Cylevo.CS3.Service.Wcf.AhovRd90;
 using Cylevo.InterMap;
 using Cylevo.InterMap.Geometry;
-using Cylevo.InterMap.Grids;
 using Xunit;
 
 namespace Cylevo.Tests.Engines
@@ -148,11 +146,11 @@ namespace Cylevo.Tests.Engines
         public void AccidentZonePopulationOfRuralSettlement()
         {
             var task = CreateTask(10);
-            var geo = new TestGeoService();
             // Поселок 1001 чел. с центром в 1,2 км от выброса: облако подходит через 0,1 ч (6 мин).
-            geo.Add("Населенные пункты (полигон)", Square(X0 + 1200, Y0, 100), "Name", "Поселок", "Population", 1001);
+            EvacuationGeoService.Layers.Clear();
+            EvacuationGeoService.Add("Населенные пункты (полигон)", Square(X0 + 1200, Y0, 100), "Name", "Поселок", "Population", 1001);
 
-            var settlement = PopulationLossCalculator.CalculateAffectedPeople(geo, task, false, null).Single();
+            var settlement = PopulationLossCalculator.CalculateAffectedPeople(new EvacuationGeoService(), task, false, null).Single();
 
             // Экспозиция 60 - 6 = 54 мин; 10 ч (период 3), сельская местность вне сельхозработ (условие 2):
             // K = 0,18 + (54-30)/30·(0,16-0,18) = 0,164; пострадавших 1001·0,836 = 836,84 (ceil 837).
@@ -175,7 +173,8 @@ namespace Cylevo.Tests.Engines
 
             // Городов нет (t = 0): s = Sф·10⁶·плотность = 2·10⁶·0,0004321 = 864,2 (ceil 865 чел.);
             // погибших ceil(0,35·864,2) = 303, тяжелых ceil(0,4·864,2) = 346, остальные 865-649 = 216 - легкие.
-            var casualties = PopulationLossCalculator.Calculate(new TestPopulationProvider(), new TestGeoService(), task, new PopulationProtectionInfo());
+            EvacuationGeoService.Layers.Clear();
+            var casualties = PopulationLossCalculator.Calculate(new TestPopulationProvider(), new EvacuationGeoService(), task, new PopulationProtectionInfo());
 
             Assert.Equal(303, casualties.Killed);
             Assert.Equal(346, casualties.SeriouslyInjured);
@@ -246,70 +245,6 @@ namespace Cylevo.Tests.Engines
             public int GetPopulationBySpatialFilter(string sourceName, string wkt, int coordSystemCode, string filter = null) => throw new NotSupportedException();
 
             public KeyValuePair<string, int>[] GetPopulationForObjectsBySpatialFilter(string sourceName, string wkt, int coordSystemCode, string filter = null) => throw new NotSupportedException();
-        }
-
-        /// <summary>
-        /// Картографический сервис для тестов: слои из объектов в памяти, все в одной системе координат.
-        /// </summary>
-        internal class TestGeoService : IGeoService
-        {
-            private readonly Dictionary<string, List<MapObject>> _layers = new Dictionary<string, List<MapObject>>();
-
-            public string Name => "Test";
-
-            public string Description => "Test";
-
-            public void Add(string layerName, Primitive geometry, params object[] fieldsAndValues)
-            {
-                var mapObject = new MapObject(geometry, new MapObjectSemantics());
-                for (int i = 0; i < fieldsAndValues.Length; i += 2)
-                    mapObject.Semantics[(string)fieldsAndValues[i]] = fieldsAndValues[i + 1];
-                if (!_layers.ContainsKey(layerName))
-                    _layers.Add(layerName, new List<MapObject>());
-                _layers[layerName].Add(mapObject);
-            }
-
-            public MapObject[] GetObjects(string layerName, Primitive geometryFilter, int? coordSystemCode = null, string filter = null)
-            {
-                if (layerName == null || !_layers.ContainsKey(layerName))
-                    return new MapObject[0];
-                return _layers[layerName].Where(o => PrimitiveOp.CheckForOverlay(o.Geometry, geometryFilter, OverlayType.Intersect)).ToArray();
-            }
-
-            public IEnumerable<MapObject> GetIntersection(string layerName, Primitive geometryFilter, int? coordSystemCode = null, string filter = null, string originalGeometryFieldName = null)
-            {
-                if (layerName == null || !_layers.ContainsKey(layerName))
-                    return new MapObject[0];
-                return _layers[layerName]
-                    .Where(o => PrimitiveOp.CheckForOverlay(o.Geometry, geometryFilter, OverlayType.Intersect))
-                    .Select(o =>
-                    {
-                        var clipped = new MapObject(PrimitiveOp.Intersection(o.Geometry, geometryFilter), o.Semantics.Clone());
-                        clipped.Semantics[originalGeometryFieldName ?? "OriginalGeometry"] = o.Geometry;
-                        return clipped;
-                    })
-                    .ToArray();
-            }
-
-            public System.Drawing.PointF Transform(System.Drawing.PointF point, int sourceCoordSystemCode, int toCoordSystemCode) => Transform(new PointD(point.X, point.Y), sourceCoordSystemCode, toCoordSystemCode).ToPointF();
-
-            public PointD Transform(PointD point, int sourceCoordSystemCode, int toCoordSystemCode) =>
-                sourceCoordSystemCode == toCoordSystemCode ? point : GeoTransform.FromCodes(sourceCoordSystemCode, toCoordSystemCode).Transform(point);
-
-            public Primitive Transform(Primitive primitive, int sourceCoordSystemCode, int toCoordSystemCode) =>
-                sourceCoordSystemCode == toCoordSystemCode ? primitive : primitive.Transform(GeoTransform.FromCodes(sourceCoordSystemCode, toCoordSystemCode));
-
-            public MapObject[] GetObjects(string layerName, ExtentF extent, int? coordSystemCode = null, string filter = null) => throw new NotSupportedException();
-
-            public Task<Grid> Covering(GeoLayerType layerType, SpatialMatrixProperties properties) => throw new NotSupportedException();
-
-            public Task<Grid> Density(GeoLayerType layerType, SpatialMatrixProperties properties) => throw new NotSupportedException();
-
-            public Primitive UnionLines(System.Drawing.PointF location, float tolerance, params string[] layerNames) => throw new NotSupportedException();
-
-            public Grid CreateGrid(SpatialMatrixProperties gridProperties) => throw new NotSupportedException();
-
-            public string[] GetLayerNames() => _layers.Keys.ToArray();
         }
     }
 }

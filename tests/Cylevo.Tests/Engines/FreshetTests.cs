@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Cylevo.CS3.Configurations;
 using Cylevo.CS3.Engine.Flood.Freshet;
 using Cylevo.CS3.Model.Flood.Freshet;
 using Cylevo.CS3.Model.Operations;
@@ -28,26 +27,9 @@ namespace Cylevo.Tests.Engines
         /// </summary>
         internal static void LoadFloodSettings(Dictionary<string, MapObject[]> layers, string reliefPath, string taskSettings)
         {
-            string set = Guid.NewGuid().ToString("N");
-            MapDataProvider.Sets[set] = layers;
-            string file = Path.Combine(Path.GetTempPath(), "Cylevo.CS3." + set + ".config");
-            File.WriteAllText(file,
-                "<Cylevo.Configuration defaultCS=\"3857\"><providers>" +
-                "<geoProvider type=\"Cylevo.CS3.Provider.Geo.InterMap.InterMapGeoService, Cylevo.CS3.Provider.Geo.InterMap\"><layers>" +
-                string.Concat(layers.Keys.Select(name =>
-                    $"<layer name=\"{name}\" type=\"{typeof(MapDataProvider).AssemblyQualifiedName}\" initString=\"{set}\"><source name=\"{name}\"/></layer>")) +
-                "</layers></geoProvider>" +
+            LoadSettings(layers, taskSettings, providersXml:
                 $"<reliefProvider type=\"Cylevo.CS3.Provider.Relief.File.FileReliefService, Cylevo.CS3.Provider.Relief.File\" initString=\"{reliefPath}\" coordSystemCode=\"3857\"/>" +
-                "<populationProvider type=\"Cylevo.CS3.Provider.Population.PopulationProvider, Cylevo.CS3.Provider.Population\"/>" +
-                "</providers><taskSettings>" + taskSettings + "</taskSettings></Cylevo.Configuration>");
-            try
-            {
-                Assert.True(CommonSettings.FromXml(file));
-            }
-            finally
-            {
-                File.Delete(file);
-            }
+                "<populationProvider type=\"Cylevo.CS3.Provider.Population.PopulationProvider, Cylevo.CS3.Provider.Population\"/>");
         }
 
         private static WaterGauge Gauge(string code, double y, double depth, double width, double speed, double level, double area)

@@ -15,18 +15,8 @@ namespace Cylevo.Tests.Providers
             // Surfer 6 (DSBB) 32x32 (меньше 32 ячеек поставщик блоков 32x32 отбрасывает): центры крайних ячеек 5 и 315,
             // то есть экстент 0..320 с шагом 10; высота - плоскость z = 100 + 0,5x + 0,25y, которую билинейная
             // интерполяция воспроизводит точно: z(100, 200) = 100 + 50 + 50 = 200.
-            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".grd");
-            using (var writer = new BinaryWriter(File.Create(path)))
-            {
-                writer.Write(new[] { (byte)'D', (byte)'S', (byte)'B', (byte)'B' });
-                writer.Write((short)32);
-                writer.Write((short)32);
-                foreach (double bound in new[] { 5.0, 315, 5, 315, 0, 1000 })
-                    writer.Write(bound);
-                for (int row = 0; row < 32; row++)
-                    for (int col = 0; col < 32; col++)
-                        writer.Write((float)(100 + 0.5 * (5 + 10 * col) + 0.25 * (5 + 10 * row)));
-            }
+            string path = Engines.FloodZoneTests.WriteGrid(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".grd"), 10,
+                (row, col) => 100 + 0.5 * (5 + 10 * col) + 0.25 * (5 + 10 * row));
             try
             {
                 var relief = new FileReliefService(path, 3857);

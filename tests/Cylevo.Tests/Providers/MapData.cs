@@ -78,10 +78,10 @@ namespace Cylevo.Tests.Providers
 
         /// <summary>
         /// Кладёт слои (имя слоя = имя источника) в новый набор и загружает настройки района
-        /// (defaultCS 3857) с этими слоями, дополнительными настройками задач и содержимым элементов source
-        /// (сопоставления и вычисляемые поля).
+        /// (defaultCS 3857) с этими слоями, дополнительными настройками задач, содержимым элементов source
+        /// (сопоставления и вычисляемые поля) и другими поставщиками (providersXml).
         /// </summary>
-        public static void LoadSettings(Dictionary<string, MapObject[]> layers, string taskSettings = "", string sourceXml = "")
+        public static void LoadSettings(Dictionary<string, MapObject[]> layers, string taskSettings = "", string sourceXml = "", string providersXml = "")
         {
             string set = Guid.NewGuid().ToString("N");
             MapDataProvider.Sets[set] = layers;
@@ -91,7 +91,7 @@ namespace Cylevo.Tests.Providers
             File.WriteAllText(file,
                 "<Cylevo.Configuration defaultCS=\"3857\"><providers>" +
                 "<geoProvider type=\"Cylevo.CS3.Provider.Geo.InterMap.InterMapGeoService, Cylevo.CS3.Provider.Geo.InterMap\"><layers>" + layersXml + "</layers></geoProvider>" +
-                "</providers><taskSettings>" + taskSettings + "</taskSettings></Cylevo.Configuration>");
+                providersXml + "</providers><taskSettings>" + taskSettings + "</taskSettings></Cylevo.Configuration>");
             try
             {
                 if (!CommonSettings.FromXml(file))
