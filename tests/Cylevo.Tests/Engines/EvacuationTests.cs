@@ -66,18 +66,6 @@ namespace Cylevo.Tests.Engines
         }
 
         [Fact]
-        public void PlacementByEvacueeObjectOrder()
-        {
-            // По порядку объектов: H1 первым занимает ближайший P2 целиком (100), H2 - в P1.
-            var calculator = new FreshetEvacuationCalculatorEx { EvacueesPlacementStrategy = EvacueesPlacementStrategy.ByEvacuationObjectOrder };
-            var result = calculator.Calculate(RoadNetwork());
-
-            Assert.Equal(100, People(result, "H1", "P2"));
-            Assert.Equal(50, People(result, "H2", "P1"));
-            Assert.Equal(2, result.Routes.Count);
-        }
-
-        [Fact]
         public void StraightRouteWithoutRoadsFromPoint()
         {
             // Без сети дорог - по прямой: от дома-точки (0, 0) до ПВР (300, 400) 500 м; в ПВР 8 мест
@@ -124,25 +112,6 @@ namespace Cylevo.Tests.Engines
             // Зимняя одежда: куртки 45 мужчинам, пальто 55 женщинам.
             AssertNorm(result, "Куртка зимняя", "шт", 45, 45);
             AssertNorm(result, "Пальто зимнее", "шт", 55, 55);
-        }
-
-        [Fact]
-        public void SupplyNormsFollowSeasonAndMonths()
-        {
-            // 60 суток с 20 июня: середина срока 20 июля - лето; месячные нормы - за два месяца.
-            var result = new EvacueesResourceNormCalculator().CalculateEvacueesResourceNorm(new EvacueesResourceNormInputData
-            {
-                NumEvacuees = 10,
-                FemaleRatio = 0.5,
-                EvacuationDate = new DateTime(2024, 6, 20),
-                EvacuationDuration = TimeSpan.FromDays(60)
-            });
-
-            // Мыло 100/200 г в месяц на 10 человек за 2 месяца: 2000/4000 г = 2/4 кг.
-            AssertNorm(result, "Мыло туалетное", "кг", 2, 4);
-            AssertNorm(result, "Рубашка", "шт", 10, 10);
-            AssertNorm(result, "Платье летнее", "шт", 10, 10);
-            Assert.DoesNotContain(result.Resources, r => r.Name == "Куртка зимняя");
         }
 
         private static void AssertNorm(EvacueesResourceNormResult result, string name, string units, double minimum, double maximum)

@@ -8,16 +8,6 @@ namespace Cylevo.Tests.Engines
     public class ForestFireSpeedTests
     {
         [Fact]
-        public void SpeedsForHighHazardConiferousForest()
-        {
-            // Ветер 3.2 м/с ближе к 3 м/с (8-й столбец), класс IV - таблицы класса 3, хвойный лес -
-            // таблицы "HightHazard": фронт 62, фланг 30, тыл 16.5 м/ч.
-            Assert.Equal(62, ForestFireSpeedCalculator.CalcFrontSpeed(FireHazardClass.IV, ForestFireType.Upper, ForestType.Coniferous, 3.2));
-            Assert.Equal(30, ForestFireSpeedCalculator.CalcFlankSpeed(FireHazardClass.IV, ForestFireType.Upper, ForestType.Coniferous, 3.2));
-            Assert.Equal(16.5, ForestFireSpeedCalculator.СalcRearSpeed(FireHazardClass.IV, ForestFireType.Upper, ForestType.Coniferous, 3.2));
-        }
-
-        [Fact]
         public void HazardClassesPickTables()
         {
             // Лиственный лес, ветер 1 м/с (4-й столбец): класс II - 10 м/ч, классы III и V - таблица

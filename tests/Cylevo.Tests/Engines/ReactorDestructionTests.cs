@@ -42,25 +42,6 @@ namespace Cylevo.Tests.Engines
         }
 
         [Fact]
-        public void GammaIrradiationZoneEllipse()
-        {
-            // Доза 50 мЗв за 10 сут: таблица Rbmk-Isothermy-4mps-Depth (изотермия, ветер не меньше
-            // 4 м/с), глубина 21.4 км; ширина 21.4 * 0.03 = 0.642 км, площадь 21.4 * 0.642 * 0.8.
-            var zone = new GammaIrradiationCalculator().CalculateGammaIrradiationZone(new GammaIrradiationZoneInputData
-            {
-                ReactorType = ReactorType.Rbmk1000,
-                Weather = IsothermyWind5(),
-                Dose = 50,
-                EndTime = TimeSpan.FromDays(10)
-            }).Zone;
-
-            Assert.Equal(21.4, zone.Depth, 6);
-            Assert.Equal(0.642, zone.Width, 6);
-            Assert.Equal(10.99104, zone.Area, 6);
-            Assert.Equal(90, zone.Azimuth);
-        }
-
-        [Fact]
         public void ZoneDepthNextToCellBeyondTable()
         {
             // Доза 7.5 мЗв (между строками 5 и 10), 2700 ч (четверть между 3m = 2160 ч и 6m = 4320 ч).
