@@ -8,7 +8,6 @@ using Cylevo.CS3.Engine.Common.Services;
 using Cylevo.CS3.Model.Common;
 using Cylevo.CS3.Model.Explosion;
 using Cylevo.InterMap.Geometry;
-using PrimitiveFactory = Cylevo.InterMap.Geometry.PrimitiveFactory;
 
 namespace Cylevo.CS3.Engine.Explosion
 {

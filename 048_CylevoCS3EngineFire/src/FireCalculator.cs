@@ -12,7 +12,6 @@ namespace Cylevo.CS3.Engine.Fire
     using Cylevo.CS3.Model.Fire;
     using Cylevo.InterMap;
     using Cylevo.InterMap.Geometry;
-    using PrimitiveFactory = Cylevo.InterMap.Geometry.PrimitiveFactory;
 
     /// <summary>
     /// Builds fire hazard zones from thermal radiation sampled at growing distances from the fire
