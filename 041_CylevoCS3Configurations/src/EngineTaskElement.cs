@@ -23,12 +23,6 @@ namespace Cylevo.CS3.Configurations
             get { return (string)this["name"]; }
         }
 
-        [ConfigurationProperty("description", IsRequired = false)]
-        public string Description
-        {
-            get { return (string)this["description"]; }
-        }
-
         [ConfigurationProperty("settings", IsDefaultCollection = false, IsRequired = false)]
         [ConfigurationCollection(typeof(SettingElement), AddItemName = "setting")]
         public Common.Settings.ConfigurationElementCollection<SettingElement> Settings

@@ -1,5 +1,4 @@
 using System.Configuration;
-using Cylevo.CS3.Common.Settings;
 using Cylevo.CS3.Configurations.Tasks;
 
 namespace Cylevo.CS3.Configurations
@@ -46,30 +45,12 @@ namespace Cylevo.CS3.Configurations
         }
 
         /// <summary>
-        /// Взрыв пылевоздушной смеси
-        /// </summary>
-        [ConfigurationProperty("dustyMixTask", IsRequired = false)]
-        public DustyMixTaskElement DustyMixTask
-        {
-            get { return (DustyMixTaskElement)this["dustyMixTask"]; }
-        }
-
-        /// <summary>
         /// Взрыв
         /// </summary>
         [ConfigurationProperty("explosionTask", IsRequired = false)]
         public ExplosionTaskElement ExplosionTask
         {
             get { return (ExplosionTaskElement)this["explosionTask"]; }
-        }
-
-        /// <summary>
-        /// Пожар-вспышка
-        /// </summary>
-        [ConfigurationProperty("fireFlashTask", IsRequired = false)]
-        public FireFlashTaskElement FireFlashTask
-        {
-            get { return (FireFlashTaskElement)this["fireFlashTask"]; }
         }
 
         /// <summary>
@@ -91,39 +72,12 @@ namespace Cylevo.CS3.Configurations
         }
 
         /// <summary>
-        /// Разрыв газопровода
-        /// </summary>
-        [ConfigurationProperty("gasPipelineBreakTask", IsRequired = false)]
-        public GasPipelineBreakElement GasPipelineBreakTask
-        {
-            get { return (GasPipelineBreakElement)this["gasPipelineBreakTask"]; }
-        }
-
-        /// <summary>
-        /// Взрыв газопаровоздушной смеси
-        /// </summary>
-        [ConfigurationProperty("gasSteamMix3Task", IsRequired = false)]
-        public GasSteamMix3TaskElement GasSteamMix3Task
-        {
-            get { return (GasSteamMix3TaskElement)this["gasSteamMix3Task"]; }
-        }
-
-        /// <summary>
         /// Затопление (Гоклер - Маннинг)
         /// </summary>
         [ConfigurationProperty("gaucklerManningFloodTask", IsRequired = false)]
         public GaucklerManningFloodTaskElement GaucklerManningFloodTask
         {
             get { return (GaucklerManningFloodTaskElement)this["gaucklerManningFloodTask"]; }
-        }
-
-        /// <summary>
-        /// Минэнерго
-        /// </summary>
-        [ConfigurationProperty("minenergoTask", IsRequired = false)]
-        public MinenergoTaskElement MinenergoTask
-        {
-            get { return (MinenergoTaskElement)this["minenergoTask"]; }
         }
 
         /// <summary>
@@ -142,15 +96,6 @@ namespace Cylevo.CS3.Configurations
         public PoolFireTaskElement PoolFireTask
         {
             get { return (PoolFireTaskElement)this["poolFireTask"]; }
-        }
-
-        /// <summary>
-        /// Радиоактивное загрязнение
-        /// </summary>
-        [ConfigurationProperty("radioactivityTask", IsRequired = false)]
-        public RadioactivityTaskElement RadioactivityTask
-        {
-            get { return (RadioactivityTaskElement)this["radioactivityTask"]; }
         }
 
         /// <summary>
@@ -181,24 +126,6 @@ namespace Cylevo.CS3.Configurations
         }
 
         /// <summary>
-        /// Токси-3
-        /// </summary>
-        [ConfigurationProperty("toxi3Task", IsRequired = false)]
-        public Toxi3TaskElement Toxi3Task
-        {
-            get { return (Toxi3TaskElement)this["toxi3Task"]; }
-        }
-
-        /// <summary>
-        /// Взрыв бытового газа
-        /// </summary>
-        [ConfigurationProperty("townGasExplosionTask", IsRequired = false)]
-        public TownGasExplosionTaskElement TownGasExplosionTask
-        {
-            get { return (TownGasExplosionTaskElement)this["townGasExplosionTask"]; }
-        }
-
-        /// <summary>
         /// Зона оповещения
         /// </summary>
         [ConfigurationProperty("warningZoneTask", IsRequired = false)]
@@ -214,16 +141,6 @@ namespace Cylevo.CS3.Configurations
         public WaterPollutionTaskElement WaterPollutionTask
         {
             get { return (WaterPollutionTaskElement)this["waterPollutionTask"]; }
-        }
-
-        /// <summary>
-        /// Природные опасности
-        /// </summary>
-        [ConfigurationProperty("naturalHazards", IsRequired = false)]
-        [ConfigurationCollection(typeof(NaturalHazardElement), AddItemName = "naturalHazard")]
-        public ConfigurationElementCollection<NaturalHazardElement> NaturalHazards
-        {
-            get { return (ConfigurationElementCollection<NaturalHazardElement>)this["naturalHazards"]; }
         }
     }
 }

@@ -1,14 +1,13 @@
 using System.Drawing;
 using System.Threading.Tasks;
 using Cylevo.CS3.Engine.Common.Services;
-using Cylevo.CS3.Model.Waterworks;
 using Cylevo.InterMap.Geometry;
 
 namespace Cylevo.CS3.Model.Flood.DamBreak
 {
     /// <summary>
     /// Картографические данные для прогноза прорыва плотины: пересчёт в проекцию карты и из неё,
-    /// поиск реки, створов и зданий, характеристики разрушения зданий.
+    /// поиск реки и зданий, характеристики разрушения зданий.
     /// </summary>
     public interface IGeoProvider : IGeoService
     {
@@ -16,23 +15,12 @@ namespace Cylevo.CS3.Model.Flood.DamBreak
 
         PointD ConvertToProjection(PointD point, int fromCoordSystemCode);
 
-        Primitive ConvertToProjection(Primitive primitive, int fromCoordSystemCode);
-
-        PointF ConvertFromProjection(PointF point, int toCoordSystemCode);
-
-        PointD ConvertFromProjection(PointD point, int toCoordSystemCode);
-
         Primitive ConvertFromProjection(Primitive primitive, int toCoordSystemCode);
 
         /// <summary>
         /// Линия реки у точки (проекция карты)
         /// </summary>
         Task<Primitive> SearchRiver(PointF point);
-
-        /// <summary>
-        /// Створы у линии реки
-        /// </summary>
-        Task<HydrologicalStation[]> SearchWaterGauges(Primitive riverPrimitive);
 
         /// <summary>
         /// Здания в зоне затопления
