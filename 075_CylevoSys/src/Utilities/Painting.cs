@@ -94,21 +94,10 @@ namespace Cylevo.Sys.Utilities
 		/// </summary>
 		public static Bitmap CreateDisabledImage(Image image)
 		{
-			Bitmap result = new Bitmap(image.Width, image.Height, PixelFormat.Format32bppArgb);
-			ColorMatrix matrix = new ColorMatrix(new float[][]
-			{
-				new float[] {0.2125f, 0.2125f, 0.2125f, 0, 0},
-				new float[] {0.2577f, 0.2577f, 0.2577f, 0, 0},
-				new float[] {0.0361f, 0.0361f, 0.0361f, 0, 0},
-				new float[] {0, 0, 0, 1, 0},
-				new float[] {0.38f, 0.38f, 0.38f, 0, 1}
-			});
-			using (ImageAttributes attributes = new ImageAttributes())
+			Bitmap result = new Bitmap(image.Width, image.Height);
 			using (Graphics graphics = Graphics.FromImage(result))
 			{
-				attributes.SetColorMatrix(matrix);
-				graphics.DrawImage(image, new Rectangle(0, 0, image.Width, image.Height),
-					0, 0, image.Width, image.Height, GraphicsUnit.Pixel, attributes);
+				System.Windows.Forms.ControlPaint.DrawImageDisabled(graphics, image, 0, 0, Color.Transparent);
 			}
 			return result;
 		}

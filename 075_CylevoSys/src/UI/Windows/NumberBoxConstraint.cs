@@ -1,4 +1,3 @@
-using System;
 using System.Globalization;
 using System.Windows.Forms;
 
@@ -7,7 +6,7 @@ namespace Cylevo.Sys.UI.Windows
     /// <summary>
     /// Constraint on a TextBox that must hold a number of the given type within [Min, Max].
     /// </summary>
-    public class NumberBoxConstraint : UIControlConstraint
+    public class NumberBoxConstraint : StringBoxConstraint
     {
         /// <summary>
         /// Тип числа в поле.
@@ -87,25 +86,7 @@ namespace Cylevo.Sys.UI.Windows
 
         #endregion
 
-        #region " Protected "
-
-        protected override object GetValue()
-        {
-            if (!(Control is TextBox))
-            {
-                throw new Exception(Resources.Exceptions.Str_UIControlConstraints_GetValueException);
-            }
-            return (Control as TextBox).Text.Trim();
-        }
-
-        #endregion
-
         #region " Public "
-
-        public override bool HasError()
-        {
-            return (this.GetErrorMessage() != string.Empty);
-        }
 
         /// <summary>
         /// An empty box is an error only when AllowNull is false; otherwise the text must parse as
@@ -116,7 +97,7 @@ namespace Cylevo.Sys.UI.Windows
             string text = this.GetValue() as string;
             if (text == string.Empty)
             {
-                return AllowNull ? string.Empty : Resources.Exceptions.Str_UIControlConstraints_EnterValueMessage;
+                return base.GetErrorMessage();
             }
 
             double value;
