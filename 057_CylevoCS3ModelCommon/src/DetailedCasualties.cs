@@ -17,10 +17,13 @@ namespace Cylevo.CS3.Model.Common
         public int? SlightlyInjured { get; set; }
 
         /// <summary>
-        /// Получает или задает количество тяжело пострадавших
+        /// Получает или задает количество пострадавших средней тяжести
         /// </summary>
         public int? ModerateInjured { get; set; }
 
+        /// <summary>
+        /// Получает или задает количество тяжело пострадавших
+        /// </summary>
         [DataMember]
         public int? SeriouslyInjured { get; set; }
 

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using Cylevo.CS3.Engine.Common.Services;
 using Cylevo.InterMap.Geometry;
 using System.Collections.Generic;
-using Cylevo.CS3.Engine.Common.Services;
 
 namespace Cylevo.CS3.Model.WaterSourcePollution
 {

@@ -129,7 +129,7 @@ namespace Cylevo.CS3.Configurations.Tasks
         }
 
         [ConfigurationProperty("settings", IsDefaultCollection = false, IsRequired = false)]
-        [ConfigurationCollection(typeof(SettingElement), AddItemName = @"setting")]
+        [ConfigurationCollection(typeof(ConfigurationElementCollection<SourceElement>), AddItemName = @"setting")]
         public ConfigurationElementCollection<SettingElement> Settings
         {
             get { return (ConfigurationElementCollection<SettingElement>)this[@"settings"]; }
