@@ -20,10 +20,5 @@ namespace Proj4Net
         public Projection.Projection Projection { get; private set; }
 
         internal ProjNet.CoordinateSystems.CoordinateSystem CoordinateSystem { get; private set; }
-
-        public override string ToString()
-        {
-            return Name;
-        }
     }
 }

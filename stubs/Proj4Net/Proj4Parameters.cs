@@ -67,11 +67,11 @@ namespace Proj4Net
             {
                 case "longlat":
                 case "latlong":
-                    projection = new Projection.LongLatProjection(proj);
+                    projection = new Projection.LongLatProjection();
                     return _GeogCS(name, a, rf, _GetToWgs84(p));
 
                 case "tmerc":
-                    projection = new Projection.TransverseMercatorProjection(proj, south);
+                    projection = new Projection.TransverseMercatorProjection(south);
                     return _ProjCS(name, _GeogCS(name, a, rf, _GetToWgs84(p)), "Transverse_Mercator",
                         "latitude_of_origin", _Get(p, "lat_0", 0),
                         "central_meridian", _Get(p, "lon_0", 0),
@@ -80,7 +80,7 @@ namespace Proj4Net
                         "false_northing", _Get(p, "y_0", 0));
 
                 case "utm":
-                    projection = new Projection.TransverseMercatorProjection(proj, south);
+                    projection = new Projection.TransverseMercatorProjection(south);
                     double zone = _Get(p, "zone", double.NaN);
                     if (double.IsNaN(zone) || zone < 1 || zone > 60)
                     {
@@ -94,7 +94,7 @@ namespace Proj4Net
                         "false_northing", south ? 10000000 : 0);
 
                 case "merc":
-                    projection = new Projection.Projection(proj, false);
+                    projection = new Projection.Projection(false);
                     string nadgrids;
                     if (rf == 0 && p.TryGetValue("nadgrids", out nadgrids) && nadgrids == "@null")
                     {

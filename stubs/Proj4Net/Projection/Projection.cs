@@ -8,26 +8,15 @@ namespace Proj4Net.Projection
     /// </summary>
     public class Projection
     {
-        internal Projection(string name, bool southernHemisphere)
+        internal Projection(bool southernHemisphere)
         {
-            Name = name;
             SouthernHemisphere = southernHemisphere;
         }
-
-        /// <summary>
-        /// Значение параметра +proj, например "tmerc"
-        /// </summary>
-        internal string Name { get; private set; }
 
         /// <summary>
         /// Проекция для южного полушария (+south)
         /// </summary>
         public bool SouthernHemisphere { get; private set; }
-
-        public override string ToString()
-        {
-            return Name;
-        }
     }
 
     /// <summary>
@@ -35,7 +24,7 @@ namespace Proj4Net.Projection
     /// </summary>
     public class LongLatProjection : Projection
     {
-        internal LongLatProjection(string name) : base(name, false)
+        internal LongLatProjection() : base(false)
         {
         }
     }
@@ -45,7 +34,7 @@ namespace Proj4Net.Projection
     /// </summary>
     public class TransverseMercatorProjection : Projection
     {
-        internal TransverseMercatorProjection(string name, bool southernHemisphere) : base(name, southernHemisphere)
+        internal TransverseMercatorProjection(bool southernHemisphere) : base(southernHemisphere)
         {
         }
     }

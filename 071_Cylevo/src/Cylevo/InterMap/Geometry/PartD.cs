@@ -9,6 +9,7 @@ namespace Cylevo.InterMap.Geometry
     public class PartD
     {
         private readonly List<PointD> _Points;
+        private bool _IsEditMode;
 
         public PartD()
         {
@@ -25,14 +26,12 @@ namespace Cylevo.InterMap.Geometry
             get { return _Points.Count; }
         }
 
-        public bool IsEditMode { get; private set; }
-
         /// <summary>
         /// Открывает редактирование с резервированием места под точки.
         /// </summary>
         public void BeginEdit(int reserve)
         {
-            IsEditMode = true;
+            _IsEditMode = true;
             _Points.Capacity = Math.Max(_Points.Capacity, _Points.Count + reserve);
         }
 
@@ -41,12 +40,12 @@ namespace Cylevo.InterMap.Geometry
         /// </summary>
         public void BeginEdit(PartType type)
         {
-            IsEditMode = true;
+            _IsEditMode = true;
         }
 
         public void AddPoint(PointD point)
         {
-            if (!IsEditMode)
+            if (!_IsEditMode)
             {
                 throw new InvalidOperationException("Редактирование части не открыто.");
             }
@@ -61,7 +60,7 @@ namespace Cylevo.InterMap.Geometry
 
         public void EndEdit()
         {
-            IsEditMode = false;
+            _IsEditMode = false;
         }
 
     }

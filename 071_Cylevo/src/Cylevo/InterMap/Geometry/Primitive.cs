@@ -95,17 +95,6 @@ namespace Cylevo.InterMap.Geometry
         #region Parts
 
         /// <summary>
-        /// Добавляет в примитив новую пустую часть.
-        /// </summary>
-        /// <returns>Добавленная часть.</returns>
-        public Part AddPart()
-        {
-            var part = new Part();
-            AddPart(part);
-            return part;
-        }
-
-        /// <summary>
         /// Добавляет часть в примитив.
         /// </summary>
         public void AddPart(Part part)
@@ -121,14 +110,6 @@ namespace Cylevo.InterMap.Geometry
         public void AddPart(PointF[] points)
         {
             AddPart(new Part(points));
-        }
-
-        /// <summary>
-        /// Добавляет часть из массива точек.
-        /// </summary>
-        public void AddPart(PointD[] points)
-        {
-            AddPart((IEnumerable<PointD>)points);
         }
 
         /// <summary>

@@ -18,23 +18,6 @@ namespace Cylevo.InterMap.Grids
         #region Конструкторы
 
         /// <summary>
-        /// Создает сетку заданного размера (Width - число столбцов, Height - число строк) с шагом 1 от начала координат.
-        /// </summary>
-        public GridF(Size size)
-            : this(new float[size.Height, size.Width])
-        {
-        }
-
-        /// <summary>
-        /// Создает сетку заданного размера в заданной системе координат.
-        /// </summary>
-        public GridF(Size size, int coordinateSystemCode)
-            : this(new float[size.Height, size.Width])
-        {
-            CoordinateSystemCode = coordinateSystemCode;
-        }
-
-        /// <summary>
         /// Создает сетку заданного размера, растянутую между углами startPoint и endPoint.
         /// </summary>
         public GridF(Size size, PointD startPoint, PointD endPoint, int coordinateSystemCode)
@@ -96,17 +79,11 @@ namespace Cylevo.InterMap.Grids
         #region Свойства
 
         /// <summary>
-        /// Возвращает или устанавливает массив данных сетки [строка, столбец]
+        /// Возвращает массив данных сетки [строка, столбец]
         /// </summary>
         public float[,] Data
         {
             get { return _Data; }
-            set
-            {
-                if (value == null)
-                    throw new ArgumentNullException("value");
-                _Data = value;
-            }
         }
 
         /// <summary>
@@ -126,33 +103,20 @@ namespace Cylevo.InterMap.Grids
         }
 
         /// <summary>
-        /// Размер сетки в ячейках
-        /// </summary>
-        public Size Size
-        {
-            get { return new Size(Width, Height); }
-        }
-
-        /// <summary>
-        /// Возвращает или устанавливает левый нижний угол сетки. Шаги при этом не меняются.
+        /// Возвращает левый нижний угол сетки
         /// </summary>
         public PointD StartPoint
         {
             get { return new PointD(_StartX, _StartY); }
-            set
-            {
-                _StartX = value.X;
-                _StartY = value.Y;
-            }
         }
 
         /// <summary>
-        /// Возвращает или устанавливает правый верхний угол сетки. Установка пересчитывает шаги.
+        /// Возвращает правый верхний угол сетки. Установка пересчитывает шаги.
         /// </summary>
         public PointD EndPoint
         {
             get { return new PointD(_StartX + Width * _StepX, _StartY + Height * _StepY); }
-            set
+            private set
             {
                 _StepX = (value.X - _StartX) / Width;
                 _StepY = (value.Y - _StartY) / Height;
@@ -165,7 +129,6 @@ namespace Cylevo.InterMap.Grids
         public double StepX
         {
             get { return _StepX; }
-            set { _StepX = value; }
         }
 
         /// <summary>
@@ -174,7 +137,6 @@ namespace Cylevo.InterMap.Grids
         public double StepY
         {
             get { return _StepY; }
-            set { _StepY = value; }
         }
 
         /// <summary>

@@ -11,18 +11,6 @@ namespace Cylevo.InterMap.Geometry.Exceptions
         public GeometryOperationFailedException(Exception innerException, string operationName, params object[] operands)
             : base(string.Format("Не удалось выполнить геометрическую операцию {0}", operationName), innerException)
         {
-            OperationName = operationName;
-            Operands = operands;
         }
-
-        /// <summary>
-        /// Получает имя операции.
-        /// </summary>
-        public string OperationName { get; private set; }
-
-        /// <summary>
-        /// Получает операнды операции.
-        /// </summary>
-        public object[] Operands { get; private set; }
     }
 }
