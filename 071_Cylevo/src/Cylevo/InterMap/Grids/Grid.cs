@@ -314,21 +314,10 @@ namespace Cylevo.InterMap.Grids
         /// <exception cref="PositionOutOfRangeException">Точка вне экстента сетки</exception>
         public double GetBilinear(PointD point)
         {
-            if (!Extent.Contains(point))
+            double? value = ((IGrid)this).TryGetBilinear(point.X, point.Y);
+            if (value == null)
                 throw new PositionOutOfRangeException(GetRowIndex(point), GetColIndex(point), this);
-            double u = (point.Y - _StartY) / _StepY - 0.5;
-            double v = (point.X - _StartX) / _StepX - 0.5;
-            int iu = (int)Math.Floor(u);
-            int iv = (int)Math.Floor(v);
-            u -= iu;
-            v -= iv;
-            int r0 = _Clamp(iu, Height), r1 = _Clamp(iu + 1, Height);
-            int c0 = _Clamp(iv, Width), c1 = _Clamp(iv + 1, Width);
-            double a00 = _Data[r0, c0];
-            double a01 = _Data[r0, c1];
-            double a10 = _Data[r1, c0];
-            double a11 = _Data[r1, c1];
-            return (a00 + (a01 - a00) * v) * (1 - u) + (a10 + (a11 - a10) * v) * u;
+            return value.Value;
         }
 
         /// <summary>
@@ -506,27 +495,11 @@ namespace Cylevo.InterMap.Grids
                 throw new PositionOutOfRangeException(row, col, this);
         }
 
-        private static int _Clamp(int index, int count)
-        {
-            return index < 0 ? 0 : (index >= count ? count - 1 : index);
-        }
-
         private void _UpdateStatistics()
         {
             if (_IsStatisticsValid)
                 return;
-            double min = double.NaN, max = double.NaN;
-            foreach (double value in _Data)
-            {
-                if (double.IsNaN(value))
-                    continue;
-                if (!(value >= min))
-                    min = value;
-                if (!(value <= max))
-                    max = value;
-            }
-            _MinValue = min;
-            _MaxValue = max;
+            GridOp.MinMax(this, out _MinValue, out _MaxValue);
             _IsStatisticsValid = true;
         }
 

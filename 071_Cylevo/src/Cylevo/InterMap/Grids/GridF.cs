@@ -246,21 +246,10 @@ namespace Cylevo.InterMap.Grids
         /// <exception cref="PositionOutOfRangeException">Точка вне экстента сетки</exception>
         public float GetBilinear(PointD point)
         {
-            if (!Extent.Contains(point))
+            double? value = ((IGrid)this).TryGetBilinear(point.X, point.Y);
+            if (value == null)
                 throw new PositionOutOfRangeException(GetRowIndex(point), GetColIndex(point), this);
-            double u = (point.Y - _StartY) / _StepY - 0.5;
-            double v = (point.X - _StartX) / _StepX - 0.5;
-            int iu = (int)Math.Floor(u);
-            int iv = (int)Math.Floor(v);
-            u -= iu;
-            v -= iv;
-            int r0 = _Clamp(iu, Height), r1 = _Clamp(iu + 1, Height);
-            int c0 = _Clamp(iv, Width), c1 = _Clamp(iv + 1, Width);
-            double a00 = _Data[r0, c0];
-            double a01 = _Data[r0, c1];
-            double a10 = _Data[r1, c0];
-            double a11 = _Data[r1, c1];
-            return (float)((a00 + (a01 - a00) * v) * (1 - u) + (a10 + (a11 - a10) * v) * u);
+            return (float)value.Value;
         }
 
         /// <summary>
@@ -385,11 +374,6 @@ namespace Cylevo.InterMap.Grids
         {
             if (row < 0 || col < 0 || row >= Height || col >= Width)
                 throw new PositionOutOfRangeException(row, col, this);
-        }
-
-        private static int _Clamp(int index, int count)
-        {
-            return index < 0 ? 0 : (index >= count ? count - 1 : index);
         }
 
         #endregion

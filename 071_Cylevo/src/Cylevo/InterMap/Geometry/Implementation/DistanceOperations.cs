@@ -363,12 +363,7 @@ namespace Cylevo.InterMap.Geometry.Implementation
 
         private static double _GetLength(PointF[] points, bool isClosed)
         {
-            double length = 0;
-            for (int i = 0; i < points.Length - 1; i++)
-            {
-                length += _Distance(points[i], points[i + 1]);
-            }
-
+            double length = LineOp.Length(points);
             if (isClosed && points.Length > 2)
             {
                 length += _Distance(points[points.Length - 1], points[0]);
