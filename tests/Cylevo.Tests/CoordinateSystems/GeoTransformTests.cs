@@ -10,7 +10,7 @@ namespace Cylevo.Tests.CoordinateSystems
         private static readonly PointD Moscow = new PointD(37.6173, 55.7558);
 
         [Fact]
-        public void Wgs84ToWebMercatorAndBack()
+        public void Wgs84ToProjectedAndBack()
         {
             var p = GeoTransform.FromCodes(4326, 3857).Transform(Moscow);
 
@@ -23,11 +23,7 @@ namespace Cylevo.Tests.CoordinateSystems
             var back = GeoTransform.FromCodes(3857, 4326).Transform(p);
             Assert.Equal(Moscow.X, back.X, 9);
             Assert.Equal(Moscow.Y, back.Y, 9);
-        }
 
-        [Fact]
-        public void Wgs84ToUtm37NAndBack()
-        {
             var transform = GeoTransform.FromCodes(4326, 32637);
 
             // На осевом меридиане зоны 37 (39°) на экваторе - ложное смещение (500000, 0)
@@ -36,11 +32,11 @@ namespace Cylevo.Tests.CoordinateSystems
             Assert.Equal(0.0, origin.Y, 6);
 
             // Ожидаемое значение: cs2cs (PROJ 9.1.1) EPSG:4326 -> EPSG:32637
-            var p = transform.Transform(Moscow);
+            p = transform.Transform(Moscow);
             Assert.Equal(413224.1377, p.X, 2);
             Assert.Equal(6179766.9539, p.Y, 2);
 
-            var back = GeoTransform.FromCodes(32637, 4326).Transform(p);
+            back = GeoTransform.FromCodes(32637, 4326).Transform(p);
             Assert.Equal(Moscow.X, back.X, 8);
             Assert.Equal(Moscow.Y, back.Y, 8);
         }
