@@ -14,12 +14,9 @@ namespace Cylevo.InterMap.Geometry
         public PrimitiveD(GeometryType geometryType, int coordinateSystemCode = 0)
         {
             GeometryType = geometryType;
-            CoordinateSystemCode = coordinateSystemCode;
         }
 
         public GeometryType GeometryType { get; private set; }
-
-        public int CoordinateSystemCode { get; set; }
 
         /// <summary>
         /// Получает или задает строку атрибутивной таблицы объекта.
