@@ -18,23 +18,6 @@ namespace Cylevo.InterMap.Grids
         #region Конструкторы
 
         /// <summary>
-        /// Создает сетку заданного размера (Width - число столбцов, Height - число строк) с шагом 1 от начала координат.
-        /// </summary>
-        public GridF(Size size)
-            : this(new float[size.Height, size.Width])
-        {
-        }
-
-        /// <summary>
-        /// Создает сетку заданного размера в заданной системе координат.
-        /// </summary>
-        public GridF(Size size, int coordinateSystemCode)
-            : this(new float[size.Height, size.Width])
-        {
-            CoordinateSystemCode = coordinateSystemCode;
-        }
-
-        /// <summary>
         /// Создает сетку заданного размера, растянутую между углами startPoint и endPoint.
         /// </summary>
         public GridF(Size size, PointD startPoint, PointD endPoint, int coordinateSystemCode)
@@ -96,17 +79,11 @@ namespace Cylevo.InterMap.Grids
         #region Свойства
 
         /// <summary>
-        /// Возвращает или устанавливает массив данных сетки [строка, столбец]
+        /// Возвращает массив данных сетки [строка, столбец]
         /// </summary>
         public float[,] Data
         {
             get { return _Data; }
-            set
-            {
-                if (value == null)
-                    throw new ArgumentNullException("value");
-                _Data = value;
-            }
         }
 
         /// <summary>
@@ -126,33 +103,20 @@ namespace Cylevo.InterMap.Grids
         }
 
         /// <summary>
-        /// Размер сетки в ячейках
-        /// </summary>
-        public Size Size
-        {
-            get { return new Size(Width, Height); }
-        }
-
-        /// <summary>
-        /// Возвращает или устанавливает левый нижний угол сетки. Шаги при этом не меняются.
+        /// Возвращает левый нижний угол сетки
         /// </summary>
         public PointD StartPoint
         {
             get { return new PointD(_StartX, _StartY); }
-            set
-            {
-                _StartX = value.X;
-                _StartY = value.Y;
-            }
         }
 
         /// <summary>
-        /// Возвращает или устанавливает правый верхний угол сетки. Установка пересчитывает шаги.
+        /// Возвращает правый верхний угол сетки. Установка пересчитывает шаги.
         /// </summary>
         public PointD EndPoint
         {
             get { return new PointD(_StartX + Width * _StepX, _StartY + Height * _StepY); }
-            set
+            private set
             {
                 _StepX = (value.X - _StartX) / Width;
                 _StepY = (value.Y - _StartY) / Height;
@@ -165,7 +129,6 @@ namespace Cylevo.InterMap.Grids
         public double StepX
         {
             get { return _StepX; }
-            set { _StepX = value; }
         }
 
         /// <summary>
@@ -174,7 +137,6 @@ namespace Cylevo.InterMap.Grids
         public double StepY
         {
             get { return _StepY; }
-            set { _StepY = value; }
         }
 
         /// <summary>
@@ -284,21 +246,10 @@ namespace Cylevo.InterMap.Grids
         /// <exception cref="PositionOutOfRangeException">Точка вне экстента сетки</exception>
         public float GetBilinear(PointD point)
         {
-            if (!Extent.Contains(point))
+            double? value = ((IGrid)this).TryGetBilinear(point.X, point.Y);
+            if (value == null)
                 throw new PositionOutOfRangeException(GetRowIndex(point), GetColIndex(point), this);
-            double u = (point.Y - _StartY) / _StepY - 0.5;
-            double v = (point.X - _StartX) / _StepX - 0.5;
-            int iu = (int)Math.Floor(u);
-            int iv = (int)Math.Floor(v);
-            u -= iu;
-            v -= iv;
-            int r0 = _Clamp(iu, Height), r1 = _Clamp(iu + 1, Height);
-            int c0 = _Clamp(iv, Width), c1 = _Clamp(iv + 1, Width);
-            double a00 = _Data[r0, c0];
-            double a01 = _Data[r0, c1];
-            double a10 = _Data[r1, c0];
-            double a11 = _Data[r1, c1];
-            return (float)((a00 + (a01 - a00) * v) * (1 - u) + (a10 + (a11 - a10) * v) * u);
+            return (float)value.Value;
         }
 
         /// <summary>
@@ -423,11 +374,6 @@ namespace Cylevo.InterMap.Grids
         {
             if (row < 0 || col < 0 || row >= Height || col >= Width)
                 throw new PositionOutOfRangeException(row, col, this);
-        }
-
-        private static int _Clamp(int index, int count)
-        {
-            return index < 0 ? 0 : (index >= count ? count - 1 : index);
         }
 
         #endregion
