@@ -10,6 +10,7 @@ using Cylevo.CS3.Model.Weather;
 using Cylevo.CS3.Model.Common;
 using System.Configuration;
 using Cylevo.CS3.Engine.Common;
+using IWeatherProvider = Cylevo.CS3.Model.Weather.IWeatherProvider;
 
 namespace Cylevo.CS3.Service.Wcf.Weather
 {
@@ -382,7 +383,7 @@ namespace Cylevo.CS3.Service.Wcf.Weather
                     // If the forecast starts today, the stored history starts from yesterday (days
                     // = -1). Otherwise today's reading is fetched first (days = 0). If no provider
                     // gave a forecast, days stays positive and both later branches are skipped.
-                    date = forecasts[0].DateTime;
+                    date = forecasts[0].DateTime.DateTime;
 
                     if (date.Date == today) days = -1;
                     else days = 0;
@@ -427,7 +428,7 @@ namespace Cylevo.CS3.Service.Wcf.Weather
                     if (newWeather != null)
                     {
                         newWeather.DateTime += utcOffset;
-                        date = newWeather.DateTime;
+                        date = newWeather.DateTime.DateTime;
                         // The reading is kept only if it falls between 12:00 and 14:00 local time
                         // today and carries what the method needs. The continue leaves newWeather
                         // set, so the loop ends at this provider.
