@@ -184,7 +184,7 @@ namespace Cylevo.CS3.Service.Web.HeliosHost
                 var point = new PointD(longitude, latitude);
                 // Incoming coordinates are WGS 84 longitude and latitude (code 4326) and are
                 // transformed into the grid's own projection before lookup.
-                point = point.Transform(4326, description.CoordinateSysytem);
+                point = GeoTransform.FromCodes(4326, description.CoordinateSysytem).Transform(point);
                 try
                 {
                     value.Value = grid.GetNearest(point);

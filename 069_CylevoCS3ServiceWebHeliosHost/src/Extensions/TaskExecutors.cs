@@ -31,6 +31,7 @@ namespace Cylevo.CS3.Service.Web.HeliosHost.Extensions
     using Cylevo.CS3.Service.Wcf.WaterSourcePollution;
     using Cylevo.InterMap;
     using Cylevo.InterMap.Geometry;
+    using Service = Cylevo.CS3.Service;
     using Task = Cylevo.CS3.Service.Wcf.Jallavel.Model.Tasks.Task;
     using Weather = Cylevo.CS3.Service.Wcf.Jallavel.Model.Weather;
 
@@ -453,7 +454,7 @@ namespace Cylevo.CS3.Service.Web.HeliosHost.Extensions
 
                 task.Weather = new Weather
                 {
-                    DateTime = runWeather.DateTime,
+                    DateTime = runWeather.DateTime.DateTime,
                     AirTemperature = runWeather.AirTemperature.HasValue ? runWeather.AirTemperature.GetValueOrDefault() : 0,
                     WindDirection = runWeather.Wind?.Direction ?? 0,
                     WindSpeed = runWeather.Wind?.Speed ?? 0,

@@ -8,6 +8,8 @@ using System.Linq;
 
 namespace Cylevo.CS3.Service.Web.HeliosHost.Extensions
 {
+    using Service = Cylevo.CS3.Service;
+
     /// <summary>
     /// Внутренние задачи
     /// </summary>
@@ -689,6 +691,110 @@ namespace Cylevo.CS3.Service.Web.HeliosHost.Extensions
         #endregion
 
         #region Сохранение результатов в запрошенную задачу
+
+        /// <summary>
+        /// Обновляет результат выполнения задачи "АХОВ по методике РД-90" в соответствии со входными данными
+        /// </summary>
+        /// <param name="heliosTask">Внешняя задача</param>
+        /// <param name="internalTask">Внутренняя задача</param>
+        /// <param name="operations">Операции ликвидации последствий с силами и средствами (PrepareOperationList)</param>
+        public static void UpdateResult(this Service.Wcf.Jallavel.Model.Tasks.AhovRdTask heliosTask, Model.AhovRd90.AhovRd90Task internalTask, IList<Model.Operations.Operation> operations)
+        {
+            Model.AhovRd90.AhovRd90Result result = internalTask.Result;
+
+            // Зоны (первичное облако, вторичное облако, возможное заражение) переводятся из системы
+            // координат расчета в WGS 84; незавершенные зоны (пустой WKT) не передаются. Зона
+            // возможного заражения - наибольшая, она последняя.
+            GeoTransform toWGS = GeoTransform.FromCodes(result.CoordSystemCode, WGS_84);
+            Double[] depths = { result.DepthContaminationZone1, result.DepthContaminationZone2, result.DepthContaminationZoneAll };
+            List<Double> orderedDepthList = depths.OrderBy(depth => depth).ToList();
+            List<Service.Wcf.Jallavel.Model.Tasks.Results.Zone> zones = result.GelAllZones()
+                .Select((zone, index) => new { zone, depth = depths[index] })
+                .Where(item => !String.IsNullOrEmpty(item.zone.ZoneWkt))
+                .Select(item => new Service.Wcf.Jallavel.Model.Tasks.Results.Zone
+                {
+                    DateTime = heliosTask.PredictionDateTime,
+                    Name = item.zone.TitleZone,
+                    Wkt = Primitive.FromWkt(item.zone.ZoneWkt).Transform(toWGS).ToWkt(),
+                    Value = item.depth,
+                    Units = "км",
+                    Group = "Химическое заражение",
+                    ZOrder = orderedDepthList.IndexOf(item.depth)
+                })
+                .ToList();
+
+            heliosTask.Results = zones.Any()
+                ? CreateResult<Service.Wcf.Jallavel.Model.Tasks.Results.AhovRdResults>(zones.Last().Wkt)
+                : new Service.Wcf.Jallavel.Model.Tasks.Results.AhovRdResults();
+            heliosTask.Results.Zones = zones;
+            heliosTask.Results.DepthContaminationZone1 = result.DepthContaminationZone1;
+            heliosTask.Results.DepthContaminationZone2 = result.DepthContaminationZone2;
+            heliosTask.Results.DepthContaminationZoneAll = result.DepthContaminationZoneAll;
+            heliosTask.Results.DurationExposureSource = result.DurationExposureSource;
+            heliosTask.Results.Quantity1 = result.Quantity1;
+            heliosTask.Results.Quantity2 = result.Quantity2;
+            heliosTask.Results.SActual1 = result.SActual1;
+            heliosTask.Results.SActual2 = result.SActual2;
+            heliosTask.Results.SActualAll = result.SActualAll;
+            heliosTask.Results.SPossible1 = result.SPossible1;
+            heliosTask.Results.SPossible2 = result.SPossible2;
+
+            if (operations == null)
+            {
+                return;
+            }
+
+            var forces = new Service.Wcf.Jallavel.Model.Tasks.Results.AhovRdForces();
+
+            // Обеспечение населения противогазами - последняя операция списка: численность
+            // населения в зоне и марка противогаза (если вещество есть в методике).
+            Model.Operations.Operation gasMaskOperation = operations.LastOrDefault(op => op.Name == "Обеспечение населения противогазами");
+            if (gasMaskOperation != null)
+            {
+                forces.GasMaskQuantity = (Int32)gasMaskOperation.Amount.GetValueOrDefault();
+                forces.MarkGasMask = gasMaskOperation.Resources.FirstOrDefault()?.Type.Name;
+            }
+
+            // Обезвреживание разлива: при нескольких нейтрализаторах операция содержит по
+            // подоперации на каждый, берется первый.
+            var neutralization = operations.FirstOrDefault(op => op.Name.StartsWith("Операция обезвреживания")) as Model.Operations.CyclicOperation;
+            if (neutralization != null && neutralization.Suboperations.Any())
+            {
+                neutralization = neutralization.Suboperations.First() as Model.Operations.CyclicOperation;
+            }
+            if (neutralization != null && neutralization.Resources.Any())
+            {
+                Int32 cisternQuantity = (Int32)(neutralization.ForcesAndEquipment.FirstOrDefault()?.Amount ?? 0);
+                forces.Neutralization = new Model.AhovRd90.NeutralizationOperation
+                {
+                    NeutralizerName = neutralization.Resources[0].Type.Name,
+                    NeutralizerVolume = neutralization.Resources[0].Amount,
+                    NeutralizerUnit = neutralization.Resources[0].Type.Units,
+                    CisternQuantity = cisternQuantity,
+                    CisternRoutQuantity = neutralization.NumCycles.GetValueOrDefault() * cisternQuantity,
+                    TimeOfCisternWorkCycle = neutralization.CycleDuration.GetValueOrDefault().TotalMinutes
+                };
+            }
+
+            // Постановка водяных завес: самостоятельная операция или подоперация жидкостных завес.
+            var waterCurtain = operations.Concat(operations.SelectMany(op => op.Suboperations))
+                .FirstOrDefault(op => op.Name == "Постановка водяных завес") as Model.Operations.CyclicOperation;
+            if (waterCurtain != null)
+            {
+                Model.Operations.ResourceAmount machines = waterCurtain.ForcesAndEquipment.FirstOrDefault();
+                Int32 machinesTotalQuantity = (Int32)(machines?.Amount ?? 0);
+                forces.WaterCurtain = new Service.Wcf.Jallavel.Model.Tasks.Results.WaterCurtainForces
+                {
+                    TimeOfCurtain = (Int32)waterCurtain.Duration.GetValueOrDefault().TotalMinutes,
+                    MachinesTotalQuantity = machinesTotalQuantity,
+                    MachinesQuantityInShift = waterCurtain.NumCycles > 0 ? (Int32)Math.Ceiling((Double)machinesTotalQuantity / waterCurtain.NumCycles.Value) : machinesTotalQuantity,
+                    NeutralizerQuantity = waterCurtain.Resources.FirstOrDefault()?.Amount ?? 0,
+                    NeutralizerFlowRate = ((machines?.Type as Model.Operations.ProductiveResourceType)?.Productivity ?? 0) * machinesTotalQuantity
+                };
+            }
+
+            heliosTask.Results.Forces = forces;
+        }
 
         /// <summary>
         /// Обновляет результат выполнения задачи "Прогноз подъемов уровня воды" в соответствии со входными данными
