@@ -5,6 +5,7 @@ using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Configuration;
 using System.ServiceModel.Description;
+using System.ServiceModel.Dispatcher;
 using System.Xml;
 using System.Xml.Xsl;
 
@@ -46,6 +47,110 @@ namespace Cylevo.CS3.Service.Web.TaskHost
         }
     }
     
+    /// <summary>
+    /// Поведение точки подключения службы задач: JSON (GeoJsonBehavior) и страница настроек
+    /// (GET .../help) - файл настроек, преобразованный XSLT в HTML.
+    /// </summary>
+    public class ConfigViewBehavior : Json.GeoJsonBehavior
+    {
+        const string OPERATION_NAME = "ConfigView";
+        const string PAGE_NAME = "help";
+
+        readonly string _configFile;
+        readonly string _xsltFile;
+
+        public ConfigViewBehavior(string configFile, string xsltFile)
+        {
+            _configFile = configFile;
+            _xsltFile = xsltFile;
+        }
+
+        public override void ApplyDispatchBehavior(ServiceEndpoint endpoint, EndpointDispatcher endpointDispatcher)
+        {
+            base.ApplyDispatchBehavior(endpoint, endpointDispatcher);
+            var operation = new DispatchOperation(endpointDispatcher.DispatchRuntime, OPERATION_NAME, null, null)
+            {
+                Invoker = new ConfigViewInvoker(endpoint, _configFile, _xsltFile),
+                Formatter = new ConfigViewFormatter()
+            };
+            endpointDispatcher.DispatchRuntime.Operations.Add(operation);
+        }
+
+        protected override WebHttpDispatchOperationSelector GetOperationSelector(ServiceEndpoint endpoint)
+        {
+            return new ConfigViewOperationSelector(endpoint);
+        }
+
+        /// <summary>
+        /// Запрос GET .../help направляется на страницу настроек, остальные - по шаблонам URI контракта.
+        /// </summary>
+        class ConfigViewOperationSelector : WebHttpDispatchOperationSelector
+        {
+            readonly Uri _pageUri;
+
+            public ConfigViewOperationSelector(ServiceEndpoint endpoint) : base(endpoint)
+            {
+                _pageUri = new Uri(endpoint.Address.Uri.AbsoluteUri.TrimEnd('/') + "/" + PAGE_NAME);
+            }
+
+            protected override string SelectOperation(ref Message message, out bool uriMatched)
+            {
+                if (message.Properties.TryGetValue(HttpRequestMessageProperty.Name, out var property)
+                    && ((HttpRequestMessageProperty)property).Method == "GET"
+                    && message.Headers.To != null
+                    && string.Equals(message.Headers.To.AbsolutePath.TrimEnd('/'), _pageUri.AbsolutePath, StringComparison.OrdinalIgnoreCase))
+                {
+                    uriMatched = true;
+                    return OPERATION_NAME;
+                }
+                return base.SelectOperation(ref message, out uriMatched);
+            }
+        }
+
+        /// <summary>
+        /// Выполнение операции страницы настроек: сообщение с HTML.
+        /// </summary>
+        class ConfigViewInvoker : IOperationInvoker
+        {
+            readonly ServiceEndpoint _endpoint;
+            readonly string _configFile;
+            readonly string _xsltFile;
+
+            public ConfigViewInvoker(ServiceEndpoint endpoint, string configFile, string xsltFile)
+            {
+                _endpoint = endpoint;
+                _configFile = configFile;
+                _xsltFile = xsltFile;
+            }
+
+            public bool IsSynchronous => true;
+
+            public object[] AllocateInputs() => new object[0];
+
+            public object Invoke(object instance, object[] inputs, out object[] outputs)
+            {
+                outputs = new object[0];
+                return new HelpPageMessage(_endpoint, _configFile, _xsltFile);
+            }
+
+            public IAsyncResult InvokeBegin(object instance, object[] inputs, AsyncCallback callback, object state) => throw new NotSupportedException();
+
+            public object InvokeEnd(object instance, out object[] outputs, IAsyncResult result) => throw new NotSupportedException();
+        }
+
+        /// <summary>
+        /// Ответ операции - уже готовое сообщение; тело запроса не читается.
+        /// </summary>
+        class ConfigViewFormatter : IDispatchMessageFormatter
+        {
+            public void DeserializeRequest(Message message, object[] parameters)
+            {
+            }
+
+            public Message SerializeReply(MessageVersion messageVersion, object[] parameters, object result) => (Message)result;
+        }
+    }
+
     /// <summary>
     /// Message whose body is the configuration file rendered as HTML by the XSLT file.
     /// MessageVersion.None means it carries no SOAP envelope and no headers.

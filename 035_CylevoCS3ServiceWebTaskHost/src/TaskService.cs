@@ -13,6 +13,7 @@ using System.ServiceModel;
 using Cylevo.CS3.Service.Json;
 using Newtonsoft.Json;
 using System.Runtime.Caching;
+using License = Cylevo.CS3.Model.Common.License;
 
 namespace Cylevo.CS3.Service.Web.TaskHost
 {

@@ -26,6 +26,7 @@ namespace Cylevo.CS3.Service.Wcf.Jallavel.Model
         /// <summary>
         /// Для реализации CORS
         /// </summary>
+        [OperationContract]
         [WebInvoke(Method = "OPTIONS", UriTemplate = "*")]
         [Description("Для реализации CORS")]
         void GetOptions();
