@@ -83,9 +83,11 @@ namespace Cylevo.CS3.Service.Json
 
             public Message SerializeReply(MessageVersion messageVersion, object[] parameters, object result)
             {
+                // Текст JSON передается кодировщику WCF в его XML-представлении JSON.
                 var json = JsonConvert.SerializeObject(result, _operation.SyncMethod.ReturnType, _settings);
-                var reply = Message.CreateMessage(messageVersion, null, new RawBodyWriter(Encoding.UTF8.GetBytes(json)));
-                reply.Properties.Add(WebBodyFormatMessageProperty.Name, new WebBodyFormatMessageProperty(WebContentFormat.Raw));
+                var body = JsonReaderWriterFactory.CreateJsonReader(Encoding.UTF8.GetBytes(json), XmlDictionaryReaderQuotas.Max);
+                var reply = Message.CreateMessage(messageVersion, null, body);
+                reply.Properties.Add(WebBodyFormatMessageProperty.Name, new WebBodyFormatMessageProperty(WebContentFormat.Json));
                 var httpResponse = new HttpResponseMessageProperty();
                 httpResponse.Headers[HttpResponseHeader.ContentType] = "application/json; charset=utf-8";
                 reply.Properties.Add(HttpResponseMessageProperty.Name, httpResponse);
@@ -93,7 +95,7 @@ namespace Cylevo.CS3.Service.Json
             }
 
             /// <summary>
-            /// Текст JSON тела запроса: тело в формате Raw (двоичное) или JSON, преобразованный WCF в XML.
+            /// Текст JSON тела запроса (WCF передает JSON в его XML-представлении).
             /// </summary>
             private static string ReadBody(Message message)
             {
@@ -103,21 +105,13 @@ namespace Cylevo.CS3.Service.Json
                 }
 
                 using (var reader = message.GetReaderAtBodyContents())
+                using (var stream = new MemoryStream())
                 {
-                    if (message.Properties.TryGetValue(WebBodyFormatMessageProperty.Name, out var format)
-                        && ((WebBodyFormatMessageProperty)format).Format == WebContentFormat.Raw)
+                    using (var writer = JsonReaderWriterFactory.CreateJsonWriter(stream, Encoding.UTF8, false))
                     {
-                        return Encoding.UTF8.GetString(reader.ReadElementContentAsBase64());
+                        writer.WriteNode(reader, false);
                     }
-
-                    using (var stream = new MemoryStream())
-                    {
-                        using (var writer = JsonReaderWriterFactory.CreateJsonWriter(stream, Encoding.UTF8, false))
-                        {
-                            writer.WriteNode(reader, false);
-                        }
-                        return Encoding.UTF8.GetString(stream.ToArray());
-                    }
+                    return Encoding.UTF8.GetString(stream.ToArray());
                 }
             }
 
@@ -168,26 +162,6 @@ namespace Cylevo.CS3.Service.Json
                     throw new JsonSerializationException($"Тип '{typeName}' не входит в известные типы операции.");
                 }
                 return type;
-            }
-        }
-
-        /// <summary>
-        /// Тело сообщения в формате Raw.
-        /// </summary>
-        private class RawBodyWriter : BodyWriter
-        {
-            private readonly byte[] _content;
-
-            public RawBodyWriter(byte[] content) : base(true)
-            {
-                _content = content;
-            }
-
-            protected override void OnWriteBodyContents(XmlDictionaryWriter writer)
-            {
-                writer.WriteStartElement("Binary");
-                writer.WriteBase64(_content, 0, _content.Length);
-                writer.WriteEndElement();
             }
         }
     }
