@@ -48,24 +48,24 @@ namespace Cylevo.Tests.Weather
         public void ComprehensiveFireIndicatorByNesterovAndSverlova()
         {
             // Точка росы по Магнусу: 30 °C/0,2 → 4,572; 25/0,4 → 10,449; 20/0,5 → 9,254; 15/0,9 → 13,372; 22/0,3 → 3,619.
-            // Слагаемые T(T - Td): 762,83; 363,77; 214,91; 24,43; 404,37.
+            // Слагаемые T(T - Td): 762,83; 363,772; 214,911; 24,43; 404,373.
             var indicator = typeof(WeatherService).GetMethod("GetComprehensiveIndicator", BindingFlags.Instance | BindingFlags.NonPublic);
             var method = typeof(WeatherService).GetNestedType("CalcMethod", BindingFlags.NonPublic);
             Func<string, C.Weather[], double> calculate = (name, days) =>
                 (double)indicator.Invoke(ServiceWithoutDatabase(), new[] { days, Enum.Parse(method, name) });
 
             // Нестеров: от последнего дня назад до дня с дождём больше 3 мм включительно;
-            // 404,37 + 214,91 + 363,77 = 983,05 (класс II), день 12.07 до дождя не входит.
+            // 404,373 + 214,911 + 363,772 = 983,055 (класс II), день 12.07 до дождя не входит.
             var nesterov = new[]
             {
                 Day(12, 30, 0.2, 2, 0), Day(13, 25, 0.4, 2, 5), Day(14, 20, 0.5, 2, 0), Day(15, 22, 0.3, 2, 0)
             };
-            Assert.Equal(983.05, calculate("Nesterov", nesterov), 2);
+            Assert.Equal(983.055, calculate("Nesterov", nesterov), 3);
 
             // Сверлова: 1,07·214,91 + 24,43 = 254,38 — не больше 300 при дожде 5 мм, показатель сброшен;
-            // последний день не сбрасывается: 1,07·404,37 (ветер 3 м/с) = 432,68.
+            // последний день не сбрасывается: 1,07·404,373 (ветер 3 м/с) = 432,679.
             var sverlova = new[] { Day(13, 20, 0.5, 3, 0), Day(14, 15, 0.9, 0, 5), Day(15, 22, 0.3, 3, 0) };
-            Assert.Equal(432.68, calculate("Sverlova", sverlova), 2);
+            Assert.Equal(432.679, calculate("Sverlova", sverlova), 3);
         }
 
         [Fact]
