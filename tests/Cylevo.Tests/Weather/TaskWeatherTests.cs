@@ -5,7 +5,7 @@ using Xunit;
 using C = Cylevo.CS3.Model.Common;
 using J = Cylevo.CS3.Service.Wcf.Jallavel.Model;
 
-namespace Cylevo.Tests.Weather
+namespace Cylevo.Tests.Meteo
 {
     public class TaskWeatherTests
     {

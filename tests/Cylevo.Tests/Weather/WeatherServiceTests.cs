@@ -6,7 +6,7 @@ using Cylevo.CS3.Service.Wcf.Weather;
 using Xunit;
 using C = Cylevo.CS3.Model.Common;
 
-namespace Cylevo.Tests.Weather
+namespace Cylevo.Tests.Meteo
 {
     public class WeatherServiceTests
     {
