@@ -1,5 +1,6 @@
 using System.Drawing;
 using System.Threading.Tasks;
+using Cylevo.CS3.Engine.Common.Services;
 using Cylevo.InterMap.Geometry;
 using System.Collections.Generic;
 using Cylevo.CS3.Engine.Common.Services;

@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Cylevo.CS3.Configurations;
+using Cylevo.CS3.Engine.Flood.Freshet;
 using Cylevo.CS3.Model.Flood.Freshet;
 using Cylevo.CS3.Model.Operations;
-using Cylevo.CS3.Engine.Flood.Freshet;
 using Cylevo.CS3.Provider.Geo.InterMap;
 using Cylevo.CS3.Provider.Population;
 using Cylevo.CS3.Service.Wcf.Flood.Freshet;
@@ -17,6 +17,7 @@ using static Cylevo.Tests.Providers.MapData;
 
 namespace Cylevo.Tests.Engines
 {
+    [Collection(Providers.CommonSettingsCollection.Name)]
     public class FreshetTests
     {
         private const string Taiga = "Глухие, сплошь заросшие, труднопроходимые поймы таежного типа"; // 0,2
