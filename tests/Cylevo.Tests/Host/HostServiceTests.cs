@@ -25,6 +25,9 @@ namespace Cylevo.Tests.Host
 
         public HeliosHostFixture()
         {
+            // Службы работают в процессе тестов и делят с ними пул потоков: ожидающие тесты не должны
+            // задерживать чтение запросов (Mono закрывает соединение, если следующий запрос не прочитан за 15 с).
+            System.Threading.ThreadPool.SetMinThreads(64, 64);
             var baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
