@@ -17,10 +17,6 @@ namespace Cylevo.InterMap.Geometry.Raster
 {
 }
 
-namespace Cylevo.InterMap.Internal
-{
-}
-
 namespace Cylevo.InterMap.Managers.ServiceManagers
 {
 }

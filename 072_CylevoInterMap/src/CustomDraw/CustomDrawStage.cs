@@ -10,13 +10,6 @@ namespace Cylevo.InterMap.CustomDraw
     /// </summary>
     public class UpdateRequiredEventArgs : EventArgs
     {
-        public UpdateRequiredEventArgs(CustomDrawStage stage)
-        {
-            Stage = stage;
-        }
-
-        /// <summary>Этап, требующий перерисовки.</summary>
-        public CustomDrawStage Stage { get; private set; }
     }
 
     /// <summary>
@@ -55,7 +48,7 @@ namespace Cylevo.InterMap.CustomDraw
         public void RequireUpdate()
         {
             _IsUpdateRequired = true;
-            UpdateRequired?.Invoke(this, new UpdateRequiredEventArgs(this));
+            UpdateRequired?.Invoke(this, new UpdateRequiredEventArgs());
         }
 
         /// <summary>
@@ -103,18 +96,6 @@ namespace Cylevo.InterMap.CustomDraw
             _Stages.Add(stage);
             stage.UpdateRequired += _Stage_UpdateRequired;
             Changed?.Invoke(this, EventArgs.Empty);
-        }
-
-        /// <summary>
-        /// Удаляет этап из набора.
-        /// </summary>
-        public bool Remove(CustomDrawStage stage)
-        {
-            if (!_Stages.Remove(stage))
-                return false;
-            stage.UpdateRequired -= _Stage_UpdateRequired;
-            Changed?.Invoke(this, EventArgs.Empty);
-            return true;
         }
 
         private void _Stage_UpdateRequired(object sender, UpdateRequiredEventArgs e)

@@ -75,7 +75,6 @@ namespace Cylevo.Tests.InterMap
         public void AddSource(Source source) => throw new NotSupportedException();
         public Exception Check() => null;
         public void CreateIndex(Source source, object indexParameters) { }
-        public byte[] Serialize() => new byte[0];
         public void Deserialize(byte[] data) { }
         public void GetMinMax(string tableName, string fieldName, out object min, out object max) => throw new NotSupportedException();
         public Dictionary<object, int> GetUniqueValues(string tableName, string fieldName) => throw new NotSupportedException();

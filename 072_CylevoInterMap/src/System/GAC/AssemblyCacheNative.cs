@@ -11,27 +11,6 @@ namespace System.GAC
     /// </summary>
     internal enum ASM_NAME
     {
-        ASM_NAME_PUBLIC_KEY = 0,
-        ASM_NAME_PUBLIC_KEY_TOKEN,
-        ASM_NAME_HASH_VALUE,
-        ASM_NAME_NAME,
-        ASM_NAME_MAJOR_VERSION,
-        ASM_NAME_MINOR_VERSION,
-        ASM_NAME_BUILD_NUMBER,
-        ASM_NAME_REVISION_NUMBER,
-        ASM_NAME_CULTURE,
-        ASM_NAME_PROCESSOR_ID_ARRAY,
-        ASM_NAME_OSINFO_ARRAY,
-        ASM_NAME_HASH_ALGID,
-        ASM_NAME_ALIAS,
-        ASM_NAME_CODEBASE_URL,
-        ASM_NAME_CODEBASE_LASTMOD,
-        ASM_NAME_NULL_PUBLIC_KEY,
-        ASM_NAME_NULL_PUBLIC_KEY_TOKEN,
-        ASM_NAME_CUSTOM,
-        ASM_NAME_NULL_CUSTOM,
-        ASM_NAME_MVID,
-        ASM_NAME_MAX_PARAMS
     }
 
     /// <summary>
@@ -42,11 +21,7 @@ namespace System.GAC
     {
         VERSION = 0x1,
         CULTURE = 0x2,
-        PUBLIC_KEY_TOKEN = 0x4,
-        PUBLIC_KEY = 0x8,
-        CUSTOM = 0x10,
-        PROCESSORARCHITECTURE = 0x20,
-        LANGUAGEID = 0x40
+        PUBLIC_KEY_TOKEN = 0x4
     }
 
     /// <summary>
@@ -55,16 +30,6 @@ namespace System.GAC
     [Flags]
     internal enum ASM_CMP_FLAGS
     {
-        NAME = 0x1,
-        MAJOR_VERSION = 0x2,
-        MINOR_VERSION = 0x4,
-        BUILD_NUMBER = 0x8,
-        REVISION_NUMBER = 0x10,
-        PUBLIC_KEY_TOKEN = 0x20,
-        CULTURE = 0x40,
-        CUSTOM = 0x80,
-        ALL = NAME | MAJOR_VERSION | MINOR_VERSION | REVISION_NUMBER | BUILD_NUMBER | PUBLIC_KEY_TOKEN | CULTURE | CUSTOM,
-        DEFAULT = 0x100
     }
 
     /// <summary>
