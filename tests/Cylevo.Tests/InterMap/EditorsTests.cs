@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Cylevo.InterMap;
@@ -12,22 +11,6 @@ namespace Cylevo.Tests.InterMap
 {
     public class EditorsTests
     {
-        private static void SaveScreenshot(Form form, string name)
-        {
-            // Снимок экрана X (под Mono DrawToBitmap не рисует дочерние элементы).
-            for (int i = 0; i < 20; i++)
-            {
-                Application.DoEvents();
-                System.Threading.Thread.Sleep(20);
-            }
-            using (var bitmap = new Bitmap(form.Width, form.Height))
-            {
-                using (Graphics graphics = Graphics.FromImage(bitmap))
-                    graphics.CopyFromScreen(form.Location, Point.Empty, form.Size);
-                bitmap.Save(Path.Combine(Path.GetTempPath(), name));
-            }
-        }
-
         [Fact]
         public void RendererEditorAppliesCommandAndCoordSysDialogOpens()
         {
@@ -45,7 +28,6 @@ namespace Cylevo.Tests.InterMap
                 editor.Controls.OfType<Button>().Single().PerformClick();
                 Assert.Equal(Color.Blue, renderer.BrushColor);
 
-                SaveScreenshot(form, "intermap-renderer-editor.png");
                 // Редактор один на все отрисовщики этого типа: он не уничтожается вместе с формой.
                 form.Controls.Remove(editor);
             }
@@ -57,7 +39,6 @@ namespace Cylevo.Tests.InterMap
                 Application.DoEvents();
                 // Список датумов заполнен из справочника ProjectEngine.
                 Assert.True(dialog.Controls.Find("listBox_Datum", true).OfType<ListBox>().Single().Items.Count > 0);
-                SaveScreenshot(dialog, "intermap-geodetic-dialog.png");
             }
         }
     }
