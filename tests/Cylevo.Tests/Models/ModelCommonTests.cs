@@ -72,7 +72,10 @@ namespace Cylevo.Tests.Models
         [Fact]
         public void LicenseWithoutKeyRefusesComponents()
         {
-            string file = Path.Combine(Path.GetTempPath(), "Cylevo.CS3.License." + Guid.NewGuid().ToString("N") + ".xml");
+            // Свой каталог: файлы лицензий ищутся и в родительских каталогах, а временный каталог может быть
+            // родительским для каталога тестов.
+            string directory = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+            string file = Path.Combine(directory, "Cylevo.CS3.License.xml");
             File.WriteAllText(file,
                 "<License><Contract>1</Contract><AreaName>Тест</AreaName><AreaWKT>POLYGON EMPTY</AreaWKT>" +
                 "<Components><Component Code=\"ШСКД.00011.02-01\" ExpiredDate=\"2099-01-01\" Name=\"АХОВ\" /></Components>" +
@@ -88,7 +91,7 @@ namespace Cylevo.Tests.Models
             finally
             {
                 License.LicenseFileName = oldName;
-                File.Delete(file);
+                Directory.Delete(directory, true);
             }
         }
     }

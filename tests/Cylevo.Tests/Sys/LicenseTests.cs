@@ -19,7 +19,10 @@ namespace Cylevo.Tests.Sys
         [Fact]
         public void ProtectLicenseFileIsRefusedWithoutKey()
         {
-            string file = Path.Combine(Path.GetTempPath(), "cylevo." + Guid.NewGuid().ToString("N") + ".lic");
+            // Свой каталог: файлы лицензий ищутся и в родительских каталогах, а временный каталог может быть
+            // родительским для каталога тестов.
+            string directory = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+            string file = Path.Combine(directory, "cylevo.test.lic");
             File.WriteAllText(file,
                 "<License><Contract>1</Contract><AreaName>Тест</AreaName><AreaWKT>POLYGON EMPTY</AreaWKT>" +
                 "<Components><Component Code=\"ШСКД.00052.02-01\" ExpiredDate=\"2099-01-01\" Name=\"WFS\" /></Components>" +
@@ -45,7 +48,7 @@ namespace Cylevo.Tests.Sys
                 Cylevo.Sys.Protect.License.LicenseFileName = oldName;
                 instance.SetValue(null, null);
                 Trace.Listeners.Remove(listener);
-                File.Delete(file);
+                Directory.Delete(directory, true);
             }
         }
 
