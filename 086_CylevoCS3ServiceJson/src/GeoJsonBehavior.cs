@@ -34,7 +34,7 @@ namespace Cylevo.CS3.Service.Json
             {
                 return base.GetRequestDispatchFormatter(operation, endpoint);
             }
-            return new JsonDispatchFormatter(operation, base.GetRequestDispatchFormatter(operation, endpoint));
+            return new JsonDispatchFormatter(operation);
         }
 
         protected override IDispatchMessageFormatter GetReplyDispatchFormatter(OperationDescription operation, ServiceEndpoint endpoint)
@@ -43,7 +43,7 @@ namespace Cylevo.CS3.Service.Json
             {
                 return base.GetReplyDispatchFormatter(operation, endpoint);
             }
-            return new JsonDispatchFormatter(operation, base.GetReplyDispatchFormatter(operation, endpoint));
+            return new JsonDispatchFormatter(operation);
         }
 
         /// <summary>
@@ -52,13 +52,11 @@ namespace Cylevo.CS3.Service.Json
         private class JsonDispatchFormatter : IDispatchMessageFormatter
         {
             private readonly OperationDescription _operation;
-            private readonly IDispatchMessageFormatter _baseFormatter;
             private readonly JsonSerializerSettings _settings;
 
-            public JsonDispatchFormatter(OperationDescription operation, IDispatchMessageFormatter baseFormatter)
+            public JsonDispatchFormatter(OperationDescription operation)
             {
                 _operation = operation;
-                _baseFormatter = baseFormatter;
                 _settings = new JsonSerializerSettings
                 {
                     TypeNameHandling = TypeNameHandling.Auto,
