@@ -45,7 +45,8 @@ namespace Cylevo.Tests.Reports
                 "<mapLayers><mapLayer name=\"zones\" layers=\"flood\" /></mapLayers>" +
                 "<sizes><size name=\"snapshot\" width=\"400\" heigth=\"300\" /></sizes>" +
                 "</reportSettings></Cylevo.Configuration>");
-            Process server = Process.Start(new ProcessStartInfo("sh", $"\"{Path.Combine(BaseDirectory, "Reports", "wms-server.sh")}\" {port} \"{work}\"") { UseShellExecute = false });
+            // Тестовый сервер MapServer с WMS-картой снимков (слой flood).
+            Process server = Process.Start(new ProcessStartInfo("sh", $"\"{Path.Combine(BaseDirectory, "Wfs", "wfs-server.sh")}\" {port} \"{work}\" \"{Path.Combine(BaseDirectory, "Reports", "Data", "wms.map")}\"") { UseShellExecute = false });
             try
             {
                 _WaitForPort(port);

@@ -1,19 +1,23 @@
 #!/bin/sh
 # Тестовый WFS-сервер: MapServer (Debian cgi-mapserver) за lighttpd на 127.0.0.1.
-# Слои — shape-файлы, которые ogr2ogr (gdal-bin) делает из Data/*.geojson рядом со скриптом.
-# Использование: wfs-server.sh <порт> [рабочий каталог]
+# Слои — shape-файлы, которые ogr2ogr (gdal-bin) делает из Data/*.geojson рядом со скриптом; с третьим
+# аргументом сервер отдаёт готовую карту (например, WMS-карту снимков для отчётов, Reports/Data/wms.map).
+# Использование: wfs-server.sh <порт> [рабочий каталог] [файл карты]
 # Адрес сервиса: http://127.0.0.1:<порт>/cgi-bin/mapserv
 # lighttpd работает на переднем плане (exec): остановить сервер — завершить этот процесс.
 set -e
 PORT="$1"
 if [ -z "$PORT" ]; then
-    echo "Использование: $0 <порт> [рабочий каталог]" >&2
+    echo "Использование: $0 <порт> [рабочий каталог] [файл карты]" >&2
     exit 2
 fi
 HERE="$(cd "$(dirname "$0")" && pwd)"
 WORK="${2:-$(mktemp -d /tmp/cylevo-wfs.XXXXXX)}"
+MAPFILE="$3"
 mkdir -p "$WORK/data" "$WORK/www"
 
+if [ -z "$MAPFILE" ]; then
+MAPFILE="$WORK/wfs.map"
 for src in "$HERE"/Data/*.geojson; do
     name="$(basename "$src" .geojson)"
     ogr2ogr -f "ESRI Shapefile" -overwrite -lco ENCODING=UTF-8 "$WORK/data/$name.shp" "$src"
@@ -65,12 +69,13 @@ HEAD
 LAYER
     done
     echo "END"
-} > "$WORK/wfs.map"
+} > "$MAPFILE"
+fi
 
 cat > "$WORK/mapserver.conf" <<CONF
 CONFIG
     ENV
-        "MS_MAPFILE" "$WORK/wfs.map"
+        "MS_MAPFILE" "$MAPFILE"
     END
 END
 CONF
