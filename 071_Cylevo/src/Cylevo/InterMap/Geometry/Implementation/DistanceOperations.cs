@@ -224,8 +224,12 @@ namespace Cylevo.InterMap.Geometry.Implementation
             {
                 foreach (PointF p in part.Points)
                 {
-                    PointF nearest = p;
-                    double d = ContourOperations.IsPointInsidePolygon(p, a, true) ? 0 : GetDistancePolygon(out nearest, p, a);
+                    // GetDistancePolygon уже даёт 0 для точки внутри; ближайшей тогда считается сама точка.
+                    double d = GetDistancePolygon(out PointF nearest, p, a);
+                    if (d == 0)
+                    {
+                        nearest = p;
+                    }
                     if (d < best)
                     {
                         best = d;
