@@ -29,6 +29,8 @@ namespace Cylevo.CS3.Service.Wcf.ForestFire
         {
             _reliefService = ProviderHelpers.ReliefServiceFromConfig();
             _geoService = ProviderHelpers.GeoServiceFromConfig();
+            ForestFireModule.CalculationDistance = CommonSettings.Instance.TaskSettings.ForestFireTask.CalculationDistance;
+            ForestFireModule.IsLimitByReliefExtent = CommonSettings.Instance.TaskSettings.ForestFireTask.IsLimitByReliefExtent;
         }
 
         public ForestFireTask CreateTask()

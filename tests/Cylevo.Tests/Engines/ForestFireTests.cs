@@ -8,6 +8,7 @@ using Cylevo.CS3.Engine.ForestFire;
 using Cylevo.CS3.Model.Common;
 using Cylevo.CS3.Model.ForestFire;
 using Cylevo.CS3.Provider.Geo.InterMap;
+using Cylevo.CS3.Service.Wcf.ForestFire;
 using Cylevo.InterMap;
 using Cylevo.InterMap.Geometry;
 using Cylevo.InterMap.Grids;
@@ -47,7 +48,7 @@ namespace Cylevo.Tests.Engines
             {
                 [nameof(GeoLayerType.ForestLayer)] = new[] { Object("POLYGON((-1000 -1000, 1000 -1000, 1000 1000, -1000 1000, -1000 -1000))") },
                 [nameof(GeoLayerType.ForestCoverGridGenerated)] = new MapObject[0]
-            });
+            }, providersXml: $"<reliefProvider type=\"{typeof(FlatRelief).AssemblyQualifiedName}\"/>");
             var detection = new DateTime(2020, 7, 1, 12, 0, 0);
             var input = new ForestFireInputData
             {
@@ -84,9 +85,11 @@ namespace Cylevo.Tests.Engines
         {
             var input = LoadForest();
             var geoService = new InterMapGeoService();
+            new ForestFireService(); // передаёт модулю настройки forestFireTask, как при каждом расчёте службы
 
             // Как ForestFireModule.Calculate за проверкой лицензии: сетка времени прихода огня, затем зоны.
-            var gridCalculator = new ForestFireGridCalculator { CoordinateSystemCode = 3857 };
+            var gridCalculator = new ForestFireGridCalculator { CoordinateSystemCode = 3857,
+                CalculationDistance = ForestFireModule.CalculationDistance, IsLimitByReliefExtent = ForestFireModule.IsLimitByReliefExtent };
             var fireGrid = gridCalculator.Calculate(input, new FlatRelief(), geoService);
 
             // По ветру от края очага огонь идёт со скоростью фронта: узел сетки в строке центра
