@@ -47,6 +47,7 @@ namespace Cylevo.CS3.Engine.Hydrology
             var _flowNetCalculator = new RiverFlowNetCalculator { CoordinateSystemCode = CoordinateSystemCode, RiverLayerName = RiverLineLayerName, IsSplitStartSegment = true };
 
             var _fullFlowNetSegments = new List<RiverNetSegment>();
+            var _measurePoints = new Dictionary<NumericMeasurementInPoint, PointD>();
 
             foreach (var _measurementInPoint in task.InputData.FlowMeasurements)
             {
@@ -56,6 +57,7 @@ namespace Cylevo.CS3.Engine.Hydrology
                 // one before tracing the downstream net.
                 if (_measurementInPoint.CoordinateSystemCode != CoordinateSystemCode)
                     _measureCoordinates = GeoTransform.FromCodes(_measurementInPoint.CoordinateSystemCode, CoordinateSystemCode).Transform(_measurementInPoint.Point);
+                _measurePoints[_measurementInPoint] = _measureCoordinates;
 
                 var _flowNetSegments = _flowNetCalculator.CalculateRiverOutflowNet(_measureCoordinates, _geoService).
                     Where(joint => joint.OutflowSegments != null).
@@ -108,9 +110,7 @@ namespace Cylevo.CS3.Engine.Hydrology
 
             foreach (var _measurementInPoint in task.InputData.FlowMeasurements)
             {
-                // The raw measurement point is used here without the coordinate transform applied
-                // above.
-                var _nearestRiverNetJoint = RiverFlowNetOperations.GetNearestJoint(_flowNet, _measurementInPoint.Point);
+                var _nearestRiverNetJoint = RiverFlowNetOperations.GetNearestJoint(_flowNet, _measurePoints[_measurementInPoint]);
 
                 var _nearestCrossSection = RiverCrossSectionOperations.GetNearestDownstreamCrossSection(_acceptableRiverCrossSections, _flowNet, _nearestRiverNetJoint);
 

@@ -16,7 +16,7 @@ namespace Cylevo.Tests.Engines
         public void FloodTaskRoutesMeasuredFlowsDownTheRiverNet()
         {
             // Река (0 0)-(5000 0)-(10000 0) с притоком (5000 -3000)-(5000 0), створы A (3000 0) и B (7000 0); расход
-            // 139,45009 м3/с измерен на реке выше A, 135,27979 м3/с - на притоке, так что через B идёт 274,72988 м3/с.
+            // 139,45009 м3/с измерен на реке выше A, 135,27979 м3/с - на притоке в EPSG:4326, так что через B идёт 274,72988 м3/с.
             // Русло - парабола y = a·x² шириной b и глубиной h (a = 4h/b²): площадь 2bh/3, смоченный периметр - длина дуги.
             // Выше бровки (Level) к руслу добавляется прямоугольник b·dh, а на поймах - треугольники шириной
             // dh·(расстояние до изолинии - b/2)/(отметка изолинии - Level). Расход Q = A·R^(2/3)·(i/1000)^0,5/n, R = A/P.
@@ -50,7 +50,7 @@ namespace Cylevo.Tests.Engines
                     FlowMeasurements = new[]
                     {
                         new NumericMeasurementInPoint { Point = new PointD(1000, 0), CoordinateSystemCode = 3857, Value = 139.45009 },
-                        new NumericMeasurementInPoint { Point = new PointD(5000, -2000), CoordinateSystemCode = 3857, Value = 135.27979 }
+                        new NumericMeasurementInPoint { Point = new PointD(0.0449158, -0.0179663), CoordinateSystemCode = 4326, Value = 135.27979 }
                     }
                 }
             };
