@@ -253,7 +253,7 @@ namespace Cylevo.InterMap.Commands
                 currentMap = map;
 
                 map.Scales.Clear();
-                typeof(Extents).GetMethod("clear", BindingFlags.NonPublic | BindingFlags.IgnoreCase | BindingFlags.Instance).Invoke(map.Extents, new object[0]);
+                map.Extents.Clear();
 
                 ReadCollection(() => map.Extents, jobj["extents"].CreateReader(), typeof(Extent), serializer);
                 ReadCollection(() => map.Scales, jobj["scales"].CreateReader(), typeof(Scale), serializer);

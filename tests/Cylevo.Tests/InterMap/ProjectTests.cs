@@ -20,7 +20,9 @@ namespace Cylevo.Tests.InterMap
     ""layers"": [ { ""name"": ""Дома"", ""caching"": true, ""filter"": """", ""maxSelectedScale"": 1, ""layerType"": ""Standart"",
       ""enabled"": true, ""sourceTableName"": ""houses"", ""popupTemplate"": null, ""searchColumns"": [ ""NAME"" ], ""popupFields"": [],
       ""objectClasses"": [ { ""name"": ""Жилые"", ""filter"": ""TYPE = 1"", ""searchMember"": false, ""selectable"": true, ""enabled"": true, ""symbolName"": ""Дом"" } ] } ] } ],
-  ""maps"": []
+  ""maps"": [ { ""name"": ""Карта"", ""description"": null, ""tolerance"": 0, ""unit"": ""Meter"", ""enabled"": true, ""coordSystem"": ""EPSG:3857"",
+    ""extents"": [ { ""name"": ""Центр"", ""xMin"": 0, ""yMin"": 0, ""xMax"": 1000, ""yMax"": 1000, ""coordSystem"": ""EPSG:3857"" } ],
+    ""scales"": [ 1000, 100000 ], ""thematicMaps"": [] } ]
 }";
 
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "intermap-projects-" + Guid.NewGuid().ToString("N"));
@@ -80,6 +82,9 @@ namespace Cylevo.Tests.InterMap
             Project loaded = Open(saved);
             Assert.Equal("Город", loaded.Name);
             AssertStorageWithObjectClass(loaded);
+            Map map = (Map)loaded.Maps.Cast<InterMapObject>().Single();
+            Assert.Equal("Центр", map.Extents.ToArray().Single().Name);
+            Assert.Equal(new[] { 1000f, 100000f }, map.Scales.ToArray().Select(scale => scale.Value));
             // Поставщика "WFS Provider" нет (или он отказывает без лицензии), источник слоя не
             // найден, но имя его таблицы сохраняется.
             Assert.Equal("houses", ((Layer)((Storage)loaded.Storages.Cast<InterMapObject>().Single()).Layers.Cast<InterMapObject>().Single()).SourceTableName);
