@@ -2,6 +2,9 @@ using System;
 using System.IO;
 using System.Linq;
 using Cylevo.CS3.Configurations;
+using Cylevo.CS3.Provider.Relief.File;
+using Cylevo.InterMap;
+using Cylevo.InterMap.Geometry;
 using Xunit;
 
 namespace Cylevo.Tests.Models
@@ -27,6 +30,16 @@ namespace Cylevo.Tests.Models
             var source = layer.Sources.Single();
             Assert.Equal("settlements", source.Name);
             Assert.Equal("population", source.Mappings.Single(m => m.Key == "Population").Source);
+            // Слои, которые задачи читают без значения по умолчанию, описаны у картографического поставщика.
+            var layerNames = settings.Providers.GeoProvider.Layers.Select(l => l.LayerName).ToList();
+            Assert.Contains(settings.TaskSettings.AhovRd90Task.TownLayer, layerNames);
+            Assert.Contains(settings.TaskSettings.WaterPollutionTask.WaterGaugesLayerName, layerNames);
+            // Пример рельефа (install.sh кладёт его по пути reliefProvider) покрывает район: ровные 150 м.
+            var relief = new FileReliefService(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Host", "Data",
+                Path.GetFileName(settings.Providers.ReliefProvider.InitString)), settings.Providers.ReliefProvider.CoordSystemCode);
+            var area = Primitive.FromWkt(settings.AreaWKT).Transform(GeoTransform.FromCodes(4326, 3857)).Extent;
+            Assert.Equal(150, relief.ReliefPointAsync(new PointD(area.XMin, area.YMin)).Result);
+            Assert.Equal(150, relief.ReliefPointAsync(new PointD(area.XMax, area.YMax)).Result);
 
             Assert.Equal(new DateTime(2000, 4, 15), settings.TaskSettings.AhovRd90Task.BeginningOfAgriculturalWork);
             // Объём цистерны читается из атрибута (значение по умолчанию — 60).
