@@ -260,7 +260,7 @@ namespace Cylevo.Sys.Diagnostics
             /// <summary>
             /// This method closes the live file, renames it to a dated archive, opens a fresh file
             /// under the original name, and then trims old archives. Any exception aborts the
-            /// remaining steps silently.
+            /// remaining steps silently; a live file left closed is then reopened for appending.
             /// </summary>
             public void SwitchFiles(bool splitByDays)
             {
@@ -332,6 +332,17 @@ namespace Cylevo.Sys.Diagnostics
                 }
                 catch (Exception)
                 {
+                    try
+                    {
+                        if (!_stream.CanWrite)
+                        {
+                            _stream = new FileStream(FilePath, FileMode.Append);
+                            _dataWritten = _stream.Length;
+                        }
+                    }
+                    catch (Exception)
+                    {
+                    }
                 }
             }
         }
@@ -349,23 +360,26 @@ namespace Cylevo.Sys.Diagnostics
         private DateTime _currentDay;
         private bool _maxQuotaInitialized;
         private static ArchivingStream _mStream;
+        private readonly ArchivingStream _archivingStream;
 
         #endregion
 
         #region Constructors
 
         /// <summary>
-        /// The stream is stored in a static field while the base constructor runs, so the trace
-        /// overrides can reach it.
+        /// The stream is stored in a static field while the base constructor runs, and then kept
+        /// in an instance field so the trace overrides can reach it.
         /// </summary>
         public XmlSplitTraceListener(string file)
             : base(_mStream = new ArchivingStream(file))
         {
+            _archivingStream = _mStream;
         }
 
         public XmlSplitTraceListener()
             : base(_mStream = new ArchivingStream(DEFAULT_TRACE_FILE))
         {
+            _archivingStream = _mStream;
         }
 
         #endregion
@@ -381,7 +395,7 @@ namespace Cylevo.Sys.Diagnostics
             // The archive count is reassigned on every trace because the flag is never set.
             if(!_arhiveDaysInitialized)
             {
-                _mStream.ArchiveCount = ArchivesCount;
+                _archivingStream.ArchiveCount = ArchivesCount;
             }
 
             if(IsSplitByDays)
@@ -390,28 +404,28 @@ namespace Cylevo.Sys.Diagnostics
                 // before today's midnight, so the first trace of a new day switches files. If no
                 // file existed at startup, LastWrite is DateTime.MinValue and the first trace
                 // switches too.
-                if(DateTime.Now.Date > _mStream.LastWrite)
+                if(DateTime.Now.Date > _archivingStream.LastWrite)
                 {
-                    _mStream.SwitchFiles(true);
+                    _archivingStream.SwitchFiles(true);
                 }
             }
             else
             {
                 if(!_maxQuotaInitialized)
                 {
-                    _mStream.MaxQuotaSize = MaxQuotaSize;
+                    _archivingStream.MaxQuotaSize = MaxQuotaSize;
                 }
 
                 // A file is switched only at the start of the next trace. The file can therefore
                 // exceed the limit by the size of the event that crossed it.
-                if(!_mStream.IsOverQuota)
+                if(!_archivingStream.IsOverQuota)
                 {
                     return;
                 }
                 // The listener's buffered XML is flushed into the current file before it is closed
                 // and renamed, so no pending output ends up in the new file.
                 Flush();
-                _mStream.SwitchFiles(false);
+                _archivingStream.SwitchFiles(false);
             }
         }
 
