@@ -41,7 +41,7 @@ namespace Cylevo.CS3.Engine.Flood.DamBreak.Calculators
             else
             {
                 // Same clipping as Wc, but with Hbq instead of Hbi as the lower bound.
-                if (P > Hbp)
+                if (P > Hbq)
                 {
                     return Wbp * Nb * 1000.0 / 3.6 / Qc / Kc * (1 - Math.Pow(P / Hbp, Kc));
                 }

@@ -41,14 +41,14 @@ namespace Cylevo.Tests.Engines
             double qc = DamCalculator.Qc(ap, 0.5, vc, hc);                      // 4/1,5·7,906794·9,5625^1,5 = 623,48547
             double tc = DamCalculator.Tc(DamCalculator.Kc(nb, k0), 5, wbp, nb, qc, 22, wb0, gauges[0].Hbi);
             Assert.Equal(623.48547, qc, 4);
-            Assert.Equal(12268.9929, tc, 3);                                    // 16670·Nb·1000/3,6/Qc/Kc·(1 - (3/22)^Kc), Kc = 3,632317
+            Assert.Equal(12221.3449, tc, 3);                                    // 16670·Nb·1000/3,6/Qc/Kc·(1 - (5/22)^Kc), Kc = 3,632317
 
             // Створ 0: H0 = Hb·(Qc/Qb)^(1/(K+1,667)) = 5,977211; фронт и гребень - в момент прорыва; Cf0 = (g·H0/(K+1))^0,5.
             var r0 = new HydrologicalStationResultItem { Hi = WaterGauge0Calculator.H0(3, qc, gauges[0].Qbi, gauges[0].Ki), Txi = WaterGauge0Calculator.Tx0(tc) };
             r0.Cfi = WaterGauge0Calculator.Cf0(G, r0.Hi, gauges[0].Ki);
             // Створ 1 (L = 5 км): Cf1 = 3,420147; Tf1 = 2·5000/3600/(Cf0 + Cf1) = 0,320083 ч; Tx1 = Tc + 5000/3600/0,9;
-            // Qr1 = 2·Wb0·1000/3,6/(Tx1 - Tf1) + Qb1 = 837,77166; H1 = Hb·(1,51·Qr1/Qb1)^(1/(K1+1,667)) = 6,69747 м;
-            // Cr1 = Vb/1,51/Np·(H1/Hb)^0,667 = 1,150064 < Cf1 (без пересчёта); Tg1 = 5000/3600/Cr1 = 1,207662 ч.
+            // Qr1 = 2·Wb0·1000/3,6/(Tx1 - Tf1) + Qb1 = 840,7136; H1 = Hb·(1,51·Qr1/Qb1)^(1/(K1+1,667)) = 6,70597 м;
+            // Cr1 = Vb/1,51/Np·(H1/Hb)^0,667 = 1,151038 < Cf1 (без пересчёта); Tg1 = 5000/3600/Cr1 = 1,206641 ч.
             var w1 = gauges[1];
             var r1 = new HydrologicalStationResultItem { Cfi = WaterGauge1Calculator.Cf1(G, w1.Hbi, w1.Ki) };
             r1.Tfi = WaterGauge1Calculator.Tf1(0, w1.Li, r1.Cfi, r0.Cfi);
@@ -57,8 +57,8 @@ namespace Cylevo.Tests.Engines
             r1.Hi = WaterGauge1Calculator.H1(w1.Hbi, Godd, r1.Qri, w1.Qbi, w1.Ki);
             r1.Cri = WaterGauge1Calculator.Cr1(w1.Vbi, Godd, 1.0, r1.Hi, w1.Hbi);
             r1.Tgi = WaterGauge1Calculator.Tg1(0, w1.Li, r1.Cri);
-            // Створ 2 (L = 8 км): Cf2 = 3,232577; Tf2 = Tf1 + 8000/3600/Cf2 = 1,007529 ч; Qr2 = 837,02646; H2 = 5,84729 м;
-            // Cr2 = 1,083639; Tg2 = Tg1 + 8000/3600/Cr2 = 3,258365 ч (не раньше фронта - без пересчёта).
+            // Створ 2 (L = 8 км): Cf2 = 3,232577; Tf2 = Tf1 + 8000/3600/Cf2 = 1,007529 ч; Qr2 = 839,9674; H2 = 5,85536 м;
+            // Cr2 = 1,084636; Tg2 = Tg1 + 8000/3600/Cr2 = 3,255458 ч (не раньше фронта - без пересчёта).
             var w2 = gauges[2];
             var r2 = new HydrologicalStationResultItem { Cfi = WaterGaugeICalculator.Cfi(G, w2.Hbi, w2.Ki) };
             r2.Tfi = WaterGaugeICalculator.Tfi(r1.Tfi, w2.Li, r2.Cfi);
@@ -69,12 +69,12 @@ namespace Cylevo.Tests.Engines
             r2.Tgi = WaterGaugeICalculator.Tgi(r1.Tgi, w2.Li, r2.Cri);
 
             Assert.Equal(new[] { 0, 0.320083, 1.007529 }, new[] { r0.Tfi, Math.Round(r1.Tfi, 6), Math.Round(r2.Tfi, 6) });
-            Assert.Equal(new[] { 0, 1.207662, 3.258365 }, new[] { r0.Tgi, Math.Round(r1.Tgi, 6), Math.Round(r2.Tgi, 6) });
-            Assert.Equal(new[] { 5.977211, 6.69747, 5.84729 }, new[] { Math.Round(r0.Hi, 6), Math.Round(r1.Hi, 5), Math.Round(r2.Hi, 5) });
+            Assert.Equal(new[] { 0, 1.206641, 3.255458 }, new[] { r0.Tgi, Math.Round(r1.Tgi, 6), Math.Round(r2.Tgi, 6) });
+            Assert.Equal(new[] { 5.977211, 6.70597, 5.85536 }, new[] { Math.Round(r0.Hi, 6), Math.Round(r1.Hi, 5), Math.Round(r2.Hi, 5) });
             // Скорость потока Vi = (g·H/2/(K+1))^0,5 и отметка гребня Zr = Zd + H.
-            Assert.Equal(3.958358, WaterGaugeICalculator.Vi(G, r1.Hi, w1.Ki), 5);
-            Assert.Equal(3.908374, WaterGaugeICalculator.Vi(G, r2.Hi, w2.Ki), 5);
-            Assert.Equal(80.19747, WaterGaugeICalculator.Zri(w1.ZDi, r1.Hi), 5);
+            Assert.Equal(3.96087, WaterGaugeICalculator.Vi(G, r1.Hi, w1.Ki), 5);
+            Assert.Equal(3.91107, WaterGaugeICalculator.Vi(G, r2.Hi, w2.Ki), 5);
+            Assert.Equal(80.20597, WaterGaugeICalculator.Zri(w1.ZDi, r1.Hi), 5);
         }
 
         [Fact]
