@@ -305,7 +305,9 @@ namespace Cylevo.CS3.Engine.Flood.DamBreak
             task.Result.WaterGaugeResults.Add(wgr0);
 
             // Отдельно для первого створа, так как там нет Ni
-            WaterGaugeCharacteristics wgc1 = WaterGaugesCharacteristics[1];
+            WaterGaugeCharacteristics wgc1 = WaterGaugesCharacteristics.Count > 1 ? WaterGaugesCharacteristics[1] : null;
+            if (wgc1 != null)
+            {
             // wgr1 is the result already stored for the nearest gauge (index 0); the index 1
             // formulas below take their previous-gauge values from it, while wgr0 is reused to
             // build the new item.
@@ -337,6 +339,7 @@ namespace Cylevo.CS3.Engine.Flood.DamBreak
             wgr0.HydrologicalStation = wgc1.WaterGauge;
 
             task.Result.WaterGaugeResults.Add(wgr0);
+            }
             WaterGaugeCharacteristics wgc;
 
             // Остальные расчеты
