@@ -76,6 +76,8 @@ namespace Cylevo.CS3.Engine.TimeLine
             // Weighted least squares sums: m00 is total weight, m01 and m11 are weighted sums of t
             // and t squared, n01 and n11 of value and t times value.
             double m00 = 0, m01 = 0, m11 = 0, n01 = 0, n11 = 0;
+            int weightedCount = 0;
+            double weightedValue = double.NaN;
             foreach (var point in series)
             {
                 var t = point.T;
@@ -91,11 +93,20 @@ namespace Cylevo.CS3.Engine.TimeLine
                 {
                     weight = 1;
                 }
+                if (weight > 0)
+                {
+                    weightedCount++;
+                    weightedValue = value;
+                }
                 m00 += weight;
                 m01 += weight * t;
                 m11 += weight * t * t;
                 n01 += weight * value;
                 n11 += weight * t * value;
+            }
+            if (weightedCount == 1)
+            {
+                return weightedValue;
             }
             // 求解 M N
             // m11   m01   a   n11

@@ -49,5 +49,21 @@ namespace Cylevo.Tests.Engines
 
             Assert.Equal(13.0, result.Prediction[0].Value, 6);
         }
+
+        [Fact]
+        public void TimeWindowWithOneNearSampleGivesItsValue()
+        {
+            // Замеры раз в сутки; ближайший к 47 ч - 48 ч, окно 3 * 1 ч = 3 ч, вес нулевой дальше 6 ч:
+            // остаётся одна точка, прогноз - её значение 3.1.
+            var result = new TimeSeriesService().Predict(new TimeSeriesPredictionInputData
+            {
+                Series = Series(0, 2.0, 24, 2.6, 48, 3.1),
+                TimeToPredict = new[] { Start.AddHours(47), Start.AddHours(1) },
+                TimeWindowSize = TimeSpan.FromHours(1)
+            });
+
+            Assert.Equal(3.1, result.Prediction[0].Value, 9);
+            Assert.Equal(2.0, result.Prediction[1].Value, 9);
+        }
     }
 }
