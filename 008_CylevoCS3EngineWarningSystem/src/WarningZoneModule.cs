@@ -80,9 +80,14 @@ namespace Cylevo.CS3.Engine.WarningSystem
                 if (!string.IsNullOrEmpty(localWarningZoneWkt))
                 {
                     WriteLine(string.Format("Найдена зона локальной системы оповещения '{0}'.", localWarningZoneWkt));
-                    // Parsed without a coordinate system code; the code read from the facility's
-                    // semantics is applied only at the reprojection step below.
-                    localWarningZone = Primitive.FromWkt(localWarningZoneWkt);
+                    // Parsed in the coordinate system read from the facility's semantics and brought
+                    // into the accident zone's system before the coverage test below.
+                    localWarningZone = Primitive.FromWkt(localWarningZoneWkt, localWarnignZoneCode);
+                    if (localWarnignZoneCode != coordSystemCodeAccidentZone)
+                    {
+                        localWarningZone = geoService.Transform(localWarningZone, localWarnignZoneCode, coordSystemCodeAccidentZone);
+                        localWarnignZoneCode = coordSystemCodeAccidentZone;
+                    }
                 }
             }
 
@@ -91,9 +96,8 @@ namespace Cylevo.CS3.Engine.WarningSystem
             {
                 TraceInformation("Зона ЧС покрывается локальной системой оповещения объекта.");
                 warningZone.WarningSystemType = WarningSystemType.Local;
-                // The local zone carries its own coordinate system code from the facility's
-                // semantics, defaulting to 0 when absent; it is reprojected only when that code
-                // differs from the target system.
+                // The local zone is now in the accident zone's coordinate system; it is
+                // reprojected only when that code differs from the target system.
                 if (coordSystemCode != localWarnignZoneCode)
                 {
                     localWarningZone = geoService.Transform(localWarningZone, localWarnignZoneCode, coordSystemCode);
@@ -126,6 +130,7 @@ namespace Cylevo.CS3.Engine.WarningSystem
                     if (!zoneEvacuationZone.IsEmpty)
                     {
                         warningZone.Wkt = zoneEvacuationZone.ToWkt();
+                        warningZone.CoordSystemCode = coordSystemCode;
                     }
                     else
                     {
@@ -148,6 +153,7 @@ namespace Cylevo.CS3.Engine.WarningSystem
                 {
                     warningZone.WarningSystemType = WarningSystemType.Territorial;
                     warningZone.Wkt = mapObjectsMuniсipality[0].Geometry.ToWkt();
+                    warningZone.CoordSystemCode = coordSystemCode;
                     var municipalityName = mapObjectsMuniсipality[0].Semantics.TryGetValue(WARNINGZONE_NAME_FIELD_NAME, "<без названия>");
                     warningZone.MuniсipalityNames = new[] { municipalityName };
                     TraceInformation(string.Format("Найден только один район '{0}' - необходимо задействовать местную систему оповещения", municipalityName));
@@ -175,6 +181,7 @@ namespace Cylevo.CS3.Engine.WarningSystem
 
                     warningZone.WarningSystemType = WarningSystemType.Federal;
                     warningZone.Wkt = geometry?.ToWkt();
+                    warningZone.CoordSystemCode = coordSystemCode;
                     warningZone.MuniсipalityNames = emergencyEvacuationZoneMuniсipalityNames.ToArray();
                 }
             }

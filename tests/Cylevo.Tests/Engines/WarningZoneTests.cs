@@ -54,5 +54,30 @@ namespace Cylevo.Tests.Engines
             Assert.Equal(new[] { "Западный", "Восточный" }, federal.MuniсipalityNames);
             Assert.Equal(new ExtentF(0, 0, 2000, 1000), Primitive.FromWkt(federal.Wkt).Extent);
         }
+
+        [Fact]
+        public void LocalZoneInGeographicCoordinatesCoversAccidentZone()
+        {
+            // Зона локальной системы оповещения ПОО хранится в WGS84: 0,0009..0,0045° - около 100..500 м в EPSG:3857.
+            LoadSettings(new Dictionary<string, MapObject[]>
+            {
+                ["МО"] = new[] { Object("POLYGON((0 0, 1000 0, 1000 1000, 0 1000, 0 0))", "Name", "Западный") },
+                ["ПОО"] = new[]
+                {
+                    Object("POLYGON((280 280, 320 280, 320 320, 280 320, 280 280))",
+                        "LocalWarningZone", "POLYGON((0.0009 0.0009, 0.0045 0.0009, 0.0045 0.0045, 0.0009 0.0045, 0.0009 0.0009))",
+                        "CoordSystemCodeLocalWarningZone", 4326)
+                }
+            });
+            var poo = new GeoPoint { Longitude = 300, Latitude = 300, CoordinateSystemCode = 3857 };
+
+            var local = new WarningZone();
+            local.Calculate(new InterMapGeoService(), "POLYGON((250 250, 350 250, 350 350, 250 350, 250 250))", 3857, poo);
+            Assert.Equal(WarningSystemType.Local, local.WarningSystemType);
+            Assert.Equal(3857, local.CoordSystemCode);
+            var extent = Primitive.FromWkt(local.Wkt).Extent;
+            Assert.Equal(100.2, extent.XMin, 0);
+            Assert.Equal(500.9, extent.XMax, 0);
+        }
     }
 }
