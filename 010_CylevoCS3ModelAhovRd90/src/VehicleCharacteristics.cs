@@ -11,10 +11,10 @@ namespace Cylevo.CS3.Model.AhovRd90
         [DataMember]
         public double Volume { get; set; }
         /// <summary>
-        /// Get-only and fixed to tonnes; serialization writes it, but reading back cannot set it.
+        /// Fixed to tonnes; serialization writes it, but reading back ignores the stored value.
         /// </summary>
         [DataMember]
-        public string Unit { get { return "т"; } }
+        public string Unit { get { return "т"; } private set { } }
         [DataMember]
         public double TravelTime { get; set; }
         [DataMember]

@@ -50,6 +50,21 @@ namespace Cylevo.Tests.Models
             }
         }
 
+        [Fact]
+        public void AhovRdTaskWithTankerRoundTrips()
+        {
+            // Характеристики автоцистерны (единица измерения - всегда тонны) передаются вместе с задачей.
+            var task = new AhovRdTask
+            {
+                VehicleCharacteristics = new Cylevo.CS3.Model.AhovRd90.VehicleCharacteristics { Volume = 2.5, TravelTime = 60, FillingTime = 30, WorkTime = 10 }
+            };
+            var soap = new DataContractSerializer(typeof(Task));
+            var fromXml = (AhovRdTask)_Read(soap, _Write(soap, task));
+            Assert.Equal(2.5, fromXml.VehicleCharacteristics.Volume);
+            Assert.Equal(60, fromXml.VehicleCharacteristics.TravelTime);
+            Assert.Equal("т", fromXml.VehicleCharacteristics.Unit);
+        }
+
         private static string _Write(XmlObjectSerializer serializer, Task task)
         {
             using (var stream = new MemoryStream())
