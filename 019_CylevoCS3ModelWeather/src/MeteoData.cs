@@ -95,13 +95,13 @@ namespace Cylevo.CS3.Model.Weather
 			};
 
 			// Precipitation is null when PrecipitationVolume has no value, so a period or type
-			// without a volume throws NullReferenceException here.
-			if (PrecipitationPeriod != null)
+			// without a volume is not set.
+			if (PrecipitationPeriod != null && weather.Precipitation != null)
 			{
 				weather.Precipitation.Period = (int)PrecipitationPeriod.Value;
 			}
 
-			if (PrecipitationType != null)
+			if (PrecipitationType != null && weather.Precipitation != null)
 			{
 				weather.Precipitation.Type = PrecipitationType.Value;
 			}

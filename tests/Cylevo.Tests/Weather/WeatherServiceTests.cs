@@ -94,6 +94,21 @@ namespace Cylevo.Tests.Meteo
             Assert.Equal(C.Cloudiness.PartlyCloudy, row.ToWeather().Cloudiness);
         }
 
+        [Fact]
+        public void MeteoDataRowWithoutPrecipitationVolumeBecomesWeather()
+        {
+            // Тип и период осадков есть, количества нет - погода без осадков.
+            var row = new MeteoData
+            {
+                Latitude = 57.63, Longitude = 39.85, DateTime = new DateTime(2024, 5, 1, 9, 0, 0),
+                AirTemperature = 12.5f, WindSpeed = 4, PrecipitationPeriod = 3, PrecipitationType = C.PrecipitationType.Rain
+            };
+            var weather = row.ToWeather();
+
+            Assert.Null(weather.Precipitation);
+            Assert.Equal(4, weather.Wind.Speed);
+        }
+
         private static C.Weather Day(int day, double temperature, double humidity, double windSpeed, double rain)
         {
             return new C.Weather(new DateTimeOffset(2024, 7, day, 13, 0, 0, TimeSpan.FromHours(3)), 55.756, 37.617)
