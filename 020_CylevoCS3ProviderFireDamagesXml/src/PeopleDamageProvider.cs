@@ -44,7 +44,7 @@ namespace Cylevo.CS3.Provider.Fire.Damages.Xml
 			// Clearing first means a failed or partial read leaves the table empty or incomplete
 			// rather than restored.
 			_peopleDamages.Clear();
-			using (var fs = File.Open(fileName, FileMode.Open))
+			using (var fs = File.Open(fileName, FileMode.Open, FileAccess.Read))
 			using (var reader = XmlReader.Create(fs, new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null }))
 			{
 				var xs = new XmlSerializer(typeof(Damage[]));
