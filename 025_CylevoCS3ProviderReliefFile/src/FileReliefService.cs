@@ -131,11 +131,12 @@ namespace Cylevo.CS3.Provider.Relief.File
                     yMax = record.Y;
             }
             double step;
-            // Assumes the points fill the bounding box evenly, so the cell area is the box area
-            // divided by the point count. Example: a 1000 x 500 box with 5000 points gives step
-            // sqrt(100) = 10. If all points share one X or Y, the area is zero, the step is zero
-            // and the divisions below are infinite or NaN.
-            step = Math.Sqrt(((xMax - xMin) * (yMax - yMin)) / (double)records.Count);
+            // Assumes the points fill the bounding box evenly on a lattice that includes both
+            // edges, so count = (width / step + 1) * (height / step + 1), solved here for step.
+            // Example: a 1000 x 500 box with 5151 points gives step 10. With a single point the
+            // step is NaN and the divisions below are NaN.
+            double w = xMax - xMin, h = yMax - yMin, n1 = records.Count - 1;
+            step = ((w + h) + Math.Sqrt((w + h) * (w + h) + 4.0 * n1 * w * h)) / (2.0 * n1);
             // The +1 counts both edge points: a 500-unit span at step 10 gives 51 rows.
             int rows = (int)Math.Round((yMax - yMin) / step) + 1;
             int cols = (int)Math.Round((xMax - xMin) / step) + 1;

@@ -40,5 +40,32 @@ namespace Cylevo.Tests.Providers
                 File.Delete(path);
             }
         }
+
+        [Fact]
+        public void XyzPointsGiveGridWithTheirStep()
+        {
+            // Точки 41x41 с шагом 10 м от (0, 0) до (400, 400), высота - плоскость z = 100 + 0,5x + 0,25y.
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".xyz");
+            var xyz = new System.Text.StringBuilder();
+            for (int y = 0; y <= 400; y += 10)
+                for (int x = 0; x <= 400; x += 10)
+                    xyz.AppendLine(FormattableString.Invariant($"{x},{y},{100 + 0.5 * x + 0.25 * y}"));
+            File.WriteAllText(path, xyz.ToString());
+            try
+            {
+                // Каждая точка - в своей ячейке сетки 41x41: ни одна не затёрта и ни одна ячейка не пуста.
+                var relief = new FileReliefService(path, 3857);
+                var matrix = relief.ReliefMatrixAsync(new SpatialMatrixProperties(relief.GetExtent(), 41, 41)).Result;
+                Assert.Equal(41, matrix.Width);
+                Assert.Equal(41, matrix.Height);
+                for (int row = 0; row <= 40; row++)
+                    for (int col = 0; col <= 40; col++)
+                        Assert.Equal(100 + 0.5 * 10 * col + 0.25 * 10 * row, matrix[row, col], 4);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
     }
 }
