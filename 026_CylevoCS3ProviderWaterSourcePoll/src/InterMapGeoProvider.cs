@@ -95,7 +95,7 @@ namespace Cylevo.CS3.Provider.WaterSourcePollution.Geo.InterMap
 						additionalWaterGauge =>
 							PrimitiveOp.IsPointInside(
 								ConvertToProjection(
-									new PointF((float) additionalWaterGauge.Longitude, (float) additionalWaterGauge.Latitude), 4326),
+									new PointF((float) additionalWaterGauge.Longitude, (float) additionalWaterGauge.Latitude), additionalWaterGauge.CoordSystemCode),
 								buffer, true)));
 			}
 
