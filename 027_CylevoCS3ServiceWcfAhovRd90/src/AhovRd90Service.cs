@@ -356,10 +356,12 @@ namespace Cylevo.CS3.Service.Wcf.AhovRd90
         public TimeSpan? GetCloudArrivalTime(GeoPoint point, AhovRd90Task task)
         {
             // This is the only operation that computes missing results on demand; the casualty and
-            // operation methods throw instead. The calculation mutates the task passed in, and no
-            // unit conversion is applied first, so Mass is used as is.
+            // operation methods throw instead. The calculation mutates the task passed in, and
+            // Mass is first converted to tonnes as in ExecuteTask.
             if (!task.IsResult)
             {
+                task.InputData.Storage.Mass = GetSubstanceValue(task);
+                task.InputData.Storage.StorageUnit = "т";
                 AhovRd90Module.Calculate(task, _geoService, _chemicalAgentProvider);
             }
 
