@@ -101,6 +101,7 @@ namespace Cylevo.CS3.Service.Wcf.Fire.PoolFire
             
             // Вычисляем массу
             task.InputData.Mass = GetSubstanceValue(task.InputData);
+            task.InputData.UnitName = "кг";
 
             // Mass has been overwritten in the task itself with its kilogram value before the task
             // goes to the calculation.
