@@ -120,6 +120,7 @@ namespace Cylevo.CS3.Service.Web.TaskHost
         /// <summary>
         /// Для реализации CORS
         /// </summary>
+        [OperationContract]
         [WebInvoke(Method = "OPTIONS", UriTemplate = "*")]
         [Description("Для реализации CORS")]
         void GetOptions();
