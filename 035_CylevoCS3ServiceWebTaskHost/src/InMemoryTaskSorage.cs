@@ -28,7 +28,7 @@ namespace Cylevo.CS3.Service.Web.TaskHost
             {
                 var cacheItem = MemoryCache.Default.GetCacheItem(identifier);
                 if (cacheItem != null)
-                    cacheItem.Value = task;
+                    MemoryCache.Default.Set(identifier, task, _cacheItemPolicy);
             }
             else
             {
