@@ -135,7 +135,10 @@ namespace Cylevo.CS3.Service.Web.TaskHost
         /// </summary>
         public List<TraceRecord> GetRecords(DateTime from, DateTime to, string level)
         {
-            return _queue.Where(l=> l.Time> from & l.Time <= to).ToList();
+            lock (_queue.SyncRoot)
+            {
+                return _queue.Where(l=> l.Time> from & l.Time <= to).ToList();
+            }
         }
     }
 }
