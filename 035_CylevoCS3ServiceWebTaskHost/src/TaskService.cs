@@ -107,8 +107,8 @@ namespace Cylevo.CS3.Service.Web.TaskHost
         private string GetId(object task, DynamicTaskElement configElement)
         {
             // The id property name comes from the task's config entry, otherwise "Id", and
-            // matching ignores case. If the task has no such property, the id is empty and the
-            // result is not stored.
+            // matching ignores case. If the task has no such property, or it is unset, the id is
+            // empty and the result is not stored.
             var name = "Id";
             if (configElement != null)
             {
@@ -116,7 +116,7 @@ namespace Cylevo.CS3.Service.Web.TaskHost
             }
 
             var propInfo = task.GetType().GetProperty(name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
-            return propInfo != null ? propInfo.GetValue(task).ToString() : string.Empty;
+            return propInfo != null ? propInfo.GetValue(task)?.ToString() ?? string.Empty : string.Empty;
         }
 
         /// <summary>
@@ -332,17 +332,25 @@ namespace Cylevo.CS3.Service.Web.TaskHost
         /// </summary>
         private object CreateInstanceForProperties(object obj)
         {
+            return CreateInstanceForProperties(obj, new HashSet<Type> { obj.GetType() });
+        }
+
+        private object CreateInstanceForProperties(object obj, HashSet<Type> path)
+        {
             var propInfos = obj.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance);
             foreach (var propInfo in propInfos)
             {
-                if (propInfo.PropertyType.IsClass)
+                if (propInfo.PropertyType.IsClass && !path.Contains(propInfo.PropertyType))
                 {
                     try
                     {
                         var propObj = Activator.CreateInstance(propInfo.PropertyType);
                         propInfo.SetValue(obj, propObj);
-                        if (propObj != null)
-                            CreateInstanceForProperties(propObj);
+                        if (propObj != null && path.Add(propInfo.PropertyType))
+                        {
+                            CreateInstanceForProperties(propObj, path);
+                            path.Remove(propInfo.PropertyType);
+                        }
                     }
                     catch { }
                 }
