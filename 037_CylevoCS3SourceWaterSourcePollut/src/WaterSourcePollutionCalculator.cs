@@ -56,7 +56,7 @@ namespace Cylevo.CS3.Source.WaterSourcePollution
 
         public static double Z(double D, double tmax, double V, double to)
         {
-            return (D * tmax) / 6 * V * to;
+            return (D * tmax) / (6 * V * to);
         }
 
         public static double e(double K, double tд)

@@ -53,15 +53,15 @@ namespace Cylevo.Tests.Engines
             // справочнике нет - множитель 1); расход реки Q = 0,5 * 50 * 2 = 50 м3/с.
             // Добегание tд = 10 км / (3,6 * 0,5) = 5,5556 ч, tmax = tд + 1 / 2 = 6,0556 ч.
             // Перемешивание (10 км, Q = 50): 0,5; J = 0,1 / (0,5 * 50 + 0,1) = 0,0039841.
-            // Дисперсия (глубина 2 м, шероховатость 0,03 по умолчанию): 5,6; Z = 5,6 * 6,0556 / 6 * 0,5 * 1 = 2,8259 < 3,
-            // поправка 1; самоочищения нет - множитель 1. Cmax = 10000 * 0,0039841 = 39,841 мг/л.
-            // Выше 10 ПДК (20 мг/л): 1 * (1 + 2,8259) * (1 - 20 / 39,841) = 1,9053 ч; 100 ПДК не достигнуто.
+            // Дисперсия (глубина 2 м, шероховатость 0,03 по умолчанию): 5,6; Z = 5,6 * 6,0556 / (6 * 0,5 * 1) = 11,3037 > 3
+            // и tmax > to: поправка 3,1415 / (1 + Z) = 0,25533; самоочищения нет - множитель 1.
+            // Cmax = 10000 * 0,0039841 * 0,25533 = 10,172 мг/л - ниже 10 ПДК (20 мг/л), 10 и 100 ПДК не достигнуты.
             Assert.True(task.IsResult);
             var gauge = task.Result.WaterGauges.Single();
             Assert.Equal(10000, gauge.Distance, 1);
             Assert.Equal(6.0556, gauge.PollutionReachTime.TotalHours, 4);
-            Assert.Equal(39.841, gauge.MaximumConcentration, 3);
-            Assert.Equal(1.9053, gauge.HighConcentrationPassingDuration.TotalHours, 4);
+            Assert.Equal(10.172, gauge.MaximumConcentration, 3);
+            Assert.Equal(TimeSpan.Zero, gauge.HighConcentrationPassingDuration);
             Assert.Equal(TimeSpan.Zero, gauge.ExtremelyHighConcentrationPassingDuration);
 
             // Загрязнённый участок - от места сброса до створа; посёлок в зоне ЧС (100 м от него).
