@@ -228,7 +228,7 @@ namespace Cylevo.CS3
                 return element;
             }
 
-            if (fieldName.StartsWith(enumerableInfo.Prefix))
+            if (fieldName.StartsWith(enumerableInfo.Prefix + "."))
             {
                 // Skips the prefix and its dot; prefix "A.Items" with "A.Items.Name" gives "Name".
                 string innerFieldName = fieldName.Substring(enumerableInfo.Prefix.Length + 1);
@@ -319,7 +319,7 @@ namespace Cylevo.CS3
                 return colorRule.GetColor(fieldName, element);
             }
 
-            if (fieldName.StartsWith(enumerableInfo.Prefix))
+            if (fieldName.StartsWith(enumerableInfo.Prefix + "."))
             {
                 string innerFieldName = fieldName.Substring(enumerableInfo.Prefix.Length + 1);
                 return colorRule.GetColor(innerFieldName, value);
@@ -342,7 +342,7 @@ namespace Cylevo.CS3
                 return false;
             }
 
-            if (!fieldName.StartsWith(groupEnumerableInfo.Prefix))
+            if (!fieldName.StartsWith(groupEnumerableInfo.Prefix + "."))
             {
                 return false;
             }
@@ -373,8 +373,8 @@ namespace Cylevo.CS3
 
                 if ((value is IEnumerable) && (!(value is string)) && (!_IsStringDictionary(value)))
                 {
-                    // The element type comes from the first item, so an empty non-array collection
-                    // throws in _GetElementType.
+                    // The element type comes from the first non-null item, or from the declared
+                    // element type when there is none.
                     type = _GetElementType(value as IEnumerable);
                     break;
                 }
@@ -549,17 +549,26 @@ namespace Cylevo.CS3
         /// <returns>Тип элементов последовательности</returns>
         private Type _GetElementType(IEnumerable enumerable)
         {
-            // Returns the runtime type of the first element, which may be more specific than the
-            // declared type; a null first element throws.
+            // Returns the runtime type of the first non-null element, which may be more specific
+            // than the declared type.
             foreach (object element in enumerable)
             {
-                return element.GetType();
+                if (element != null)
+                {
+                    return element.GetType();
+                }
             }
 
             // Only arrays give an element type when empty.
             if (enumerable is Array)
             {
                 return enumerable.GetType().GetElementType();
+            }
+
+            Type genericEnumerable = enumerable.GetType().GetInterfaces().FirstOrDefault(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IEnumerable<>));
+            if (genericEnumerable != null)
+            {
+                return genericEnumerable.GetGenericArguments()[0];
             }
 
             throw new InvalidOperationException("Не удалось определить тип элементов коллекции");
