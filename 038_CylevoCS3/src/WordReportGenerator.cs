@@ -48,13 +48,10 @@ namespace Cylevo.CS3
             while (true)
             {
                 int count = templateStream.Read(buffer, 0, BUFFER_SIZE);
-                if (count < BUFFER_SIZE)
-                {
-                    for (int i = 0; i < count; i++)
-                        content.Add(buffer[i]);
+                if (count <= 0)
                     break;
-                }
-                content.AddRange(buffer);
+                for (int i = 0; i < count; i++)
+                    content.Add(buffer[i]);
             }
             return content.ToArray();
         }
@@ -403,15 +400,10 @@ namespace Cylevo.CS3
         }
         void _FillFieldsByElementValues(OpenXmlElement openXmlElement, object collectionElement, EnumerableInfo enumerableInfo, int elementOrder)
         {
-            while (true)
-            {
-                // Each _FillSimpleField call replaces the field with a run or drawing, so asking
-                // again for the first child moves on to the next field.
-                SimpleField field = openXmlElement.GetFirstChild<SimpleField>();
-                if (field == null)
-                    break;
+            // The direct child fields are taken as a snapshot, so a field that is left in place
+            // is not fetched again.
+            foreach (SimpleField field in openXmlElement.Elements<SimpleField>().ToArray())
                 _FillSimpleField(field, collectionElement, enumerableInfo, elementOrder);
-            }
             // Recursion covers fields nested at any depth below the clone.
             foreach (OpenXmlElement child in openXmlElement.ChildElements)
                 _FillFieldsByElementValues(child, collectionElement, enumerableInfo, elementOrder);
@@ -774,6 +766,8 @@ namespace Cylevo.CS3
             if (string.IsNullOrEmpty(toConvert))
                 return alreadyConverted;
             int firstSpaceIndex = toConvert.IndexOf(' ');
+            if (firstSpaceIndex == 0)
+                return _ToTitleCaseHelper(toConvert.TrimStart(), alreadyConverted);
             string firstWord;
             string theRest;
             if (firstSpaceIndex != -1)

@@ -44,5 +44,35 @@ namespace Cylevo.Tests.Models
                 }
             }
         }
+
+        [Fact]
+        public void TableRowWithNumberingFieldIsRepeated()
+        {
+            // Строка таблицы: поле нумерации SEQ (не поле слияния - остаётся полем) и имя элемента коллекции.
+            byte[] template;
+            using (var stream = new MemoryStream())
+            {
+                using (var document = WordprocessingDocument.Create(stream, DocumentFormat.OpenXml.WordprocessingDocumentType.Document))
+                {
+                    document.AddMainDocumentPart().Document = new Document(new Body(new Table(new TableRow(
+                        new TableCell(new Paragraph(new SimpleField { Instruction = " SEQ Row \\* ARABIC " })),
+                        new TableCell(new Paragraph(new SimpleField { Instruction = " MERGEFIELD Items.Name " }))))));
+                }
+                template = stream.ToArray();
+            }
+
+            var generator = WordReportGenerator.FromTempalate(new MemoryStream(template));
+            using (var output = new MemoryStream())
+            {
+                var data = new { Items = new[] { new { Name = "Заречье" }, new { Name = "Луговое" } } };
+                Assert.True(System.Threading.Tasks.Task.Run(() => generator.GenerateReport(data, output)).Wait(TimeSpan.FromSeconds(60)));
+                using (var report = WordprocessingDocument.Open(output, false))
+                {
+                    var rows = report.MainDocumentPart.Document.Descendants<TableRow>().ToArray();
+                    Assert.Equal(new[] { "Заречье", "Луговое" }, rows.Select(r => r.Elements<TableCell>().Last().InnerText));
+                    Assert.Equal(2, report.MainDocumentPart.Document.Descendants<SimpleField>().Count());
+                }
+            }
+        }
     }
 }
