@@ -204,7 +204,7 @@ namespace Cylevo.InterMap
             RZr = (sign * param.RZ / 648000.0) * Math.PI;
 
             // RS is a scale change in parts per million; 1 ppm gives s = 1.000001.
-            double s = 1.0 + param.RS / 1000000.0;
+            double s = 1.0 + sign * param.RS / 1000000.0;
 
             // Small-angle rotation matrix, then scale, then translation. Negating everything is
             // only an approximate inverse of this transform.
@@ -232,13 +232,13 @@ namespace Cylevo.InterMap
             RYr = (sign * param.RY / 648000.0) * Math.PI;
             RZr = (sign * param.RZ / 648000.0) * Math.PI;
 
-            double s = 1.0 + param.RS / 1000000.0;
+            double s = 1.0 + sign * param.RS / 1000000.0;
 
-            // Same rotation and scale as the position vector method, but the translation term is
-            // subtracted here.
-            outX = s * (X - (RZr * Y) + (RYr * Z)) - sign * param.DX;
-            outY = s * ((RZr * X) + Y - (RXr * Z)) - sign * param.DY;
-            outZ = s * (-(RYr * X) + (RXr * Y) + Z) - sign * param.DZ;
+            // Same scale and translation as the position vector method, but the rotation matrix is
+            // transposed here.
+            outX = s * (X + (RZr * Y) - (RYr * Z)) + sign * param.DX;
+            outY = s * (-(RZr * X) + Y + (RXr * Z)) + sign * param.DY;
+            outZ = s * ((RYr * X) - (RXr * Y) + Z) + sign * param.DZ;
         }
 
         /// <summary>

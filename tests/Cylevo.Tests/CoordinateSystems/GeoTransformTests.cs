@@ -78,5 +78,23 @@ namespace Cylevo.Tests.CoordinateSystems
             Assert.Equal(413307.415, p.X, 1);
             Assert.Equal(6182341.214, p.Y, 1);
         }
+
+        [Fact]
+        public void OldEngineShiftsByCoordinateFrameParameters()
+        {
+            // ГОСТ Р 51794-2008 СК-42 -> WGS 84 (EPSG:5044, метод Coordinate Frame): dX 23,57, dY -140,95,
+            // dZ -79,8 м; wx 0, wy -0,35, wz -0,79"; m -0,22 ppm. Применяется в обратном направлении (WGS 84 -> СК-42).
+            var parameters = new DatumTransformParameters(5044, "Pulkovo 1942 to WGS 84 (20)", "", ProjectEngine.Datums[6284], ProjectEngine.Datums[6326],
+                DatumTransformType.CoordinateFrame, 23.57, -140.95, -79.8, 0, -0.35, -0.79, -0.22, "", 0, 0, 0);
+#pragma warning disable CS0618
+            var transform = GeoTransform.Construct(ProjectEngine.GeodeticCSDictionary[4326], ProjectEngine.ProjectedCSDictionary[28467], parameters);
+#pragma warning restore CS0618
+
+            // Ожидаемое значение: cct (PROJ 9.1.1) cart WGS84 -> inv helmert convention=coordinate_frame
+            // (параметры выше) -> inv cart krass -> tmerc lon_0=39 x_0=500000 krass
+            var p = transform.Transform(Moscow);
+            Assert.Equal(413305.557, p.X, 1);
+            Assert.Equal(6182341.067, p.Y, 1);
+        }
     }
 }
