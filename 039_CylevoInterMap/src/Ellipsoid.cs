@@ -43,8 +43,8 @@ namespace Cylevo.InterMap
             {
                 _Flattening = value;
 
-                // When a is not yet set, only f is stored. Setting a later then recomputes f from
-                // a and b, which overwrites the stored value.
+                // When a is not yet set, only f is stored. Setting a later then derives b from
+                // a and the stored f.
                 if (_A > 0.0)
                 {
                     // b = a - f.a
@@ -61,6 +61,8 @@ namespace Cylevo.InterMap
             set
             {
                 _A = value;
+                if (_B <= 0.0)
+                    _B = _A - _Flattening * _A;
                 _UpdateFlatteningAndEccentricity();
             }
         }
