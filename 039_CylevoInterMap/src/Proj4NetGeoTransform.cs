@@ -63,10 +63,10 @@ namespace Cylevo.InterMap
 				destinationCoordinate = new Coordinate();
 
 			if (size == -1)
-				size = points.Length;
+				size = points.Length - start;
 
 			// Processes points[start] through points[start + size - 1] in place; a size of -1
-			// means points.Length, which only covers the array when start is 0.
+			// means every point from start to the end of the array.
 			int max = start + size;
 			for (int i = start; i < max; i++)
 			{
