@@ -101,8 +101,8 @@ namespace Cylevo.InterMap
             }
 
             // For Transverse Mercator, X points north, or south in the southern hemisphere, and Y
-            // points east. All other projections here also get X north and Y east, unlike
-            // Proj4NetAxes, which returns X east and Y north for them.
+            // points east. All other projections here get X east and Y north, as
+            // Proj4NetAxes returns for them.
             if (projection is Proj4Net.Projection.TransverseMercatorProjection)
             {
                 if (projection.SouthernHemisphere)
@@ -117,8 +117,8 @@ namespace Cylevo.InterMap
             }
             else
             {
-                _XAxis = GeoAxis.North;
-                _YAxis = GeoAxis.East;
+                _XAxis = GeoAxis.East;
+                _YAxis = GeoAxis.North;
             }
         }
     }
