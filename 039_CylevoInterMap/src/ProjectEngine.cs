@@ -297,8 +297,8 @@ namespace Cylevo.InterMap
 			int count = 0;
 			var trans = new DatumTransformParameters[2];
 
-			// A code of 0 means no step. Steps fill slots in order, so if only transformCode2 is
-			// non-zero, count is 1 and the copy below takes the empty slot trans[0] instead of
+			// A code of 0 means no step. Each code keeps its own slot, so if only transformCode2 is
+			// non-zero, count is 1 and the copy below skips the empty slot trans[0] and takes
 			// trans[1].
 			if (transformCode1 != 0)
 			{
@@ -320,7 +320,7 @@ namespace Cylevo.InterMap
 			// chain.
 			var parms = new DatumTransformParameters[count];
 			for (int i = 0; i < count; i++)
-				parms[i] = trans[i];
+				parms[i] = trans[i + (transformCode1 == 0 ? 1 : 0)];
 			
 			Init(src, dst, parms);
 		}
