@@ -315,12 +315,16 @@ namespace Cylevo.InterMap.ShapeDA
                         break;
 
                     // Date fields stay as text, limited to the field length (8 for YYYYMMDD).
-                    // Field types other than N, F, C and D get no column, yet their bytes are
-                    // still read, and a column is still chosen by position in ReadDataRow, so such
-                    // a field shifts every later column.
+                    // Field types other than N, F, C and D get a plain string column, so that
+                    // columns chosen by position in ReadDataRow stay aligned with the fields.
                     case "D":
                         fieldType = typeof(string);
                         m_Data.Columns.Add(FieldStruct.Name, fieldType).MaxLength = FieldStruct.Length;
+                        break;
+
+                    default:
+                        fieldType = typeof(string);
+                        m_Data.Columns.Add(FieldStruct.Name, fieldType);
                         break;
                 }
             }

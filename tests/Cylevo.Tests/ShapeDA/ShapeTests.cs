@@ -25,9 +25,9 @@ namespace Cylevo.Tests.ShapeDA
             Directory.Delete(_dir, true);
         }
 
-        private string MakeShape(string layer, string encoding)
+        private string MakeShape(string layer, string encoding, string src = null)
         {
-            string src = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Wfs", "Data", layer + ".geojson");
+            src = src ?? Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Wfs", "Data", layer + ".geojson");
             string dst = Path.Combine(_dir, layer + ".shp");
             var psi = new ProcessStartInfo("ogr2ogr", $"-f \"ESRI Shapefile\" -lco ENCODING={encoding} \"{dst}\" \"{src}\"")
             {
@@ -90,6 +90,29 @@ namespace Cylevo.Tests.ShapeDA
                 Assert.Equal(0, lake.DataRow["SHAPE_ID"]);
                 Assert.Equal("Круглое", lake.DataRow["name"]);
                 Assert.Equal(4.5, lake.DataRow["depth"]);
+            }
+        }
+
+        [Fact]
+        public void LogicalFieldGetsItsOwnColumn()
+        {
+            string src = Path.Combine(_dir, "wells-src.geojson");
+            File.WriteAllText(src, "{\"type\": \"FeatureCollection\", \"features\": [{\"type\": \"Feature\", " +
+                "\"properties\": {\"active\": true, \"name\": \"Колодец\"}, \"geometry\": {\"type\": \"Point\", \"coordinates\": [30.25, 59.5]}}]}");
+            string path = MakeShape("wells", "UTF-8", src);
+            // ogr2ogr пишет логическое значение числом N(1); делаем поле логическим (тип L, значение T),
+            // как в DBF других ГИС. Поле active - первое: описание с байта 32, данные - после флага записи.
+            byte[] dbf = File.ReadAllBytes(Path.ChangeExtension(path, "dbf"));
+            dbf[32 + 11] = (byte)'L';
+            dbf[BitConverter.ToInt16(dbf, 8) + 1] = (byte)'T';
+            File.WriteAllBytes(Path.ChangeExtension(path, "dbf"), dbf);
+
+            using (var shape = new Shape())
+            {
+                shape.Open(path);
+                PrimitiveD well = shape.GetPrimitive(1);
+                Assert.Equal("T", well.DataRow["active"]);
+                Assert.Equal("Колодец", well.DataRow["name"]);
             }
         }
     }
