@@ -453,8 +453,8 @@ namespace Cylevo.InterMap.ShapeDA
 			//Читаем Заголовок индексного файла
 			ReadIndexHeader(this.indexReader);
 
-			// MultiPoint files are treated as Point files. Each record is then read as a single
-			// X/Y pair by LoadPoint.
+			// MultiPoint files are treated as Point files. LoadPoint then reads every X/Y pair of a
+			// MultiPoint record into one part.
 			if (this.shapeHeader.ShapeType == ShapeFileType.TypeMultiPoint)
 				this.shapeHeader.ShapeType = ShapeFileType.TypePoint;
 
@@ -618,9 +618,23 @@ namespace Cylevo.InterMap.ShapeDA
 					if (shapeType==ShapeFileType.TypeNullShape)  
                         return primitive;
 
+					int numPoints = 1;
+					if (shapeType == ShapeFileType.TypeMultiPoint)
+					{
+						//Пропускаем ограничивающий прямоугольник
+						shapeReader.ReadDouble();
+						shapeReader.ReadDouble();
+						shapeReader.ReadDouble();
+						shapeReader.ReadDouble();
+						numPoints = shapeReader.ReadInt32();
+						if (!CountsFit(0, numPoints))
+							return null;
+					}
 					primitive = new PrimitiveD(GetPrimitiveType(shapeType), 0);
 					PartD part = new PartD();
-                    part.BeginEdit(1);
+                    part.BeginEdit(numPoints);
+					for (int ptId = 0; ptId < numPoints; ptId++)
+					{
 					//Здесь можно получить неправильную координату! Если с этой координатой
 					//выполнить операции шейпфайла, то возникают исключения в других частях приложения!
 					PointD pnt = new PointD(shapeReader.ReadDouble(),shapeReader.ReadDouble());
@@ -631,6 +645,7 @@ namespace Cylevo.InterMap.ShapeDA
 						!(pnt.Y >= double.MinValue/2 && pnt.Y <= double.MaxValue/2))
                         return null;
 					part.AddPoint(pnt);
+					}
 					part.EndEdit();
                     primitive.BeginEdit();
 					primitive.AddPart( part );
