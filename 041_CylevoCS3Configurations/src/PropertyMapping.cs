@@ -131,7 +131,7 @@ namespace Cylevo.CS3.Configurations
 
         /// <summary>
         /// Returns defaultValue whenever the field name is empty or no generic TryGetValue
-        /// returning its type parameter is found on the Semantics type.
+        /// (field name, default) returning its type parameter is found on the Semantics type.
         /// </summary>
         public T GetFieldValue<T>(object mapObject, T defaultValue)
         {
@@ -147,14 +147,15 @@ namespace Cylevo.CS3.Configurations
                                   .FirstOrDefault(info => info.Name.Equals("TryGetValue",
                                                                            StringComparison.InvariantCultureIgnoreCase)
                                                        && info.IsGenericMethod
-                                                       && info.ReturnType.IsGenericParameter);
+                                                       && info.ReturnType.IsGenericParameter
+                                                       && info.GetParameters().Length == 2);
             if (method == null)
                 return defaultValue;
 
-            // The method is looked up on the Semantics property type but invoked on mapObject
-            // itself, with the field name and the default as arguments.
+            // The method is looked up on the Semantics property type and invoked on the value of
+            // that property, with the field name and the default as arguments.
             var genericMethod = method.MakeGenericMethod(typeof(T));
-            return (T)genericMethod.Invoke(mapObject, new object[] { SourceFieldMapping, defaultValue });
+            return (T)genericMethod.Invoke(semantics.GetValue(mapObject, null), new object[] { SourceFieldMapping, defaultValue });
         }
     }
 }
