@@ -188,9 +188,9 @@ namespace Cylevo.CS3.ConsoleServiceHost.Helios
             catch (Exception e)
             {
                 // Only the message is logged and the exception is swallowed. The process then
-                // exits with whatever ExitCode was already set, which is 0 unless the self-check
-                // assigned one.
+                // exits with ExitCode -1.
                 Trace.TraceError(e.Message);
+                Environment.ExitCode = -1;
             }
         }
 
