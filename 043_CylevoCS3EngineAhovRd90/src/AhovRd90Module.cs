@@ -364,12 +364,12 @@ namespace Cylevo.CS3.Engine.AhovRd90
             var center = geoService.Transform(new PointD(task.InputData.Longitude, task.InputData.Latitude),
                                            task.InputData.InputCoordSystemCode, task.InputData.OutputCoordSystemCode).ToPointF();
 
-                // Both shapes are drawn with the time-limited depth DepthContaminationZoneAtTime,
-                // so ZoneAllWkt here matches ZoneAtTimeWkt. Unlike the single-tank path there is
+                // ZoneAllWkt is drawn with the full depth DepthContaminationZoneAll and ZoneAtTimeWkt
+                // with the time-limited depth DepthContaminationZoneAtTime. Unlike the single-tank path there is
                 // no depth check and no circle branch, so a zero depth or Hi of 360 or more still
                 // goes to PrimitiveFactory.Sector.
                 task.Result.ZoneAllWkt = PrimitiveFactory.Sector(center,
-                                 (float)task.Result.DepthContaminationZoneAtTime * 1000, (float)task.InputData.WindDirection + 180,
+                                 (float)task.Result.DepthContaminationZoneAll * 1000, (float)task.InputData.WindDirection + 180,
                                  (float)task.Result.Hi, 0.01f).ToWkt();
 
                 task.Result.ZoneAtTimeWkt = PrimitiveFactory.Sector(center,
