@@ -97,8 +97,13 @@ namespace Cylevo.CS3.Engine.AhovRd90
                 AspectRatio = chemicalCharacteristics.WaterCurtainAspectRatio
             };
 
-            // A zero duration is not checked here, unlike the liquid curtains; the flow rate then
-            // divides by zero.
+            // A zero duration, such as gas storage, would make the flow rate divide by zero, so no
+            // water curtain is built.
+            if (durationExposureSource.Value == 0)
+            {
+                return null;
+            }
+
             Operation waterCurtainOperation = _ConstructLiquidCurtainOperation(neutralizer, durationExposureSource.Value,
                 inputData.Storage.Mass, kusl);
             const string operationName = "Постановка водяных завес";
@@ -681,7 +686,7 @@ namespace Cylevo.CS3.Engine.AhovRd90
 
             // Часовой расход нейтрализатора, ДНВ (ГДВ)
              double neutralizerFlowRate =
-                 Math.Round(ahovAmount * neutralizer.AspectRatio * ahovAmount / durationExposureSource, 3);
+                 Math.Round(ahovAmount * neutralizer.AspectRatio / durationExposureSource, 3);
 
             // Количество нейтрализующего вещества необходимое, ГНВ (ДНВ)
             double neutralizerQuantityD = Math.Ceiling(durationExposureSource);
@@ -789,6 +794,10 @@ namespace Cylevo.CS3.Engine.AhovRd90
                     durationExposureSource =
                         GetDurationExposureSource(inputData, chemicalCharacteristics);
                 }
+
+                // A zero duration, such as gas storage, would make the flow rate divide by zero.
+                if (durationExposureSource.Value == 0)
+                    return null;
 
                 var neutralizer = new Neutralizer
                 {

@@ -38,6 +38,11 @@ namespace Cylevo.CS3.Engine.AhovRd90
                 durationExposureSource = GetDurationExposureSource(inputData, chemicalCharacteristics);
             }
 
+            if (durationExposureSource.Value == 0)
+            {
+                return result;
+            }
+
             var neutralizer = new Neutralizer() { Name = "Вода", AspectRatio = AspectRatio };
             return CreateLiquidCurtainOperation(neutralizer, durationExposureSource.Value, inputData.Storage.Mass, kusl);
 
