@@ -192,7 +192,7 @@ namespace Cylevo.CS3.Engine.AhovRd90.Calculators
 			// If no ray crosses a town, the average is 0, which makes the town share t equal 0
 			// further down.
 			double avSectorIntersection = count > 0 ? sectorIntersections.Sum() / count : 0;
-			double denseTown = populationProvider.GetAverageDensityBySpatialFilter(buildingsLayerName, townsGeometry.ToWkt(), zoneFigureCoordSystemCode);
+			double denseTown = populationProvider.GetAverageDensityBySpatialFilter(buildingsLayerName, townsGeometry.ToWkt(), gisCoordSystemCode);
 			// A NaN density, for example when the filter finds no buildings, is treated as an
 			// empty area.
 			denseTown = double.IsNaN(denseTown) ? 0 : denseTown;
@@ -201,7 +201,7 @@ namespace Cylevo.CS3.Engine.AhovRd90.Calculators
             Primitive towns = PrimitiveHelper.Union(intersectedTowns.Select(town => town.Semantics.TryGetValue("OriginalGeometry")).Cast<Primitive>().Where(originalGeometry => originalGeometry != null), GeometryType.MultiPolygon);
 			// The rural part is the zone minus the original, unclipped town outlines.
 			Primitive dif = accidentZonePrimitive.Substruction(towns);
-			double denseCountry = populationProvider.GetAverageDensityBySpatialFilter(settlementsLayerName, dif.ToWkt(), zoneFigureCoordSystemCode);
+			double denseCountry = populationProvider.GetAverageDensityBySpatialFilter(settlementsLayerName, dif.ToWkt(), gisCoordSystemCode);
 			denseCountry = double.IsNaN(denseCountry) ? 0 : denseCountry;
 
 			// These shares are not checked here, so a gas mask share plus a shelter share above 1
