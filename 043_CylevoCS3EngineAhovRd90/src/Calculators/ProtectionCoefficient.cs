@@ -164,7 +164,7 @@ namespace Cylevo.CS3.Engine.AhovRd90.Calculators
             // k = 3: warning given, not rural.
             coefficientTable[0, 0, 3] = 0.95;
             coefficientTable[0, 1, 3] = 0.89;
-            coefficientTable[0, 2, 3] = 0.2;
+            coefficientTable[0, 2, 3] = 0.76;
             coefficientTable[0, 3, 3] = 0.36;
             coefficientTable[0, 4, 3] = 0.09;
             coefficientTable[1, 0, 3] = 0.93;
