@@ -290,7 +290,7 @@ namespace Cylevo.CS3.Engine.AhovRd90
                     : 0;
 
                 // получаем количество автоцистерн, скорректированное по времени, выделяемому для обезвреживания
-                int cisternQuantity = cisternRoutQuantity / numRounds;
+                int cisternQuantity = (int) Math.Ceiling((double) cisternRoutQuantity / numRounds);
 
                 // Delivery rate while unloading, volume per minute of work time; a zero WorkTime
                 // gives infinity or NaN.
@@ -959,7 +959,7 @@ namespace Cylevo.CS3.Engine.AhovRd90
                 // получаем количество автоцистерн, скорректированное по времени, выделяемому для обезвреживания
                 var numRounds = (int) Math.Truncate(timeToEliminate.Value / timeOfCistenrWorkCycle);
                 operation.CisternQuantity =
-                    operation.CisternRoutQuantity / numRounds;
+                    (int) Math.Ceiling((double) operation.CisternRoutQuantity / numRounds);
 
                 operation.VehicleCharacteristics = vehicleCharacteristics;
 
@@ -989,7 +989,7 @@ namespace Cylevo.CS3.Engine.AhovRd90
 
             // Часовой расход нейтрализатора, ДНВ (ГДВ)
             double neutralizerFlowRate =
-                Math.Round(ahovAmount * neutralizer.AspectRatio*ahovAmount/durationExposureSource, 3);
+                Math.Round(ahovAmount * neutralizer.AspectRatio/durationExposureSource, 3);
             double neutralizerQuantity = Math.Round(Math.Ceiling(durationExposureSource) * neutralizerFlowRate, 3);
 
             // Количество машин КМ (HM)

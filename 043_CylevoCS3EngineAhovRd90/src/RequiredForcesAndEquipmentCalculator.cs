@@ -186,7 +186,7 @@ namespace Cylevo.CS3.Engine.AhovRd90
 
                     int number = (int)Math.Truncate(timeToEliminate.Value / timeOfCisternWorkCycle);
 
-                    p2.CisternQuantity = p2.CisternRoutQuantity / number;
+                    p2.CisternQuantity = (int)Math.Ceiling((double)p2.CisternRoutQuantity / number);
 
                     p2.VehicleCharacteristics = vehicleCharacteristics;
 
@@ -525,7 +525,7 @@ namespace Cylevo.CS3.Engine.AhovRd90
 
             result.TimeOfCurtain = (int)Math.Ceiling(durationExposureSource);
 
-            result.NeutralizerFlowRate = Math.Round(mass * neutralizer.AspectRatio * mass / durationExposureSource, 3);
+            result.NeutralizerFlowRate = Math.Round(mass * neutralizer.AspectRatio / durationExposureSource, 3);
 
             result.NeutralizerQuantity = Math.Round(result.TimeOfCurtain * result.NeutralizerFlowRate, 3);
 

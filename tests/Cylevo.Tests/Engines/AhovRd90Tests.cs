@@ -114,6 +114,19 @@ namespace Cylevo.Tests.Engines
         }
 
         [Fact]
+        public void WaterCurtainFlowIsProportionalToMass()
+        {
+            // 10 т хлора, днем Kусл = 1: τ = 67,366 мин, время завесы 68 мин; расход round(10·1/67,366, 3) = 0,148 т/мин;
+            // воды 68·0,148 = 10,064 т; машин в смене ceil(0,148/0,2) = 1, всего ceil(68/12)·1 = 6.
+            var operation = RequiredForcesAndEquipmentCalculator.CalculateWaterCurtainOperation(CreateTask(10).InputData, null, new AgentProvider());
+            Assert.Equal(68, operation.TimeOfCurtain);
+            Assert.Equal(0.148, operation.NeutralizerFlowRate, 6);
+            Assert.Equal(10.064, operation.NeutralizerQuantity, 6);
+            Assert.Equal(1, operation.MachinesQuantityInShift);
+            Assert.Equal(6, operation.MachinesTotalQuantity);
+        }
+
+        [Fact]
         public void NeutralizationOperationCountsCisterns()
         {
             var provider = new AgentProvider();
