@@ -36,6 +36,12 @@ namespace Cylevo.CS3.Engine.BuildingCooling
                 Trace.WriteLine("Для здания с идентификатором " + building.Id + " не задана, до которой допустимо остывание здания. Значение будет взято из настроек.");
                 building.MinTemperature = CommonSettings.Instance.TaskSettings.BuildingCoolingTask.GetBuildingCoolingTemperature(building.BuildingType);
             }
+
+            if (building.MinTemperature.Value > temperatureInnerWall)
+            {
+                Trace.TraceError(string.Format("Минимальная допустимая температура {0} °C выше температуры внутренней поверхности стены {1} °C", building.MinTemperature.Value, temperatureInnerWall));
+                return TimeSpan.Zero;
+            }
             
             Material material = Cylevo.CS3.Model.BuildingCooling.Material.Base;
             try
