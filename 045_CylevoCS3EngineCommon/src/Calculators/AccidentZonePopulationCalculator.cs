@@ -58,9 +58,10 @@ namespace Cylevo.CS3.Engine.Common.Calculators
         
         /// <summary>
         /// Union of polygons of every building and site footprint collected so far; subtracted from
-        /// a settlement to get its open area. It is static, so it carries over across settlements,
-        /// across calls to Calculate and across threads, and is never reset in this class.
+        /// a settlement to get its open area. It is kept per thread, carries over across settlements
+        /// of one call and is reset at the start of each call to Calculate.
         /// </summary>
+        [ThreadStatic]
         static Primitive _allHouses = new Primitive(GeometryType.Polygon);
         
         /// <summary>
@@ -84,6 +85,7 @@ namespace Cylevo.CS3.Engine.Common.Calculators
             // The zone comes in as WKT in coordSystemCode; all later intersections are done in the
             // configured default coordinate system.
             var zone = Primitive.FromWkt(wkt);
+            _allHouses = new Primitive(GeometryType.Polygon);
 
             var currentCoordSystemCode = CommonSettings.Instance.DefaultCS;
             // Reprojection happens only when the codes differ, so an input already in the default
@@ -255,8 +257,8 @@ namespace Cylevo.CS3.Engine.Common.Calculators
                             PrimitiveOp.Union(houses.Select(h => h.Geometry).ToArray()));
                     }
 
-                    // Because _allHouses is cumulative, footprints from earlier settlements and
-                    // calls are also subtracted; they affect the result only where they overlap
+                    // Because _allHouses is cumulative, footprints from earlier settlements of
+                    // this call are also subtracted; they affect the result only where they overlap
                     // this settlement.
                     var openArea = settlement.Geometry.Substruction(_allHouses);
                     // The open-area function receives the brief computed so far and its result
@@ -340,7 +342,7 @@ namespace Cylevo.CS3.Engine.Common.Calculators
                         var geometries = objs.Where(o => o.Geometry.GeometryType == GeometryType.Polygon).Select(o => o.Geometry).ToArray();
                         if (geometries.Length != 0)
                         {
-                            _allHouses = _allHouses.Union(
+                            _allHouses = (_allHouses ?? new Primitive(GeometryType.Polygon)).Union(
                                 PrimitiveOp.Union(geometries));
                         }
                     }

@@ -41,6 +41,7 @@ namespace Cylevo.CS3.Engine.Common.Calculators
         /// </summary>
         private const string ADDRESS_FIELD = "Address";
 
+        [ThreadStatic]
         static Primitive _allHouses = new Primitive(GeometryType.Polygon);
 
         /// <summary>
@@ -65,6 +66,7 @@ namespace Cylevo.CS3.Engine.Common.Calculators
             // The zone comes in as WKT in coordSystemCode; all later intersections are done in the
             // configured default coordinate system.
             var zone = Primitive.FromWkt(wkt);
+            _allHouses = new Primitive(GeometryType.Polygon);
 
             var currentCoordSystemCode = CommonSettings.Instance.DefaultCS;
             if (coordSystemCode != currentCoordSystemCode)
@@ -247,8 +249,8 @@ namespace Cylevo.CS3.Engine.Common.Calculators
                             PrimitiveOp.Union(houses.Select(h => h.Geometry).ToArray()));
                     }
 
-                    // Because _allHouses is cumulative, footprints from earlier settlements and
-                    // calls are also subtracted; they affect the result only where they overlap
+                    // Because _allHouses is cumulative, footprints from earlier settlements of
+                    // this call are also subtracted; they affect the result only where they overlap
                     // this settlement.
                     var openArea = settlement.Geometry.Substruction(_allHouses);
                     // The open-area function receives the brief computed so far and its result
@@ -346,7 +348,7 @@ namespace Cylevo.CS3.Engine.Common.Calculators
                         var geometries = objs.Where(o => o.Geometry.GeometryType == GeometryType.Polygon).Select(o => o.Geometry).ToArray();
                         if (geometries.Length != 0)
                         {
-                            _allHouses = _allHouses.Union(
+                            _allHouses = (_allHouses ?? new Primitive(GeometryType.Polygon)).Union(
                                 PrimitiveOp.Union(geometries));
                         }
                     }

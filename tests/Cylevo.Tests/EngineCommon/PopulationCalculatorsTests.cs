@@ -5,6 +5,7 @@ using Cylevo.CS3.Engine.Common.Calculators;
 using Cylevo.CS3.Model.Common;
 using Cylevo.CS3.Provider.Geo.InterMap;
 using Cylevo.InterMap;
+using Cylevo.InterMap.Geometry;
 using Xunit;
 using static Cylevo.Tests.Providers.MapData;
 
@@ -71,6 +72,30 @@ namespace Cylevo.Tests.EngineCommon
             var house = (AffectedAddressObject)result.Single(o => o.Name == "Ближнее").ChildObjects.Single();
             Assert.Equal(AddressObjectType.House, house.Type);
             Assert.Equal(30, house.PopulationInAccidentZone);
+        }
+
+        [Fact]
+        public void OpenAreaKeepsNoHousesOfEarlierCalculations()
+        {
+            // Расчёт без домов после расчёта с домами: открытая местность в обоих пунктах - вся их
+            // часть в зоне, 50x100 м; дом "Ближнего" из прошлого расчёта не вычитается.
+            LoadTown();
+            var geo = new InterMapGeoService();
+            var areas = new List<double>();
+            Func<Primitive, double?, AffectedPeopleBrief, AffectedPeopleBrief> openArea = (area, value, brief) =>
+            {
+                areas.Add(area.GetArea());
+                return brief;
+            };
+
+            AccidentZonePopulationCalculator.Calculate(geo, "НП", "Дома", Zone, 3857, DateTime.Now, null, openArea);
+            AffectedObjectsCalculator.Calculate(geo, "НП", "Дома", Zone, 3857, DateTime.Now, null, openArea);
+            areas.Clear();
+            AccidentZonePopulationCalculator.Calculate(geo, "НП", "Дома", Zone, 3857, DateTime.Now, null, openArea, includeBuilding: false);
+            AffectedObjectsCalculator.Calculate(geo, "НП", "Дома", Zone, 3857, DateTime.Now, null, openArea, includeBuilding: false);
+
+            Assert.Equal(4, areas.Count);
+            Assert.All(areas, area => Assert.Equal(areas[0], area, 3));
         }
     }
 }
