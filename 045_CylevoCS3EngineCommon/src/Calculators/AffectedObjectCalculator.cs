@@ -20,8 +20,8 @@ namespace Cylevo.CS3.Engine.Common.Calculators
         private readonly IGeoService _geoService;
         private Dictionary<string, List<string>> _idList;
         /// <summary>
-        /// This accumulates building footprints across calls on this instance. Calculate resets
-        /// only _idList, not this field.
+        /// This accumulates building footprints across settlements within one Calculate call.
+        /// Calculate resets it together with _idList.
         /// </summary>
         private Primitive _allHouses = new Primitive(GeometryType.MultiPolygon,
                 0);
@@ -50,6 +50,7 @@ namespace Cylevo.CS3.Engine.Common.Calculators
         {
             var beginAffectedObject = new List<AffectedObject>();
             _idList = new Dictionary<string, List<string>>();
+            _allHouses = new Primitive(GeometryType.MultiPolygon, 0);
             // An empty or null zone returns an empty list before the coordinate-system check, so
             // no exception is thrown for it.
             if (geometryFilter == null || geometryFilter.IsEmpty)
@@ -320,10 +321,10 @@ namespace Cylevo.CS3.Engine.Common.Calculators
                             populationInHouse = o.Semantics.TryGetValue<int?>(CommonSettings.Instance.TaskSettings.AccidentZonePopulationTask.PopulationFieldName, null);
                     }
 
-                    // Density counting applies only to buildings whose population came out as 0,
-                    // not to null. A GetPopulationByTime delegate that returns null is turned into
+                    // Density counting applies to buildings whose population came out as 0 or
+                    // is missing. A GetPopulationByTime delegate that returns null is turned into
                     // 0 above, so it also reaches this branch.
-                    if (populationInHouse == 0 && CommonSettings.Instance.TaskSettings.AccidentZonePopulationTask.CalcPopulationFromDensity)
+                    if ((populationInHouse == null || populationInHouse == 0) && CommonSettings.Instance.TaskSettings.AccidentZonePopulationTask.CalcPopulationFromDensity)
                     {
                         var checkResidental = o.Semantics.TryGetValue(CommonSettings.Instance.TaskSettings.AccidentZonePopulationTask.IsResidental.SourceFieldMapping);
                         // The residential flag passes through the IsResidental mapping and must

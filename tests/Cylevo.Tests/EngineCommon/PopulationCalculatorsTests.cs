@@ -75,6 +75,25 @@ namespace Cylevo.Tests.EngineCommon
         }
 
         [Fact]
+        public void HouseWithoutPopulationIsCountedByDensity()
+        {
+            // Расчёт по плотности включён; у жилого дома нет поля населения, его площадь 600 м², в пункте
+            // 20 м² на человека: 600 / 20 = 30 жителей.
+            LoadSettings(new Dictionary<string, MapObject[]>
+                {
+                    ["НП"] = new[] { Object("POLYGON((0 0, 100 0, 100 100, 0 100, 0 0))", "Name", "Дальнее", "Population", 1000, "PopulationDensity", 20.0) },
+                    ["Дома"] = new[] { Object("POLYGON((60 10, 70 10, 70 20, 60 20, 60 10))", "Residential", "1", "FullArea", 600.0) }
+                },
+                "<accidentZonePopulationTask objectsInZoneLayerName=\"\" calcPopulationFromDensity=\"true\"><isResidental sourceFieldMapping=\"Residential\"/></accidentZonePopulationTask>");
+            var calculator = new AffectedObjectCalculator();
+            calculator.AffectedObjectCalculatorProperties.Add(new AffectedObjectCalculatorProperties { SettlementLayerName = "НП", BuildingsLayerName = "Дома" });
+
+            var settlement = (AffectedAddressObject)calculator.Calculate(DateTime.Now, Primitive.FromWkt(Zone, 3857)).Single();
+            var house = settlement.ChildObjects.Cast<AffectedAddressObject>().Single();
+            Assert.Equal(30, house.PopulationInAccidentZone);
+        }
+
+        [Fact]
         public void OpenAreaKeepsNoHousesOfEarlierCalculations()
         {
             // Расчёт без домов после расчёта с домами: открытая местность в обоих пунктах - вся их
