@@ -105,12 +105,12 @@ namespace Cylevo.CS3.Engine.Common.Calculators
                     int iy = (blockY + y) / STEP;
                     int ix = (blockX + x) / STEP;
                     int rgb = *(scan0 + y * stride + x);
-                    if (rgb != BLACK)
+                    if (rgb != BLACK && ix >= 0 && iy >= 0 && ix < width && iy < height)
                     {
                         _SumCount++;
-                        // Covered pixels outside the grid still count towards _SumCount, only the
-                        // intersection count needs a real cell.
-                        if (ix >= 0 && iy >= 0 && ix < width && iy < height && _Grid[iy, ix] > _Threshold)
+                        // Only covered pixels that fall on a real cell count towards _SumCount
+                        // and the intersection count.
+                        if (_Grid[iy, ix] > _Threshold)
                         {
                             _IntersectionCount++;
                         }
