@@ -75,7 +75,7 @@ namespace Cylevo.CS3.Engine.Common.Helpers
                                     string initString = reader.GetAttribute("initString");
                                     int coordSystemCode = int.Parse(reader.GetAttribute("coordSystemCode"));
                                     // A missing maxTruthfulHeight means no height limit.
-                                    double maxTruthfulHeight = string.IsNullOrEmpty(reader.GetAttribute("maxTruthfulHeight")) ? double.NaN : double.Parse(reader.GetAttribute("maxTruthfulHeight"));
+                                    double maxTruthfulHeight = string.IsNullOrEmpty(reader.GetAttribute("maxTruthfulHeight")) ? double.NaN : double.Parse(reader.GetAttribute("maxTruthfulHeight"), System.Globalization.CultureInfo.InvariantCulture);
                                     IReliefService reliefSrvc;
                                     if (srv.GetConstructor(new Type[] { typeof(string), typeof(int) }) != null)
                                     {
