@@ -1096,7 +1096,7 @@ namespace Cylevo.CS3.Engine.Hydrology
                 // differ, and the loop re-reads and adds again.
                 currentValue = System.Threading.Interlocked.CompareExchange(
                     ref location1, computedValue, newValue);
-            } while (currentValue != newValue);
+            } while (currentValue != newValue && !(double.IsNaN(currentValue) && double.IsNaN(newValue)));
             return computedValue;
         }
 

@@ -650,7 +650,7 @@ namespace Cylevo.CS3.Engine.Oil.OilSpillage
                 newValue = result + value;
                 snapshot = System.Threading.Interlocked.CompareExchange(ref location1, newValue, result);
 
-            } while (snapshot != result);
+            } while (snapshot != result && !(double.IsNaN(snapshot) && double.IsNaN(result)));
 
             return newValue;
         }

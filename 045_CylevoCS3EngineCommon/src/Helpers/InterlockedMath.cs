@@ -46,9 +46,14 @@ namespace Cylevo.CS3.Engine.Common.Helpers
             {
                 initialValue = location;
                 newValue = initialValue + value;
-            } while (Interlocked.CompareExchange(ref location, newValue, initialValue) != initialValue);
+            } while (!SameValue(Interlocked.CompareExchange(ref location, newValue, initialValue), initialValue));
 
             return newValue;
+        }
+
+        private static bool SameValue(float a, float b)
+        {
+            return a == b || (float.IsNaN(a) && float.IsNaN(b));
         }
 
         /// <summary>
@@ -62,7 +67,7 @@ namespace Cylevo.CS3.Engine.Common.Helpers
             {
                 initialValue = location;
                 newValue = initialValue * value;
-            } while (Interlocked.CompareExchange(ref location, newValue, initialValue) != initialValue);
+            } while (!SameValue(Interlocked.CompareExchange(ref location, newValue, initialValue), initialValue));
 
             return newValue;
         }

@@ -389,7 +389,7 @@ namespace Cylevo.InterMap.Grids {
       do {
         origValue = _Data[index];
         newValue = origValue + value;
-      } while (Interlocked.CompareExchange(ref _Data[index], newValue, origValue) != origValue);
+      } while (!_SameValue(Interlocked.CompareExchange(ref _Data[index], newValue, origValue), origValue));
       return newValue;
     }
 
@@ -408,8 +408,12 @@ namespace Cylevo.InterMap.Grids {
       do {
         origValue = _Data[index];
         newValue = origValue * value;
-      } while (Interlocked.CompareExchange(ref _Data[index], newValue, origValue) != origValue);
+      } while (!_SameValue(Interlocked.CompareExchange(ref _Data[index], newValue, origValue), origValue));
       return newValue;
+    }
+
+    private static bool _SameValue(float a, float b) {
+      return a == b || (float.IsNaN(a) && float.IsNaN(b));
     }
 
     public override string ToString() {
