@@ -141,7 +141,7 @@ namespace Cylevo.CS3.Engine.Common
         /// <param name="m22">Масштабирование по y'</param>
         /// <param name="dx">Перенос по x</param>
         /// <param name="dy">Перенос по y</param>
-        public void AppendTransform(double m11, double m12, double m21, double m22, double dx = 1, double dy = 1)
+        public void AppendTransform(double m11, double m12, double m21, double m22, double dx = 0, double dy = 0)
         {
             // Copies are required because each new element reads the old values of elements
             // already overwritten above.
