@@ -109,17 +109,25 @@ namespace Cylevo.CS3.Engine.Common.MyMath
             {
 
                 // Each step moves min down by the current width, so the bracket doubles: [-1,1]
-                // becomes [-3,1], then [-7,1]. This loop has no infinity check and will not end if
-                // the value is never reached.
+                // becomes [-3,1], then [-7,1]. Overflow to infinity stops the search instead of
+                // looping.
                 while (minF >= valueFucation)
                 {
                     min = min - (max - min);
+                    if (Double.IsInfinity(min))
+                    {
+                        throw new Exception("при поиске минимального значения выход из диапазона double");
+                    }
                     minF = CalculateFunction(min);
                 }
 
                 while (maxF <= valueFucation)
                 {
                     max = max + (max - min);
+                    if (Double.IsInfinity(max))
+                    {
+                        throw new Exception("при поиске максимального значения выход из диапазона double");
+                    }
                     maxF = CalculateFunction(max);
                 }
 
