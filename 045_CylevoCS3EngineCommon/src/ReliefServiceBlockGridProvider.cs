@@ -17,6 +17,7 @@ namespace Cylevo.CS3.Engine.Common
             int cacheSize = DefaultCacheSize) : base(blockSize, cacheSize)
         {
             ReliefService = reliefService;
+            BlockSize = blockSize;
         }
 
         #endregion
@@ -51,8 +52,6 @@ namespace Cylevo.CS3.Engine.Common
                 return block;
 
             var data = _GetBlockDataFromService(startRow, startCol);
-            if (data == null)
-                return null;
 
             // The data from the service is assumed to be at least BlockSize by BlockSize. A
             // smaller matrix throws IndexOutOfRangeException.
@@ -60,9 +59,9 @@ namespace Cylevo.CS3.Engine.Common
             for (var i = 0; i < BlockSize; i++)
                 for (var j = 0; j < BlockSize; j++)
                 {
-                    var value = (float)data[i, j];
-                    // NaN from the service is replaced by NoDataValue, so float grids get the
-                    // marker the caller chose.
+                    var value = data != null ? (float)data[i, j] : float.NaN;
+                    // NaN from the service, or a block outside the relief, gets NoDataValue, so
+                    // float grids get the marker the caller chose.
                     if (Single.IsNaN(value))
                         value = NoDataValue;
                     block[i, j] = value;
