@@ -43,8 +43,8 @@ namespace Cylevo.CS3.Engine.Common.Rendering
         }
         public static byte[] RenderLinearGridToPng(this IGrid grid, double fromValue, double toValue, Color[] palette, Color nanColor)
         {
-            // The bitmap is not disposed here; only the stream is.
-            var bitmap = new LinearGridRenderer() { FromValue = fromValue, ToValue = toValue, Palette = palette, NaNColor = nanColor }.RenderGrid(grid);
+            // Both the bitmap and the stream are disposed here.
+            using (var bitmap = new LinearGridRenderer() { FromValue = fromValue, ToValue = toValue, Palette = palette, NaNColor = nanColor }.RenderGrid(grid))
             using (var stream = new MemoryStream())
             {
                 bitmap.Save(stream, ImageFormat.Png);
