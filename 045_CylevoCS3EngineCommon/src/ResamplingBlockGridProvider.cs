@@ -67,6 +67,7 @@ namespace Cylevo.CS3.Engine.Common
                 throw new ArgumentOutOfRangeException("gridStep");
             OriginalGrid = originalGrid;
             GridStep = gridStep;
+            BlockSize = blockSize;
             // Output cells are in the same coordinate system as the source grid.
             this.CoordinateSystemCode = originalGrid.CoordinateSystemCode;
         }
