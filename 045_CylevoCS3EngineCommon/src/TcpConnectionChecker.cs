@@ -98,7 +98,7 @@ namespace Cylevo.CS3.Engine.Common
                 // The timer is disposed before cancelling so a single disconnect fires the
                 // cancellation and the warning once.
                 res._timer.Dispose();
-                res._source.Cancel();
+                try { res._source.Cancel(); } catch (ObjectDisposedException) { }
 
                 Trace.TraceWarning($"Соединение с клиентом ({res._remotEndPoint.Address.ToString()}) разорвано!");
 
