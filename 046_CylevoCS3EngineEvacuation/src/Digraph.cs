@@ -129,7 +129,7 @@ namespace Cylevo.CS3.Engine.Evacuation
         /// </summary>
         public void Optimize()
         {
-            var arcs = new Arc[(int)((_ArcsCount - _RemovedArcsCount) * OPTIMIZE_RESERVE_ARCS)];
+            var arcs = new Arc[Math.Max((int)((_ArcsCount - _RemovedArcsCount) * OPTIMIZE_RESERVE_ARCS), INITIAL_CAPACITY)];
             var arcsCount = 0;
             for (int vertexNo = 0; vertexNo < _VerticesCount; vertexNo++)
             {

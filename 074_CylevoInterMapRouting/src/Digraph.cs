@@ -271,7 +271,7 @@ namespace Cylevo.InterMap.Routing
         {
             // Compacts the arc array so each vertex's arcs become contiguous and removed slots
             // vanish; arc positions change, so indices held outside the graph become invalid.
-            var newArcs = new Arc[(int)((_ArcsCount - _RemovedArcsCount) * OPTIMIZE_RESERVE_ARCS)];
+            var newArcs = new Arc[Math.Max((int)((_ArcsCount - _RemovedArcsCount) * OPTIMIZE_RESERVE_ARCS), INITIAL_CAPACITY)];
             var newArcsCount = 0;
             for (var i = 0; i < _VerticesCount; i++)
             {
