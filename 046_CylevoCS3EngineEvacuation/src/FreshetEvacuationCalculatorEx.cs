@@ -330,6 +330,7 @@ namespace Cylevo.CS3.Engine.Evacuation
             _Roads = new Primitive(GeometryType.Polyline);
 
             // Выпил дорог из затопления
+            if (inputData.Roads != null)
             foreach (var road in inputData.Roads)
             {
                 foreach (var part in road)

@@ -66,6 +66,16 @@ namespace Cylevo.Tests.Engines
         }
 
         [Fact]
+        public void NoRoutesWithoutRoadList()
+        {
+            // Список дорог не задан (null): выходов на дорогу нет, расчёт проходит без маршрутов.
+            var input = RoadNetwork();
+            input.Roads = null;
+
+            Assert.Empty(new FreshetEvacuationCalculatorEx().Calculate(input).Routes);
+        }
+
+        [Fact]
         public void StraightRouteWithoutRoadsFromPoint()
         {
             // Без сети дорог - по прямой: от дома-точки (0, 0) до ПВР (300, 400) 500 м; в ПВР 8 мест
