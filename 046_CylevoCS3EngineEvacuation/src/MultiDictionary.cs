@@ -760,6 +760,11 @@ namespace Cylevo.CS3.Engine.Evacuation
 				{
 					if (_State == State.NotStarted)
 					{
+						if (_Head.Count == 0)
+						{
+							_State = State.Finished;
+							return false;
+						}
 						_CurrentValue = _Head.Value;
 						_NextElementIndex = _Head.Next;
 						_State = State.Enumerating;
