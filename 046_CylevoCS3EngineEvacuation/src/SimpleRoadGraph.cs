@@ -81,6 +81,8 @@ namespace Cylevo.CS3.Engine.Evacuation
             int[] indTo = new int[pointsTo.Count];
             int[] nearestFrom = new int[pointsFrom.Count];
             int[] nearestTo = new int[pointsTo.Count];
+            double[] headFrom = new double[pointsFrom.Count];
+            double[] headTo = new double[pointsTo.Count];
             Dictionary<int, Edge> additionalArcs = new Dictionary<int, Edge>();
 
             for (int i = 0; i < pointsFrom.Count; i++)
@@ -100,6 +102,7 @@ namespace Cylevo.CS3.Engine.Evacuation
                     // edge end.
                     additionalArcs[ac] =
                         new Edge() { Start = vc, End = _Edges[nearest].Start, Length = _CalcLength(head), Arc = ac };
+                    headFrom[i] = _CalcLength(head);
                     int ac1 = ac;
                     ac--;                    
                     additionalArcs[ac] =
@@ -126,6 +129,7 @@ namespace Cylevo.CS3.Engine.Evacuation
                     LineDivider.DivideLine(out head, out tail, _Edges[nearest].Road[0].Points, p);
                     additionalArcs[ac] = 
                         new Edge() { Start = _Edges[nearest].Start, End = vc, Length = _CalcLength(head), Arc = ac };
+                    headTo[i] = _CalcLength(head);
                     int ac1 = ac;
                     ac--;
                     additionalArcs[ac] =
@@ -146,6 +150,20 @@ namespace Cylevo.CS3.Engine.Evacuation
                 indFrom,
                 indTo,
                 arc => arc < 0 ? (additionalArcs[(int)arc].Length * OffroadDistanceWeight) : _Edges[arc].Length);
+
+            // Points on the same edge can also be joined directly along that edge.
+            for (int i = 0; i < pointsFrom.Count; i++)
+            {
+                for (int j = 0; j < pointsTo.Count; j++)
+                {
+                    if (nearestFrom[i] != -1 && nearestFrom[i] == nearestTo[j])
+                    {
+                        double direct = Math.Abs(headFrom[i] - headTo[j]) * OffroadDistanceWeight;
+                        if (direct < result[i, j])
+                            result[i, j] = direct;
+                    }
+                }
+            }
 
             // The temporary arcs must be removed after each call, otherwise later queries reuse
             // stale connections on the same vertex numbers.

@@ -149,6 +149,8 @@ namespace Cylevo.InterMap.Routing
                 int[] vertexIndexesTo = new int[pointsTo.Count];
                 int[] edgesIndexesFrom = new int[pointsFrom.Count];
                 int[] edgesIndexesTo = new int[pointsTo.Count];
+                double[] headsFrom = new double[pointsFrom.Count];
+                double[] headsTo = new double[pointsTo.Count];
                 Dictionary<int, RoadEdge> additionalArcs = new Dictionary<int, RoadEdge>();
                 for (int i = 0; i < pointsFrom.Count; i++)
                 {
@@ -162,6 +164,7 @@ namespace Cylevo.InterMap.Routing
                     {
                         PointF[] headLine, tailLine;
                         LineDivider.DivideLine(out headLine, out tailLine, _Roads[edgeIndex].Geometry[0].Points, pt);
+                        headsFrom[i] = _CalcLength(headLine);
                         // Each snapped source point gets two temporary outgoing arcs, to both ends
                         // of its nearest road, so the source can leave the road in either
                         // direction. Temporary arc keys count down from -1 so they never collide
@@ -203,6 +206,7 @@ namespace Cylevo.InterMap.Routing
                     {
                         PointF[] headLine, tailLine;
                         LineDivider.DivideLine(out headLine, out tailLine, _Roads[edgeIndex].Geometry[0].Points, pt);
+                        headsTo[i] = _CalcLength(headLine);
                         // Arcs for target points run from the road ends into the temporary vertex,
                         // the reverse of the arcs for source points.
                         additionalArcs[additionalArcKey] = new RoadEdge
@@ -239,6 +243,20 @@ namespace Cylevo.InterMap.Routing
                 // through GetArcWeight.
                 var result = _Graph.CalcPathDistanceMatrix(vertexIndexesFrom, vertexIndexesTo, (int arc) =>
                     arc < 0 ? additionalArcs[arc].Length * OffroadDistanceWeight : this.GetArcWeight(arc));
+
+                // Points on the same edge can also be joined directly along that edge.
+                for (int i = 0; i < pointsFrom.Count; i++)
+                {
+                    for (int j = 0; j < pointsTo.Count; j++)
+                    {
+                        if (edgesIndexesFrom[i] != -1 && edgesIndexesFrom[i] == edgesIndexesTo[j])
+                        {
+                            double direct = Math.Abs(headsFrom[i] - headsTo[j]) * OffroadDistanceWeight;
+                            if (direct < result[i, j])
+                                result[i, j] = direct;
+                        }
+                    }
+                }
 
                 // The temporary arcs must be removed so the shared Digraph returns to its
                 // road-only shape for the next query. This cleanup is not inside the finally

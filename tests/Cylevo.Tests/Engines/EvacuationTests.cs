@@ -66,6 +66,24 @@ namespace Cylevo.Tests.Engines
         }
 
         [Fact]
+        public void RoadRouteBetweenPointsOfOneRoad()
+        {
+            // Дом H в 300 м к северу от отметки 100 м дороги (0, 0) - (2000, 0), ПВР P у отметки 400 м той
+            // же дороги: по дороге 400 - 100 = 300 м, а не через её начало 100 + 400 = 500 м.
+            var result = new FreshetEvacuationCalculatorEx().Calculate(new FreshetEvacuationInputData
+            {
+                Roads = { PrimitiveFactory.Polyline(new PointF(0, 0), new PointF(2000, 0)) },
+                EvacueeObjects = { new EvacueeObject { Name = "H", Geometry = PrimitiveFactory.Point(100, 300), NumEvacuees = 30 } },
+                EvacuationPoints = { new EvacuationPoint { Name = "P", Point = new PointD(400, 100), Capacity = 100 } },
+                FloodZone = new Primitive(GeometryType.Polygon, 0)
+            });
+
+            var route = result.Routes.Single();
+            Assert.Equal(30, route.NumPeople);
+            Assert.InRange(route.RoadDistance, 270, 330);
+        }
+
+        [Fact]
         public void NoRoutesWithoutRoadList()
         {
             // Список дорог не задан (null): выходов на дорогу нет, расчёт проходит без маршрутов.
