@@ -37,7 +37,7 @@ namespace Cylevo.CS3.Engine.Evacuation
             double nearestSqrDist = Tolerance * Tolerance;
             int nearest = -1;
             // Returns the nearest junction strictly closer than Tolerance, or -1 if there is none.
-            // With a zero tolerance nothing ever matches.
+            // With a zero tolerance only an identical point matches.
             for (int i = -1; i <= 1; i++)
             {
                 for (int j = -1; j <= 1; j++)
@@ -50,7 +50,7 @@ namespace Cylevo.CS3.Engine.Evacuation
                         foreach (int a in values)
                         {
                             double d = _SqrDist(_Conjunctions[a], pt);
-                            if (d < nearestSqrDist)
+                            if (d < nearestSqrDist || (d == 0 && nearest == -1))
                             {
                                 nearestSqrDist = d;
                                 nearest = a;
@@ -124,6 +124,7 @@ namespace Cylevo.CS3.Engine.Evacuation
                 _HashStep = 1;
             _InvHashStep = 1 / _HashStep;
             _Conjunctions.Clear();
+            _Table = new MultiDictionary<int, int>();
 
             // Junctions are created in road order, so the first endpoint seen becomes the
             // representative and later endpoints within Tolerance snap to it.

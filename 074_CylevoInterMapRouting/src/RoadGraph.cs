@@ -726,7 +726,8 @@ namespace Cylevo.InterMap.Routing
         }
 
         /// <summary>
-        /// A point matches the nearest stored junction strictly closer than Tolerance. The 3x3
+        /// A point matches the nearest stored junction strictly closer than Tolerance, or an
+        /// identical one when Tolerance is zero. The 3x3
         /// neighbourhood of hash cells makes sure that junctions in cells next to the point's own
         /// cell are also checked.
         /// </summary>
@@ -745,7 +746,7 @@ namespace Cylevo.InterMap.Routing
                         foreach (int conjunctionIndex in conjunctionIndicies)
                         {
                             double curDist = _SqrDist(_Conjunctions[conjunctionIndex], pt);
-                            if (curDist < minDist)
+                            if (curDist < minDist || (curDist == 0 && result == -1))
                             {
                                 minDist = curDist;
                                 result = conjunctionIndex;
@@ -913,6 +914,7 @@ namespace Cylevo.InterMap.Routing
                 _HashStep = 1.0;
             }
             _InvHashStep = 1 / _HashStep;
+            _Table = new MultiDictionary<int, int>();
             for (int i = 0; i < _Roads.Count; ++i)
             {
                 Road road = _Roads[i];
