@@ -20,11 +20,11 @@ namespace Cylevo.CS3.Engine.Explosion
             var pZone = new ExplosionProbabilityZone { Title = title, Value = probability, CoordSystemCode = inputData.OutputCoordSystemCode, Group = group };
 
             // ExtendedValue is compared in percent. A zone is built only if some non-empty sample
-            // exceeds probability minus 2; the closest sample is then taken from those below
-            // probability plus 2. Example: for 50%, samples between 48 and 52 qualify, and 49.5
+            // exceeds probability minus 2; the closest sample is then taken from those within 2
+            // of probability. Example: for 50%, samples between 48 and 52 qualify, and 49.5
             // beats 47 and 53.
             var minPrZone = (wave.Count(v => (!v.IsEmpty && (v.ExtendedValue > probability - 2.0))) > 0
-                                ? wave.Where(v => !v.IsEmpty).Where(v => (v.ExtendedValue < probability + 2.0)).MinItem(v => Math.Abs(v.ExtendedValue - probability))
+                                ? wave.Where(v => !v.IsEmpty).Where(v => (v.ExtendedValue > probability - 2.0 && v.ExtendedValue < probability + 2.0)).MinItem(v => Math.Abs(v.ExtendedValue - probability))
                                 : null);
 
             // If no sample falls within the band, the zone is marked empty with a comment rather
