@@ -3,6 +3,7 @@ namespace Cylevo.CS3.Engine.Explosion
  using System;
  using System.Collections.Generic;
  using System.Diagnostics;
+ using System.Globalization;
  using System.ServiceModel;
  using Common.Services;
  using Configurations;
@@ -303,7 +304,7 @@ namespace Cylevo.CS3.Engine.Explosion
     }
     else
     {
-     t = Convert.ToDouble(monthsAverageTemp[dt.Month - 1]);
+     t = Convert.ToDouble(monthsAverageTemp[dt.Month - 1], CultureInfo.InvariantCulture);
     }
 
     shiftsPerDay = CommonSettings.Instance.TaskSettings.ExplosionTask.ShiftsPerDay;

@@ -4,6 +4,7 @@ namespace Cylevo.CS3.Service.Web.HeliosHost.Extensions
     using System.Collections.Generic;
     using System.Data.Common;
     using System.Diagnostics;
+    using System.Globalization;
     using System.Linq;
     using System.ServiceModel.Channels;
     using Cylevo.CS3.Configurations;
@@ -77,7 +78,7 @@ namespace Cylevo.CS3.Service.Web.HeliosHost.Extensions
                 }
                 else
                 {
-                    temperature = Convert.ToDouble(monthsTemperature[month - 1]);
+                    temperature = Convert.ToDouble(monthsTemperature[month - 1], CultureInfo.InvariantCulture);
                 }
             }
             catch (ArgumentNullException)
