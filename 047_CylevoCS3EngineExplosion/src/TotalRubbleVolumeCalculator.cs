@@ -105,7 +105,7 @@ namespace Cylevo.CS3.Engine.Explosion
             {
                 result2.AverageStructureCoefficient = result2.AverageStructureCoefficient / buildings.Length;
                 // Rubble height is averaged per protective structure, not per building.
-                result2.AverageRubbleHeight = result2.AverageRubbleHeight / result2.LitteredProtectiveStructures;
+                result2.AverageRubbleHeight = result2.LitteredProtectiveStructures != 0 ? result2.AverageRubbleHeight / result2.LitteredProtectiveStructures : 0;
                 result2.ForcesRatioCoeff = result2.ForcesRatioCoeff / buildings.Length;
             }
 

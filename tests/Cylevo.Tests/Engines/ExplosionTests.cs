@@ -138,6 +138,24 @@ namespace Cylevo.Tests.Engines
         }
 
         [Fact]
+        public void RubbleHeightWithoutProtectiveStructures()
+        {
+            // Тот же взрыв, у дома A нет защитных сооружений: объём завалов считается, заваленных сооружений нет.
+            LoadSettings(new Dictionary<string, MapObject[]>
+                {
+                    ["НП"] = new[] { Object("POLYGON((0 0, 2000 0, 2000 2000, 0 2000, 0 0))", "Name", "Посёлок", "Population", 500) },
+                    ["Дома"] = new[] { Object("POLYGON((995 995, 1005 995, 1005 1005, 995 1005, 995 995))", "Population", 100, "NumberOfProtectiveStructures", 0) }
+                },
+                TaskSettings);
+            var rubbles = ExplosionCalculator.CreateResult(ModuleWave(typeof(SolidExplosiveModule)), new SolidExplosiveContext { qeff = 100 },
+                InputData<SolidExplosiveInputData>(), new InterMapGeoService(), 1.2 * Math.Pow(100, 1 / 3.0)).RubblesData;
+
+            Assert.Equal(240, rubbles.TotalRubbleVolume, 1);
+            Assert.Equal(0, rubbles.LitteredProtectiveStructures);
+            Assert.Equal(0, rubbles.AverageRubbleHeight);
+        }
+
+        [Fact]
         public void BleveOverpressureZones()
         {
             LoadSettlement();
