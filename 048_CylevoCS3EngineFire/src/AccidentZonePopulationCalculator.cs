@@ -100,7 +100,7 @@ namespace Cylevo.CS3.Engine.Fire
             var probabilityZones = result.PeopleProbabilityZones.Where(z => !z.IsEmpty);
             // Area times density divided by 10⁶ treats the area as m² and the density as people
             // per km², rounded up. For example, 250000 m² at 1000 per km² gives 250.
-            var affectedPeopleFullCount = (int)Math.Ceiling(PrimitiveOp.GetArea(medicalLossZone) * densityPopulationInOpenArea / 1000000.0);
+            var affectedPeopleFullCount = (int)Math.Ceiling(PrimitiveOp.GetArea(PrimitiveOp.Intersection(medicalLossZone, settlementOpenArea)) * densityPopulationInOpenArea / 1000000.0);
             double unrecoverableLossSquare = 0;
             Primitive unrecoverableLossZone = new Primitive(GeometryType.NullType, 0);
             foreach (var probabilityZone in probabilityZones)
