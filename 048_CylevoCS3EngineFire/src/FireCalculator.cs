@@ -275,6 +275,9 @@ namespace Cylevo.CS3.Engine.Fire
 
             // The safe zone's WKT is in the output coordinate system. It is converted back to the
             // default system before being passed to the population calculator.
+            if (safeZone.IsEmpty)
+                return result;
+
             var safePrimitive = Primitive.FromWkt(safeZone.Wkt, 0);
             if (safeZone.CoordSystemCode != defaultCS)
             {
@@ -371,6 +374,9 @@ namespace Cylevo.CS3.Engine.Fire
                                                              createProbabilityZone(thermalRadiationFor100ProbBack, probability, inputData, geoService),
                                                              inputData, geoService, windDirection));
 
+            if (safeZone.IsEmpty)
+                return result;
+
             var safePrimitive = geoService.Transform(Primitive.FromWkt(safeZone.Wkt, 0), inputData.OutputCoordSystemCode, defaultCS);
 
             result.AccidentZonePopulations = affectedObjectsCalculator(result, safePrimitive)
@@ -446,15 +452,17 @@ namespace Cylevo.CS3.Engine.Fire
                 zone.Radius = value;
                 if (zone.Radius > 0)
                 {
-                    // The circle is drawn directly in the output coordinate system, unlike the
-                    // other zones, which are built in the default system.
+                    // The circle is drawn in the default coordinate system, like the other zones,
+                    // and then converted to the output system.
+                    var defaultCS = CommonSettings.Instance.DefaultCS;
                     var primitive = PrimitiveFactory.Circle(geoService.Transform(new PointF((float)inputData.Longitude, 
                                                                                             (float)inputData.Latitude), 
                                                                                  inputData.InputCoordSystemCode, 
-                                                                                 inputData.OutputCoordSystemCode),
+                                                                                 defaultCS),
                                                             (float)zone.Radius,
                                                             0.1f,
                                                             GeometryType.MultiPolygon);
+                    primitive = geoService.Transform(primitive, defaultCS, inputData.OutputCoordSystemCode);
                     zone.Wkt = primitive.ToWkt();
                 }
             }

@@ -121,6 +121,12 @@ namespace Cylevo.Tests.Engines
             // Наихудший вариант (без направления ветра) - круг по подветренному радиусу.
             extent = Primitive.FromWkt(calculate(null).PeopleZones.Single(z => z.Title == zone.Title).Wkt).Extent;
             Assert.Equal(1000 + 36.8, extent.YMax, 0.3);
+
+            // Радиус расчёта 20 м не доходит до 4 кВт/м² (~38 м): безопасная зона пуста, население не считается.
+            task.InputData.MaxCalculationRadius = 20;
+            result = calculate(0);
+            Assert.True(result.PeopleZones.Single(z => z.Title == zone.Title).IsEmpty);
+            Assert.Null(result.AccidentZonePopulations);
         }
 
         [Fact]
