@@ -33,14 +33,16 @@ namespace Cylevo.CS3.Engine.Flood.DamControl
         /// </summary>
         public void Calculate(IList<DamLevelMeasurement> damLevelMeasurements, IList<ValveRecord> valveRecords)
         {
-            // Max over groups of each group's Min; an empty list makes Max throw.
-            DateTime maxStartTime = _MaxTime(
-              damLevelMeasurements
+            // Max over groups of each group's Min; an empty level list makes Max throw.
+            DateTime maxStartTime = damLevelMeasurements
                 .GroupBy(measurement => measurement.DamId)
-                .Max(group => group.Min(measurement => measurement.DateTime)),
-              valveRecords
-                .GroupBy(valveRecord => valveRecord.DamId)
-                .Max(group => group.Min(valveRecord => valveRecord.DateTime)));
+                .Max(group => group.Min(measurement => measurement.DateTime));
+            if (valveRecords.Count > 0)
+            {
+                maxStartTime = _MaxTime(maxStartTime, valveRecords
+                  .GroupBy(valveRecord => valveRecord.DamId)
+                  .Max(group => group.Min(valveRecord => valveRecord.DateTime)));
+            }
             DateTime minEndTime = damLevelMeasurements
                                     .GroupBy(measurement => measurement.DamId)
                                     .Min(group => group.Max(measurement => measurement.DateTime));
@@ -103,7 +105,6 @@ namespace Cylevo.CS3.Engine.Flood.DamControl
                     // positions.
                     while (valveRecordsIndex < valveRecords.Count && valveRecords[valveRecordsIndex].DateTime <= stepDateTime)
                     {
-                        _ChangeValvePosition(state, valveRecords[valveRecordsIndex]);
                         // Changes at or before the current time only reset the position; a step
                         // there would be zero or negative, and _DoStep throws on negative time.
                         if (valveRecords[valveRecordsIndex].DateTime > dateTime)
@@ -112,6 +113,7 @@ namespace Cylevo.CS3.Engine.Flood.DamControl
                             dateTime = valveRecords[valveRecordsIndex].DateTime;
                             _DoStep(damIndex, state, dateTime - lastDateTime, dInflowdTime);
                         }
+                        _ChangeValvePosition(state, valveRecords[valveRecordsIndex]);
                         valveRecordsIndex++;
                     }
                     _DoStep(damIndex, state, stepDateTime - dateTime, dInflowdTime);
@@ -122,13 +124,13 @@ namespace Cylevo.CS3.Engine.Flood.DamControl
                 // Applies valve changes between the last grid step and the next reading.
                 while (valveRecordsIndex < valveRecords.Count && valveRecords[valveRecordsIndex].DateTime <= endDateTime)
                 {
-                    _ChangeValvePosition(state, valveRecords[valveRecordsIndex]);
                     if (valveRecords[valveRecordsIndex].DateTime > dateTime)
                     {
                         DateTime lastDateTime = dateTime;
                         dateTime = valveRecords[valveRecordsIndex].DateTime;
                         _DoStep(damIndex, state, dateTime - lastDateTime, dInflowdTime);
                     }
+                    _ChangeValvePosition(state, valveRecords[valveRecordsIndex]);
                     valveRecordsIndex++;
                 }
                 _DoStep(damIndex, state, endDateTime - dateTime, dInflowdTime);
