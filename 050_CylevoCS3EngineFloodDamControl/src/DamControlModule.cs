@@ -106,9 +106,9 @@ namespace Cylevo.CS3.Engine.Flood.DamControl
 
             DamCascade damCascade = DamCascade.FromConfiguration(CommonSettings.Instance.TaskSettings.DamControlTask);
 
-            // For the momentary state only the configured excess is passed here, as the first
-            // optional argument, and 0 as the high threshold.
-            _CheckLevels(damCascade, task.InputData.DamLevelMeasurements, CommonSettings.Instance.TaskSettings.DamControlTask.MaxFPUExcess, 0);
+            // For the momentary state only the configured excess is passed here, as the high
+            // threshold, and 0 as the low threshold.
+            _CheckLevels(damCascade, task.InputData.DamLevelMeasurements, 0, CommonSettings.Instance.TaskSettings.DamControlTask.MaxFPUExcess);
 
             task.Result = momentaryDamStateCalculator.CalculateMomentaryDamState(damCascade, task.InputData);
 

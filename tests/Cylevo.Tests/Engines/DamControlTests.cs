@@ -115,5 +115,34 @@ namespace Cylevo.Tests.Engines
             Assert.All(control.Result.ValvePositionsToSet, record => Assert.InRange(record.Position, 0, 1));
             Assert.Equal(14 * 24, control.Result.TimeSeries.Count);
         }
+
+        [Fact]
+        public void MomentaryStateAllowsConfiguredExcessOverFpu()
+        {
+            LoadCascadeSettings();
+            var t0 = new DateTime(2024, 4, 20, 6, 0, 0);
+            Func<double, DamControlInputData> input = level => new DamControlInputData
+            {
+                DamLevelMeasurements = new[]
+                {
+                    new DamLevelMeasurement { DamId = "1", DateTime = t0, Level = level },
+                    new DamLevelMeasurement { DamId = "1", DateTime = t0.AddHours(2), Level = level },
+                    new DamLevelMeasurement { DamId = "2", DateTime = t0, Level = 101.0 },
+                    new DamLevelMeasurement { DamId = "2", DateTime = t0.AddHours(2), Level = 101.0 }
+                },
+                ValveRecords = new[]
+                {
+                    new ValveRecord { DamId = "1", ValveId = "1", DateTime = t0, Position = 0.5 },
+                    new ValveRecord { DamId = "2", ValveId = "1", DateTime = t0, Position = 0 }
+                },
+                PreFloodingDamLevels = new DamLevelMeasurement[0]
+            };
+
+            // ФПУ 103,5 м, допустимое превышение по умолчанию 0,1 м: 103,55 м - только предупреждение, 103,7 м - отказ.
+            var task = DamControlModule.Execute(new MomentaryDamStateTask { InputData = input(103.55) });
+            Assert.True(task.IsResult);
+            Assert.Equal(103.55, task.Result.DamStates[0].Level);
+            Assert.Throws<LevelOutOfRangeException>(() => DamControlModule.Execute(new MomentaryDamStateTask { InputData = input(103.7) }));
+        }
     }
 }
