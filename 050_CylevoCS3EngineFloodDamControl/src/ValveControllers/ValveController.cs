@@ -100,6 +100,9 @@ namespace Cylevo.CS3.Engine.Flood.DamControl.ValveControllers
                 {
                     i++;
 
+                    if (i >= valveTable.Data.GetLength(0))
+                        break;
+
                     continue;
                 }
 
