@@ -696,7 +696,7 @@ namespace Cylevo.CS3.Engine.Flood.Freshet
             // Front and tail times build on the previous gauge's values, so the gauges must be
             // processed in downstream order.
             result.WaveFrontLagTime = Tif(previousGaugeResult.WaveFrontLagTime, l, previousGaugeResult.WaterGauge.FlowSpeed, Cf(result.WaterGauge.FlowDepth, formValleysFactor), journal);
-            result.WaveTailLagTime = Tix(previousGaugeResult.WaveTailLagTime, l, result.WaterGauge.FlowSpeed, journal);
+            result.WaveTailLagTime = Tix(previousGaugeResult.WaveTailLagTime, l, previousGaugeResult.WaterGauge.FlowSpeed, journal);
             result.FloodingDuration = T(result.WaveFrontLagTime, result.WaveTailLagTime, journal);
             // Here the peak flow is derived from the duration. That is the reverse of gauge 0,
             // where the duration follows from the given peak flow.
@@ -748,13 +748,13 @@ namespace Cylevo.CS3.Engine.Flood.Freshet
             // The front speed uses only the downstream gauge's normal depth.
             result.WaveFrontSpeed = Cf(lastGaugeResult.WaterGauge.FlowDepth, formValleysFactor, journal);
 
-            // Must follow the Length assignment, which it reads.
-            result.FloodAreas = S(lastGaugeResult.MaximumFlowWidth, result.Length, journal);
-
             result.FlowWidth = Bsb(lastGaugeResult.WaterGauge.FlowWidth, firstGaugeResult.WaterGauge.FlowWidth, journal);
             // Must follow the FlowWidth assignment, since it scales that mean width by the
             // downstream depth ratio.
             result.MaximumFlowWidth = Bsm(result.FlowWidth, lastGaugeResult.MaximumFloodingDepth, lastGaugeResult.WaterGauge.FlowDepth, formValleysFactor, journal);
+
+            // Must follow the Length and MaximumFlowWidth assignments, which it reads.
+            result.FloodAreas = S(result.MaximumFlowWidth, result.Length, journal);
 
             if (journal != null)
             {

@@ -75,22 +75,22 @@ namespace Cylevo.Tests.Engines
                 Assert.Equal(11.2444, gauges[0].MaximumFloodingDepth, 4);
                 Assert.Equal(109.7444, gauges[0].WaterLevelAtMaximumFloodingDepth, 4);
                 // Створ 1, L = 1 км: Cf = (9,81·2/2)^0,5 = 3,132092; Tf = 0 + 2·1/(3,6·(1 + 3,132092)) = 0,134449 ч;
-                // Tx = 600,5556 + 2·1/(3,6·0,8) = 601,25 ч; Qm = 2·W/(3,6·(Tx - Tf)) = 2·3e6/(3,6·601,115551) = 2772,6228 м3/с;
-                // Qb = Hb·Bb·Vb/((k+1)·τ) = 2·60·0,8/0,4 = 240; Hm = 2·(0,2·2772,6228/240)^0,374953 = 2,737815 м.
+                // Tx = 600,5556 + 2·1/(3,6·1) = 601,1111 ч; Qm = 2·W/(3,6·(Tx - Tf)) = 2·3e6/(3,6·600,976662) = 2773,2635 м3/с;
+                // Qb = Hb·Bb·Vb/((k+1)·τ) = 2·60·0,8/0,4 = 240; Hm = 2·(0,2·2773,2635/240)^0,374953 = 2,738052 м.
                 Assert.Equal(0.134449, gauges[1].WaveFrontLagTime, 6);
-                Assert.Equal(601.25, gauges[1].WaveTailLagTime, 4);
-                Assert.Equal(2772.6228, gauges[1].MaximumFlowRate, 3);
-                Assert.Equal(2.7378, gauges[1].MaximumFloodingDepth, 4);
+                Assert.Equal(601.1111, gauges[1].WaveTailLagTime, 4);
+                Assert.Equal(2773.264, gauges[1].MaximumFlowRate, 3);
+                Assert.Equal(2.7381, gauges[1].MaximumFloodingDepth, 4);
                 // Створ 2, L = 1,5 км: Cf = (9,81·2,5/2)^0,5 = 3,501785; Tf = 0,134449 + 3/(3,6·(0,8 + 3,501785)) = 0,328167 ч;
-                // Tx = 601,25 + 3/(3,6·0,7) = 602,440476 ч; Qm = 2·3,75e6/(3,6·602,112309) = 3460,0411 м3/с;
-                // Hm = 2,5·(0,2·3460,0411/306,25)^0,374953 = 3,393803 м; скорость гребня 0,65·0,7·(Hm/Hb)^(2/3) = 0,557839 м/с.
+                // Tx = 601,1111 + 3/(3,6·0,8) = 602,152778 ч; Qm = 2·3,75e6/(3,6·601,824611) = 3461,6951 м3/с;
+                // Hm = 2,5·(0,2·3461,6951/306,25)^0,374953 = 3,394411 м; скорость гребня 0,65·0,7·(Hm/Hb)^(2/3) = 0,557906 м/с.
                 Assert.Equal(0.328167, gauges[2].WaveFrontLagTime, 6);
-                Assert.Equal(602.440476, gauges[2].WaveTailLagTime, 5);
-                Assert.Equal(3460.0411, gauges[2].MaximumFlowRate, 3);
-                Assert.Equal(3.3938, gauges[2].MaximumFloodingDepth, 4);
-                Assert.Equal(0.5578, gauges[2].WaveCrestSpeed, 4);
-                // Площадь участка S = Bm·L/1000, Bm = Bb·Hm/Hb: 60·2,737815/2·1/1000 + 70·3,393803/2,5·1,5/1000 = 0,224674.
-                Assert.Equal(0.22467, task.Result.TotalFloodingArea, 5);
+                Assert.Equal(602.152778, gauges[2].WaveTailLagTime, 5);
+                Assert.Equal(3461.6951, gauges[2].MaximumFlowRate, 3);
+                Assert.Equal(3.3944, gauges[2].MaximumFloodingDepth, 4);
+                Assert.Equal(0.5579, gauges[2].WaveCrestSpeed, 4);
+                // Площадь участка S = Bsm·L/1000, Bsm = (Bb1 + Bb2)/2·Hm2/Hb2: 55·2,738052/2·1/1000 + 65·3,394411/2,5·1,5/1000 = 0,207678.
+                Assert.Equal(0.20768, task.Result.TotalFloodingArea, 5);
 
                 // Зона затопления: уровень 109,74 м у створа 0 заливает долину до столбцов 7..24 (рельеф до 109,5 м).
                 Assert.Equal(3857, task.Result.CoordSystemCode);
