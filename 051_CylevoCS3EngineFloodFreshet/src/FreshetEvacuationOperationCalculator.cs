@@ -243,7 +243,7 @@ namespace Cylevo.CS3.Engine.Flood.Freshet
             {
                 _PlanEvacuation(forces, floodZonePrimitive.ToWkt(), geoProvider, coordSystemCode,
                     evacueeObjectList, floatingCraft, landTransport,
-                    evacuationTime, (int)powerOfSalvation);
+                    evacuationTime, forces.PowerOfSalvation);
             }
 
             forces.EvacuationTime = evacuationTime;
