@@ -354,9 +354,9 @@ namespace Cylevo.CS3.Engine.Flood.Freshet
 					}
 				});
 
-			// This writes the heat-network squad count into the sewerage field, replacing the
-			// value the sewerage step set earlier.
-			_Result.SewerageSquadsNumber = squadsNumber;
+			// This writes the heat-network squad count into its own field, leaving the
+			// value the sewerage step set earlier in place.
+			_Result.HeatSupplyNetworkSquadsNumber = squadsNumber;
 		}
 
 		private void _RepairRoads(FreshetRepairOperationsInputData inputData)

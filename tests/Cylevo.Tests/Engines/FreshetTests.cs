@@ -231,6 +231,9 @@ namespace Cylevo.Tests.Engines
             Assert.Equal(85, result.MagistralPowerLinesSquadsNumber);
             Assert.Equal(17, result.CommunicationLinkSquadsNumber);
             Assert.Equal(3, result.WaterSupplyNetworkSquadsNumber);
+            // Канализация - те же 2 аварии: 3 звена; теплосети ceil(0,75·1 км2) = 1 авария: ceil(30·1·1,875·2/(4·25)) = 2.
+            Assert.Equal(3, result.SewerageSquadsNumber);
+            Assert.Equal(2, result.HeatSupplyNetworkSquadsNumber);
         }
     }
 }
