@@ -241,7 +241,9 @@ namespace Cylevo.CS3.Engine.FloodZone
                 // been moved.
                 for (int ii = _LastItem; ii >= _InsertPosition; ii--)
                 {
-                    _Cycle[ii + _InsertOffset - _Offset] = _Cycle[ii];
+                    Stack<T> _Moved = _Cycle[ii];
+                    _Cycle[ii] = null;
+                    _Cycle[ii + _InsertOffset - _Offset] = _Moved;
                 }
             }
             else
@@ -249,7 +251,9 @@ namespace Cylevo.CS3.Engine.FloodZone
                 // Moving left copies from the bottom up for the same reason.
                 for (int ii = _InsertPosition; ii <= _LastItem; ii++)
                 {
-                    _Cycle[ii + _InsertOffset - _Offset] = _Cycle[ii];
+                    Stack<T> _Moved = _Cycle[ii];
+                    _Cycle[ii] = null;
+                    _Cycle[ii + _InsertOffset - _Offset] = _Moved;
                 }
             }
             #endregion
