@@ -176,10 +176,12 @@ namespace Cylevo.CS3.Engine.FloodZone
             {
                 int vertexIndex = keyValue.Key;
                 FloodPoint floodPoint = keyValue.Value;
+                if (double.IsNaN(floodPoint.FloodLevel))
+                    continue;
                 _DistanceVector[vertexIndex] = 0f;
                 // Heights are stored as the level above the vertex level, so interpolation works
                 // on depth rather than absolute level.
-                _FloodHeightVector[vertexIndex] = (float)(floodPoint.FloodLevel - _RiverVertices[vertexIndex].Level);
+                _FloodHeightVector[vertexIndex] = (float)(floodPoint.HeightSystem == HeightSystem.Baltic ? floodPoint.FloodLevel - _RiverVertices[vertexIndex].Level : floodPoint.FloodLevel);
                 // A marker without its own radius uses the default Radius.
                 _RadiusVector[vertexIndex] = (float)(floodPoint.MaxRadius ?? Radius);
             }

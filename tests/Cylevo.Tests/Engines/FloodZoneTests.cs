@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Cylevo.CS3.Engine.FloodZone;
 using Cylevo.CS3.Provider.Relief.File;
 using Cylevo.InterMap;
@@ -80,6 +81,35 @@ namespace Cylevo.Tests.Engines
             {
                 File.Delete(path);
             }
+        }
+
+        [Fact]
+        public void RiverNetInterpolatorCarriesRelativeLevelsAlongRiver()
+        {
+            LoadSettings(new Dictionary<string, MapObject[]>(), "<freshetTask/>");
+            // Река из 6 вершин через 100 м вдоль оси X с отметками уреза 100, 99, ..., 95 м; вершина 5 - устье.
+            RiverVertex[] vertices = Enumerable.Range(0, 6).Select(i => new RiverVertex
+            {
+                Point = new PointD(i * 100, 0),
+                Level = 100 - i,
+                Next = i < 5 ? i + 1 : -1,
+                Branch = -1,
+                DistanceToNext = i < 5 ? 100 : 0
+            }).ToArray();
+            var interpolator = new RiverNetFloodInterpolator { HeightStep = 0.1, SearchTolerance = 10, Radius = 500 };
+
+            // Уровни 1,5 м над урезом (относительная система) в вершинах 0 и 4, в устье уровень не измерен.
+            interpolator.Begin(vertices);
+            interpolator.AddFloodPoint(new FloodPoint(0, 0, 1.5, HeightSystem.Relative));
+            interpolator.AddFloodPoint(new FloodPoint(400, 0, 1.5, HeightSystem.Relative));
+            interpolator.AddFloodPoint(new FloodPoint(500, 0, double.NaN, HeightSystem.Relative));
+            FloodPoint[] points = interpolator.End();
+
+            // Между вершинами 0 и 4 вода везде на 1,5 м выше уреза: 101,5 м в точке x = 0, 97,5 м в точке x = 400.
+            Assert.Contains(points, point => point.Point.X == 100);
+            Assert.Contains(points, point => point.Point.X == 200);
+            foreach (FloodPoint point in points)
+                Assert.Equal(101.5 - point.Point.X / 100, point.FloodLevel, 4);
         }
     }
 }
