@@ -245,6 +245,11 @@ namespace Cylevo.CS3.Engine.ForestFire
                 // The forest grid must exist before CalculateFireGrid, which sizes FireGrid from
                 // it.
                 PrepareForestGridAndRelief(extent, reliefService);
+                if (ForestGrid == null)
+                {
+                    FireGrid = null;
+                    return FireGrid;
+                }
                 // Speed interpolators start from Weathers[0], so the input must contain at least
                 // one weather period.
                 PrepareForestFireSpeedCalculators();

@@ -39,16 +39,31 @@ namespace Cylevo.Tests.Engines
         }
 
         /// <summary>
+        /// Поставщик матрицы леса, у которого нет матрицы на район пожара
+        /// </summary>
+        public class NoForestMatrix : IReliefService
+        {
+            public NoForestMatrix(string initString, int coordSystemCode) { }
+            public string Name => "Нет матрицы леса";
+            public string Description => null;
+            public int CoordSystemCode => 3857;
+            public double GridStep => 10;
+            public ExtentD GetExtent() => new ExtentD(-10000, -10000, 10000, 10000, 3857);
+            public Task<double> ReliefPointAsync(PointD point) => Task.FromResult(0.0);
+            public Task<Grid> ReliefMatrixAsync(SpatialMatrixProperties properties) => Task.FromResult<Grid>(null);
+        }
+
+        /// <summary>
         /// Хвойный лес 2x2 км, очаг - квадрат 40x40 м в центре; верховой пожар, IV класс опасности,
         /// ветер 3 м/с с запада (направление 270°), прогноз на 1 ч, шаг сетки 10 м
         /// </summary>
-        private static ForestFireInputData LoadForest()
+        private static ForestFireInputData LoadForest(string taskSettings = "", string providersXml = "")
         {
             LoadSettings(new Dictionary<string, MapObject[]>
             {
                 [nameof(GeoLayerType.ForestLayer)] = new[] { Object("POLYGON((-1000 -1000, 1000 -1000, 1000 1000, -1000 1000, -1000 -1000))") },
                 [nameof(GeoLayerType.ForestCoverGridGenerated)] = new MapObject[0]
-            }, providersXml: $"<reliefProvider type=\"{typeof(FlatRelief).AssemblyQualifiedName}\"/>");
+            }, taskSettings, providersXml: $"<reliefProvider type=\"{typeof(FlatRelief).AssemblyQualifiedName}\"/>" + providersXml);
             var detection = new DateTime(2020, 7, 1, 12, 0, 0);
             var input = new ForestFireInputData
             {
@@ -123,5 +138,27 @@ namespace Cylevo.Tests.Engines
             Assert.Equal(-50, extent.YMin, 0.5);
             Assert.Equal(extent.XMax, Primitive.FromWkt(result.EmergencyZoneWkt).Extent.XMax);
         }
+
+        [Fact]
+        public void WithoutForestMatrixOnlyInitialZoneIsReturned()
+        {
+            var input = LoadForest("<forestFireTask useForestGrid=\"true\"/>",
+                $"<forestProvider type=\"{typeof(NoForestMatrix).AssemblyQualifiedName}\" coordSystemCode=\"3857\"/>");
+            var geoService = new InterMapGeoService();
+            new ForestFireService();
+
+            // Матрица леса включена в настройках, но на район очага её нет: сетки распространения нет.
+            var gridCalculator = new ForestFireGridCalculator { CoordinateSystemCode = 3857,
+                CalculationDistance = ForestFireModule.CalculationDistance, IsLimitByReliefExtent = ForestFireModule.IsLimitByReliefExtent };
+            var fireGrid = gridCalculator.Calculate(input, new FlatRelief(), geoService);
+            Assert.Null(fireGrid);
+
+            // Без сетки остаётся только очаг.
+            var result = new ForestFireZoneCalculator { CoordinateSystemCode = 3857 }.Calculate(input, geoService, fireGrid, gridCalculator.ForestGrid);
+            var zone = result.Zones.Single();
+            Assert.Equal(0, zone.Time);
+            Assert.Equal(20, Primitive.FromWkt(zone.FireZoneWkt).Extent.XMax, 3);
+        }
+
     }
 }
