@@ -116,13 +116,17 @@ namespace Cylevo.CS3.Engine.ForestFire
                 throw new ArgumentNullException("geoService");
             }
 
-            // reliefService is dereferenced here without a null check, so a null relief service
-            // throws NullReferenceException on this line.
+            // reliefService may be null when the calculation runs without terrain; the coordinate
+            // system code is taken from it only when it is present.
             ForestFireZoneCalculator zoneCalculator = new ForestFireZoneCalculator
             {
-                CoordinateSystemCode = reliefService.CoordSystemCode,
                 IsFillExtendedParameters = IsFillExtendedParameters
             };
+
+            if (reliefService != null)
+            {
+                zoneCalculator.CoordinateSystemCode = reliefService.CoordSystemCode;
+            }
 
             if (task.InputData.Weathers[0].FireHazard == Weather.FireHazardClass.I)
             {
@@ -131,9 +135,10 @@ namespace Cylevo.CS3.Engine.ForestFire
                 return;
             }
 
-            // Zero or negative codes throw, while Mercator and geographic codes only produce a
-            // trace warning, so calculation still proceeds in those systems.
-            _CheckCoordinateSystem(reliefService.CoordSystemCode);
+            // Zero (also without a relief service) or negative codes throw, while Mercator and
+            // geographic codes only produce a trace warning, so calculation still proceeds in
+            // those systems.
+            _CheckCoordinateSystem(reliefService?.CoordSystemCode ?? 0);
 
             ForestFireGridCalculator gridCalculator = new ForestFireGridCalculator
             {
