@@ -42,7 +42,7 @@ namespace Cylevo.CS3.Engine.ForestFire
             double nextHours = 0;
             int i = 0;
             // Each pass covers one weather interval, from its offset to the next record's offset
-            // from detection, or to time for the last record. Indexing assumes Weathers is
+            // from detection capped at time, or to time for the last record. Indexing assumes Weathers is
             // non-empty and that the offsets grow; if the next offset is not past the current one,
             // the duration is zero or negative.
             while (nextHours < time)
@@ -52,7 +52,7 @@ namespace Cylevo.CS3.Engine.ForestFire
 
                 if (i + 1 < inputData.Weathers.Count)
                 {
-                    nextHours = (inputData.Weathers[i + 1].DateTime - inputData.DetectionDateTime).TotalHours;
+                    nextHours = Math.Min((inputData.Weathers[i + 1].DateTime - inputData.DetectionDateTime).TotalHours, time);
                 }
                 else
                 {
