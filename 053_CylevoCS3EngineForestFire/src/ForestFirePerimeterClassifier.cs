@@ -78,16 +78,15 @@ namespace Cylevo.CS3.Engine.ForestFire
                     fullLength += length;
 
                     double projVal = _GetProjection(dx, dy, nx, ny);
-                    // Only the positive signed projection onto the wind normal counts as front.
+                    // Only the negative signed projection onto the wind normal counts as front.
                     // This is a projected length, not the segment length.
-                    if (projVal > 0)
+                    if (projVal < 0)
                     {
-                        frontLength += projVal;
+                        frontLength -= projVal;
                     }
 
                     // A segment is rear when its outward normal is within 45° of the direction
-                    // opposite the wind. Its whole length is added, so one segment can count
-                    // toward both front and rear.
+                    // opposite the wind. Its whole length is added.
                     if (_AngleDist(normAngle, direction + Math.PI) < REAR_ANGLE_DELTA_THRESHOLD)
                     {
                         rearLength += length;
@@ -102,8 +101,7 @@ namespace Cylevo.CS3.Engine.ForestFire
             forestFirePerimeter.Perimeter = fullLength;
             forestFirePerimeter.FrontLength = frontLength;
             forestFirePerimeter.RearLength = rearLength;
-            // Flanks are whatever remains after front and rear, so the value can go negative when
-            // front and rear overlap.
+            // Flanks are whatever remains after front and rear.
             forestFirePerimeter.FlangsLength = fullLength - frontLength - rearLength;
 
             return forestFirePerimeter;
