@@ -210,7 +210,7 @@ namespace Cylevo.CS3.Engine.ForestFire
 		{
 			// Rotates points by the wind direction (90 when missing) so the box is aligned with
 			// the wind, then rotates the corners back.
-			var windAngleInRadians = -(weather.Wind.Direction ?? 90) * Math.PI / 180;
+			var windAngleInRadians = -(weather.Wind?.Direction ?? 90) * Math.PI / 180;
 
 			var cos = Math.Cos(windAngleInRadians);
 			var sin = Math.Sin(windAngleInRadians);

@@ -160,5 +160,22 @@ namespace Cylevo.Tests.Engines
             Assert.Equal(20, Primitive.FromWkt(zone.FireZoneWkt).Extent.XMax, 3);
         }
 
+        [Fact]
+        public void ExtendedZoneParametersTakeWeatherWithoutWind()
+        {
+            var input = LoadForest();
+            // Погода без данных о ветре; сетки распространения нет, в результате только очаг.
+            input.Weathers[0].Wind = null;
+
+            var zoneCalculator = new ForestFireZoneCalculator { CoordinateSystemCode = 3857, IsFillExtendedParameters = true };
+            var result = zoneCalculator.Calculate(input, new InterMapGeoService(), null, null);
+
+            // Без ветра описывающий прямоугольник строится по осям (ветер 90°): это габарит очага 40x40 м.
+            var zone = (ForestFireZoneForSertification)result.Zones.Single();
+            Assert.Null(zone.Weather.Wind);
+            var box = Primitive.FromWkt(zone.BoundingBoxWkt).Extent;
+            Assert.Equal(20, box.XMax, 3);
+            Assert.Equal(-20, box.YMin, 3);
+        }
     }
 }
