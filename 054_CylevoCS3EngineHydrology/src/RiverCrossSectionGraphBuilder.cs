@@ -149,9 +149,8 @@ namespace Cylevo.CS3.Engine.Hydrology
                 // below.
                 if (vertixPrevHasConnect == false || vertixHasBrench == true)
                 {
-                    // The start's DistanceToNext is counted once here and again on the first pass
-                    // of the loop.
-                    double nextLength = _GeneralizedVertices[i].DistanceToNext;
+                    // The start's DistanceToNext is counted on the first pass of the loop.
+                    double nextLength = 0;
                     //Branch=-1 的点关联下一个点中可能有 Branch不为-1的点，所以不应包含进计算路径
                     int j = i;
                     while (j != -1)
