@@ -90,6 +90,11 @@ namespace Cylevo.CS3.Engine.Hydrology
             // segments are the same
             if (startCrossSection.Segment == endCrossSection.Segment)
             {
+                if (startCrossSection.Offset.HasValue && endCrossSection.Offset.HasValue
+                    && endCrossSection.Offset.Value < startCrossSection.Offset.Value)
+                {
+                    return null;
+                }
                 Primitive genericSegmentGeometry = startCrossSection.Segment.Geometry;
                 // Only a single-part line can be split by the point.
                 if (genericSegmentGeometry.Count != 1)
@@ -297,8 +302,8 @@ namespace Cylevo.CS3.Engine.Hydrology
                     // further down it are never considered.
                     if (orderedCrossSections.TryGetValue(outflowSegment, out var downstreamCrossSection))
                     {
-                        // Throws InvalidOperationException if the stored section has no offset.
-                        if (downstreamCrossSection.Offset.Value < minOffset)
+                        // A stored section without an offset is not a candidate.
+                        if (downstreamCrossSection.Offset.HasValue && downstreamCrossSection.Offset.Value < minOffset)
                         {
                             double? offset = downstreamCrossSection.Offset;
                             minOffset = offset.Value;
