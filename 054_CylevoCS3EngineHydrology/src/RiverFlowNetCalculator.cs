@@ -137,7 +137,7 @@ namespace Cylevo.CS3.Engine.Hydrology
                             double sumLength = length + polylineLength;
                             // Growth stops once the path length would reach MaxSumLength, which
                             // keeps the search bounded.
-                            if (d <= searchTolerance && sumLength < this.MaxSumLength)
+                            if (d <= searchTolerance && (this.MaxSumLength == null || sumLength < this.MaxSumLength))
                             {
                                 RiverNetSegment segment = new RiverNetSegment() { MapObject = mapObject };
                                 int index = this._Segments.Count;
@@ -253,7 +253,7 @@ namespace Cylevo.CS3.Engine.Hydrology
                             double d = GeoOp.Distance(this._Tail(mapObject.Geometry), head, this.CoordinateSystemCode);
                             double polylineLength = GeoOp.Length(mapObject.Geometry, this.CoordinateSystemCode);
                             double sumLength = length + polylineLength;
-                            if (d <= searchTolerance && sumLength < this.MaxSumLength)
+                            if (d <= searchTolerance && (this.MaxSumLength == null || sumLength < this.MaxSumLength))
                             {
                                 RiverNetSegment segment = new RiverNetSegment() { MapObject = mapObject };
                                 int index = this._Segments.Count;
