@@ -397,8 +397,8 @@ namespace Cylevo.CS3.Engine.Hydrology {
 					segmentHead.OutflowSegments = _AddSegmentToArray(segmentHead.OutflowSegments, newSegment);
 					segmentTail.InflowSegments = new RiverNetSegment[] { newSegment };
 					if (segmentHead.Offset != null) {
-						// Here segment.Length still refers to the original, uncut segment.
-						segmentTail.Offset = segmentHead.Offset + segment.Length;
+						// newSegment.Length is the length of the kept piece only.
+						segmentTail.Offset = segmentHead.Offset + newSegment.Length;
 					}
 					segments[segmentIndex] = newSegment;
 
