@@ -180,6 +180,8 @@ namespace Cylevo.CS3.Engine.Hydrology
 			// Added before the interior vertices, so its Next = count + 1 lands on the first
 			// interpolated vertex.
 			_AddStartJointVertex(segmentChain.First());
+			int firstInteriorIndex = _Vertices.Count;
+			int startIndex = firstInteriorIndex > verticesCount ? verticesCount : _JointVertices[segmentChain.First().Start];
 
 			foreach (var river in segmentChain)
 			{
@@ -233,7 +235,7 @@ namespace Cylevo.CS3.Engine.Hydrology
 			// If the last interior vertex is closer to the end than half a Step, it is removed and
 			// its gap is merged into its predecessor; a chain with only the start vertex keeps
 			// everything.
-			if (distanceToNextValue < Step * 0.5 || _Vertices.Count <= verticesCount + 1)
+			if (distanceToNextValue < Step * 0.5 || _Vertices.Count <= firstInteriorIndex)
 			{
 				remainingDistance = Step - distanceToNextValue;
 			}
@@ -243,9 +245,10 @@ namespace Cylevo.CS3.Engine.Hydrology
 				_Vertices.RemoveAt(_Vertices.Count - 1);
 			}
 
-			var temp = _Vertices[_Vertices.Count - 1];
+			int lastIndex = _Vertices.Count > firstInteriorIndex ? _Vertices.Count - 1 : startIndex;
+			var temp = _Vertices[lastIndex];
 			temp.DistanceToNext = (float)remainingDistance;
-			_Vertices[_Vertices.Count - 1] = temp;
+			_Vertices[lastIndex] = temp;
 
 			// Only the last segment's length is passed, so the end vertex's position is measured
 			// along that segment.
