@@ -25,6 +25,7 @@ namespace Cylevo.CS3.Engine.Hydrology
 			}
 
 			int[] destinationIndexes = new int[sourceVertices.Length];
+			var sourceIndexes = new List<int>();
 
 			// Генерация вершин назначения
 			for (int i = 0; i < sourceVertices.Length; i++)
@@ -38,6 +39,7 @@ namespace Cylevo.CS3.Engine.Hydrology
 					int destinationIndex = destinationVertices.Count;
 					destinationVertices.Add(sourceVertices[i]);
 					destinationIndexes[i] = destinationIndex;
+					sourceIndexes.Add(i);
 				}
 			}
 
@@ -49,11 +51,11 @@ namespace Cylevo.CS3.Engine.Hydrology
 				if (vertex.Next != -1)
 				{
 					// When the next vertex is removed, Next moves to a kept member of that
-					// vertex's Branch ring; if none remains, Next keeps its old source index.
+					// vertex's Branch ring; if none remains, Next is cleared.
 					if (destinationIndexes[vertex.Next] == -1)
 					{
 						// Если соседняя вершина должна быть удалена
-						int currentDestinationIndex = destinationIndexes[vertex.Next];
+						int currentDestinationIndex = vertex.Next;
 
 						// Попытка найти первую сохраняемую вершину в цепочке кратных вершин и установка её в качестве нового соседа
 						int objectIndex = sourceVertices[vertex.Next].Branch;
@@ -66,6 +68,10 @@ namespace Cylevo.CS3.Engine.Hydrology
 						{
 							vertex.Next = destinationIndexes[objectIndex];
 						}
+						else
+						{
+							vertex.Next = -1;
+						}
 					}
 					else
 					{
@@ -75,7 +81,7 @@ namespace Cylevo.CS3.Engine.Hydrology
 				}
 				if (vertex.Branch != -1)
 				{
-					int currentDestinationIndex = destinationIndexes[destinationIndex];
+					int currentDestinationIndex = sourceIndexes[destinationIndex];
 					int objectIndex = vertex.Branch;
 
 					// Skips removed ring members; if it comes back round to this vertex, the
