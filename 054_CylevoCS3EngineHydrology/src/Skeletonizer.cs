@@ -67,7 +67,7 @@ namespace Cylevo.CS3.Engine.Hydrology
 				// Cells that were never removed form the skeleton and are set back to 1.
 				foreach (var pos in _Grid.GetCellPositions())
 				{
-					if (_Grid[pos] == float.PositiveInfinity)
+					if (_Grid[pos] != 0)
 						_Grid[pos] = 1;
 				}
 			}
