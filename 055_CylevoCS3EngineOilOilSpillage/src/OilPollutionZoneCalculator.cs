@@ -74,14 +74,15 @@ namespace Cylevo.CS3.Engine.Oil.OilSpillage
             _WaterContactPoint = null;
             _CalculationArea.Clear();
             _Front.Clear();
+            _Queue = new PriorityQueue<float, Pos>();
 
             _ReducedOilHeight = _CalcReducedOilHeight(oilVolume);
-            // A neighbour may be at most this much higher than the current cell and still receive
-            // oil. For a relief step of 30, that allows 0.15 of rise.
-            _MaxRaise = relief.GridStep * CRITICAL_SLOPE;
 
             _ReliefGrid = relief.GetReliefBlockGrid(BLOCK_SIZE);
             _Step = _SelectGridStep(GridStep, relief);
+            // A neighbour may be at most this much higher than the current cell and still receive
+            // oil. For a working step of 30, that allows 0.15 of rise.
+            _MaxRaise = _Step * CRITICAL_SLOPE;
             // When the working step differs from the relief step, heights are sampled bilinearly
             // at cell coordinates. Otherwise the relief cells are read directly by index.
             _IsInterpolateRelief = _Step != relief.GridStep;
