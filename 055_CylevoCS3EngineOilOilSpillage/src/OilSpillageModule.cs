@@ -60,9 +60,9 @@ namespace Cylevo.CS3.Engine.Oil.OilSpillage
             if (pollutionZone == null || pollutionZone.IsEmpty)
             {
                 // An empty zone becomes an empty polygon when the oil went into water, or when the
-                // direct volume input is zero. Otherwise the zone falls back to a circle of
+                // spilled volume is zero. Otherwise the zone falls back to a circle of
                 // equivalent area.
-                if (result.WaterPollutionPoints.Length > 0 || task.InputData.Volume == 0)
+                if (result.WaterPollutionPoints.Length > 0 || volume == 0)
                 {
                     pollutionZone = PrimitiveFactory.EmptyPolygon(coordSys);
                 }
