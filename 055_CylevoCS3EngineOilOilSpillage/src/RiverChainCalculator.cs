@@ -192,15 +192,15 @@ namespace Cylevo.CS3.Engine.Oil.OilSpillage
                             var waterLength = distance - groundLength;
 
                             // Это та величина, которую мы будем минимизировать.
-                            var resultValue = waterLength * GROUND_DISTANCE_WEIGHT + groundLength;
+                            var resultValue = waterLength + groundLength * GROUND_DISTANCE_WEIGHT;
 
 
                             // Идея в том, чтобы минимизировать РАССТОЯНИЕ до реки, чтобы играло, но учитывать и точки на земле по пути,
                             // на которые нам ОЧЕНЬ не хочется натыкаться - чтобы не натыкаться на узкие булавки, которые через землю внутрь реки воткнулись
                             if (waterLength < RiverSearchTolerance && resultValue < minDistance)
                             {
-                                // For example, a distance of 20 with 5 on ground scores 15 × 10 +
-                                // 5 = 155. The lowest score wins.
+                                // For example, a distance of 20 with 5 on ground scores 15 + 5 ×
+                                // 10 = 65. The lowest score wins.
                                 minDistance = resultValue;
                                 nearestRiver = riverObject;
                                 nearestPointOnRiver = (PointD)currentNearestPointOnRiver;
