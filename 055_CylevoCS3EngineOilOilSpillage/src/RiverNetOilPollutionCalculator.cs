@@ -228,8 +228,8 @@ namespace Cylevo.CS3.Engine.Oil.OilSpillage
         private double _GetAdsorptionCoefficient(double riverWidth)
         {
             // Denominator grows linearly with width: 2 at 5 m, 100 at 50 m, so narrow rivers
-            // absorb far more per kilometre. Widths below about 4.08 m make it zero or negative.
-            double denominator = 2 + 98 * (riverWidth - 5) / 45;
+            // absorb far more per kilometre. Widths below 5 m are held at the 5 m value of 2.
+            double denominator = Math.Max(2, 2 + 98 * (riverWidth - 5) / 45);
             return 1 / denominator;
         }
     }

@@ -104,6 +104,16 @@ namespace Cylevo.Tests.Engines
             Assert.Same(wide, points.Last().Segment);
         }
 
+        [Fact]
+        public void RiverNarrowerThanFiveMetresAbsorbsOilAsFiveMetreRiver()
+        {
+            // Река 3 м поглощает, как река 5 м (0,5 на км): после 2 км остается 10·e^-1 = 3,6788 т,
+            // объем нефти по течению не растет.
+            var points = new RiverOilPollutionCalculator().Calculate(10, new[] { new RiverSegment { Width = 3, Length = 2000, Speed = 0.5 } });
+
+            Assert.Equal(new[] { 10, 3.6788 }, points.Select(p => Math.Round(p.Volume, 4)));
+        }
+
         private static Primitive Square(double x, double y, double half)
         {
             return Primitive.FromWkt(FormattableString.Invariant($"POLYGON(({x - half} {y - half},{x + half} {y - half},{x + half} {y + half},{x - half} {y + half},{x - half} {y - half}))"));
