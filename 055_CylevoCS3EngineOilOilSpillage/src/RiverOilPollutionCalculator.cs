@@ -51,7 +51,7 @@ namespace Cylevo.CS3.Engine.Oil.OilSpillage
 
                 remainingOilVolume -= lossVolume;
 
-                if (remainingOilVolume <= 1)
+                if (remainingOilVolume <= this.MinVolume)
                 {
                     break;
                 }
