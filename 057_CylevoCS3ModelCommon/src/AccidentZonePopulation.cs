@@ -149,13 +149,14 @@ namespace Cylevo.CS3.Model.Common
         {
             // Union drops duplicates by the element type's default equality, and ToList replaces
             // the list instance.
+            var addedChilds = childs.Except(ChildObjects).ToList();
             ChildObjects = ChildObjects.Union(childs).ToList();
 
             // Only an explicitly set total is adjusted. A derived total follows ChildObjects on
             // its own.
             if (_populationInAccidentZone != null)
             {
-                var withPopulation = childs.Where(o => o.PopulationInAccidentZone != null);
+                var withPopulation = addedChilds.Where(o => o.PopulationInAccidentZone != null);
                 if (withPopulation.Count() > 0)
                 {
                     _populationInAccidentZone += withPopulation.Sum(o => o.PopulationInAccidentZone);
@@ -165,7 +166,7 @@ namespace Cylevo.CS3.Model.Common
             // An explicitly set summary is adjusted in place by the newly added children only.
             if (_affectedPeopleInfo != null)
             {
-                var addInfo = GetAffectedPeopleInfo(childs);
+                var addInfo = GetAffectedPeopleInfo(addedChilds);
                 if (addInfo.AffectedPeople != null)
                 {
                     // If the stored AffectedPeople is null, the lifted += leaves it null.
