@@ -25,8 +25,8 @@ namespace Cylevo.CS3.Model.Common
         }
 
         /// <summary>
-        /// Makes a deep copy of the child tree. The Cast throws InvalidCastException if any child
-        /// is not an AffectedAddressObject. AffectedPeopleInfo is a class, so the clone shares the
+        /// Makes a deep copy of the child tree. Children that are not an AffectedAddressObject
+        /// are shared, not copied. AffectedPeopleInfo is a class, so the clone shares the
         /// same instance. PopulationInAccidentZone is read through the getter, so a derived total
         /// becomes a fixed value in the clone. The result is always of the base type, so subclass
         /// fields are not copied.
@@ -44,7 +44,7 @@ namespace Cylevo.CS3.Model.Common
                 ObjectType = this.ObjectType,
                 PopulationInAccidentZone = this.PopulationInAccidentZone,
                 Type = this.Type,
-                ChildObjects = this.ChildObjects.Cast<AffectedAddressObject>().Select(o => o.CloneAffectedAddressObject()).Cast<AffectedObject>().ToList()
+                ChildObjects = this.ChildObjects.Select(o => o is AffectedAddressObject ? ((AffectedAddressObject)o).CloneAffectedAddressObject() : o).ToList()
             };
         }
 
@@ -182,13 +182,14 @@ namespace Cylevo.CS3.Model.Common
             }
 
             // Union drops duplicates by default equality. The list instance is replaced.
+            var newChilds = childs.Distinct().Where(o => !ChildObjects.Contains(o)).ToList();
             ChildObjects = ChildObjects.Union(childs).ToList();
 
             // Only an explicitly set total is adjusted. A derived total already follows
             // ChildObjects.
             if (_populationInAccidentZone != null)
             {
-                var withPopulation = childs.Where(o => o.PopulationInAccidentZone != null);
+                var withPopulation = newChilds.Where(o => o.PopulationInAccidentZone != null);
                 if (withPopulation.Count() > 0)
                 {
                     _populationInAccidentZone += withPopulation.Sum(o => o.PopulationInAccidentZone);
@@ -199,7 +200,7 @@ namespace Cylevo.CS3.Model.Common
             // null under the lifted +=.
             if (_affectedPeopleInfo != null)
             {
-                var addInfo = GetAffectedPeopleInfo(childs);
+                var addInfo = GetAffectedPeopleInfo(newChilds);
                 if (addInfo.AffectedPeople != null)
                 {
                     _affectedPeopleInfo.AffectedPeople += addInfo.AffectedPeople.Value;
