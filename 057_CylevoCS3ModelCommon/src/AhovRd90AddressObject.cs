@@ -3,6 +3,7 @@ using System.Runtime.Serialization;
 
 namespace Cylevo.CS3.Model.Common
 {
+    [DataContract]
     public class AhovRd90AddressObject : AffectedAddressObject
     {
         public AhovRd90AddressObject()
