@@ -13,6 +13,9 @@ namespace Cylevo.CS3.Model.Common.DataAnnotation
         {
             var results = new List<ValidationResult>();
 
+            if (value == null)
+                return ValidationResult.Success;
+
             var context = new ValidationContext(value, null, null);
             Validator.TryValidateObject(value, context, results, true);
 
