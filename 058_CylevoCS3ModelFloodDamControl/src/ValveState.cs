@@ -15,10 +15,10 @@ namespace Cylevo.CS3.Model.Flood.DamControl
         /// <summary>
         /// Read-only values taken from DamState; they throw if DamState is null.
         /// </summary>
-        [DataMember]
+        [IgnoreDataMember]
         public DateTime Time => DamState.Time;
 
-        [DataMember]
+        [IgnoreDataMember]
         public Dam Dam => DamState.Object;
 
         [DataMember]
