@@ -81,7 +81,7 @@ namespace Cylevo.CS3.Model.Operations
 			else {
 				s += $"{minimum} - {maximum}";
 			}
-			if (!string.IsNullOrEmpty(this.Type.Units)) s += " " + this.Type.Units;
+			if (!string.IsNullOrEmpty(this.Units)) s += " " + this.Units;
 			return s;
 		}
 
