@@ -99,14 +99,15 @@ namespace Cylevo.CS3.Model.WaterSourcePollution
         }
     }
     /// <summary>
-    /// Immutable once built: the fields are set only in the constructor and exposed read-only. A
-    /// default instance has null Source and Result.
+    /// Immutable once built: the fields are set only in the constructor or by deserialization and
+    /// exposed read-only. A default instance has null Source and Result.
     /// </summary>
+    [DataContract]
     public struct UndefinedPollutionSourceTaskResultElement
     {
-        private PollutionSource _pollutionSource;
-        private WaterSourcePollutionResult _result;
-        private DateTime _startPollutionDateTime;
+        [DataMember(Name = "Source")] private PollutionSource _pollutionSource;
+        [DataMember(Name = "Result")] private WaterSourcePollutionResult _result;
+        [DataMember(Name = "StartPollutionDateTime")] private DateTime _startPollutionDateTime;
 
         public UndefinedPollutionSourceTaskResultElement(PollutionSource pollutionSource, WaterSourcePollutionResult result, DateTime startPollutionDateTime)
         {
