@@ -29,7 +29,7 @@ namespace Cylevo.CS3.Provider.Geo.InterMap
         /// <summary>
         /// Default output coordinate system used when the caller sets none.
         /// </summary>
-        public int CoordinateSystemCode { get; set; } = 4226;
+        public int CoordinateSystemCode { get; set; } = 4326;
 
         protected class Mapping
         {
