@@ -127,14 +127,14 @@ namespace Cylevo.CS3.Report.Common
         /// <summary>
         /// Получить населенные пункты
         /// </summary>
-        protected PopulatedLocalityInfo[]? GetPopulatedLocalities(TTask? task)
+        protected virtual PopulatedLocalityInfo[]? GetPopulatedLocalities(TTask? task)
         {
             return default;
         }
         /// <summary>
         /// Получить объекты, представляющие интерес
         /// </summary>
-        protected ObjectOfInterestInfo[]? GetObjectsOfInterest(TTask? task)
+        protected virtual ObjectOfInterestInfo[]? GetObjectsOfInterest(TTask? task)
         {
             return default;
         }
