@@ -103,12 +103,13 @@ namespace Cylevo.CS3.Report.Common
             {
                 throw new ArgumentException("angle");
             }
-            // Degrees, minutes, seconds and thousandths are each floored from the remainder. For
-            // example, 12.5 gives 12°30'00.000".
-            int d = (int)Math.Floor(angle);
-            int m = (int)Math.Floor((angle - d) * 60);
-            int s = (int)Math.Floor(((angle - d) * 60 - m) * 60);
-            int sec = (int)Math.Round((((angle - d) * 60 - m) * 60 - s) * 1000);
+            // The angle is rounded to thousandths of a second, then split into degrees, minutes,
+            // seconds and thousandths. For example, 12.5 gives 12°30'00.000".
+            long total = (long)Math.Round(angle * 3600000D);
+            int d = (int)(total / 3600000L);
+            int m = (int)(total / 60000L % 60L);
+            int s = (int)(total / 1000L % 60L);
+            int sec = (int)(total % 1000L);
             return $"{d}°{m:00}'{s:00}.{sec:000}\"";
         }
     }

@@ -196,6 +196,14 @@ namespace Cylevo.Tests.Reports
             }
         }
 
+        [Fact]
+        public void CoordinatesAreWrittenInWholeMinutesAndSeconds()
+        {
+            // 10,1° = 10°06'00.000"; 56,85° з. д. = 56°51'00.000" (доли градуса не точны в двоичной записи).
+            Assert.Equal("10°06'00.000\" СШ", ReportHelper.FormatLatitude(10.1));
+            Assert.Equal("56°51'00.000\" ЗД", ReportHelper.FormatLongitude(-56.85));
+        }
+
         private class DepthPlot : ReportPlot
         {
             protected override PlotModel GetPlotModel()
