@@ -37,6 +37,12 @@ namespace Cylevo.CS3.Service.Wcf.Jallavel.Model.Tasks
         [DataMember]
         public double SurfaceRoughness { get; set; } = 0.1;
 
+        [OnDeserializing]
+        private void SetSurfaceRoughnessDefault(StreamingContext context)
+        {
+            SurfaceRoughness = 0.1;
+        }
+
         [DataMember]
         public double ConcentrationHeight { get; set; }
 
