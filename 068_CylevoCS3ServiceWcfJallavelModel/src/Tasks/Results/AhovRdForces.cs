@@ -1,9 +1,10 @@
 namespace Cylevo.CS3.Service.Wcf.Jallavel.Model.Tasks.Results
 {
     /// <summary>
-    /// Has no DataContract attribute, so the DataMember attributes on its members do not decide
+    /// Has a DataContract attribute, so the DataMember attributes on its members decide
     /// what is serialized.
     /// </summary>
+    [System.Runtime.Serialization.DataContractAttribute]
     public class AhovRdForces : Forces
     {
         [System.Runtime.Serialization.DataMemberAttribute]
