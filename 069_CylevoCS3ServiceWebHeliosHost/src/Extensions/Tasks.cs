@@ -158,7 +158,7 @@ namespace Cylevo.CS3.Service.Web.HeliosHost.Extensions
                 {
                     throw new ArgumentOutOfRangeException("WaterLevel", String.Format("Прогнозируемый уровень воды на гидропосту '{0}' на время {1} превышает допустимый предел для региона ({2} м.). При необходимости можно изменить параметр maxFloodLevel у элемента freshetTask!", station.Name, predictionDateTime, CommonSettings.Instance.TaskSettings.FreshetTask.MaxFloodLevel));
                 }
-                else if (Math.Abs(wlLastValue) < 0.05)
+                else if (wlLastValue < 0)
                 {
                     wlLastValue = 0;
                     System.Diagnostics.Trace.TraceWarning(String.Format("Прогнозируемый уровень воды на гидропосту '{0}' на время {1} отрицательный. Принимаем значение 0 м.", station.Name, predictionDateTime));
@@ -804,9 +804,9 @@ namespace Cylevo.CS3.Service.Web.HeliosHost.Extensions
         /// <param name="forces">Силы и средства ликвидации последствий</param>
         public static void UpdateResult(this Service.Wcf.Jallavel.Model.Tasks.FreshetTask heliosTask, Model.Flood.Freshet.FreshetZoneTask internalTask, Model.Flood.Freshet.RequiredForce forces = null)
         {
-            // The reported maximum depth is the level of the first measuring point, not the
-            // largest one. First() throws if every station was skipped during conversion.
-            Double criticalWaterLayer = internalTask.InputData.MeasuringPoints.First().WaterLevel;
+            // The reported maximum depth is the largest level among the measuring points. Max()
+            // throws if every station was skipped during conversion.
+            Double criticalWaterLayer = internalTask.InputData.MeasuringPoints.Max(point => point.WaterLevel);
 
             heliosTask.Result = new Service.Wcf.Jallavel.Model.Tasks.Results.FreshetResults
             {

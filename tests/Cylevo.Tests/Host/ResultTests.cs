@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Cylevo.CS3.Configurations;
 using Cylevo.CS3.Model.AhovRd90;
 using Cylevo.CS3.Model.Operations;
@@ -62,6 +63,28 @@ namespace Cylevo.Tests.Host
             Assert.Equal(6, forces.Neutralization.CisternRoutQuantity);
             Assert.Equal(40, forces.Neutralization.TimeOfCisternWorkCycle);
             Assert.Null(forces.WaterCurtain);
+        }
+
+        [Fact]
+        public void FreshetGaugeBelowZeroCountsAsZeroAndMaxDepthIsDeepestGauge()
+        {
+            Assert.True(CommonSettings.FromXml(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Models", "Data", "Cylevo.CS3.Area.config")));
+            // Три гидропоста с одним измерением: оно и есть прогнозный уровень; отрицательный (-0,4 м) принимается за 0.
+            var heliosTask = new CS3.Service.Wcf.Jallavel.Model.Tasks.FreshetTask { PredictionDateTime = new DateTime(2024, 4, 15, 12, 0, 0) };
+            foreach (var level in new[] { 1.2, 2.5, -0.4 })
+            {
+                var station = new CS3.Service.Wcf.Jallavel.Model.GaugingStation { Name = "ГП " + level, Latitude = 59, Longitude = 30 };
+                station.Measurements.Add(new CS3.Service.Wcf.Jallavel.Model.WaterLevel { DateTime = new DateTime(2024, 4, 15, 6, 0, 0), Value = level });
+                heliosTask.GaugingStationCollection.Add(station);
+            }
+
+            var internalTask = heliosTask.ToInternalTask();
+            Assert.Equal(new[] { 1.2, 2.5, 0 }, internalTask.InputData.MeasuringPoints.Select(point => point.WaterLevel));
+
+            // Максимальная глубина в ответе - наибольший уровень по гидропостам (2,5 м), а не уровень первого.
+            internalTask.Result = new CS3.Model.Flood.Freshet.FreshetZoneResult();
+            heliosTask.UpdateResult(internalTask);
+            Assert.Equal(2.5, heliosTask.Result.MaxDepth);
         }
 
         [Fact]
