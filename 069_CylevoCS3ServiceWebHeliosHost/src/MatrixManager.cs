@@ -236,8 +236,8 @@ namespace Cylevo.CS3.Service.Web.HeliosHost
                 foreach (var description in descriptions)
                 {
                     // Each .mdf is handled independently; a file is deleted only when every
-                    // description in it has expired, otherwise it keeps listing the expired grids
-                    // whose files are already gone.
+                    // description in it has expired, otherwise it is rewritten with only the
+                    // descriptions that are still live.
                     if (description.ExpiredTime < beforeTime)
                     {
                         File.Delete(description.Path);
@@ -248,6 +248,14 @@ namespace Cylevo.CS3.Service.Web.HeliosHost
                     // An empty description list also satisfies All, so an .mdf with no entries is
                     // deleted too.
                     File.Delete(df);
+                }
+                else if (descriptions.Any(description => description.ExpiredTime < beforeTime))
+                {
+                    var xmlSerializer = new XmlSerializer(typeof(List<MatrixDescription>));
+                    using (var writer = XmlWriter.Create(df, new XmlWriterSettings() { Indent = true, Encoding = Encoding.UTF8 }))
+                    {
+                        xmlSerializer.Serialize(writer, descriptions.Where(description => description.ExpiredTime >= beforeTime).ToList());
+                    }
                 }
             }
         }
