@@ -9,6 +9,7 @@ namespace Cylevo.InterMap.GeoTiff {
 
 		public GeoTiffBlockGridProvider(string fileName, int channel = 0) {
 			_Tiff = Tiff.Open(fileName, "r");
+			try {
 
 			// читаем битность и формат пикселей
 			_BitsPerSample = _Tiff.GetField(TiffTag.BITSPERSAMPLE)[0].ToInt();
@@ -152,6 +153,10 @@ namespace Cylevo.InterMap.GeoTiff {
 
 				// данные считаем безразмерными
 				_Scale = 1.0;
+			}
+			} catch {
+				_Tiff?.Close();
+				throw;
 			}
 		}
 
