@@ -166,7 +166,7 @@ namespace Cylevo.InterMap.Geometry
 
         public static ExtentD FromExtent(ExtentF extent)
         {
-            return new ExtentD(extent.XMin, extent.YMin, extent.XMax, extent.YMax);
+            return new ExtentD(extent.XMin, extent.YMin, extent.XMax, extent.YMax, extent.CoordinateSystemCode);
         }
 
         public static ExtentD FromPoints(IEnumerable<PointD> points, int coordinateSystemCode = 0)
