@@ -36,10 +36,9 @@ namespace Cylevo.InterMap.Geometry
         public override object ConvertTo(
             ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType)
         {
-            // Unboxing to int succeeds only when value is a boxed int or a GeometryType whose
-            // underlying type is int.
+            // Converts a boxed int or a GeometryType of any underlying type to int.
             if (destinationType == typeof(int))
-                return (int)value;
+                return Convert.ToInt32(value);
 
             if (destinationType == typeof(string))
             {
@@ -80,7 +79,7 @@ namespace Cylevo.InterMap.Geometry
         public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
         {
             if (value is int)
-                return (GeometryType)value;
+                return (GeometryType)(int)value;
 
             if (value is string)
             {
