@@ -53,7 +53,7 @@ namespace Cylevo.InterMap.Geometry.Implementation
         else if (y2 > y1) // P1.y > maxY
           side = north;
         else
-          return true;
+          return false;
 
         while (true)
         {
