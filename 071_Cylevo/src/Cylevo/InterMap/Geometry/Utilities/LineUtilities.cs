@@ -2032,12 +2032,12 @@ namespace Cylevo.InterMap.Geometry.Utilities
 				{
 					PointF p = line[i];
 
-					// When the midpoint projects past the end p of this edge, only the edge length
+					// When the midpoint projects past the end p of this edge, its distance to p
 					// is compared. Otherwise det²/sqrLen is the squared perpendicular distance
 					// from the midpoint to the edge line.
 					if( ( cx - p.X ) * ( p.X - prev.X ) + ( cy - p.Y ) * ( p.Y - prev.Y ) > 0f )
 					{
-						if( ( p.X - prev.X ) * ( p.X - prev.X ) + ( p.Y - prev.Y ) * ( p.Y - prev.Y ) < sqrMinDist )
+						if( ( cx - p.X ) * ( cx - p.X ) + ( cy - p.Y ) * ( cy - p.Y ) < sqrMinDist )
 						{
 							return false;
 						}
