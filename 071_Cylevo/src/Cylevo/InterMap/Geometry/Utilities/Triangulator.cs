@@ -3023,7 +3023,7 @@ namespace Cylevo.InterMap.Geometry.Utilities
                             {
                                 if (m_isTimeLimit) ThrowTimeLimitException();
 
-                                Stack.Pop();
+                                pathSegment = Stack.Pop();
                                 m_Triangles[m_Edges[pathSegment].Adjacent].State = TriangleStates.None;
                             }
                             Stack.Push(minimumEdge);
