@@ -216,7 +216,7 @@ namespace Cylevo.InterMap.Geometry.Utilities
             int pos = 5;
             uint numPoints = _ReadUInt32(wkb, pos);
             pos += sizeof(uint);
-            if (pos + numPoints * (1 + sizeof(uint) + 2 * sizeof(double)) > wkb.Length) throw new InvalidGeometryFormatException();
+            if (pos + (long)numPoints * (1 + sizeof(uint) + 2 * sizeof(double)) > wkb.Length) throw new InvalidGeometryFormatException();
             var points = new PointF[numPoints];
             for (int i = 0; i < numPoints; i++)
             {
@@ -504,7 +504,7 @@ namespace Cylevo.InterMap.Geometry.Utilities
 
         private PointF[] _ReadPoints(byte[] wkb, ref int pos, uint numPoints)
         {
-            if (pos + 2 * numPoints * sizeof(double) > wkb.Length) throw new InvalidGeometryFormatException();
+            if (pos + 2L * numPoints * sizeof(double) > wkb.Length) throw new InvalidGeometryFormatException();
             var points = new PointF[numPoints];
             for (int i = 0; i < numPoints; i++)
             {
@@ -519,7 +519,7 @@ namespace Cylevo.InterMap.Geometry.Utilities
 
         private PointF[] _ReadPointsReverseBytes(byte[] wkb, ref int pos, uint numPoints)
         {
-            if (pos + 2 * numPoints * sizeof(double) > wkb.Length) throw new InvalidGeometryFormatException();
+            if (pos + 2L * numPoints * sizeof(double) > wkb.Length) throw new InvalidGeometryFormatException();
             var points = new PointF[numPoints];
             for (int i = 0; i < numPoints; i++)
             {
@@ -575,13 +575,24 @@ namespace Cylevo.InterMap.Geometry.Utilities
 
         private uint _ReadUInt32(Stream stream)
         {
-            stream.Read(_Buffer, 0, sizeof(uint));
+            _FillBuffer(stream, sizeof(uint));
             return BitConverter.ToUInt32(_Buffer, 0);
+        }
+
+        private void _FillBuffer(Stream stream, int count)
+        {
+            int offset = 0;
+            while (offset < count)
+            {
+                int read = stream.Read(_Buffer, offset, count - offset);
+                if (read <= 0) throw new InvalidGeometryFormatException();
+                offset += read;
+            }
         }
 
         private double _ReadDouble(Stream stream)
         {
-            stream.Read(_Buffer, 0, sizeof(double));
+            _FillBuffer(stream, sizeof(double));
             return BitConverter.ToDouble(_Buffer, 0);
         }
     }
