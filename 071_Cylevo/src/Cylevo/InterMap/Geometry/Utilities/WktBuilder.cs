@@ -356,7 +356,7 @@ namespace Cylevo.InterMap.Geometry.Utilities
 			// as a part.
 			if (_Stack.Count < 2) throw new InvalidOperationException();
 			var geometryType = _Stack.Peek();
-			if ((geometryType != OgcGeometryType.LineString) && (geometryType != OgcGeometryType.Point)) throw new InvalidOperationException();
+			if ((geometryType != OgcGeometryType.LineString) && (geometryType != OgcGeometryType.Point) && (geometryType != POLYGON_RING)) throw new InvalidOperationException();
 			this.End();
 		}
 
