@@ -314,7 +314,7 @@ namespace Cylevo.InterMap.Grids
 			set
 			{
 				// A write inside the cached block only marks it modified; the provider receives
-				// the data when the block is released on the next block change.
+				// the data when the block is released on the next block change or on Dispose.
 				int rowInCurBlock = row - _CurBlockRow;
 				int colInCurBlock = col - _CurBlockCol;
 				if (rowInCurBlock < 0 || rowInCurBlock >= _BlockSize || colInCurBlock < 0 || colInCurBlock >= _BlockSize)
@@ -814,6 +814,8 @@ namespace Cylevo.InterMap.Grids
 			{
 				if (_CurBlockRow != startRow || _CurBlockCol != startCol)
 					throw new Exception();
+				if (!lockedGrid.IsReadonly)
+					_IsModified = true;
 				return;
 			}
 			// Read-only locks are dropped without writing back.
@@ -922,8 +924,15 @@ namespace Cylevo.InterMap.Grids
 
 		public void Dispose()
 		{
-			// The provider is disposed with the grid. A block still held in _CurBlock is not
+			// The provider is disposed with the grid. A block still held in _CurBlock is
 			// released first.
+			if (_CurBlockRow != int.MinValue)
+			{
+				BlockProvider.ReleaseBlock(_CurBlockRow, _CurBlockCol, _CurBlock, _IsModified);
+				_CurBlockRow = int.MinValue;
+				_CurBlockCol = int.MinValue;
+				_IsModified = false;
+			}
 			IDisposable id = BlockProvider as IDisposable;
 			if (id != null)
 				id.Dispose();
