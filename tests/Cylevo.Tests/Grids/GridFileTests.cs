@@ -35,6 +35,17 @@ namespace Cylevo.Tests.Grids
                     Assert.Equal(new ExtentD(100, 200, 140, 240), blockGrid.Extent);
                     // посередине между центрами [2, 1] и [2, 2]: (21 + 22) / 2
                     Assert.Equal(21.5, blockGrid.GetBilinear(new PointD(120, 225)), 5);
+                    // за границей сетки отказывает и второе обращение, а не возвращает значение из прежнего блока
+                    Assert.Throws<System.InvalidOperationException>(() => blockGrid.GetNearest(new PointD(150, 225)));
+                    Assert.Throws<System.InvalidOperationException>(() => blockGrid.GetNearest(new PointD(150, 225)));
+                    Assert.Equal(21, blockGrid.GetNearest(new PointD(115, 225)));
+                }
+                using (var blockGrid = BlockGridF.OpenGSSurfer(path, 2))
+                {
+                    Assert.Equal(21f, blockGrid.GetNearest(new PointD(115, 225)));
+                    Assert.Throws<System.InvalidOperationException>(() => blockGrid.GetNearest(new PointD(150, 225)));
+                    Assert.Throws<System.InvalidOperationException>(() => blockGrid.GetNearest(new PointD(150, 225)));
+                    Assert.Equal(21f, blockGrid.GetNearest(new PointD(115, 225)));
                 }
             }
             finally

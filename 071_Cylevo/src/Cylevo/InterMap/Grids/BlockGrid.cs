@@ -391,7 +391,11 @@ namespace Cylevo.InterMap.Grids
 					_ExpandBounds(_CurBlockRow, _CurBlockCol, _BlockSize, _BlockSize);
 				}
 				else
+				{
+					_CurBlockRow = int.MinValue;
+					_CurBlockCol = int.MinValue;
 					throw new InvalidOperationException("Индекс вышел за допустимые пределы");
+				}
 			}
 			_CurBlock = BlockProvider.GetBlock(_CurBlockRow, _CurBlockCol);
 		}

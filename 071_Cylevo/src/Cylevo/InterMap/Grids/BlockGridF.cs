@@ -328,7 +328,11 @@ namespace Cylevo.InterMap.Grids
 				if (BlockProvider.IsAutoExpand())
 					_ExpandBounds(_CurBlockRow, _CurBlockCol, _BlockSize, _BlockSize);
 				else
+				{
+					_CurBlockRow = int.MinValue;
+					_CurBlockCol = int.MinValue;
 					throw new InvalidOperationException("Индекс вышел за допустимые пределы");
+				}
 			}
 			_CurBlock = BlockProvider.GetBlock(_CurBlockRow, _CurBlockCol);
 		}
@@ -468,6 +472,7 @@ namespace Cylevo.InterMap.Grids
 					for (int i = curStartRow1; i < curEndRow1; i++)
 						for (int j = curStartCol1; j < curEndCol1; j++)
 							_CurBlock[i, j] = (float)src[curStartRow + i, curStartCol + j];
+					_IsModified = true;
 				}
 		}
 
@@ -502,6 +507,7 @@ namespace Cylevo.InterMap.Grids
 					for (int i = curStartRow1; i < curEndRow1; i++)
 						for (int j = curStartCol1; j < curEndCol1; j++)
 							_CurBlock[i, j] = src[curStartRow + i, curStartCol + j];
+					_IsModified = true;
 				}
 		}
 
@@ -684,6 +690,8 @@ namespace Cylevo.InterMap.Grids
 				if (_CurBlockRow != startRow || _CurBlockCol != startCol)
 					ChangeCurBlock(startRow, startCol);
 				
+				if (lockMode != GridLockMode.ReadOnly && !IsReadonly)
+					_IsModified = true;
 				return new LockedGridF(this, _CurBlock, newStartPoint, _Step, _Step, lockMode == GridLockMode.ReadOnly);
 			}
 
@@ -817,10 +825,17 @@ namespace Cylevo.InterMap.Grids
 		#endregion
 
 		/// <summary>
-		/// Releases only the provider. A modified cached block is not released here first.
+		/// Releases the cached block to the provider first, then the provider itself.
 		/// </summary>
 		public void Dispose()
 		{
+			if (_CurBlockRow != int.MinValue)
+			{
+				BlockProvider.ReleaseBlock(_CurBlockRow, _CurBlockCol, _CurBlock, _IsModified);
+				_CurBlockRow = int.MinValue;
+				_CurBlockCol = int.MinValue;
+				_IsModified = false;
+			}
 			IDisposable df = BlockProvider as IDisposable;
 			if (df != null)
 				df.Dispose();
