@@ -81,5 +81,33 @@ namespace Cylevo.Tests.Grids
             Assert.Equal(6, GridOp.Max(grid, stroke), 5);
             Assert.True(double.IsNaN(GridOp.Max(grid, stroke, RasterizationFlags.Threshold50)));
         }
+
+        [Fact]
+        public void SmoothOfGridNarrowerThanKernel()
+        {
+            // Радиус 1.5 дает полуширину ядра 3 клетки: сетка 2x2 уже полуширины, 5x5 - уже двух полуширин.
+            // Веса на краях перенормируются, так что постоянное поле не меняется.
+            var small = new Grid(new double[,] { { 7, 7 }, { 7, 7 } });
+            GridOp.Smooth(small, 1.5, 1.5);
+            Assert.Equal(new double[,] { { 7, 7 }, { 7, 7 } }, small.Data);
+
+            var grid = new Grid(new Size(5, 5));
+            GridOp.Set(grid, 3.0);
+            GridOp.Smooth(grid, 1.5, 1.5);
+            for (int row = 0; row < 5; row++)
+                for (int col = 0; col < 5; col++)
+                    Assert.Equal(3, grid[row, col], 5);
+        }
+
+        [Fact]
+        public void TruncateKeepsAllCellsAboveThreshold()
+        {
+            // Сетка 6 строк x 3 столбца, выше порога 1 только клетки [3, 1] = 5 и [4, 1] = 6
+            var grid = new Grid(new Size(3, 6));
+            grid[3, 1] = 5;
+            grid[4, 1] = 6;
+            var cut = GridOp.Truncate(grid, 1);
+            Assert.Equal(new double[,] { { 5 }, { 6 } }, cut.Data);
+        }
     }
 }

@@ -447,7 +447,7 @@ namespace Cylevo.InterMap.Grids
 					// Left edge: j starts at -i so that line[i + j] never goes below index 0. The
 					// missing taps are left out and the result is divided by the sum of the taps
 					// actually used (sum3). Without this the edge cells would darken.
-					for (int i = 0; i < diamhorz; i++)
+					for (int i = 0; i < diamhorz && i < width; i++)
 					{
 						// Пересчитываем фильтр и применяем с новыми весами
 						double sum2 = 0;
@@ -485,7 +485,7 @@ namespace Cylevo.InterMap.Grids
 							// Пересчитываем фильтр и применяем с новыми весами
 							double sum2 = 0;
 							double sum3 = 0;
-							for (int j = -diamhorz; i + j < width; j++)
+							for (int j = Math.Max(-diamhorz, -i); i + j < width; j++)
 							{
 								sum2 += line[i + j] * wFilter[diamhorz + j];
 								sum3 += wFilter[diamhorz + j];
@@ -545,7 +545,7 @@ namespace Cylevo.InterMap.Grids
 					}
 
 					// Same edge renormalisation as the horizontal pass, applied to columns.
-					for (int i = 0; i < diamvert; i++)
+					for (int i = 0; i < diamvert && i < height; i++)
 					{
 						// Пересчитываем фильтр и применяем с новыми весами
 						double sum2 = 0;
@@ -577,7 +577,7 @@ namespace Cylevo.InterMap.Grids
 							// Пересчитываем фильтр и применяем с новыми весами
 							double sum2 = 0;
 							double sum3 = 0;
-							for (int j = -diamvert; i + j < height; j++)
+							for (int j = Math.Max(-diamvert, -i); i + j < height; j++)
 							{
 								sum2 += line[i + j] * wFilter[diamvert + j];
 								sum3 += wFilter[diamvert + j];
@@ -688,9 +688,9 @@ namespace Cylevo.InterMap.Grids
 		/// <returns></returns>
 		public static Grid Truncate(Grid grid, double threshold)
 		{
-			int startX = grid.Width - 1;
+			int startX = grid.Height - 1;
 			int endX = 0;
-			int startY = grid.Height - 1;
+			int startY = grid.Width - 1;
 			int endY = 0;
 
 			for (int x = 0; x < grid.Width; x++)
@@ -711,7 +711,7 @@ namespace Cylevo.InterMap.Grids
 						{
 							startY = x;
 						}
-						if (x > startY)
+						if (x > endY)
 						{
 							endY = x;
 						}
@@ -719,7 +719,7 @@ namespace Cylevo.InterMap.Grids
 				}
 			}
 
-			Grid ret = GetRectangle(grid, startX, startY, endX - startX, endY - startY);
+			Grid ret = GetRectangle(grid, startX, startY, endX - startX + 1, endY - startY + 1);
 			ret.SetModified();
 			return ret;
 		}
