@@ -757,8 +757,8 @@ namespace Cylevo.InterMap.Grids.Rasterization
                 {
                     float nextStop = Math.Min(nextX, minSegX);
 
-                    // With no sloped edge open, the cells up to the next event have constant
-                    // coverage hp and are emitted as one run.
+                    // With the slopes of the open edges summing to zero, the cells up to the next
+                    // event have constant coverage hp + x and are emitted as one run.
                     if (dx == 0.0 && cx == minSeg)
                     {
                         if (nextStop == float.PositiveInfinity)
@@ -768,9 +768,9 @@ namespace Cylevo.InterMap.Grids.Rasterization
 
                         int nextStopInt = (int)Math.Floor(nextStop);
 
-                        if (hp > 0.0)
+                        if (hp + x > 0.0)
                         {
-                            _RasterizingProcessor.ProcessScanLine(line, minSeg, nextStopInt, (float)(hp));
+                            _RasterizingProcessor.ProcessScanLine(line, minSeg, nextStopInt, (float)(hp + x));
                         }
 
                         minSeg = nextStopInt;
