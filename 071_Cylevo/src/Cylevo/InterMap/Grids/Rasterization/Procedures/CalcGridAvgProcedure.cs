@@ -40,14 +40,20 @@ namespace Cylevo.InterMap.Grids.Rasterization.Procedures
 		public override void ProcessScanLine(int row, int startCol, int endCol, float weight)
 		{
 			double g = 0.0;
+			int n = 0;
 			for (int i = startCol; i < endCol; i++)
 			{
-				g += this.Grid[row, i];
+				var v = this.Grid[row, i];
+				if (v != 0)
+				{
+					g += v;
+					n++;
+				}
 			}
 
 			_Sum += g * weight;
-			// The divisor is the total weight, so the result is a coverage-weighted mean.
-			_SumW += (endCol - startCol) * weight;
+			// The divisor is the total weight of non-zero cells, so the result is a coverage-weighted mean.
+			_SumW += n * weight;
 		}
 	}
 }
