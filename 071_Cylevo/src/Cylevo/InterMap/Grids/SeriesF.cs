@@ -45,11 +45,11 @@ namespace Cylevo.InterMap.Grids {
         throw new ArgumentException("Шаг дискретизации должен быть положительным и конечным");
       }
       // Both ends are snapped to whole multiples of the step, so the grid always lies on k*step.
-      // Example: interval 0.3..2.7 with step 0.5 gives start=1 and end=5, that is 5 points from
-      // 0.5 to 2.5.
+      // Example: interval 0.3..2.7 with step 0.5 gives start=0 and end=6, that is 7 points from
+      // 0 to 3.
       var invStep = 1d / step;
-      var start = (long) Math.Round(interval.Start * invStep);
-      var end = (long) Math.Round(interval.End * invStep);
+      var start = (long) Math.Floor(interval.Start * invStep);
+      var end = (long) Math.Ceiling(interval.End * invStep);
       // Measured in long so that a huge interval is caught by the check below instead of
       // overflowing int.
       var endIndex = end - start;
@@ -57,7 +57,7 @@ namespace Cylevo.InterMap.Grids {
         throw new ArgumentException("Слишком большой интервал (или маленький шаг) дискретизации");
       }
       // The point count includes both ends, hence +1. The start is rebuilt as index*step, so it
-      // can differ from interval.Start by up to half a step.
+      // can lie before interval.Start by less than one step.
       return new SeriesF((int) (endIndex + 1), start * step, step);
     }
 
