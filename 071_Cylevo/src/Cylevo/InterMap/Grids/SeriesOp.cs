@@ -593,7 +593,7 @@ namespace Cylevo.InterMap.Grids
 
             // The end bracket is checked next. Its crossing is kept only as a fallback in case no
             // crossing is found between the two brackets.
-            if (be < series.Count)
+            if (be < series.Count - 1)
             {
                 float ve1 = series[be], ve2 = series[be + 1];
                 if (value == ve1 && value == ve2) ret_end = series.Start + be * series.Step;
