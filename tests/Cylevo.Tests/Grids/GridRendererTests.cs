@@ -23,5 +23,17 @@ namespace Cylevo.Tests.Grids
                 Assert.Equal(Color.FromArgb(63, 63, 63).ToArgb(), image.GetPixel(2, 1).ToArgb());
             }
         }
+
+        [Fact]
+        public void UniformGridIsDrawnWhenRangeIsEmpty()
+        {
+            // Диапазон 5..5: значение 5 - первый цвет, 6 - выше диапазона, последний цвет
+            var grid = new Grid(new double[,] { { 5, 6 } });
+            using (var image = GridRenderer.Render(grid, 5, 5, Color.Black, Color.White))
+            {
+                Assert.Equal(Color.Black.ToArgb(), image.GetPixel(0, 0).ToArgb());
+                Assert.Equal(Color.White.ToArgb(), image.GetPixel(1, 0).ToArgb());
+            }
+        }
     }
 }

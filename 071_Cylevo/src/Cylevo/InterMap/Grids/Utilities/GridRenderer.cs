@@ -48,7 +48,7 @@ namespace Cylevo.InterMap.Grids.Utilities
 				for (int x = 0; x < width; x++)
 				{
 					var dz = (float)((grid[y, x] - minValue) * dk);
-					if (dz < 0.0)
+					if (!(dz >= 0.0))
 						rowPtr[x] = colors[0].ToArgb();
 					else if (dz >= lc)
 						rowPtr[x] = colors[lc].ToArgb();
@@ -136,7 +136,7 @@ namespace Cylevo.InterMap.Grids.Utilities
 						shadow = 1;
 
 					var dz = (float)((grid[y, x] - minValue) * dk);
-					if (dz < 0.0)
+					if (!(dz >= 0.0))
 						rowPtr[x] = colors[0].ToArgb();
 					else if (dz >= lc)
 						rowPtr[x] = colors[lc].ToArgb();
