@@ -419,7 +419,7 @@ namespace Cylevo.InterMap.Implementation
                         if ((((tailCross_1.X - tailP.X) * (tailCross_1.X - P.X)) + ((tailCross_1.Y - tailP.Y) * (tailCross_1.Y - P.Y)) < tailFar) &&
                             (((tailCross_1.X - tailP.X) * (tailCross_1.X - P.X)) + ((tailCross_1.Y - tailP.Y) * (tailCross_1.Y - P.Y)) < ((P.X - tailP.X) * (P.X - tailCross_1.X)) + ((P.Y - tailP.Y) * (P.Y - tailCross_1.Y))))
                         {
-                            _ChainBuffer.Add(new ChainPointF(P, (float)prefixLength));
+                            _ChainBuffer.Add(new ChainPointF(tailCross_1, (float)prefixLength));
                             return;
                         }
 
