@@ -315,12 +315,11 @@ namespace Cylevo.InterMap
         } // IntersectBy
 
         /// <summary>
-        /// Only the pair of two empty intervals is special-cased. Otherwise an empty argument is
-        /// compared as [0, 0].
+        /// An empty interval on either side gives false.
         /// </summary>
         public Boolean Contains(IntervalD otherInterval)
         {
-            if (this.IsEmpty && otherInterval.IsEmpty)
+            if (this.IsEmpty || otherInterval.IsEmpty)
             {
                 return false;
             }

@@ -290,7 +290,7 @@ namespace Cylevo.InterMap
 
         public Boolean Contains(IntervalF otherInterval)
         {
-            if (this.IsEmpty && otherInterval.IsEmpty)
+            if (this.IsEmpty || otherInterval.IsEmpty)
             {
                 return false;
             }
@@ -302,7 +302,7 @@ namespace Cylevo.InterMap
         /// </summary>
         public Boolean Contains(IntervalD otherInterval)
         {
-            if (this.IsEmpty && otherInterval.IsEmpty)
+            if (this.IsEmpty || otherInterval.IsEmpty)
             {
                 return false;
             }

@@ -291,16 +291,15 @@ namespace Cylevo.InterMap
 
         public Boolean Contains(IntervalI otherInterval)
         {
-            if (this.IsEmpty && otherInterval.IsEmpty) {
+            if (this.IsEmpty || otherInterval.IsEmpty) {
                 return false;
             }
-            // A non-empty interval contains an Empty argument only if it covers 0.
             return otherInterval.Start >= this.Start && !(otherInterval.End > this.End);
         } // Contains
 
         public Boolean Contains(IntervalF otherInterval)
         {
-            if (this.IsEmpty && otherInterval.IsEmpty) {
+            if (this.IsEmpty || otherInterval.IsEmpty) {
                 return false;
             }
             // The floating-point argument's End is compared inclusively against the exclusive End
@@ -310,7 +309,7 @@ namespace Cylevo.InterMap
 
         public Boolean Contains(IntervalD otherInterval)
         {
-            if (this.IsEmpty && otherInterval.IsEmpty) {
+            if (this.IsEmpty || otherInterval.IsEmpty) {
                 return false;
             }
             return otherInterval.Start >= this.Start && otherInterval.End <= this.End;
