@@ -18,9 +18,9 @@ namespace Cylevo.InterMap
         public static readonly IntervalI Empty = new IntervalI();
 
         /// <summary>
-        /// Start equals End here, so the constructor turns this into Empty.
+        /// The full axis range [Int32.MinValue, Int32.MaxValue).
         /// </summary>
-        public static readonly IntervalI MaxInterval = new IntervalI(Int32.MinValue, Int32.MinValue);
+        public static readonly IntervalI MaxInterval = new IntervalI(Int32.MinValue, Int32.MaxValue);
 
         /// <summary>
         /// An empty operand is ignored because Empty is [0, 0].
@@ -211,9 +211,9 @@ namespace Cylevo.InterMap
             if (this.IsEmpty || otherInterval.IsEmpty) {
                 return false;
             }
-            // This also returns true when the intervals only share the exclusive end point, such
+            // This returns false when the intervals only share the exclusive end point, such
             // as [0, 2) and [2, 4).
-            return otherInterval.Start <= this.End && !(this.Start > otherInterval.End);
+            return otherInterval.Start < this.End && this.Start < otherInterval.End;
         } // IntersectsWith
 
         /// <summary>
