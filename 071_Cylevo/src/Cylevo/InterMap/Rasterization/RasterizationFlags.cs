@@ -28,7 +28,7 @@ namespace Cylevo.InterMap.Rasterization
         /// <summary>
         /// Non zero winding rule
         /// </summary>
-        NonZero = 0x100,
+        NonZero = 0x02,
 
         /// <summary>
         /// The threshold sits in bits 8–15. For example, 0x3F &lt;&lt; 8 is 0x3F00.
@@ -37,7 +37,7 @@ namespace Cylevo.InterMap.Rasterization
 
         Threshold50 = 0x7F << 8,
 
-        Threshold75 = 0xAF << 8,
+        Threshold75 = 0xBF << 8,
 
         Threshold100 = 0xFF << 8,
 
