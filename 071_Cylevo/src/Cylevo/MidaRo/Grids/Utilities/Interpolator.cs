@@ -60,10 +60,9 @@ namespace Cylevo.InterMap.Grids.Utilities
                 lastLeftIndexes[curRow] = -1;
                 lastRightIndexes[curRow] = 0;
                 var sum = 0.0;
-                var cellLeftValue = cells[curRow, 0];
-                double sum1 = cellLeftValue.U;
+                double sum1 = 0.0;
                 var count = 0;
-                var count1 = 1;
+                var count1 = 0;
                 for (var curCol = 0; curCol < nCols; curCol++)
                 {
                     for (var vertRow = vertBottom; vertRow <= vertTop; vertRow++)
