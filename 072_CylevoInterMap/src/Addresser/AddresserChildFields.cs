@@ -224,7 +224,7 @@ namespace Cylevo.InterMap.Addresser
             // dictionary is lost on round trip.
             info.AddValue(
                 dicSerializationName,
-                _dic, typeof(Dictionary<ClassifierType, Guid>));
+                _dic, typeof(Dictionary<ClassifierType, List<Guid>>));
             info.AddValue(
                 listSerializationName,
                 _list, typeof(List<ClassifierType>));
