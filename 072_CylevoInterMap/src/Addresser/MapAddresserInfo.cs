@@ -107,10 +107,11 @@ namespace Cylevo.InterMap.Addresser
                 base.SetValue(info);
                 _map = info._map;
                 _tableLink = info._tableLink;
-                // The outer dictionary is a new instance, but the Guid lists inside it are the
-                // same list objects as in the source, so adding to one key's list changes both
-                // instances.
-                _fieldDic = new Dictionary<ClassifierType, List<Guid>>(info._fieldDic);
+                // The outer dictionary is a new instance, and each Guid list inside it is copied
+                // too, so adding to one key's list changes only this instance.
+                _fieldDic = new Dictionary<ClassifierType, List<Guid>>();
+                foreach (KeyValuePair<ClassifierType, List<Guid>> item in info._fieldDic)
+                    _fieldDic.Add(item.Key, item.Value == null ? null : new List<Guid>(item.Value));
                 // A new wrapper is built over the copied dictionary so it does not point at the
                 // source's dictionary.
                 _fields = new AddresserChildFields(_fieldDic, _field);
