@@ -119,11 +119,13 @@ namespace Cylevo.InterMap
         }
 
         /// <summary>
-        /// Unlike SetLoaded, a box outside the extent is not rejected here, so its edges are only
-        /// clamped on one side before they are indexed.
+        /// As in SetLoaded, a box fully outside the extent clears nothing; otherwise its edges are
+        /// clamped before they are indexed.
         /// </summary>
         public void SetUnloaded(double xmin, double ymin, double xmax, double ymax) 
         {
+            if (xmax < Extent.XMin || xmin > Extent.XMax || ymax < Extent.YMin || ymin > Extent.YMax)
+                return;
             if (xmax == xmin)
                 xmax = xmin = Math.Min(Extent.XMax - _StepX / 4f, xmax);
             else 
