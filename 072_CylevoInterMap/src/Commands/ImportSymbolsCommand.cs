@@ -279,7 +279,7 @@ namespace Cylevo.InterMap.Commands
                                     OnFinish();
                                     return;
                                 }
-                                add = true;
+                                add = !this._existingSymbols.ContainsKey(this._GetSymbolKey(insertedSymbol));
                             }
                         }
 
