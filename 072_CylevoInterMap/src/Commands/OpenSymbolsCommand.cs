@@ -162,10 +162,6 @@ namespace Cylevo.InterMap.Commands
 				OnFinish();
 				return;
 			}
-			finally
-			{
-				OnFinish();
-			}
 		}
 
 
