@@ -32,6 +32,7 @@ namespace Cylevo.InterMap.Commands
         private ThematicMap currentThematicMap = null;
         private Map currentMap = null;
         private Project project = null;
+        private List<KeyValuePair<ThematicLayer, List<string>>> pendingPlacers = new List<KeyValuePair<ThematicLayer, List<string>>>();
 
         /// <summary>
         /// Получить имя свойства из анонимного класса.
@@ -274,8 +275,21 @@ namespace Cylevo.InterMap.Commands
                 Read(thematicMap, jobj, () => thematicMap.TranslateToTranslit);
 
                 currentThematicMap = thematicMap;
+                pendingPlacers.Clear();
 
                 ReadCollection(() => thematicMap.ThematicLayers, jobj["thematicLayers"].CreateReader(), typeof(ThematicLayer), serializer);
+
+                foreach (var pending in pendingPlacers)
+                {
+                    var selItems = pending.Value.Select((n) => currentThematicMap.ThematicLayers.FindByName(n).FirstOrDefault())
+                        .Where((tl) => tl != null).ToArray();
+
+                    foreach (var item in selItems)
+                    {
+                        pending.Key.AddPlacerObject(item);
+                    }
+                }
+                pendingPlacers.Clear();
                 thematicMap.ThematicLayers.RecalcColors();
 
                 return thematicMap;
@@ -427,13 +441,7 @@ namespace Cylevo.InterMap.Commands
 
                 if (renderersString != null && renderersString.Any())
                 {
-                    var selItems = renderersString.Select((n) => currentThematicMap.ThematicLayers.FindByName(n).FirstOrDefault())
-                        .Where((tl) => tl != null).ToArray();
-
-                    foreach (var item in selItems)
-                    {
-                        layer.AddPlacerObject(item);
-                    }
+                    pendingPlacers.Add(new KeyValuePair<ThematicLayer, List<string>>(layer, renderersString));
                 }
 
                 var objectClassName = jobj["objectClass"].Value<string>();

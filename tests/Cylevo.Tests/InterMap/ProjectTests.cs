@@ -45,6 +45,28 @@ namespace Cylevo.Tests.InterMap
             return command.Project;
         }
 
+        /// <summary>
+        /// Добавляет к карте проекта тематическую карту из двух слоёв класса "Жилые": подписи
+        /// второго слоя не должны перекрывать ни объекты первого, ни свои.
+        /// </summary>
+        private static ThematicMap AddThematicMap(Project project)
+        {
+            Map map = (Map)project.Maps.Cast<InterMapObject>().Single();
+            Layer layer = (Layer)((Storage)project.Storages.Cast<InterMapObject>().Single()).Layers.Cast<InterMapObject>().Single();
+            ObjectClass objectClass = (ObjectClass)layer.ObjectClasses.Cast<InterMapObject>().Single();
+            var thematicMap = new ThematicMap();
+            map.ThematicMaps.Add(thematicMap);
+            var blocks = new ThematicLayer { Name = "Кварталы" };
+            var houses = new ThematicLayer { Name = "Дома" };
+            foreach (ThematicLayer thematicLayer in new[] { blocks, houses })
+            {
+                thematicMap.ThematicLayers.Add(thematicLayer);
+                new SetThematicLayerPropertiesCommand { ThematicLayer = thematicLayer, NewObjectClass = objectClass }.Execute();
+            }
+            new AddPlacerObjectsCommand { ThematicLayer = houses, PlacerObjectsToAdd = new[] { blocks, houses } }.Execute();
+            return thematicMap;
+        }
+
         private static void AssertStorageWithObjectClass(Project project)
         {
             Storage storage = (Storage)project.Storages.Cast<InterMapObject>().Single();
@@ -66,6 +88,7 @@ namespace Cylevo.Tests.InterMap
             File.WriteAllText(source, PROJECT_JSON, Encoding.UTF8);
             Project project = Open(source);
             AssertStorageWithObjectClass(project);
+            AddThematicMap(project);
 
             // Записывается с настройками чтения ProjectOpenCommand, но ссылки сохраняются только
             // у объектов: списки полей слоя ProjectConverter читает как простые массивы JSON.
@@ -85,6 +108,9 @@ namespace Cylevo.Tests.InterMap
             Map map = (Map)loaded.Maps.Cast<InterMapObject>().Single();
             Assert.Equal("Центр", map.Extents.ToArray().Single().Name);
             Assert.Equal(new[] { 1000f, 100000f }, map.Scales.ToArray().Select(scale => scale.Value));
+            // Ссылка тематического слоя на самого себя разрешается, когда прочитан весь список слоёв.
+            ThematicLayer houses = map.ThematicMaps.ToArray().Single().ThematicLayers.FindByName("Дома").Single();
+            Assert.Equal(new[] { "Кварталы", "Дома" }, houses.PlacerObjects.Select(thematicLayer => thematicLayer.Name));
             // Поставщика "WFS Provider" нет (или он отказывает без лицензии), источник слоя не
             // найден, но имя его таблицы сохраняется.
             Assert.Equal("houses", ((Layer)((Storage)loaded.Storages.Cast<InterMapObject>().Single()).Layers.Cast<InterMapObject>().Single()).SourceTableName);
