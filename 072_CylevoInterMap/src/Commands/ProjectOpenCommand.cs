@@ -234,9 +234,9 @@ namespace Cylevo.InterMap.Commands
 
 							if (args.Cancel)
 							{
-								// Cancelling the login leaves Project set to the already
-								// deserialised project, yet OnOpen and the provider assignment are
-								// skipped.
+								// Cancelling the login clears the already deserialised project;
+								// OnOpen and the provider assignment are skipped.
+								Project = null;
 								return;
 							}
 
