@@ -81,8 +81,10 @@ namespace Cylevo.InterMap.Commands
 			{
 				// Storing comes before setting, so Cancel can still restore the old values if
 				// SetProperties throws partway through.
+				OnBeforeExecute();
 				StoreProperties();
 				SetProperties();
+				OnExecuted();
 			}
 			catch (System.Exception exception)
 			{
