@@ -558,11 +558,11 @@ namespace Cylevo.InterMap
                     }
                     continue;
                 }
-                list.Add(_TextColumnName);
+                list.Add(text2);
             }
             if (!string.IsNullOrEmpty(_Format))
             {
-                if (Regex.IsMatch(_Format, "\\{\\d\\}") && list.Count > 0)
+                if (Regex.IsMatch(_Format, "\\{\\d[^}]*\\}") && list.Count > 0)
                 {
                     try
                     {
@@ -588,7 +588,7 @@ namespace Cylevo.InterMap
             {
                 text = string.Concat(list);
             }
-            if (ThematicLayer.ThematicMap.TranslateToTranslit)
+            if (ThematicLayer.ThematicMap != null && ThematicLayer.ThematicMap.TranslateToTranslit)
             {
                 text = ToTranslit(text);
             }
@@ -598,7 +598,7 @@ namespace Cylevo.InterMap
         protected virtual GraphicsPath CreateStringPath(IMapObjectSemantics semantics)
         {
             _TextPathBuilder.SetFont(Font);
-            _TextPathBuilder.Space = Space;
+            _TextPathBuilder.Space = Space / 100f;
             var str = GetString(semantics);
 
             if (str == null)
