@@ -348,12 +348,14 @@ namespace Cylevo.InterMap
 
 		private void button_Properties_Click(object sender, System.EventArgs e)
 		{
-			EllipsoidDialog dialog = new EllipsoidDialog(listBox_Ellipsoid.SelectedItem as Ellipsoid);
+			Ellipsoid selected = listBox_Ellipsoid.SelectedItem as Ellipsoid;
+			EllipsoidDialog dialog = new EllipsoidDialog(selected);
 			dialog.Location = new System.Drawing.Point(this.Left + 32, this.Top + 32);
 			if(dialog.ShowDialog() == DialogResult.OK)
 			{
 				// Refilled because a renamed ellipsoid must be re-sorted in the list.
 				FillListBox();
+				this.listBox_Ellipsoid.SelectedItem = selected;
 				AjustControls();
 			}
 			dialog.Dispose();
