@@ -1120,8 +1120,8 @@ namespace Cylevo.InterMap
 		}
 
 		/// <summary>
-		/// Standard binary-tree deletion. A node with two children is replaced by the rightmost
-		/// node of its left subtree, which keeps the ordering by hash.
+		/// Standard binary-tree deletion. A node with two children is replaced by the leftmost
+		/// node of its right subtree, which keeps the ordering by hash.
 		/// </summary>
 		private void RemoveSubelement(int tree, int parent, int element)
 		{
@@ -1140,29 +1140,29 @@ namespace Cylevo.InterMap
 			}
 			else
 			{
-				newNode = m_Subelements[node].Left;
-				int rightNode = m_Subelements[newNode].Right;
+				newNode = m_Subelements[node].Right;
+				int leftNode = m_Subelements[newNode].Left;
 
-				if (rightNode == NIL)
+				if (leftNode == NIL)
 				{
-					m_Subelements[node].Left = m_Subelements[newNode].Left;
+					m_Subelements[node].Right = m_Subelements[newNode].Right;
 				}
 				else
 				{
-					int previousRightNode = newNode;
-					newNode = rightNode;
+					int previousLeftNode = newNode;
+					newNode = leftNode;
 
 					while( true )
 					{
-						rightNode = m_Subelements[newNode].Right;
-						if (rightNode == NIL)
+						leftNode = m_Subelements[newNode].Left;
+						if (leftNode == NIL)
 							break;
 
-						previousRightNode = newNode;
-						newNode = rightNode;
+						previousLeftNode = newNode;
+						newNode = leftNode;
 					}
 
-					m_Subelements[previousRightNode].Right = m_Subelements[newNode].Left;
+					m_Subelements[previousLeftNode].Left = m_Subelements[newNode].Right;
 				}
 
 				m_Subelements[newNode].Left = m_Subelements[node].Left;
