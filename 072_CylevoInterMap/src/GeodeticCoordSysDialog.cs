@@ -393,12 +393,14 @@ namespace Cylevo.InterMap
 		// Свойства.
 		private void button_Properties_Click(object sender, EventArgs e)
 		{
-			DatumDialog propertiesDlg = new DatumDialog(listBox_Datum.SelectedItem as Datum);
+			Datum datum = listBox_Datum.SelectedItem as Datum;
+			DatumDialog propertiesDlg = new DatumDialog(datum);
 			propertiesDlg.Location = new Point(this.Left + 32, this.Top + 32);
 			if(propertiesDlg.ShowDialog() == DialogResult.OK)
 			{
 				// Rebuild so an edited name is re-sorted in the sorted list.
 				FillListBox();
+				listBox_Datum.SelectedItem = datum;
 				AjustControls();
 			}
 			propertiesDlg.Dispose();
