@@ -783,6 +783,11 @@ namespace Cylevo.InterMap.Helpers
             if (dblDiv == 0 && dblN1 != 0)// parallel case
                 return false;
 
+            if (dblDiv == 0)// collinear case
+                return IsCrossingPerpendicular(pointF_C, pointF_A, pointF_B) ||
+                       IsCrossingPerpendicular(pointF_D, pointF_A, pointF_B) ||
+                       IsCrossingPerpendicular(pointF_A, pointF_C, pointF_D);
+
             dblN2 = (pointF_B.X - pointF_A.X) * (pointF_C.Y - pointF_A.Y) -
                     (pointF_B.Y - pointF_A.Y) * (pointF_C.X - pointF_A.X);
 
