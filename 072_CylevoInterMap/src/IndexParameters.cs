@@ -19,7 +19,7 @@ namespace Cylevo.InterMap
             // Picks cells so that each holds about countInCell documents. For example, count 1000,
             // countInCell 10 and k 1 give XSize 10 and YSize 10.
             idx.XSize = (int)System.Math.Ceiling(System.Math.Sqrt(count * k / countInCell));
-            idx.YSize = (int) System.Math.Ceiling(idx.XSize * k);
+            idx.YSize = (int) System.Math.Ceiling(idx.XSize / k);
             idx.Extent = extent;
             return idx;
         }
