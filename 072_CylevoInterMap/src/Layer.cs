@@ -225,9 +225,10 @@ namespace Cylevo.InterMap
         public void BeginModify()
         {
             _modifyLockCount++;
-            // Each BeginModify resets the pending flag, so changes made before a nested
-            // BeginModify are forgotten.
-            _isModified = false;
+            // Only the outermost BeginModify resets the pending flag, so changes made before a
+            // nested BeginModify are kept.
+            if (_modifyLockCount == 1)
+                _isModified = false;
         }
         
         public void CreateIndex(object indexParameters)
