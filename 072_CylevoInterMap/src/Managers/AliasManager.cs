@@ -85,6 +85,7 @@ namespace Cylevo.InterMap.Managers
             {
                 Log.Debug("ALIAS CONSTRUCTOR");
                 var buffer = (byte[])information.GetValue(ALIASMANAGER, typeof(byte[]));
+                Load(buffer);
             }
             catch (SerializationException e)
             {
@@ -416,7 +417,7 @@ namespace Cylevo.InterMap.Managers
                     {
                         if (!fieldsDic.ContainsKey(aliasField.Name))
                         {
-                            fieldsDic.Add(aliasField.Name, new AliasField(aliasField.Name, aliasField.Name, this));
+                            fieldsDic.Add(aliasField.Name, new AliasField(aliasField.Name, aliasField.Alias, this));
                         }
                     }
                 }
