@@ -132,6 +132,7 @@ namespace Cylevo.InterMap.Managers
                     return providers;
                 }
 
+                _addedFolders.Clear();
                 System.Diagnostics.Trace.TraceInformation("Поиск провайдеров данных...");
                 IEnumerable<Assembly> assemblies = AppDomain.CurrentDomain.GetAssemblies()
                     .Where(assembly => !assembly.IsDynamic);
@@ -152,7 +153,8 @@ namespace Cylevo.InterMap.Managers
                             return Array.Empty<DataProviderDescription>();
                         }
                     }).SelectMany(providerDescriptions => providerDescriptions)
-                    .ToDictionary(providerDescription => providerDescription.TypeFullName);
+                    .GroupBy(providerDescription => providerDescription.TypeFullName)
+                    .ToDictionary(group => group.Key, group => group.First());
 
                 // Добавляем провайдеры из указанных папок.
                 var specialFolder = Path.GetDirectoryName(Assembly.GetEntryAssembly()?.Location);
