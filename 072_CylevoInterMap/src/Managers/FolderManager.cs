@@ -126,8 +126,8 @@ namespace Cylevo.InterMap.Managers
 		}
 
 		/// <summary>
-		/// Matches by case-insensitive prefix, so "Roads" also takes in "Roads2" as well as
-		/// "Roads\Local".
+		/// Matches case-insensitively the folder itself and its subfolders, so "Roads" takes in
+		/// "Roads\Local" but not "Roads2".
 		/// </summary>
 		public static InterMapObject[] GetFolderMembersRecourse(string folder, System.Collections.IEnumerable collection)
 		{
@@ -135,7 +135,9 @@ namespace Cylevo.InterMap.Managers
 
 			foreach (InterMapObject o in collection)
 			{
-				if (o.Folder.ToLower().StartsWith(folder.ToLower()))
+				string f = folder.ToLower();
+				string of = o.Folder.ToLower();
+				if (f == string.Empty || of == f || of.StartsWith(f + "\\"))
 				{
 					list.Add(o);
 				}
@@ -274,9 +276,9 @@ namespace Cylevo.InterMap.Managers
 			}
 
 			string parentFolder = GetParentFolder(folder);
-			// Moving "a\b" into "d" gives "d\" + "\b", which becomes "d\b" once the leading
-			// separator is dropped below; moving into an empty target gives "b".
-			string resultFolder = newFolder + folder.Substring(parentFolder.Length);
+			// Moving "a\b" into "d" gives "d\" + "b", that is "d\b"; moving into an empty target
+			// gives "b".
+			string resultFolder = newFolder + folder.Substring(parentFolder.Length).TrimStart('\\');
 			if (resultFolder.StartsWith("\\"))
 			{
 				resultFolder = resultFolder.Substring("\\".Length);
