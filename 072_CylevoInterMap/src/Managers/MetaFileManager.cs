@@ -79,6 +79,7 @@ namespace Cylevo.InterMap.Managers
 					{
 						graph.DrawImage(image, new Point(0, 0));
 					}
+					m.Dispose();
 					// The device context must be released before g is disposed.
 					g.ReleaseHdc(hdc);
 				}
@@ -100,12 +101,11 @@ namespace Cylevo.InterMap.Managers
 					using (Graphics g = Graphics.FromImage(b))
 					{
 						IntPtr hdc = g.GetHdc();
-						// Each metafile records into its own device context. The shared stream is
-						// disposed when the method returns, so the metafiles stay usable only
-						// because their data is not read back from it.
+						// Each metafile records into its own device context and its own stream,
+						// which stays open for as long as the metafile uses it.
 						for (int i = 0; i < length; i++)
 						{
-							Metafile m = new Metafile(stream, hdc, emfType);
+							Metafile m = new Metafile(new System.IO.MemoryStream(), hdc, emfType);
 							ms.Add(m);
 						}
 						g.ReleaseHdc(hdc);
