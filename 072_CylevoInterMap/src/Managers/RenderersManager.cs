@@ -286,7 +286,7 @@ namespace Cylevo.InterMap.Managers
 
 		private static Assembly curDomain_AssemblyResolve(object sender, ResolveEventArgs args)
 		{
-			string pluginsPath = AppDomain.CurrentDomain.BaseDirectory + @"Plugins\" + args.Name + ".dll";
+			string pluginsPath = AppDomain.CurrentDomain.BaseDirectory + @"Plugins\" + new AssemblyName(args.Name).Name + ".dll";
 			if (File.Exists(pluginsPath))
 			{
 				return Assembly.LoadFrom(pluginsPath);
