@@ -258,7 +258,7 @@ namespace Cylevo.InterMap.Managers
 					newColumn.DataType = typeof(int);
 					break;
 				case "float":
-					newColumn.DataType = typeof(float);
+					newColumn.DataType = typeof(double);
 					break;
 				case "decimal":
 					newColumn.DataType = typeof(decimal);
@@ -371,7 +371,10 @@ namespace Cylevo.InterMap.Managers
 				}
 				finally
 				{
-					Connection.Close();
+					if (shouldOpen)
+					{
+						Connection.Close();
+					}
 				}
 			}
 			return result.ToArray();
@@ -526,11 +529,13 @@ namespace Cylevo.InterMap.Managers
 			queryCommand.CommandText = commandText;
 			SqlDataAdapter adapter = new SqlDataAdapter(queryCommand);
 			DataRow[] resultRows = null;
+			bool openRequired = false;
 			try
 			{
 				if (Connection.State == ConnectionState.Closed)
 				{
 					Connection.Open();
+					openRequired = true;
 				}
 				adapter.Fill(table);
 				if (clause.Trim() == string.Empty)
@@ -557,7 +562,7 @@ namespace Cylevo.InterMap.Managers
 				{
 					queryCommand.Dispose();
 				}
-				if (Connection.State != ConnectionState.Closed)
+				if (openRequired && Connection.State != ConnectionState.Closed)
 				{
 					Connection.Close();
 				}
