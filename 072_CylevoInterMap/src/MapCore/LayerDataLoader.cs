@@ -36,13 +36,13 @@ namespace Cylevo.InterMap.MapCore
 
 			_LoadedLayerIds.Clear();
 
-			// The lambda reads thematicMap.ThematicLayers rather than the thematicLayers argument.
+			// The lambda reads the thematicLayers argument.
 			var action = new System.Action(() =>
 				{
 					try
 					{
 						LoadData(
-							thematicMap.ThematicLayers,
+							thematicLayers,
 							thematicMap,
 							extent,
 							scale,
@@ -62,6 +62,7 @@ namespace Cylevo.InterMap.MapCore
 
 						lock (this)
 						{
+							System.Threading.Monitor.PulseAll(this);
 							if (_EventWaitHandle != null)
 							{
 								_EventWaitHandle.Set();
@@ -217,8 +218,8 @@ namespace Cylevo.InterMap.MapCore
 		}
 
 		/// <summary>
-		/// Blocks until the layer has been marked loaded or no background load remains; the shared
-		/// auto-reset event is signalled after every layer, so the loop re-checks after each
+		/// Blocks until the layer has been marked loaded or no background load remains; all
+		/// waiters are pulsed after every layer, so the loop re-checks after each
 		/// wake-up.
 		/// </summary>
 		public void WaitUntilsThematicLayerDataLoaded(ThematicLayer thematicLayer)
@@ -233,8 +234,9 @@ namespace Cylevo.InterMap.MapCore
 
 					if (_AsyncResult == null)
 						break;
+
+					System.Threading.Monitor.Wait(this);
 				}
-				_EventWaitHandle.WaitOne();
 			}
 		}
 
@@ -278,6 +280,7 @@ namespace Cylevo.InterMap.MapCore
 			lock (this)
 			{
 				_LoadedLayerIds.Add(layerId);
+				System.Threading.Monitor.PulseAll(this);
 				if (_EventWaitHandle != null)
 				{
 					_EventWaitHandle.Set();
