@@ -97,8 +97,13 @@ namespace Cylevo.CS3.Engine.AhovRd90
                 AspectRatio = chemicalCharacteristics.WaterCurtainAspectRatio
             };
 
-            // A zero duration is not checked here, unlike the liquid curtains; the flow rate then
-            // divides by zero.
+            // A zero duration, such as gas storage, would make the flow rate divide by zero, so no
+            // water curtain is built.
+            if (durationExposureSource.Value == 0)
+            {
+                return null;
+            }
+
             Operation waterCurtainOperation = _ConstructLiquidCurtainOperation(neutralizer, durationExposureSource.Value,
                 inputData.Storage.Mass, kusl);
             const string operationName = "Постановка водяных завес";
@@ -285,7 +290,7 @@ namespace Cylevo.CS3.Engine.AhovRd90
                     : 0;
 
                 // получаем количество автоцистерн, скорректированное по времени, выделяемому для обезвреживания
-                int cisternQuantity = cisternRoutQuantity / numRounds;
+                int cisternQuantity = (int) Math.Ceiling((double) cisternRoutQuantity / numRounds);
 
                 // Delivery rate while unloading, volume per minute of work time; a zero WorkTime
                 // gives infinity or NaN.
@@ -681,7 +686,7 @@ namespace Cylevo.CS3.Engine.AhovRd90
 
             // Часовой расход нейтрализатора, ДНВ (ГДВ)
              double neutralizerFlowRate =
-                 Math.Round(ahovAmount * neutralizer.AspectRatio * ahovAmount / durationExposureSource, 3);
+                 Math.Round(ahovAmount * neutralizer.AspectRatio / durationExposureSource, 3);
 
             // Количество нейтрализующего вещества необходимое, ГНВ (ДНВ)
             double neutralizerQuantityD = Math.Ceiling(durationExposureSource);
@@ -789,6 +794,10 @@ namespace Cylevo.CS3.Engine.AhovRd90
                     durationExposureSource =
                         GetDurationExposureSource(inputData, chemicalCharacteristics);
                 }
+
+                // A zero duration, such as gas storage, would make the flow rate divide by zero.
+                if (durationExposureSource.Value == 0)
+                    return null;
 
                 var neutralizer = new Neutralizer
                 {
@@ -950,7 +959,7 @@ namespace Cylevo.CS3.Engine.AhovRd90
                 // получаем количество автоцистерн, скорректированное по времени, выделяемому для обезвреживания
                 var numRounds = (int) Math.Truncate(timeToEliminate.Value / timeOfCistenrWorkCycle);
                 operation.CisternQuantity =
-                    operation.CisternRoutQuantity / numRounds;
+                    (int) Math.Ceiling((double) operation.CisternRoutQuantity / numRounds);
 
                 operation.VehicleCharacteristics = vehicleCharacteristics;
 
@@ -980,7 +989,7 @@ namespace Cylevo.CS3.Engine.AhovRd90
 
             // Часовой расход нейтрализатора, ДНВ (ГДВ)
             double neutralizerFlowRate =
-                Math.Round(ahovAmount * neutralizer.AspectRatio*ahovAmount/durationExposureSource, 3);
+                Math.Round(ahovAmount * neutralizer.AspectRatio/durationExposureSource, 3);
             double neutralizerQuantity = Math.Round(Math.Ceiling(durationExposureSource) * neutralizerFlowRate, 3);
 
             // Количество машин КМ (HM)

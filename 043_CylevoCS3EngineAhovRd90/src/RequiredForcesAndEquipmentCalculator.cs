@@ -38,6 +38,11 @@ namespace Cylevo.CS3.Engine.AhovRd90
                 durationExposureSource = GetDurationExposureSource(inputData, chemicalCharacteristics);
             }
 
+            if (durationExposureSource.Value == 0)
+            {
+                return result;
+            }
+
             var neutralizer = new Neutralizer() { Name = "Вода", AspectRatio = AspectRatio };
             return CreateLiquidCurtainOperation(neutralizer, durationExposureSource.Value, inputData.Storage.Mass, kusl);
 
@@ -181,7 +186,7 @@ namespace Cylevo.CS3.Engine.AhovRd90
 
                     int number = (int)Math.Truncate(timeToEliminate.Value / timeOfCisternWorkCycle);
 
-                    p2.CisternQuantity = p2.CisternRoutQuantity / number;
+                    p2.CisternQuantity = (int)Math.Ceiling((double)p2.CisternRoutQuantity / number);
 
                     p2.VehicleCharacteristics = vehicleCharacteristics;
 
@@ -520,7 +525,7 @@ namespace Cylevo.CS3.Engine.AhovRd90
 
             result.TimeOfCurtain = (int)Math.Ceiling(durationExposureSource);
 
-            result.NeutralizerFlowRate = Math.Round(mass * neutralizer.AspectRatio * mass / durationExposureSource, 3);
+            result.NeutralizerFlowRate = Math.Round(mass * neutralizer.AspectRatio / durationExposureSource, 3);
 
             result.NeutralizerQuantity = Math.Round(result.TimeOfCurtain * result.NeutralizerFlowRate, 3);
 

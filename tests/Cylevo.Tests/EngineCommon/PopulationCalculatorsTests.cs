@@ -5,6 +5,7 @@ using Cylevo.CS3.Engine.Common.Calculators;
 using Cylevo.CS3.Model.Common;
 using Cylevo.CS3.Provider.Geo.InterMap;
 using Cylevo.InterMap;
+using Cylevo.InterMap.Geometry;
 using Xunit;
 using static Cylevo.Tests.Providers.MapData;
 
@@ -71,6 +72,49 @@ namespace Cylevo.Tests.EngineCommon
             var house = (AffectedAddressObject)result.Single(o => o.Name == "Ближнее").ChildObjects.Single();
             Assert.Equal(AddressObjectType.House, house.Type);
             Assert.Equal(30, house.PopulationInAccidentZone);
+        }
+
+        [Fact]
+        public void HouseWithoutPopulationIsCountedByDensity()
+        {
+            // Расчёт по плотности включён; у жилого дома нет поля населения, его площадь 600 м², в пункте
+            // 20 м² на человека: 600 / 20 = 30 жителей.
+            LoadSettings(new Dictionary<string, MapObject[]>
+                {
+                    ["НП"] = new[] { Object("POLYGON((0 0, 100 0, 100 100, 0 100, 0 0))", "Name", "Дальнее", "Population", 1000, "PopulationDensity", 20.0) },
+                    ["Дома"] = new[] { Object("POLYGON((60 10, 70 10, 70 20, 60 20, 60 10))", "Residential", "1", "FullArea", 600.0) }
+                },
+                "<accidentZonePopulationTask objectsInZoneLayerName=\"\" calcPopulationFromDensity=\"true\"><isResidental sourceFieldMapping=\"Residential\"/></accidentZonePopulationTask>");
+            var calculator = new AffectedObjectCalculator();
+            calculator.AffectedObjectCalculatorProperties.Add(new AffectedObjectCalculatorProperties { SettlementLayerName = "НП", BuildingsLayerName = "Дома" });
+
+            var settlement = (AffectedAddressObject)calculator.Calculate(DateTime.Now, Primitive.FromWkt(Zone, 3857)).Single();
+            var house = settlement.ChildObjects.Cast<AffectedAddressObject>().Single();
+            Assert.Equal(30, house.PopulationInAccidentZone);
+        }
+
+        [Fact]
+        public void OpenAreaKeepsNoHousesOfEarlierCalculations()
+        {
+            // Расчёт без домов после расчёта с домами: открытая местность в обоих пунктах - вся их
+            // часть в зоне, 50x100 м; дом "Ближнего" из прошлого расчёта не вычитается.
+            LoadTown();
+            var geo = new InterMapGeoService();
+            var areas = new List<double>();
+            Func<Primitive, double?, AffectedPeopleBrief, AffectedPeopleBrief> openArea = (area, value, brief) =>
+            {
+                areas.Add(area.GetArea());
+                return brief;
+            };
+
+            AccidentZonePopulationCalculator.Calculate(geo, "НП", "Дома", Zone, 3857, DateTime.Now, null, openArea);
+            AffectedObjectsCalculator.Calculate(geo, "НП", "Дома", Zone, 3857, DateTime.Now, null, openArea);
+            areas.Clear();
+            AccidentZonePopulationCalculator.Calculate(geo, "НП", "Дома", Zone, 3857, DateTime.Now, null, openArea, includeBuilding: false);
+            AffectedObjectsCalculator.Calculate(geo, "НП", "Дома", Zone, 3857, DateTime.Now, null, openArea, includeBuilding: false);
+
+            Assert.Equal(4, areas.Count);
+            Assert.All(areas, area => Assert.Equal(areas[0], area, 3));
         }
     }
 }

@@ -18,9 +18,9 @@ namespace Cylevo.InterMap
         public static readonly IntervalI Empty = new IntervalI();
 
         /// <summary>
-        /// Start equals End here, so the constructor turns this into Empty.
+        /// The full axis range [Int32.MinValue, Int32.MaxValue).
         /// </summary>
-        public static readonly IntervalI MaxInterval = new IntervalI(Int32.MinValue, Int32.MinValue);
+        public static readonly IntervalI MaxInterval = new IntervalI(Int32.MinValue, Int32.MaxValue);
 
         /// <summary>
         /// An empty operand is ignored because Empty is [0, 0].
@@ -211,9 +211,9 @@ namespace Cylevo.InterMap
             if (this.IsEmpty || otherInterval.IsEmpty) {
                 return false;
             }
-            // This also returns true when the intervals only share the exclusive end point, such
+            // This returns false when the intervals only share the exclusive end point, such
             // as [0, 2) and [2, 4).
-            return otherInterval.Start <= this.End && !(this.Start > otherInterval.End);
+            return otherInterval.Start < this.End && this.Start < otherInterval.End;
         } // IntersectsWith
 
         /// <summary>
@@ -291,16 +291,15 @@ namespace Cylevo.InterMap
 
         public Boolean Contains(IntervalI otherInterval)
         {
-            if (this.IsEmpty && otherInterval.IsEmpty) {
+            if (this.IsEmpty || otherInterval.IsEmpty) {
                 return false;
             }
-            // A non-empty interval contains an Empty argument only if it covers 0.
             return otherInterval.Start >= this.Start && !(otherInterval.End > this.End);
         } // Contains
 
         public Boolean Contains(IntervalF otherInterval)
         {
-            if (this.IsEmpty && otherInterval.IsEmpty) {
+            if (this.IsEmpty || otherInterval.IsEmpty) {
                 return false;
             }
             // The floating-point argument's End is compared inclusively against the exclusive End
@@ -310,7 +309,7 @@ namespace Cylevo.InterMap
 
         public Boolean Contains(IntervalD otherInterval)
         {
-            if (this.IsEmpty && otherInterval.IsEmpty) {
+            if (this.IsEmpty || otherInterval.IsEmpty) {
                 return false;
             }
             return otherInterval.Start >= this.Start && otherInterval.End <= this.End;
