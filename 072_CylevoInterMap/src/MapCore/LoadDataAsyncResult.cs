@@ -21,7 +21,7 @@ namespace Cylevo.InterMap.MapCore
 				if (_EventWaitHandle == null)
 					Interlocked.CompareExchange<EventWaitHandle>(
 						ref _EventWaitHandle,
-						new AutoResetEvent(false),
+						new ManualResetEvent(false),
 						null);
 				// Signals here in case completion happened before the handle existed.
 				if (IsCompleted)
