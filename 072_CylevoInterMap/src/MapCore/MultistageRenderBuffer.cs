@@ -198,7 +198,7 @@ namespace Cylevo.InterMap.MapCore
 			/// </summary>
 			internal void _RestoreChangedState()
 			{
-				_IsChanged = _WasChanged;
+				_IsChanged = _IsChanged || _WasChanged;
 				_WasChanged = false;
 				_IsRemembered = false;
 			}
@@ -440,8 +440,8 @@ namespace Cylevo.InterMap.MapCore
 			
 			// Ищем группу, соответствующую данной стадии
 			
-			if(_CurGroup==-1)
-				_CurGroup = 0;
+			if(_CurGroup!=_StageGroups[_CurStage])
+				_CurGroup = _StageGroups[_CurStage];
 			while(_CurGroup<_Groups.Count)
 			{
 				if(_Groups[_CurGroup].Name == stage.Group)
@@ -764,6 +764,7 @@ namespace Cylevo.InterMap.MapCore
 		public Graphics LockGraphics()
 		{
 			bool isLockedRenderer = false;
+			bool isLockedBuffer = false;
 			
 			try
 			{
@@ -798,6 +799,7 @@ namespace Cylevo.InterMap.MapCore
 				}
 				
 				
+				isLockedBuffer = true;
 				if(!_IsCurStageValid)
 					throw new Exception("Текущую стадию отрисовывать не нужно");
 				
@@ -840,10 +842,16 @@ namespace Cylevo.InterMap.MapCore
 					}
 				}
 				
+				isLockedBuffer = false;
 				return _CurGraphics;
 			}
 			finally
 			{
+				if(isLockedBuffer)
+				{
+					_IsGraphicsLocked = false;
+					Monitor.Exit(_BufferLockObject);
+				}
 				if(isLockedRenderer)
 					Monitor.Exit(_LockObject);
 			}
@@ -900,12 +908,14 @@ namespace Cylevo.InterMap.MapCore
 			
 			if(_IsBufferLocked)
 			{
+				Monitor.Exit(_BufferLockObject);
 				throw new InvalidOperationException("Буфер уже заблокирован");
 			}
 			
 			
 			if(_Target!=null)
 			{
+				Monitor.Exit(_BufferLockObject);
 				throw new InvalidOperationException();
 			}
 			
@@ -930,6 +940,8 @@ namespace Cylevo.InterMap.MapCore
 
 			if(bitmap==null)
 			{
+				_IsBufferLocked = false;
+				Monitor.Exit(_BufferLockObject);
 				throw new Exception();
 			}
 			
@@ -948,10 +960,14 @@ namespace Cylevo.InterMap.MapCore
 		{
 			Monitor.Enter(_BufferLockObject);
 			if(_IsBufferLocked)
+			{
+				Monitor.Exit(_BufferLockObject);
 				throw new InvalidOperationException("Буфер уже заблокирован");
+			}
 
 			if(_Target!=null)
 			{
+				Monitor.Exit(_BufferLockObject);
 				throw new InvalidOperationException();
 			}
 
