@@ -783,7 +783,7 @@ namespace Cylevo.InterMap
                         // This flag routes Placer.Used into _Placer_Used, which saves or restores
                         // the placer state around virtual layers.
                         _IsDrawingVirtualLayers = true;
-                        _IsPlacerUsedInVirtualLayers = true;
+                        _IsPlacerUsedInVirtualLayers = false;
 
                         _DrawVirtualLayers(isShowIntermediate, _IsStandartUpdated, placerElementsList, drawExceptions);
                     }
@@ -977,11 +977,8 @@ namespace Cylevo.InterMap
                             _MultistageRenderBuffer.AbortRender();
 
                         _MultistageRenderBuffer.EndRender();
+                        _MultistageRenderBuffer.OverrideTarget(null);
                     }
-
-                    // This runs only if nothing above threw. The buffer target is restored only on
-                    // the normal path.
-                    _MultistageRenderBuffer.OverrideTarget(null);
                 }
 
                 return bitmap;
@@ -1511,7 +1508,7 @@ namespace Cylevo.InterMap
 
                     //Система координат области запроса берётся из карты
                     ExtentF queryExtent = new ExtentF(worldPoint.X - magnitude, worldPoint.Y - magnitude, worldPoint.X + magnitude, worldPoint.Y + magnitude, 0);
-                    queryExtent.CoordinateSystemCode = thematicLayer.ThematicMap.Map.CoordSystem.Code;
+                    queryExtent.CoordinateSystemCode = thematicLayer.ThematicMap?.Map?.CoordSystem?.Code ?? 0;
 
                     ExtentF r1 = queryExtent;
 
@@ -2203,12 +2200,26 @@ namespace Cylevo.InterMap
             lock (this)
             {
                 Bitmap bitmap = new Bitmap(_MultistageRenderBuffer.BufferSize.Width, _MultistageRenderBuffer.BufferSize.Height);
-                using(Graphics graphics = Graphics.FromImage(bitmap))
+                try
                 {
-                    GraphicsHelper.TuneGraphics(graphics);
-                    _MultistageRenderBuffer.OverrideTarget(graphics);                
-                    Render(RenderFlags.UpdateAll);
-                    _MultistageRenderBuffer.OverrideTarget(null);
+                    using(Graphics graphics = Graphics.FromImage(bitmap))
+                    {
+                        GraphicsHelper.TuneGraphics(graphics);
+                        _MultistageRenderBuffer.OverrideTarget(graphics);                
+                        try
+                        {
+                            Render(RenderFlags.UpdateAll);
+                        }
+                        finally
+                        {
+                            _MultistageRenderBuffer.OverrideTarget(null);
+                        }
+                    }
+                }
+                catch
+                {
+                    bitmap.Dispose();
+                    throw;
                 }
                 return bitmap;
             }
@@ -2341,8 +2352,14 @@ namespace Cylevo.InterMap
                         {
                             graphics.SetClip(clipRect);
                             _MultistageRenderBuffer.OverrideTarget(graphics);
-                            Render(RenderFlags.UpdateAll);
-                            _MultistageRenderBuffer.OverrideTarget(null);
+                            try
+                            {
+                                Render(RenderFlags.UpdateAll);
+                            }
+                            finally
+                            {
+                                _MultistageRenderBuffer.OverrideTarget(null);
+                            }
                         }
                     }
                 }
@@ -2363,10 +2380,15 @@ namespace Cylevo.InterMap
         {
             lock (this)
             {
-                // The target is restored only if Render returns normally.
                 _MultistageRenderBuffer.OverrideTarget(graphics);
-                Render(RenderFlags.UpdateAll);
-                _MultistageRenderBuffer.OverrideTarget(null);
+                try
+                {
+                    Render(RenderFlags.UpdateAll);
+                }
+                finally
+                {
+                    _MultistageRenderBuffer.OverrideTarget(null);
+                }
             }
         }
 
