@@ -153,7 +153,7 @@ namespace Cylevo.InterMap.MifMid
 			{
 				return false;
 			}
-			else if (_SubStr[_CurIndex].ToLower() == "survey")
+			else if (_SubStr[_CurIndex].Replace('"', ' ').Trim().ToLower() == "survey")
 			{
 				unit = DistanceUnit.SurveyFt;
 				// "Survey ft" spans two tokens, so the cursor skips both.
