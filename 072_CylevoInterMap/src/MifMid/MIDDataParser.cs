@@ -50,8 +50,7 @@ namespace Cylevo.InterMap.MifMid
                 }
                 catch (EndOfStreamException eofex)
                 {
-                    // A final line without a terminator raises end-of-stream and is dropped, so it
-                    // gets no offset.
+                    // End of stream in the middle of a character ends the scan.
                     eofex.Ignore("Конец файла");
                     return string.Empty;
 
@@ -78,6 +77,8 @@ namespace Cylevo.InterMap.MifMid
             while (sym != '\r' && sym != '\n')
             {
                 stringBuilder.Append(sym);
+                if (_BinaryReader.BaseStream.Position >= _BinaryReader.BaseStream.Length)
+                    break;
                 sym = _BinaryReader.ReadChar();
             }
 

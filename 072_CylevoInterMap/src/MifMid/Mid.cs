@@ -132,14 +132,15 @@ namespace Cylevo.InterMap.MifMid
         {
             StringBuilder stringBuilder = new StringBuilder();
             // Stops at the first CR or LF and does not consume the partner of a CRLF pair; that is
-            // harmless here because each read seeks first. Throws EndOfStreamException if the last
-            // line has no terminator.
+            // harmless here because each read seeks first.
             char sym = _midReader.ReadChar();
 
             // пока не дошли до разделителя - заполняем строку
             while (sym != '\r' && sym != '\n')
             {
                 stringBuilder.Append(sym);
+                if (_midReader.BaseStream.Position >= _midReader.BaseStream.Length)
+                    break;
                 sym = _midReader.ReadChar();
             }
 

@@ -47,6 +47,19 @@ namespace Cylevo.Tests.InterMap
         }
 
         [Fact]
+        public void LastMidLineWithoutTerminatorIsRead()
+        {
+            string path = WriteFiles("NOEOL",
+                "Version 300\nCharset \"Neutral\"\nDelimiter \",\"\nCoordSys Earth Projection 1, 104\n" +
+                "Columns 1\n  ID Integer\nData\n\nPline 2\n30 50\n31 51\nPline 2\n32 50\n33 51\n", "7\n8");
+            using (var mif = new Mif())
+            {
+                mif.Open(path);
+                Assert.Equal(new object[] { 8 }, mif.Mid.ReadDataRow(1).ItemArray);
+            }
+        }
+
+        [Fact]
         public void GaussKrugerCoordSysIsMatchedByParameters()
         {
             // Проекция 8 (Гаусс-Крюгер) на датуме 1001 (Пулково 1942): осевой меридиан 39°,
