@@ -385,10 +385,9 @@ namespace Cylevo.InterMap.MifMid
         {
             delimeter = MIFHeader.DefaultDelimiter;
             var msg = "Ошибка при чтении разделителя";
-            // Any line with a token count other than two throws, even when it is not a DELIMITER
-            // clause. A DELIMITER-less header therefore requires the next line to have exactly two
-            // tokens, or the header fails to parse.
-            if (lexemes.Length != 2)
+            // An empty line, or a DELIMITER clause with a token count other than two, throws.
+            // Any other line is left for the next parser.
+            if (lexemes.Length == 0 || (lexemes.Length != 2 && lexemes[0].ToUpper() == DELIMITER))
             {
                 throw new Exception(msg);
             }

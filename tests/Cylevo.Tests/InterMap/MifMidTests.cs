@@ -47,6 +47,21 @@ namespace Cylevo.Tests.InterMap
         }
 
         [Fact]
+        public void HeaderWithoutDelimiterIsRead()
+        {
+            // Предложение Delimiter необязательно: за кодировкой сразу идёт система координат.
+            string path = WriteFiles("NODELIM",
+                "Version 300\nCharset \"Neutral\"\nCoordSys Earth Projection 1, 104\n" +
+                "Columns 1\n  ID Integer\nData\n\nPline 2\n30 50\n31 51\n", "7\n");
+            using (var mif = new Mif())
+            {
+                mif.Open(path);
+                Assert.Equal(4326, mif.CoordSys.Code);
+                Assert.Equal(1, mif.Count);
+            }
+        }
+
+        [Fact]
         public void LastMidLineWithoutTerminatorIsRead()
         {
             string path = WriteFiles("NOEOL",
