@@ -63,6 +63,8 @@ namespace Cylevo.InterMap
 
 				// Подготовка к расчету следующего уровня
 				srcBitmapData.Unlock( srcBitmap );
+				if( level == 0 && srcBitmap != bitmap )
+					srcBitmap.Dispose();
 				srcBitmap = bitmap32pp;
 				srcBitmapData = bitmapData32pp;
 
