@@ -290,7 +290,7 @@ namespace Cylevo.InterMap
             selectable = sourceObj.selectable;
             searchMember = sourceObj.searchMember;
             // The symbol is deep-cloned so the copy does not share a symbol with its source.
-            symbol = sourceObj.symbol.CreateClone() as Symbol;
+            symbol = sourceObj.symbol?.CreateClone() as Symbol;
         }
 
         #endregion
