@@ -58,11 +58,12 @@ namespace Cylevo.InterMap
         [SecurityPermission(SecurityAction.LinkDemand, Flags = SecurityPermissionFlag.SerializationFormatter)]
         public void GetObjectData(SerializationInfo info, StreamingContext context)
         {
+            var entryIndex = 0;
             foreach (var layer in placerElements)
             {
-                // Each layer is stored under its hash code as the entry name. SerializationInfo
+                // Each layer is stored under its position in the list as the entry name. SerializationInfo
                 // rejects a name that is already present, so these names must differ.
-                info.AddValue(layer.GetHashCode().ToString(), layer);
+                info.AddValue((entryIndex++).ToString(), layer);
             }
         }
 
@@ -268,9 +269,9 @@ namespace Cylevo.InterMap
 
             // The index that the new layer will get is the count before adding.
             var result = placerElements.Count;
-            placerElements.Add(thematicLayer);
-
             _MaskThematicLayerAsNonintersecting(thematicLayer);
+
+            placerElements.Add(thematicLayer);
 
             return result;
         }
@@ -306,9 +307,9 @@ namespace Cylevo.InterMap
         {
             var thematicLayer = (ThematicLayer)value;
 
-            placerElements.Insert(index, thematicLayer);
-
             _MaskThematicLayerAsNonintersecting(thematicLayer);
+
+            placerElements.Insert(index, thematicLayer);
         }
 
         /// <summary>
@@ -342,9 +343,12 @@ namespace Cylevo.InterMap
             var thematicLayer = value as ThematicLayer;
             placerElements.Remove(thematicLayer);
 
-            // Unlike DeleteColor, the mask flag is cleared here without checking for other layers
-            // that use the same colour.
-            _RemoveThematicLayerFromMask(value as ThematicLayer);
+            // As in DeleteColor, the mask flag stays set while another layer still uses the same
+            // colour.
+            if (thematicLayer != null && placerElements.Exists(l => l.PlacerColor == thematicLayer.PlacerColor))
+                OnChanged();
+            else
+                _RemoveThematicLayerFromMask(value as ThematicLayer);
         }
 
         /// <summary>
@@ -357,7 +361,10 @@ namespace Cylevo.InterMap
             var thematicLayer = placerElements[index];
             placerElements.RemoveAt(index);
 
-            _RemoveThematicLayerFromMask(thematicLayer);
+            if (placerElements.Exists(l => l.PlacerColor == thematicLayer.PlacerColor))
+                OnChanged();
+            else
+                _RemoveThematicLayerFromMask(thematicLayer);
         }
 
         #endregion IList Members
