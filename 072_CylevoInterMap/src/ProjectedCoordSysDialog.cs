@@ -180,7 +180,7 @@ namespace Cylevo.InterMap
 
 				// The grid holds one row per parameter, named by its 1-based index, so the filter
 				// "Параметр = i+1" finds the row built for parameter i.
-				for( int i = 0; i < this.projectedCoordSys.ProjectParameters.Length; i++ )
+				for( int i = 0; this.projectedCoordSys.ProjectParameters != null && i < this.projectedCoordSys.ProjectParameters.Length; i++ )
 				{
 					// param number
 					String selectString = "Параметр = " + (i + 1).ToString();
