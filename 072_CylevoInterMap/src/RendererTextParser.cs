@@ -428,8 +428,11 @@ namespace Cylevo.InterMap
 					// raising an error.
 					if (semantics.TryGetValue(pair.Value, out val))
 					{
-						// A null value stored for an existing column throws here.
-						sb.Append(val.ToString());
+						// A null value stored for an existing column contributes nothing.
+						if (val != null)
+						{
+							sb.Append(val.ToString());
+						}
 					}
 				}
 			}
