@@ -112,10 +112,16 @@ namespace Cylevo.InterMap
 
             _TempPen?.Dispose();
 
-            _LineSymbol?.Dispose();
-            _PointSymbol?.Dispose();
+            if (!_SymbolsShared)
+            {
+                _LineSymbol?.Dispose();
+                _PointSymbol?.Dispose();
+            }
             _FillMatrix?.Dispose();
-            _StrokeSymbol?.Dispose();
+            if (!_SymbolsShared)
+            {
+                _StrokeSymbol?.Dispose();
+            }
         }
 
         /// <summary>
@@ -178,6 +184,9 @@ namespace Cylevo.InterMap
             {
                 collection.OwnerProject.Symbols.Paste(_StrokeSymbol);
             }
+
+            // The symbols now belong to the project, so this renderer does not dispose them.
+            _SymbolsShared = true;
         }
 
         /// <exclude />
@@ -188,6 +197,7 @@ namespace Cylevo.InterMap
             Renderer_Fill otherRenderer = (Renderer_Fill)source;
 
             _BrushColor = otherRenderer._BrushColor;
+            HatchStyle = otherRenderer.HatchStyle;
             _FillColorFieldName = otherRenderer._FillColorFieldName;
 
             _PenColor = otherRenderer._PenColor;
@@ -439,7 +449,8 @@ namespace Cylevo.InterMap
                 throw new Exception();
             }
 
-            mapObject[_FillColorFieldName] = fillColor;
+            Match fieldMatch = Regex.Match(_FillColorFieldName, @"\[\s*(?<FieldName>\w+)\s*\]");
+            mapObject[fieldMatch.Success ? fieldMatch.Groups["FieldName"].Value : _FillColorFieldName] = fillColor;
         }
 
         #region Private _Draw methods
@@ -524,10 +535,10 @@ namespace Cylevo.InterMap
                             string alphaText = match.Groups[4].Value;
                             // When the fourth number is missing, the colour is opaque. Otherwise
                             // the number is read as a percentage of 255, so "50" gives alpha 127.
-                            // A value above 100 gives more than 255, and FromArgb throws on that.
+                            // A value above 100 is capped at 255.
                             int alpha = string.IsNullOrEmpty(alphaText)
                                 ? 255
-                                : (int)(double.Parse(alphaText, nfi) / 100.0 * 255);
+                                : Math.Min(255, (int)(double.Parse(alphaText, nfi) / 100.0 * 255));
                             fillColor = Color.FromArgb(alpha, red, green, blue);
                         }
                      }
@@ -1138,6 +1149,7 @@ namespace Cylevo.InterMap
         private LineSymbol _StrokeSymbol;
         private bool _Random;
         private string _FillColorFieldName;
+        private bool _SymbolsShared;
 
         private EventHandler interMapObject_NeedDraw;
         private LineCap _lineCapStyle;

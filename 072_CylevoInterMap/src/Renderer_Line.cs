@@ -32,6 +32,7 @@ namespace Cylevo.InterMap
         private PointSymbol _StartSymbol;
         private PointSymbol _PointSymbol;
         private PointSymbol _FinishSymbol;
+        private bool _SymbolsShared;
         private bool _RotateSymbols = true;
         private float _SymbolStep = 10f;
         private float _SymbolStartSpace;
@@ -168,6 +169,9 @@ namespace Cylevo.InterMap
                 _Pen.Dispose();
             if (_TempPen != null)
                 _TempPen.Dispose();
+            // After a paste the symbols belong to the project and are left to it.
+            if (_SymbolsShared)
+                return;
             if (_StartSymbol != null)
                 _StartSymbol.Dispose();
             if (_PointSymbol != null)
@@ -215,6 +219,7 @@ namespace Cylevo.InterMap
                 collection.OwnerProject.Symbols.Paste(_PointSymbol);
             if (_FinishSymbol != null && !collection.OwnerProject.Symbols.Contains(_FinishSymbol))
                 collection.OwnerProject.Symbols.Paste(_FinishSymbol);
+            _SymbolsShared = true;
         }
 
         /// <summary>Присваивает свойствам данного объекта свойства другого объекта <see cref="Renderer_Line"/>.</summary>
