@@ -294,9 +294,10 @@ namespace Cylevo.InterMap
                     _DrawBackRectangle(graphics, new RectangleF(0, 0, reqSize.Width, reqSize.Height));
                     DrawText(graphics, str, drawMode, reqSize);
 
-                    // The matrix is disposed here even though the node may still be held by the
-                    // placer cache.
-                    list[i].Matrix.Dispose();
+                    // The matrix is disposed only when no placer cache holds the node, since a
+                    // cached node is reused on later draws.
+                    if (RenderContext.Placer?.PlacerCache == null)
+                        list[i].Matrix.Dispose();
                     graphics.Transform = matrix0;
                 }
             }

@@ -1,6 +1,7 @@
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using Cylevo.InterMap;
 using Cylevo.InterMap.Commands;
 using Cylevo.InterMap.Geometry;
@@ -120,6 +121,32 @@ namespace Cylevo.Tests.InterMap
                 // записывается; в .NET на Windows метафайл не пуст.
                 bool isMono = System.Type.GetType("Mono.Runtime") != null;
                 Assert.Equal(isMono, stream.Length == 0);
+            }
+        }
+
+        [Fact]
+        public void ZoneLabelIsRedrawnFromPlacerCache()
+        {
+            ThematicMap thematicMap = CreateThematicMap(CreateData(), ("zones", Fill(Color.Red, true)));
+            using (var renderer = new MapRenderer(200, 200) { ThematicMap = thematicMap })
+            {
+                var placer = new Placer(200, 200);
+                renderer.ViewTransform.ZoomToExtent(new ExtentD(0, 0, 1000, 1000));
+                renderer.RenderToBitmap().Dispose();
+                ThematicLayer thematicLayer = thematicMap.ThematicLayers[0];
+                MapObject zone = thematicLayer.ObjectClass.Layer.Geometry.Cast<MapObject>().First(o => "Зона".Equals(o.Semantics["NAME"]));
+                Symbol label = new FillSymbol();
+                label.Renderers.Add(new Renderer_Fill_DynamicText { Value = "[NAME]", FillColor = Color.Black, FontSize = 10, FontFamilyName = "DejaVu Sans" });
+                // Второй проход берёт размещение подписи из кэша расстановщика.
+                for (int pass = 0; pass < 2; pass++)
+                    using (var bitmap = new Bitmap(200, 200))
+                    using (Graphics graphics = Graphics.FromImage(bitmap))
+                    {
+                        label.BeginDraw(thematicLayer, new RenderContext(graphics, Color.Empty, placer, renderer.ViewTransform));
+                        label.Draw(zone, DrawMode.Standard);
+                        label.EndDraw();
+                        Assert.True(CountDark(bitmap, new Rectangle(20, 120, 60, 60)) > 0);
+                    }
             }
         }
 
