@@ -486,11 +486,21 @@ namespace Cylevo.InterMap
         graphics.DrawRectangle(maskPen, bounds.X, bounds.Y, bounds.Width, bounds.Height);
 
         this.drawFraction(graphics, this._font, textColor, linePen, _numeratorString, _denominatorString, bounds.X + 5, bounds.Y + 5);
+        brushBackGround.Dispose();
+        textColor.Dispose();
+        if (maskPen != linePen)
+        {
+          maskPen.Dispose();
+        }
+        linePen.Dispose();
       }
       else
       {
         var bounds = new RectangleF(findPoint.X - size.Width / 2, findPoint.Y - size.Height / 2, size.Width, size.Height);
-        graphics.FillRectangle(new SolidBrush(RenderContext.MaskColor), bounds);
+        using (Brush maskBrush = new SolidBrush(RenderContext.MaskColor))
+        {
+          graphics.FillRectangle(maskBrush, bounds);
+        }
       }
       graphics.Flush();
     }
