@@ -40,7 +40,7 @@ namespace Cylevo.InterMap
 
 			// The same handler is subscribed in both constructors and removed in the finalizer, so
 			// each instance must keep its own delegate in interMapObject_NeedDraw.
-			interMapObject_NeedDraw = new EventHandler(InterMapObject_NeedDraw);
+			interMapObject_NeedDraw = WeakNeedDraw(this);
 			InterMapObject.NeedDraw += interMapObject_NeedDraw;
 		}
 
@@ -62,7 +62,7 @@ namespace Cylevo.InterMap
 			information.TryGetValue<string>("FontFamilyName", ref _FontFamilyName);
 			information.TryGetValue<float>("FontSize", ref _FontSize);
 
-            interMapObject_NeedDraw = new EventHandler(InterMapObject_NeedDraw);
+            interMapObject_NeedDraw = WeakNeedDraw(this);
             InterMapObject.NeedDraw += interMapObject_NeedDraw;
 
 		}
@@ -338,15 +338,13 @@ namespace Cylevo.InterMap
 				_Brush.Color = GetColorForMode(this._TextColor, drawMode);
 				graphics.DrawString(leaderText, _Font, _Brush, point.X - textSize.Width * 0.5f, point.Y - textSize.Height * 0.5f);
 
-				// The outline is drawn with _Pen before its colour and width are set below, so on
-				// the first object after BeginDraw it uses the black, width-1 pen created there;
-				// later objects get the previous object's line colour and width.
-				graphics.DrawPath(_Pen, gp);
-				gp.Dispose();
-
 				// нарисовать линию
 				_Pen.Color = GetColorForMode(this._PenColor, drawMode);
 				_Pen.Width = this._PenWidth;
+				// The outline is drawn with the same colour and width as the line.
+				graphics.DrawPath(_Pen, gp);
+				gp.Dispose();
+
 				// The cut can remove the whole line when it lies inside the box, leaving no parts
 				// to draw.
 				if (prim.Count > 0)
@@ -400,6 +398,17 @@ namespace Cylevo.InterMap
 		}
 
 		EventHandler interMapObject_NeedDraw;
+
+		private static EventHandler WeakNeedDraw(Renderer_LeaderLine owner)
+		{
+			WeakReference weak = new WeakReference(owner);
+			return delegate(object sender, System.EventArgs e)
+			{
+				Renderer_LeaderLine target = weak.Target as Renderer_LeaderLine;
+				if (target != null) target.InterMapObject_NeedDraw(sender, e);
+			};
+		}
+
 		private void InterMapObject_NeedDraw(object sender, System.EventArgs e)
 		{
 		}
