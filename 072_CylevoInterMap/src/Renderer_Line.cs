@@ -348,7 +348,7 @@ namespace Cylevo.InterMap
                         // under bb.
                         int kn = points.Length - 2;
                         float bb = symbolFinishSpace;
-                        while (bb > partLength[kn])
+                        while (kn > 0 && bb > partLength[kn])
                         {
                             bb -= partLength[kn];
                             kn--;
