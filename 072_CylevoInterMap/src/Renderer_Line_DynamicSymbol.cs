@@ -228,7 +228,7 @@ namespace Cylevo.InterMap
             Renderer_Line_DynamicSymbol rDynSymbol = source as Renderer_Line_DynamicSymbol;
             // Assumes the source is the same renderer type with a symbol set; the symbol is cloned
             // so the copy does not share it with the source.
-            symbol = rDynSymbol.symbol.CreateClone() as PointSymbol;
+            symbol = rDynSymbol.symbol != null ? rDynSymbol.symbol.CreateClone() as PointSymbol : null;
             direction = rDynSymbol.direction;
             alignment = rDynSymbol.alignment;
             distance = rDynSymbol.distance;
@@ -279,9 +279,10 @@ namespace Cylevo.InterMap
 
                     symbol.Draw(newMapObject, drawMode);
 
-                    // Placement matrices are disposed after drawing, so a cached placement cannot
-                    // be drawn twice with the same matrices.
-                    list[i].Matrix.Dispose();
+                    // Placement matrices are disposed after drawing only when no placer cache
+                    // keeps them for later redraws.
+                    if (this.RenderContext.Placer.PlacerCache == null)
+                        list[i].Matrix.Dispose();
                     graphics.Transform = original;
                 }
             }
