@@ -387,10 +387,9 @@ namespace Cylevo.InterMap
                         {
                             foreach (var drawItem in _drawItemsBuffer.Values)
                             {
-                                // Draw modes are compared for exact equality with the accumulated
-                                // flags, so an item seen in several modes matches none of them
-                                // singly.
-                                if (drawItem.DrawModes != drawMode)
+                                // An item is drawn in every mode contained in its accumulated
+                                // flags.
+                                if ((drawItem.DrawModes & drawMode) != drawMode)
                                     continue;
 
                                 if (!mapObjectGroups.TryGetValue(drawItem.Text, out MapObjectsGroup mapObjectsGroup))
@@ -421,7 +420,7 @@ namespace Cylevo.InterMap
                         {
                             foreach (var drawItem in _drawItemsBuffer.Values)
                             {
-                                if (drawItem.DrawModes == drawMode)
+                                if ((drawItem.DrawModes & drawMode) == drawMode)
                                 {
                                     DoDrawObject(graphics, drawItem.MapObject.Id, drawItem.Text, drawItem.MapObject.Geometry, drawMode);
                                 }
@@ -516,12 +515,14 @@ namespace Cylevo.InterMap
                 graphics.Transform = original;
             }
 
-            // Paths and matrices are disposed after drawing, so cached placements cannot be drawn
-            // again with the same matrices.
+            // Paths are disposed after drawing; matrices are disposed only when no placer cache
+            // keeps them for later draws.
+            bool isCached = RenderContext.Placer?.PlacerCache != null;
             for (int i = 0; i < list.Count; i++)//released
             {
                 paths[i].Dispose();
-                list[i].Matrix.Dispose();
+                if (!isCached)
+                    list[i].Matrix.Dispose();
             }
 
 

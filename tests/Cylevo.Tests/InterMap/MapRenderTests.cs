@@ -150,6 +150,33 @@ namespace Cylevo.Tests.InterMap
             }
         }
 
+        [Fact]
+        public void LineLabelDrawnInStandardAndPlacerMaskModesIsShown()
+        {
+            // Так рисуются виртуальные слои - цели расстановщика: один объект в одном проходе
+            // сначала в режиме Standard, затем в PlacerMask (размещение берётся из кэша).
+            var table = new System.Data.DataTable();
+            table.Columns.Add("NAME", typeof(string));
+            var row = table.NewRow();
+            row["NAME"] = "Река";
+            var river = new MapObject(PrimitiveFactory.Polyline(new PointF(20, 100), new PointF(180, 100)), row) { Id = "river" };
+            var label = new Renderer_Line_DynamicText { Value = "[NAME]", FontSize = 10, FillColor = Color.Black, FontFamilyName = "DejaVu Sans" };
+            var placer = new Placer(200, 200);
+            placer.Clear();
+            using (var bitmap = new Bitmap(200, 200))
+            {
+                using (var graphics = Graphics.FromImage(bitmap))
+                {
+                    label.BeginDraw(new ThematicLayer(), new RenderContext(graphics, Color.Empty, placer, new TrivialViewTransform(200, 200)));
+                    label.Draw(river, DrawMode.Standard);
+                    label.Draw(river, DrawMode.PlacerMask);
+                    label.EndDraw();
+                }
+                Assert.True(CountDark(bitmap, new Rectangle(0, 60, 200, 80)) > 0);
+            }
+            placer.Dispose();
+        }
+
         internal static int CountDark(Bitmap bitmap, Rectangle rect)
         {
             return Count(bitmap, rect, c => c.R < 80 && c.G < 80 && c.B < 80 && c.A > 200);
