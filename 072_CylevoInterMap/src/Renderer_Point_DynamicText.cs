@@ -190,9 +190,10 @@ namespace Cylevo.InterMap
                 {
                     graphics.MultiplyTransform(list[i].Matrix);
                     DrawText(graphics, text, drawMode, textSize);
-                    // Each placement matrix is disposed after drawing and the original transform
-                    // restored before the next label.
-                    list[i].Matrix.Dispose();
+                    // A placement matrix not held by the placer cache is disposed after drawing and
+                    // the original transform restored before the next label.
+                    if (RenderContext.Placer?.PlacerCache == null)
+                        list[i].Matrix.Dispose();
                     graphics.Transform = original;
                 }
             }
