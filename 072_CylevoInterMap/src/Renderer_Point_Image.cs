@@ -505,8 +505,10 @@ namespace Cylevo.InterMap
                     {
                         var mo = singleMapObjs[i];
                         var o = mo.Semantics.TryGetValue(FieldName);
-                        // im is overwritten on every pass, so only the last source picture is
-                        // released in finally.
+                        // The previous source picture is released before im is overwritten; the
+                        // last one is released in finally.
+                        ObjectHolder.SafeDispose(im);
+                        im = null;
                         im = SymanticUtils.TryGetImageFromRowField(o);
                         var b = ApplyParameters(im, drawMode);
                         // The holder is given the source bitmap so it can tell whether b is the
