@@ -667,7 +667,7 @@ namespace Cylevo.InterMap
                         double persWidth = (float)targetSize.Width / (float)image.Width;
                         double persHeight = (float)targetSize.Height / (float)image.Height;
                         double minPers = Math.Min(persWidth, persHeight);
-                        size = new Size((int)(image.Width * minPers), (int)(image.Height * minPers));
+                        size = new Size(Math.Max(1, (int)(image.Width * minPers)), Math.Max(1, (int)(image.Height * minPers)));
                     }
                     else
                         size = new Size(targetSize.Width, targetSize.Height);
@@ -679,7 +679,7 @@ namespace Cylevo.InterMap
                         // In percents with the ratio locked, the smaller of the two percentages is
                         // used for both sides: 50% by 200% on a 40x20 picture gives 20x10.
                         double k = Math.Min(targetSize.Width, targetSize.Height) / 100f;
-                        size = new Size((int)(image.Width * k), (int)(image.Height * k));
+                        size = new Size(Math.Max(1, (int)(image.Width * k)), Math.Max(1, (int)(image.Height * k)));
                     }
                     else
                         size = new Size(

@@ -80,6 +80,7 @@ namespace Cylevo.InterMap
             changeSize = obj.changeSize;
             targetSize = obj.targetSize;
             lockAspectRatio = obj.lockAspectRatio;
+            rotateSettings = obj.rotateSettings.Clone();
         }
         /// <summary>
         /// Returns a new bitmap owned by the caller; the source image is never disposed here.
@@ -104,9 +105,9 @@ namespace Cylevo.InterMap
                     float horRatio = (float)targetSize.Width / image.Width;
                     float verRatio = (float)targetSize.Height / image.Height;
                     float ratio = Math.Min(horRatio, verRatio);
-                    // Truncation can produce a zero dimension for a very thin image, for example
-                    // 100x1 scaled by 0.16 gives a height of 0.
-                    finSize = new Size((int)(image.Width * ratio), (int)(image.Height * ratio));
+                    // Truncation could produce a zero dimension for a very thin image, for example
+                    // 100x1 scaled by 0.16 gives a height of 0, so each dimension is kept at least 1.
+                    finSize = new Size(Math.Max(1, (int)(image.Width * ratio)), Math.Max(1, (int)(image.Height * ratio)));
                 }
                 else
                 {
@@ -193,6 +194,8 @@ namespace Cylevo.InterMap
             try
             {
                 Bitmap image = GetImage(mapObject);
+                // A picture made for a null key is not cached, so it is released in finally.
+                imageHolder = new ObjectHolder<Image>(image, GetImageKey(mapObject) == null);
                 currentImage = ApplyParameters(image, drawType);
                 // The holder pairs the derived bitmap with its source, so only the copy made here
                 // is disposed while the cached source survives.
@@ -297,6 +300,7 @@ namespace Cylevo.InterMap
             try
             {
                 Bitmap image = GetImage(mapObject);
+                imageHolder = new ObjectHolder<Image>(image, GetImageKey(mapObject) == null);
                 currentImage = ApplyParameters(image, DrawMode.Standard);
                 currentImageHolder = new ObjectHolder<Bitmap>(currentImage, image);
 
