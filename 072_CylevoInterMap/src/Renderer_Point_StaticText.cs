@@ -29,9 +29,8 @@ namespace Cylevo.InterMap
             : base(information, context)
         {
             information.TryGetValue<float>("Distance", ref _distance);
-            // A missing alignment value falls back to 0, which is not one of the handled
-            // alignments; CalculateTextOffset throws for it.
-            this.contentAlignment = (ContentAlignment)information.TryGetValue<int>("ContentAlignment", 0);
+            // A missing alignment value falls back to MiddleCenter.
+            this.contentAlignment = (ContentAlignment)information.TryGetValue<int>("ContentAlignment", (int)ContentAlignment.MiddleCenter);
         }
         #endregion
 
