@@ -86,9 +86,11 @@ namespace Cylevo.InterMap
             base.CopyPropertiesFrom(source);
 
             Renderer_Point_TrueTypeSymbol obj = source as Renderer_Point_TrueTypeSymbol;
-            // Only the matrix is copied here; the rotation settings and the fill-colour field name
-            // are not copied.
+            // The matrix is copied here together with the rotation settings and the fill-colour
+            // field name.
             _Transform = obj._Transform.Clone();
+            _RotateSettings = obj._RotateSettings.Clone();
+            _FillColorFieldName = obj._FillColorFieldName;
         }
 
 		/// <summary>
@@ -208,6 +210,10 @@ namespace Cylevo.InterMap
             // for static paths, so a data-driven path must not be built here in BeginDraw.
             if (Renderer.IsDataColumn(value) || _RotateSettings.IsDataColumn)
             {
+                if (_GraphicsPath != null)
+                {
+                    _GraphicsPath.Dispose();
+                }
                 _GraphicsPath = CreateGraphicsPath(mapObject);
             }
 
@@ -238,7 +244,9 @@ namespace Cylevo.InterMap
 
                     if (Scalable && drawMode != DrawMode.Web && drawMode != DrawMode.Preview)
                     {
+                        graphics.TranslateTransform(point.X, point.Y);
                         graphics.ScaleTransform(CurrentScale, CurrentScale);
+                        graphics.TranslateTransform(-point.X, -point.Y);
                     }
 
                     // The translated path bounds are compared with the clip before any scaling, so
@@ -274,7 +282,7 @@ namespace Cylevo.InterMap
 			graphics.Transform = currentTransform;
 
             // The per-object path is disposed only when the character comes from the data. A path
-            // rebuilt only because of a data-driven angle is kept until EndDraw.
+            // rebuilt only because of a data-driven angle is kept until the next object or EndDraw.
             if (Renderer.IsDataColumn(value))
             {
                 _GraphicsPath.Dispose();
