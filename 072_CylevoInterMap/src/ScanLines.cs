@@ -119,8 +119,8 @@ namespace Cylevo.InterMap
         /// For SX 2 and EX 4 the line adds 6*3.
         /// </summary>
         public Point CalcCenter() {
-            int sum_x = 0;
-            int sum_y = 0;
+            long sum_x = 0;
+            long sum_y = 0;
             int sum_x_len = 0;
             for (int i = m_iScanLinesCount - 1; i >= 0; i--) {
                 int len_x = m_array_scanLines[i].EX - m_array_scanLines[i].SX + 1;
@@ -131,7 +131,7 @@ namespace Cylevo.InterMap
             if (sum_x_len == 0) return Point.Empty;
             // Integer division truncates toward zero, so the centre is rounded down for positive
             // coordinates.
-            return new Point(sum_x / sum_x_len/2, sum_y / sum_x_len);
+            return new Point((int)(sum_x / sum_x_len/2), (int)(sum_y / sum_x_len));
         }
         /// <summary>
         /// Area in pixels is the sum of the inclusive line lengths; it is zero when there are no

@@ -59,5 +59,17 @@ namespace Cylevo.Tests.InterMap
             Assert.False(new RectangleF(30, 30, 40, 40).IntersectsWith(label), label.ToString());
             placer.Dispose();
         }
+
+        [Fact]
+        public void CenterOfLargePolygonIsInItsMiddle()
+        {
+            // Многоугольник 10..1990 x 10..1190 - размером с экран Full HD: строки 10..1189 от 10
+            // до 1990, центр (1000, 599).
+            var scanLines = new ScanLines(2000, 1200, 0);
+            scanLines.AddPolygon(new[] { new PointF(10, 10), new PointF(10, 1190), new PointF(1990, 1190), new PointF(1990, 10) });
+            scanLines.MakeScanLines();
+
+            Assert.Equal(new Point(1000, 599), scanLines.CalcCenter());
+        }
     }
 }
