@@ -97,9 +97,9 @@ namespace Cylevo.InterMap
                 if (item.Layer == null || item.Geometry == null)
                     continue;
 
-                // The key joins the two ids with no separator, so layer 1 with object 23 and layer
-                // 12 with object 3 both give "123" and the second is treated as already selected.
-                string key = item.Layer.Id.ToString() + item.Id.ToString();
+                // The key joins the two ids with a separator, so layer 1 with object 23 and layer
+                // 12 with object 3 give distinct keys.
+                string key = item.Layer.Id.ToString() + "|" + item.Id.ToString();
                 if (_MapObjects.ContainsKey(key) == false)
                 {
                     _SelectionSet.Add(item);
@@ -137,15 +137,11 @@ namespace Cylevo.InterMap
             if (value.Geometry == null)
                 return;
 
-            string key = value.Layer.Id.ToString() + value.Id.ToString();
+            string key = value.Layer.Id.ToString() + "|" + value.Id.ToString();
             if (_MapObjects.ContainsKey(key) == false)
             {
                 _SelectionSet.Add(value);
                 _MapObjects.Add(key, value);
-
-                // The handler runs before the extent is widened, so a listener reading Extent at
-                // this point still sees the previous bounds.
-                _SelectionChanged();
 
                 if (_Extent == ExtentF.Empty)
                 {
@@ -158,6 +154,10 @@ namespace Cylevo.InterMap
                     _Extent.XMax = Math.Max(value.Geometry.Extent.XMax, _Extent.XMax);
                     _Extent.YMax = Math.Max(value.Geometry.Extent.YMax, _Extent.YMax);
                 }
+
+                // The handler runs after the extent is widened, so a listener reading Extent at
+                // this point sees the new bounds.
+                _SelectionChanged();
             }
         }
 
@@ -174,7 +174,7 @@ namespace Cylevo.InterMap
                 if (item.Layer == null)
                     continue;
 
-                string key = item.Layer.Id.ToString() + item.Id.ToString();
+                string key = item.Layer.Id.ToString() + "|" + item.Id.ToString();
                 if (_MapObjects.ContainsKey(key) == false)
                 {
                     Add(item);
@@ -194,15 +194,14 @@ namespace Cylevo.InterMap
             if (mapObject.Geometry == null)
                 return;
 
-            string key = mapObject.Layer.Id.ToString() + mapObject.Id.ToString();
+            string key = mapObject.Layer.Id.ToString() + "|" + mapObject.Id.ToString();
             if (_MapObjects.ContainsKey(key) == true)
             {
                 // Removes the stored instance found by key rather than the argument, since the
                 // caller may pass a different object with the same layer and id.
                 _SelectionSet.Remove(_MapObjects[key] as MapObject);
                 _MapObjects.Remove(key);
-                // Like Add, the event fires before the extent is updated below.
-                _SelectionChanged();
+                // Like Add, the event fires after the extent is updated below.
                 if (_SelectionSet.Count == 0)
                 {
                     _Extent = ExtentF.Empty;
@@ -220,6 +219,7 @@ namespace Cylevo.InterMap
                         _Extent.YMax = Math.Max(_Extent.YMax, item.Geometry.Extent.YMax);
                     }
                 }
+                _SelectionChanged();
             }
         }
 
@@ -258,7 +258,7 @@ namespace Cylevo.InterMap
             if (value.Geometry == null)
                 return false;
 
-            string key = value.Layer.Id.ToString() + value.Id.ToString();
+            string key = value.Layer.Id.ToString() + "|" + value.Id.ToString();
             return _MapObjects.ContainsKey(key);
         }
 
