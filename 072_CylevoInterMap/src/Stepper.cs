@@ -233,7 +233,7 @@ namespace Cylevo.InterMap
                 if (!StepToPrev(fltStep + fltStep))
                     fltTemp = float.MaxValue;
                 fltTemp = PointsHelper.GetSqDistance(pointF, m_stepperPosition.Point);
-                if (fltTemp < fltBestDistance && fltBestOffset - fltStep > fltMaxPrevOffset)
+                if (fltTemp < fltBestDistance && fltBestOffset - fltStep > -fltMaxPrevOffset)
                 {
                     fltBestDistance = fltTemp;
                     stepperPosition_Best = m_stepperPosition;
