@@ -95,6 +95,7 @@ namespace Cylevo.InterMap
         private void ReleaseUnmanagedResources()
         {
             NeedDraw -= interMapObject_NeedDraw;
+            if (_Renderers != null)
             foreach (Renderer renderer in Renderers)
             {
                 renderer.Dispose();
@@ -388,10 +389,12 @@ namespace Cylevo.InterMap
                 if (renderer.Enabled)
                 {
                     RectangleF bounds = renderer.GetBounds(mapObject);
-                    // Empty bounds are skipped. result starts as RectangleF.Empty at the origin,
-                    // so the union always contains (0,0); bounds (5,5,10,10) give (0,0,15,15).
+                    // Empty bounds are skipped. The first non-empty bounds start the union,
+                    // so bounds (5,5,10,10) alone give (5,5,10,10).
                     if (bounds.Width > 0 && bounds.Height > 0)
                     {
+                        if (result.IsEmpty)
+                            result = bounds;
                         float l = Math.Min(bounds.Left, result.Left);
                         float t = Math.Min(bounds.Top, result.Top);
                         float r = Math.Max(bounds.Right, result.Right);
