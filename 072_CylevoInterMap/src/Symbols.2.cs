@@ -189,23 +189,7 @@ namespace Cylevo.InterMap
 			_SymbolFieldName = DEFAULT_SYMBOL_FIELD_NAME;
 			_IsApplied = false;
 
-			if (geometryType == GeometryType.GeometryPoint)
-				_DefaultSymbol = PointSymbol.Default;
-			else if (geometryType == GeometryType.GeometryPolyline)
-				_DefaultSymbol = LineSymbol.Default;
-			else if (geometryType == GeometryType.GeometryPolygon)
-				_DefaultSymbol = FillSymbol.Default;
-			else
-			{
-				_DefaultPointSymbolIndex = _GetSymbolIndex(PointSymbol.Default);
-				_DefaultLineSymbolIndex = _GetSymbolIndex(LineSymbol.Default);
-				_DefaultFillSymbolIndex = _GetSymbolIndex(FillSymbol.Default);
-				_DefaultSymbol = FillSymbol.Default;
-			}
-
-			// For Unknown this finds the fill symbol already registered above and reuses its index
-			// instead of adding it again.
-			_DefaultSymbolIndex = _GetSymbolIndex(_DefaultSymbol);
+			_SetDefaultSymbol();
 			IsConstructingOrCloning = false;
 		}
 
@@ -269,11 +253,41 @@ namespace Cylevo.InterMap
 			{
 				var value = information.GetValue("GeometryType", typeof(GeometryType));
 				_GeometryType = (GeometryType)value;
+				_SymbolFieldName = information.GetString("SymbolFieldName");
 			}
 			catch (Exception ex)
 			{
                 ProjectManager.OnDeserializationError(this, ex);
 			}
+
+			if (string.IsNullOrEmpty(_SymbolFieldName))
+				_SymbolFieldName = DEFAULT_SYMBOL_FIELD_NAME;
+
+			_SetDefaultSymbol();
+		}
+
+		/// <summary>
+		/// Выбирает символ по умолчанию по типу геометрии и регистрирует его индекс.
+		/// </summary>
+		void _SetDefaultSymbol()
+		{
+			if (_GeometryType == GeometryType.GeometryPoint)
+				_DefaultSymbol = PointSymbol.Default;
+			else if (_GeometryType == GeometryType.GeometryPolyline)
+				_DefaultSymbol = LineSymbol.Default;
+			else if (_GeometryType == GeometryType.GeometryPolygon)
+				_DefaultSymbol = FillSymbol.Default;
+			else
+			{
+				_DefaultPointSymbolIndex = _GetSymbolIndex(PointSymbol.Default);
+				_DefaultLineSymbolIndex = _GetSymbolIndex(LineSymbol.Default);
+				_DefaultFillSymbolIndex = _GetSymbolIndex(FillSymbol.Default);
+				_DefaultSymbol = FillSymbol.Default;
+			}
+
+			// For Unknown this finds the fill symbol already registered above and reuses its index
+			// instead of adding it again.
+			_DefaultSymbolIndex = _GetSymbolIndex(_DefaultSymbol);
 		}
 
 
@@ -378,6 +392,10 @@ namespace Cylevo.InterMap
 				// not added to the list.
 				if (_DefaultSymbol == null)
 					_DefaultSymbol = (Symbol)src.DefaultSymbol?.CreateClone();
+				_DefaultSymbolIndex = src._DefaultSymbolIndex;
+				_DefaultPointSymbolIndex = src._DefaultPointSymbolIndex;
+				_DefaultLineSymbolIndex = src._DefaultLineSymbolIndex;
+				_DefaultFillSymbolIndex = src._DefaultFillSymbolIndex;
 			}
 		}
 
