@@ -41,9 +41,8 @@ namespace Cylevo.InterMap
 				// The slot array is indexed by position in the collection, so each layer keeps its
 				// place.
 				ThematicLayer[] layers = new ThematicLayer[Count];
-				// Only readable layers are visited, so slots for unreadable layers stay null and
-				// null is written back to them below.
-				foreach (ThematicLayer layer in this)
+				// All layers are visited, readable or not, so every slot is filled.
+				foreach (ThematicLayer layer in List)
 				{
 					// Change notifications are paused so assigning the parent during loading does
 					// not fire property changes.
@@ -104,6 +103,10 @@ namespace Cylevo.InterMap
 				{
 					Add(null);
 				}
+			}
+			else
+			{
+				List.Insert(index, null);
 			}
 			base[index] = thematicLayer;
 		}

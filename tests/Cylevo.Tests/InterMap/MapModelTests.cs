@@ -98,5 +98,20 @@ namespace Cylevo.Tests.InterMap
             Assert.All(layer.Geometry.Cast<MapObject>(), river => Assert.Same(layer, river.Layer));
             Assert.Equal("Волга", layer.Geometry["Реки1"].Semantics["NAME"]);
         }
+
+        [Fact]
+        public void InsertAtShiftsThematicLayersFromThatIndex()
+        {
+            var thematicMap = new ThematicMap();
+            var blocks = new ThematicLayer { Name = "Кварталы" };
+            var houses = new ThematicLayer { Name = "Дома" };
+            thematicMap.ThematicLayers.Add(blocks);
+            thematicMap.ThematicLayers.Add(houses);
+
+            var rivers = new ThematicLayer { Name = "Реки" };
+            thematicMap.ThematicLayers.InsertAt(1, rivers);
+
+            Assert.Equal(new[] { blocks, rivers, houses }, thematicMap.ThematicLayers.ToArray());
+        }
     }
 }
