@@ -225,9 +225,9 @@ namespace Cylevo.InterMap
 				return;
 
 			_Scale = scale;
-			// The bounds scale is cached and recomputed only after SetViewRect or SetWorldBounds
-			// reset it to INVALID_BOUNDS_SCALE; it depends on the view size and bounds but not on
-			// resolution.
+			// The bounds scale is cached and recomputed only after SetViewRect, SetResolution or
+			// SetWorldBounds reset it to INVALID_BOUNDS_SCALE; it depends on the view size, bounds
+			// and resolution.
 			if (_BoundsScale == INVALID_BOUNDS_SCALE)
 				if (_WorldBounds.IsFinite)
 					_BoundsScale = CalcScaleForExtent(_WorldBounds);
@@ -580,6 +580,7 @@ namespace Cylevo.InterMap
 			{
 				_HorizontalResolution = horizontalResolution;
 				_VerticalResolution = verticalResolution;
+				_BoundsScale = INVALID_BOUNDS_SCALE;
 				// The visible area stays fixed while resolution changes, so the scale value
 				// changes instead.
 				_ZoomToExtent(_WorldRect, false);
