@@ -34,10 +34,9 @@ namespace Cylevo.InterMap.Provider.Wfs
                 // logs in.
                 if (DateTime.Now - info.LastLogin > info.CurrentTTL.Subtract(TimeSpan.FromSeconds(10)))
                 {
-                    // The time is stamped before the request, so a failed login is not retried
-                    // until the old TTL window passes. With a TTL of 0 it is retried on every
-                    // call.
-                    info.LastLogin = DateTime.Now;
+                    // The time is taken before the request but stored only after a successful
+                    // login, so a failed login is retried on the next call.
+                    var loginTime = DateTime.Now;
 
                     using (var client = new HttpClient())
                     {
@@ -57,6 +56,7 @@ namespace Cylevo.InterMap.Provider.Wfs
                             //{"token": "<token>","ttl": 86400}
                             var json = JObject.Parse(response.Content.ReadAsStringAsync().Result);
                             info.CurrentToken = json["token"]?.Value<string>();
+                            info.LastLogin = loginTime;
                             var ttl = json["ttl"]?.Value<int>();
                             // If the response carries no ttl, the previous lifetime stays in
                             // force. For a new entry that is 0, so the next call logs in again.
