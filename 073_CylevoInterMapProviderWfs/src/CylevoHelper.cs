@@ -292,7 +292,7 @@ namespace Cylevo.InterMap.Provider.Wfs
             // points, and the other members are discarded.
             if (geometryType == GeometryType.Multi)
             {
-                if (((GeometryPropertyType)gml)._Geometry is MultiGeometryType multi)
+                if (((GeometryPropertyType)gml)._Geometry is MultiGeometryType multi && multi.geometryMember != null)
                 {
                     var multiPoly = multi.geometryMember.FirstOrDefault(g => GetCylevoGeometryType(g._Geometry.GetType()) == GeometryType.Polygon);
                     if (multiPoly != null)
