@@ -13,7 +13,7 @@ namespace Cylevo.InterMap.Provider.Wfs.GML {
         }
 
         public override string ToString() {
-            return string.Join(" ", this);
+            return string.Join(" ", ConvertAll(item => item.ToString(GmlConverter.FloatFormat)));
         }
 
         /// <summary>
