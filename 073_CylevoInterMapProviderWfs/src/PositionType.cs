@@ -39,7 +39,7 @@ namespace Cylevo.InterMap.Provider.Wfs
 
         public override string ToString()
         {
-            return string.Join(" ", this);
+            return string.Join(" ", ConvertAll(d => d.ToString(GmlConverter.FloatFormat)));
         }
 
         [XmlText()]
