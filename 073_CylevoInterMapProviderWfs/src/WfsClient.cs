@@ -22,8 +22,8 @@ namespace Cylevo.InterMap.Provider.Wfs
     internal class WfsClient
     {
         /// <summary>
-        /// Base query; extra parameters are appended as "&amp;name=value" without URL encoding, so
-        /// values containing '&amp;', '#' or spaces reach the server as written.
+        /// Base query; extra parameters are appended as "&amp;name=value" without URL encoding,
+        /// except cql_filter, so other values containing '&amp;', '#' or spaces reach the server as written.
         /// </summary>
         private const string URL_TEMPLATE = "{0}?service=WFS&version={1}&request={2}";
 
@@ -361,8 +361,8 @@ namespace Cylevo.InterMap.Provider.Wfs
             if (!string.IsNullOrEmpty(cqlFilter))
             {
                 // cql_filter is a vendor parameter outside the WFS standard and is appended
-                // unencoded.
-                uri.AppendFormat("&cql_filter={0}", cqlFilter);
+                // URL-encoded.
+                uri.AppendFormat("&cql_filter={0}", Uri.EscapeDataString(cqlFilter));
             }
             var xml = XDocument.Parse(GetResponse(uri.ToString()));
 
