@@ -325,6 +325,8 @@ namespace Cylevo.InterMap.Provider.Wfs {
                 table.Clear();
                 table.Columns.Clear();
                 table.Columns.AddRange(GetColumns(tableName, true));
+                foreach (DataRow dr in dt.Rows)
+                    table.ImportRow(dr);
             } finally {
                 table.EndLoadData();
             }
