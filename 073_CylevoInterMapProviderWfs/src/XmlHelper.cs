@@ -61,7 +61,12 @@ namespace Cylevo.InterMap.Provider.Wfs {
         /// ns instead. With isRoot, the given type keeps its own root and type attributes, but its
         /// property types are still rewritten.
         /// </summary>
-        public static void ChangeNamespace(XmlAttributeOverrides overrides, System.Type type, string ns, bool isRoot = false) {
+        public static void ChangeNamespace(XmlAttributeOverrides overrides, System.Type type, string ns, bool isRoot = false)
+            => ChangeNamespace(overrides, type, ns, isRoot, new System.Collections.Generic.HashSet<System.Type>());
+
+        private static void ChangeNamespace(XmlAttributeOverrides overrides, System.Type type, string ns, bool isRoot, System.Collections.Generic.HashSet<System.Type> visited) {
+            if (!isRoot && !visited.Add(type))
+                return;
             if (!isRoot) {
                 //атрибут объекта "Корня"
                 ChangeXmlAttribute<XmlRootAttribute>(overrides, type,
@@ -89,11 +94,11 @@ namespace Cylevo.InterMap.Provider.Wfs {
             // Property types that already have an override are not visited again.
             foreach (var prop in type.GetProperties())
                 if (overrides[prop.PropertyType] == null) {
-                    ChangeNamespace(overrides, prop.PropertyType, ns);
+                    ChangeNamespace(overrides, prop.PropertyType, ns, false, visited);
                     //также лазаем по атрибутам для добавления возможности описания вложенных элементов
                     foreach (var att in System.Reflection.CustomAttributeExtensions.GetCustomAttributes<XmlElementAttribute>(prop))
                         if (att.Type != null)
-                            ChangeNamespace(overrides, att.Type, ns);
+                            ChangeNamespace(overrides, att.Type, ns, false, visited);
                 }
         }
         /// <summary>
