@@ -85,9 +85,9 @@ namespace Cylevo.InterMap.Routing
 				Geometry.Primitive roadGeometry = Roads[edge].Geometry;
 				Geometry.Primitive lineGeometry = Geometry.PrimitiveFactory.Polyline(line);
 
-				// The penalty starts from the full base edge weight in the travel direction, not
-				// from a weight proportional to the part.
-				double penalty = base.GetRoadEdgeWeight(edge, isBackward);
+				// The penalty starts from the base weight of the traversed part, including the
+				// off-road distance.
+				double penalty = base.CalcEdgePartWeight(edge, line, from, to, offRoadDistance);
 				foreach (var obstacle in Obstacles)
 				{
 					if (obstacle.Geometry.GeometryType == Geometry.GeometryType.Point)

@@ -67,6 +67,15 @@ namespace Cylevo.Tests.Routing
         }
 
         [Fact]
+        public void ObstacleOnStartRoadChargesOnlyTraversedPart()
+        {
+            BlockableRoadGraph graph = Build(new BlockableRoadGraphBuilder(), false).End();
+            // штраф на AB позади начала (50,0) не пройден: от начала до B - 50 м, а не вся AB
+            graph.Obstacles.Add(new PointObstacle { Geometry = PrimitiveFactory.Point(20, 0), Penalty = 1000 });
+            Assert.Equal(200, graph.FindPath(From, To), 3);
+        }
+
+        [Fact]
         public void HeavyVehicleDetoursRoadWithWeightLimit()
         {
             var table = new DataTable();
