@@ -22,8 +22,8 @@ namespace Cylevo.CS3.Engine.Evacuation
         {
 
             // The graph must hold a valid flow: within capacity, antisymmetric with reverse arcs,
-            // conserved at inner vertices.
-            if (!_CheckInitialFlow(graph, start, end))
+            // conserved at inner vertices, with no negative-cost cycle in the residual graph.
+            if (!_CheckInitialFlow(graph, start, end) || _HasNegativeCycle(graph))
                 throw new Exception();
 
             int flow;
@@ -143,6 +143,30 @@ namespace Cylevo.CS3.Engine.Evacuation
                     sum += outEdge.Flow;
                 }
                 if (i != start && i != end && sum != 0)
+                    return false;
+            }
+            return true;
+        }
+
+        private bool _HasNegativeCycle(FlowGraph graph)
+        {
+            int n = graph.NumVertices;
+            int[] d = new int[n];
+            for (int round = 0; round <= n; round++)
+            {
+                bool changed = false;
+                for (int i = 0; i < n; i++)
+                {
+                    foreach (var edge in graph.Edges[i])
+                    {
+                        if (edge.Capacity > edge.Flow && d[i] + edge.Cost < d[edge.End])
+                        {
+                            d[edge.End] = d[i] + edge.Cost;
+                            changed = true;
+                        }
+                    }
+                }
+                if (!changed)
                     return false;
             }
             return true;

@@ -12,9 +12,9 @@ namespace Cylevo.InterMap.Routing
         public FlowResult FindMinCostMaxFlow(FlowGraph graph, int start, int end)
         {
             // The graph may come with a nonzero flow. That flow must respect capacities, be
-            // antisymmetric with each reverse edge and be conserved at every vertex except start
-            // and end.
-            if (!_CheckInitialFlow(graph, start, end))
+            // antisymmetric with each reverse edge, be conserved at every vertex except start
+            // and end and leave no negative-cost cycle in the residual graph.
+            if (!_CheckInitialFlow(graph, start, end) || _HasNegativeCycle(graph))
                 throw new Exception();
 
             int flow;
@@ -139,6 +139,31 @@ namespace Cylevo.InterMap.Routing
                     qcheck += edge.Flow;
                 }
                 if ((j != start) && (j != end) && (qcheck != 0))
+                    return false;
+            }
+
+            return true;
+        }
+
+        private bool _HasNegativeCycle(FlowGraph graph)
+        {
+            int numVertices = graph.NumVertices;
+            int[] d = new int[numVertices];
+            for (int round = 0; round <= numVertices; round++)
+            {
+                bool changed = false;
+                for (int u = 0; u < numVertices; u++)
+                {
+                    foreach (FlowGraphEdge edge in graph.Edges[u])
+                    {
+                        if ((edge.Capacity > edge.Flow) && (d[u] + edge.Cost < d[edge.End]))
+                        {
+                            d[edge.End] = d[u] + edge.Cost;
+                            changed = true;
+                        }
+                    }
+                }
+                if (!changed)
                     return false;
             }
 
