@@ -211,7 +211,8 @@ namespace Cylevo.InterMap.Routing
 
         void ICollection<Item>.CopyTo(Item[] array, int arrayIndex)
         {
-            _Items.CopyTo(array, arrayIndex);
+            if (_Count > 0)
+                Array.Copy(_Items, 0, array, arrayIndex, _Count);
         }
 
         bool ICollection<Item>.Remove(Item item)
@@ -228,7 +229,7 @@ namespace Cylevo.InterMap.Routing
         IEnumerator<Item> IEnumerable<Item>.GetEnumerator()
         {
             // Enumeration sorts a copy of the live items; the heap itself is not changed.
-            return _Items.Take(this.Count).OrderBy(item => item.Priority).GetEnumerator();
+            return (_Items ?? new Item[0]).Take(this.Count).OrderBy(item => item.Priority).GetEnumerator();
         }
 
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
