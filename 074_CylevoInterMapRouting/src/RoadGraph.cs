@@ -450,21 +450,13 @@ namespace Cylevo.InterMap.Routing
                 // ищем маршрут "как есть"
                 if (distHeadFrom < distHeadTo)
                 {
-                    if (pathBuffer != null)
-                    {
-                        LineDivider.DivideLine(out _head, out tailToHead, headTo, pointFrom);
-                        _Graph.AddArc(RoadGraph.ARC_FROM_TO, vertFrom, vertTo);
-                    }
+                    LineDivider.DivideLine(out _head, out tailToHead, headTo, pointFrom);
                 }
                 else if (distHeadFrom > 0.0)
                 {
                     // обертываем
-                    if (pathBuffer != null)
-                    {
-                        LineDivider.DivideLine(out _head, out tailToHead, headFrom, pointTo);
-                        _Graph.AddArc(RoadGraph.ARC_FROM_TO, vertFrom, vertTo);
-                        Array.Reverse(tailToHead);
-                    }
+                    LineDivider.DivideLine(out _head, out tailToHead, headFrom, pointTo);
+                    Array.Reverse(tailToHead);
                 }
                 else
                 {
@@ -473,6 +465,7 @@ namespace Cylevo.InterMap.Routing
                     return distFromTo;
                 }
                 distFromTo = this.CalcEdgePartWeight(edgeIndexFrom, tailToHead, distHeadFrom, distHeadTo, distToHead + distToTail);
+                _Graph.AddArc(RoadGraph.ARC_FROM_TO, vertFrom, vertTo);
             }
 
             // The origin can leave its edge backwards, along the head towards the first vertex, or
@@ -525,7 +518,7 @@ namespace Cylevo.InterMap.Routing
             });
 
             // RemoveArc for ARC_FROM_TO also runs when that arc was never added, which happens in
-            // the cases that do not share an edge or when no path is requested.
+            // the cases that do not share an edge.
             _Graph.RemoveArc(RoadGraph.ARC_FROM_HEAD, vertFrom, _Roads[edgeIndexFrom].ReverseEnd);
             _Graph.RemoveArc(RoadGraph.ARC_FROM_TAIL, vertFrom, _Roads[edgeIndexFrom].End);
             _Graph.RemoveArc(RoadGraph.ARC_TO_HEAD, _Roads[edgeIndexTo].Start, vertTo);

@@ -55,6 +55,14 @@ namespace Cylevo.Tests.Routing
         }
 
         [Fact]
+        public void DistanceAlongOneRoadIsDirect()
+        {
+            // обе точки на AB: 60, а не 100 через A или B
+            RoadGraph graph = Build(new RoadGraphBuilder(), false).End();
+            Assert.Equal(60, graph.FindPath(new PointF(20, 0), new PointF(80, 0)), 3);
+        }
+
+        [Fact]
         public void ObstacleClosesRoadUntilRemoved()
         {
             BlockableRoadGraph graph = Build(new BlockableRoadGraphBuilder(), false).End();
