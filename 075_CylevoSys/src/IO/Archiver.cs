@@ -25,9 +25,14 @@ namespace Cylevo.Sys.IO
 			// читаем входной поток
 			byte[] bufIn = new byte[(int)sourceStream.Length];
 			sourceStream.Position = 0;
-			sourceStream.Read(bufIn,0,bufIn.Length);
+			int total = 0;
+			int count;
+			while (total < bufIn.Length && (count = sourceStream.Read(bufIn,total,bufIn.Length - total)) > 0)
+			{
+				total += count;
+			}
 			// записываем упакованный поток
-			os.Write(bufIn,0,bufIn.Length);
+			os.Write(bufIn,0,total);
 			os.Finish();
 		}
 
