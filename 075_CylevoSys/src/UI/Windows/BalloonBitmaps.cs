@@ -127,7 +127,7 @@ namespace Cylevo.Sys.UI.Windows
 						sm_objCloseBtnView = tvar;
 						textr.Dispose();
 					}
-					sm_objInfoIcon = System.Drawing.SystemIcons.Application;
+					sm_objInfoIcon = System.Drawing.SystemIcons.Information;
 				}
 				return sm_objCloseBtnView;
 			}
