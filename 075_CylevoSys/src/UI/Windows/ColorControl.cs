@@ -101,6 +101,7 @@ namespace Cylevo.Sys.UI.Windows
 		private void BeginPicker()
 		{
 			pickerMode = true;
+			pickerColor = color;
 			Cursor = Cursors.Cross;
 		}
 
