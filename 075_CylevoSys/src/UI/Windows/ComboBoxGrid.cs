@@ -346,7 +346,7 @@ namespace Cylevo.Sys.UI.Windows
 			int max = VertScrollBar.Value - (delta * VertScrollBar.SmallChange);
 			if (max > (Count - 1))
 				max = Count - 1;
-			else if (max < 0)
+			if (max < 0)
 				max = 0;
 			VertScrollBar.Value = max;
 			GridVScrolled(this, new ScrollEventArgs(ScrollEventType.ThumbPosition, max));
