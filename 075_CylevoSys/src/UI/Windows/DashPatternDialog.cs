@@ -350,11 +350,11 @@ namespace Cylevo.Sys.UI.Windows
 			currentLength = 0;
 
 			// Each pattern entry is expanded into that many cells, switching between dash and gap
-			// for each entry. Fractional lengths round up: 1.5 fills 2 cells. The total must fit
-			// in dots, which holds one entry per whole cell of panel width.
+			// for each entry. Fractional lengths round up: 1.5 fills 2 cells. Cells beyond dots,
+			// which holds one entry per whole cell of panel width, are dropped.
 			for (int i = 0; i < dashPattern.Length; ++i)
 			{
-				for (int p = 0; p < dashPattern[i]; ++p)
+				for (int p = 0; p < dashPattern[i] && currentLength < dots.Length; ++p)
 				{
 					dots[currentLength] = its_dot;
 					currentLength++;
