@@ -440,12 +440,15 @@ namespace Cylevo.Sys.UI.Windows
     /// <param name="cellIsVisible"></param>
     protected override void Edit(CurrencyManager source, int rowNum, Rectangle bounds, bool readOnly, string instantText, bool cellIsVisible)
     {
+      if (readOnly)
+        return;
+
       if (Relation != null)
       {
-        // ValueMember defaults to the first primary-key column of the parent table. This requires
-        // DataSource to be a DataTable with a primary key, which the DataRelation setter provides.
+        // ValueMember defaults to the first parent column of the relation. The DataRelation setter
+        // makes the parent table the DataSource.
         if (CBox.ValueMember == string.Empty)
-          CBox.ValueMember = ((DataTable)CBox.DataSource).PrimaryKey[0].ColumnName;
+          CBox.ValueMember = Relation.ParentColumns[0].ColumnName;
 
         // Récupère la valeur
         object value = GetColumnValueAtRow(source, rowNum);
@@ -762,6 +765,9 @@ namespace Cylevo.Sys.UI.Windows
     /// <param name="cellIsVisible"></param>
     protected override void Edit(CurrencyManager source, int rowNum, Rectangle bounds, bool readOnly, string instantText, bool cellIsVisible)
     {
+      if (readOnly)
+        return;
+
       object obj = GetColumnValueAtRow(source, rowNum);
       // For an empty cell the picker keeps its previous date and is only unchecked. The
       // ValueChanged handler is attached after this, so loading the cell is not treated as an
