@@ -386,7 +386,10 @@ namespace Cylevo.Sys.UI.Windows
 		private void ValidateConnectionCallBack (IAsyncResult ar)
 		{
 			// обработка результата
-			bool result = validateConnectionDelegate.EndInvoke (ar);
+			ValidateConnectionDelegate caller = (ValidateConnectionDelegate)((AsyncResult)ar).AsyncDelegate;
+			bool result = caller.EndInvoke (ar);
+			if (caller != validateConnectionDelegate)
+				return;
 			//
 			// сама обработка результата
 			// 
@@ -468,8 +471,8 @@ namespace Cylevo.Sys.UI.Windows
 		}
 
 		/// <summary>
-		/// Only drops the delegate reference; the worker keeps running. Its callback then throws a
-		/// NullReferenceException on EndInvoke, on the pool thread.
+		/// Only drops the delegate reference; the worker keeps running. Its callback then ends the
+		/// call and drops the result.
 		/// </summary>
 		private void CancelValidateConnection ()
 		{
@@ -481,7 +484,10 @@ namespace Cylevo.Sys.UI.Windows
 		[OneWay()]
 		private void FillCatalogListCallBack (IAsyncResult ar)
 		{
-			string[] result = fillCatalogListDelegate.EndInvoke (ar);
+			FillCatalogListDelegate caller = (FillCatalogListDelegate)((AsyncResult)ar).AsyncDelegate;
+			string[] result = caller.EndInvoke (ar);
+			if (caller != fillCatalogListDelegate)
+				return;
 
 			// обработка результата.
 			if (this.InvokeRequired)
