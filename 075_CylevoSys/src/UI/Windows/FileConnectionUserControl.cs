@@ -514,6 +514,11 @@ namespace Cylevo.Sys.UI.Windows
 		private void FillFiles(DirectoryInfo newCurrentDirectoryInfo)
 		{
 			string directoryName = string.Empty;
+			// A network level has no folder to list, so there is nothing to refresh.
+			if (newCurrentDirectoryInfo == null)
+			{
+				return;
+			}
 			// The folder is probed before it becomes current. If it cannot be listed,
 			// currentDirectoryInfo, the watcher and the list stay as they were, and the tree is
 			// rebuilt only to move its selection back to the folder still shown.
@@ -870,9 +875,9 @@ namespace Cylevo.Sys.UI.Windows
 				}
 				else
 				{
-					// Only the file name is placed in the text box. Selecting a directory clears
+					// The full file path is placed in the text box. Selecting a directory clears
 					// it.
-					this.textBox_ConnectionString.Text = selectedFSInfo.Name;
+					this.textBox_ConnectionString.Text = selectedFSInfo.FullName;
 				}
 			}
 			catch (Exception ex)
