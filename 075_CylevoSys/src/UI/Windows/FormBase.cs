@@ -26,7 +26,7 @@ namespace Cylevo.Sys.UI.Windows
             // In the designer, nothing is restored or recorded.
             if (DesignMode)
                 return;
-            bounds[Id] = Bounds;
+            bounds[Id] = WindowState == FormWindowState.Normal ? Bounds : RestoreBounds;
             formWindowStates[Id] = WindowState;
         }
 
