@@ -740,6 +740,8 @@ namespace Cylevo.Sys.UI.Windows
         {
             // Вызвать базовый метод
             base.Refresh();
+            if ((PreviewWidth <= 0) || (PreviewHeight <= 0))
+                return;
 
             // Создать необходимый битмап
             Bitmap bitmap = new Bitmap(PreviewWidth, PreviewHeight, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
