@@ -1043,7 +1043,7 @@ namespace Cylevo.Sys.UI.Windows
 				data.WriteXml(memoryStream);
 				
 				DataProtection DP = new DataProtection(ProtectedDataStore.MachineStore);
-				byte[] Buffer = DP.Encrypt(memoryStream.GetBuffer());
+				byte[] Buffer = DP.Encrypt(memoryStream.ToArray());
 
 				FileStream fileStream = null;
 				// There is one file per Windows user name, in the application folder. For example,
