@@ -132,7 +132,7 @@ namespace Cylevo.Sys.UI.Windows
 			public override void PaintText(Graphics g, Rectangle bounds,
 				string text, Font font, bool focused, bool enabled)
 			{
-				Brush bgBrush = enabled ? SystemBrushes.Window : SystemBrushes.Control;
+				Brush bgBrush = enabled ? (focused ? SystemBrushes.Highlight : SystemBrushes.Window) : SystemBrushes.Control;
 				Brush fgBrush;
 
 				if (!enabled) {
@@ -690,6 +690,12 @@ namespace Cylevo.Sys.UI.Windows
 		{
 			m_tree.Dispose();
 			m_editbox.Dispose();
+			if (disposing)
+			{
+				m_dropDown.Dispose();
+				m_brushSelected.Dispose();
+				m_strFormat.Dispose();
+			}
 			base.Dispose(disposing);
 		}
 
