@@ -74,6 +74,10 @@ namespace Cylevo.Sys.UI.Windows
         private Bitmap smallBitmap;
         private Graphics bigGraphics;
         private Graphics smallGraphics;
+        /// <summary>
+        /// Последняя битовая карта, отданная ячейке списка символов.
+        /// </summary>
+        private Bitmap cellBitmap;
         
         /// <summary>
         /// Код символа. В случае нуля значение не определено.
@@ -506,7 +510,10 @@ namespace Cylevo.Sys.UI.Windows
             int charNumber = FIRST_CHAR + ((e.RowIndex * dataGridView.ColumnCount) + e.ColumnIndex);
             
             // Отдаём битовую карту с нужным символом.
-            e.Value = CreateBitmap(FontFamily, charNumber, true);
+            if (cellBitmap != null)
+                cellBitmap.Dispose();
+            cellBitmap = CreateBitmap(FontFamily, charNumber, true);
+            e.Value = cellBitmap;
         }
 
         /// <summary>
