@@ -335,6 +335,9 @@ namespace Cylevo.Sys.Utilities
 
 				while(true)
 				{
+					if(text[pos] == '\n')
+						break;
+
 					char ch = text[pos];
 					bool isSpace = ch == ' ';
 
