@@ -505,8 +505,10 @@ namespace Cylevo.InterMap
                     {
                         var mo = singleMapObjs[i];
                         var o = mo.Semantics.TryGetValue(FieldName);
-                        // im is overwritten on every pass, so only the last source picture is
-                        // released in finally.
+                        // The previous source picture is released before im is overwritten; the
+                        // last one is released in finally.
+                        ObjectHolder.SafeDispose(im);
+                        im = null;
                         im = SymanticUtils.TryGetImageFromRowField(o);
                         var b = ApplyParameters(im, drawMode);
                         // The holder is given the source bitmap so it can tell whether b is the
@@ -665,7 +667,7 @@ namespace Cylevo.InterMap
                         double persWidth = (float)targetSize.Width / (float)image.Width;
                         double persHeight = (float)targetSize.Height / (float)image.Height;
                         double minPers = Math.Min(persWidth, persHeight);
-                        size = new Size((int)(image.Width * minPers), (int)(image.Height * minPers));
+                        size = new Size(Math.Max(1, (int)(image.Width * minPers)), Math.Max(1, (int)(image.Height * minPers)));
                     }
                     else
                         size = new Size(targetSize.Width, targetSize.Height);
@@ -677,7 +679,7 @@ namespace Cylevo.InterMap
                         // In percents with the ratio locked, the smaller of the two percentages is
                         // used for both sides: 50% by 200% on a 40x20 picture gives 20x10.
                         double k = Math.Min(targetSize.Width, targetSize.Height) / 100f;
-                        size = new Size((int)(image.Width * k), (int)(image.Height * k));
+                        size = new Size(Math.Max(1, (int)(image.Width * k)), Math.Max(1, (int)(image.Height * k)));
                     }
                     else
                         size = new Size(

@@ -1,6 +1,7 @@
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using Cylevo.InterMap;
 using Cylevo.InterMap.Commands;
 using Cylevo.InterMap.Geometry;
@@ -121,6 +122,59 @@ namespace Cylevo.Tests.InterMap
                 bool isMono = System.Type.GetType("Mono.Runtime") != null;
                 Assert.Equal(isMono, stream.Length == 0);
             }
+        }
+
+        [Fact]
+        public void ZoneLabelIsRedrawnFromPlacerCache()
+        {
+            ThematicMap thematicMap = CreateThematicMap(CreateData(), ("zones", Fill(Color.Red, true)));
+            using (var renderer = new MapRenderer(200, 200) { ThematicMap = thematicMap })
+            {
+                var placer = new Placer(200, 200);
+                renderer.ViewTransform.ZoomToExtent(new ExtentD(0, 0, 1000, 1000));
+                renderer.RenderToBitmap().Dispose();
+                ThematicLayer thematicLayer = thematicMap.ThematicLayers[0];
+                MapObject zone = thematicLayer.ObjectClass.Layer.Geometry.Cast<MapObject>().First(o => "Зона".Equals(o.Semantics["NAME"]));
+                Symbol label = new FillSymbol();
+                label.Renderers.Add(new Renderer_Fill_DynamicText { Value = "[NAME]", FillColor = Color.Black, FontSize = 10, FontFamilyName = "DejaVu Sans" });
+                // Второй проход берёт размещение подписи из кэша расстановщика.
+                for (int pass = 0; pass < 2; pass++)
+                    using (var bitmap = new Bitmap(200, 200))
+                    using (Graphics graphics = Graphics.FromImage(bitmap))
+                    {
+                        label.BeginDraw(thematicLayer, new RenderContext(graphics, Color.Empty, placer, renderer.ViewTransform));
+                        label.Draw(zone, DrawMode.Standard);
+                        label.EndDraw();
+                        Assert.True(CountDark(bitmap, new Rectangle(20, 120, 60, 60)) > 0);
+                    }
+            }
+        }
+
+        [Fact]
+        public void LineLabelDrawnInStandardAndPlacerMaskModesIsShown()
+        {
+            // Так рисуются виртуальные слои - цели расстановщика: один объект в одном проходе
+            // сначала в режиме Standard, затем в PlacerMask (размещение берётся из кэша).
+            var table = new System.Data.DataTable();
+            table.Columns.Add("NAME", typeof(string));
+            var row = table.NewRow();
+            row["NAME"] = "Река";
+            var river = new MapObject(PrimitiveFactory.Polyline(new PointF(20, 100), new PointF(180, 100)), row) { Id = "river" };
+            var label = new Renderer_Line_DynamicText { Value = "[NAME]", FontSize = 10, FillColor = Color.Black, FontFamilyName = "DejaVu Sans" };
+            var placer = new Placer(200, 200);
+            placer.Clear();
+            using (var bitmap = new Bitmap(200, 200))
+            {
+                using (var graphics = Graphics.FromImage(bitmap))
+                {
+                    label.BeginDraw(new ThematicLayer(), new RenderContext(graphics, Color.Empty, placer, new TrivialViewTransform(200, 200)));
+                    label.Draw(river, DrawMode.Standard);
+                    label.Draw(river, DrawMode.PlacerMask);
+                    label.EndDraw();
+                }
+                Assert.True(CountDark(bitmap, new Rectangle(0, 60, 200, 80)) > 0);
+            }
+            placer.Dispose();
         }
 
         internal static int CountDark(Bitmap bitmap, Rectangle rect)

@@ -55,6 +55,14 @@ namespace Cylevo.Tests.Routing
         }
 
         [Fact]
+        public void DistanceAlongOneRoadIsDirect()
+        {
+            // обе точки на AB: 60, а не 100 через A или B
+            RoadGraph graph = Build(new RoadGraphBuilder(), false).End();
+            Assert.Equal(60, graph.FindPath(new PointF(20, 0), new PointF(80, 0)), 3);
+        }
+
+        [Fact]
         public void ObstacleClosesRoadUntilRemoved()
         {
             BlockableRoadGraph graph = Build(new BlockableRoadGraphBuilder(), false).End();
@@ -63,6 +71,15 @@ namespace Cylevo.Tests.Routing
             Assert.Equal(400, graph.FindPath(From, To), 3);
 
             graph.Obstacles.Clear();
+            Assert.Equal(200, graph.FindPath(From, To), 3);
+        }
+
+        [Fact]
+        public void ObstacleOnStartRoadChargesOnlyTraversedPart()
+        {
+            BlockableRoadGraph graph = Build(new BlockableRoadGraphBuilder(), false).End();
+            // штраф на AB позади начала (50,0) не пройден: от начала до B - 50 м, а не вся AB
+            graph.Obstacles.Add(new PointObstacle { Geometry = PrimitiveFactory.Point(20, 0), Penalty = 1000 });
             Assert.Equal(200, graph.FindPath(From, To), 3);
         }
 
