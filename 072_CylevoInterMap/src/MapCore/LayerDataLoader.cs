@@ -55,7 +55,7 @@ namespace Cylevo.InterMap.MapCore
 					}
 					finally
 					{
-						// The result is cleared before the wait handle is signalled, so a waiter
+						// The result is cleared before the waiters are pulsed, so a waiter
 						// that wakes sees no load running and stops waiting.
 						_AsyncResult.IsCompleted = true;
 						_AsyncResult = null;
@@ -63,10 +63,6 @@ namespace Cylevo.InterMap.MapCore
 						lock (this)
 						{
 							System.Threading.Monitor.PulseAll(this);
-							if (_EventWaitHandle != null)
-							{
-								_EventWaitHandle.Set();
-							}
 						}
 					}
 				}
@@ -241,8 +237,6 @@ namespace Cylevo.InterMap.MapCore
 		}
 
 		private HashSet<System.Guid> _LoadedLayerIds = new HashSet<System.Guid>();
-		private System.Threading.EventWaitHandle _EventWaitHandle =
-			new System.Threading.AutoResetEvent(true);
 
 		private void _LoadLayerData(
 			Layer layer,
@@ -281,10 +275,6 @@ namespace Cylevo.InterMap.MapCore
 			{
 				_LoadedLayerIds.Add(layerId);
 				System.Threading.Monitor.PulseAll(this);
-				if (_EventWaitHandle != null)
-				{
-					_EventWaitHandle.Set();
-				}
 			}
 		}
 	}
