@@ -100,9 +100,9 @@ namespace Cylevo.CS3.Engine.Evacuation
                     // The head arc weight is the road length from the edge start to the split
                     // point, and the tail arc weight is the length from the split point to the
                     // edge end.
-                    additionalArcs[ac] =
-                        new Edge() { Start = vc, End = _Edges[nearest].Start, Length = _CalcLength(head), Arc = ac };
                     headFrom[i] = _CalcLength(head);
+                    additionalArcs[ac] =
+                        new Edge() { Start = vc, End = _Edges[nearest].Start, Length = headFrom[i], Arc = ac };
                     int ac1 = ac;
                     ac--;                    
                     additionalArcs[ac] =
@@ -127,9 +127,9 @@ namespace Cylevo.CS3.Engine.Evacuation
                 {
                     PointF[] head, tail;
                     LineDivider.DivideLine(out head, out tail, _Edges[nearest].Road[0].Points, p);
-                    additionalArcs[ac] = 
-                        new Edge() { Start = _Edges[nearest].Start, End = vc, Length = _CalcLength(head), Arc = ac };
                     headTo[i] = _CalcLength(head);
+                    additionalArcs[ac] = 
+                        new Edge() { Start = _Edges[nearest].Start, End = vc, Length = headTo[i], Arc = ac };
                     int ac1 = ac;
                     ac--;
                     additionalArcs[ac] =

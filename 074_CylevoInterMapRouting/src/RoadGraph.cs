@@ -175,7 +175,7 @@ namespace Cylevo.InterMap.Routing
                             End = _Roads[edgeIndex].Start,
                             ReverseStart = -1,
                             ReverseEnd = -1,
-                            Length = _CalcLength(headLine),
+                            Length = headsFrom[i],
                             FwdArc = additionalArcKey,
                         };
                         int arcKeyTo1 = additionalArcKey;
@@ -215,7 +215,7 @@ namespace Cylevo.InterMap.Routing
                             End = vertexIndex,
                             ReverseStart = -1,
                             ReverseEnd = -1,
-                            Length = _CalcLength(headLine),
+                            Length = headsTo[i],
                             FwdArc = additionalArcKey,
                         };
                         int arcKeyFromHead = additionalArcKey;
