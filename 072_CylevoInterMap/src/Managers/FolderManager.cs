@@ -132,12 +132,13 @@ namespace Cylevo.InterMap.Managers
 		public static InterMapObject[] GetFolderMembersRecourse(string folder, System.Collections.IEnumerable collection)
 		{
 			List<InterMapObject> list = new List<InterMapObject>();
+			string f = folder.ToLower();
+			string subfolderPrefix = f + "\\";
 
 			foreach (InterMapObject o in collection)
 			{
-				string f = folder.ToLower();
 				string of = o.Folder.ToLower();
-				if (f == string.Empty || of == f || of.StartsWith(f + "\\"))
+				if (f == string.Empty || of == f || of.StartsWith(subfolderPrefix))
 				{
 					list.Add(o);
 				}
