@@ -112,14 +112,11 @@ namespace Cylevo.InterMap
 
             _TempPen?.Dispose();
 
+            _FillMatrix?.Dispose();
             if (!_SymbolsShared)
             {
                 _LineSymbol?.Dispose();
                 _PointSymbol?.Dispose();
-            }
-            _FillMatrix?.Dispose();
-            if (!_SymbolsShared)
-            {
                 _StrokeSymbol?.Dispose();
             }
         }
