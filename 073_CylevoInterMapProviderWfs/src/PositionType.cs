@@ -31,9 +31,9 @@ namespace Cylevo.InterMap.Provider.Wfs
             if (string.IsNullOrEmpty(source))
                 return;
 
-            var temp = source.Split(' ');
-            Capacity = temp.Length;
-            foreach (var item in temp)
+            var parts = source.Split(' ');
+            Capacity = parts.Length;
+            foreach (var item in parts)
                 Add(double.Parse(item, GmlConverter.FloatFormat));
         }
 
