@@ -464,17 +464,17 @@ namespace Cylevo.InterMap.Routing
                 throw new ArgumentException("array");
 
             int position = arrayIndex;
-            foreach (KeyValuePair<TKey, Head> item1 in _Table)
+            foreach (KeyValuePair<TKey, Head> entry in _Table)
             {
-                Head head = item1.Value;
-                array[position] = new KeyValuePair<TKey, TValue>(item1.Key, head.Value);
+                Head head = entry.Value;
+                array[position] = new KeyValuePair<TKey, TValue>(entry.Key, head.Value);
                 position++;
 
                 int index = head.Next;
                 while (index != NIL)
                 {
                     Element elem = _Elements[index];
-                    array[position] = new KeyValuePair<TKey, TValue>(item1.Key, elem.Value);
+                    array[position] = new KeyValuePair<TKey, TValue>(entry.Key, elem.Value);
                     position++;
 
                     index = elem.Next;
@@ -518,8 +518,8 @@ namespace Cylevo.InterMap.Routing
 
         bool ICollection<TValue>.Contains(TValue item)
         {
-            foreach (KeyValuePair<TKey, Head> item1 in _Table)
-                if (_ContainsValue(item, item1.Value))
+            foreach (KeyValuePair<TKey, Head> entry in _Table)
+                if (_ContainsValue(item, entry.Value))
                     return true;
 
             return false;
@@ -531,9 +531,9 @@ namespace Cylevo.InterMap.Routing
                 throw new ArgumentException("array");
 
             int position = arrayIndex;
-            foreach (KeyValuePair<TKey, Head> item1 in _Table)
+            foreach (KeyValuePair<TKey, Head> entry in _Table)
             {
-                Head head = item1.Value;
+                Head head = entry.Value;
                 array[position] = head.Value;
                 position++;
 
@@ -578,17 +578,17 @@ namespace Cylevo.InterMap.Routing
         /// </summary>
         public IEnumerator<KeyValuePair<TKey, TValue>> GetEnumerator()
         {
-            foreach (KeyValuePair<TKey, Head> item1 in _Table)
+            foreach (KeyValuePair<TKey, Head> entry in _Table)
             {
-                Head head = item1.Value;
+                Head head = entry.Value;
                 int elementIndex = head.Next;
 
-                yield return new KeyValuePair<TKey, TValue>(item1.Key, head.Value);
+                yield return new KeyValuePair<TKey, TValue>(entry.Key, head.Value);
 
                 while (elementIndex != NIL)
                 {
                     Element element = _Elements[elementIndex];
-                    yield return new KeyValuePair<TKey, TValue>(item1.Key, element.Value);
+                    yield return new KeyValuePair<TKey, TValue>(entry.Key, element.Value);
 
                     elementIndex = element.Next;
                 }
@@ -603,9 +603,9 @@ namespace Cylevo.InterMap.Routing
         /// </summary>
         IEnumerator<TValue> IEnumerable<TValue>.GetEnumerator()
         {
-            foreach (KeyValuePair<TKey, Head> item1 in _Table)
+            foreach (KeyValuePair<TKey, Head> entry in _Table)
             {
-                Head head = item1.Value;
+                Head head = entry.Value;
                 int elementIndex = head.Next;
 
                 yield return head.Value;
