@@ -153,15 +153,15 @@ namespace Cylevo.Sys.UI.Windows
                     eventLog.Log = "Application";
                     eventLog.Source = Application.ProductName;
 
-                    string nEWLINE = Environment.NewLine;
+                    string NEWLINE = Environment.NewLine;
 
                     string systemInfo = GetSystemInfoNL();
                         
                     string appLogText = string.Empty;
-                    appLogText += nEWLINE + string.Format(Cylevo.Sys.UI.Windows.Resources.Exceptions.Str_ErrorReportForm_RegistryEntryCaption, Application.ProductName);
-                    appLogText += nEWLINE + nEWLINE + ExceptionInfoDialog.ExceptionInfo(exception);
-                    appLogText += nEWLINE + nEWLINE + nEWLINE + Cylevo.Sys.UI.Windows.Resources.Exceptions.Str_ErrorReportForm_RegistrySystemInfo + nEWLINE + systemInfo;
-                    appLogText += nEWLINE;
+                    appLogText += NEWLINE + string.Format(Cylevo.Sys.UI.Windows.Resources.Exceptions.Str_ErrorReportForm_RegistryEntryCaption, Application.ProductName);
+                    appLogText += NEWLINE + NEWLINE + ExceptionInfoDialog.ExceptionInfo(exception);
+                    appLogText += NEWLINE + NEWLINE + NEWLINE + Cylevo.Sys.UI.Windows.Resources.Exceptions.Str_ErrorReportForm_RegistrySystemInfo + NEWLINE + systemInfo;
+                    appLogText += NEWLINE;
                     eventLog.WriteEntry(appLogText, EventLogEntryType.Error);
                     eventLog.Close();
                 }
@@ -462,7 +462,7 @@ namespace Cylevo.Sys.UI.Windows
             }
             else
             {
-                string nEWLINE = Environment.NewLine;
+                string newLine = Environment.NewLine;
 
                 string systemInfo = GetSystemInfo();
 
@@ -474,7 +474,7 @@ namespace Cylevo.Sys.UI.Windows
                 mailText += NextLine;
                 // ExceptionInfo text holds real newlines. They are turned into the encoded form so
                 // the whole body stays one mailto URI.
-                mailText = mailText.Replace(nEWLINE, NextLine);
+                mailText = mailText.Replace(newLine, NextLine);
 
                 try
                 {
@@ -487,11 +487,11 @@ namespace Cylevo.Sys.UI.Windows
                 catch (Exception ex)
                 {
                     string message = "Не удалось запустить почтовое приложение.";
-                    message += nEWLINE + nEWLINE + "Дополнительные сведения:";
+                    message += newLine + newLine + "Дополнительные сведения:";
                     // The messages from the whole inner-exception chain are shown, one per line.
                     for (Exception exc = ex; exc != null; exc = exc.InnerException)
                     {
-                        message += nEWLINE + exc.Message;
+                        message += newLine + exc.Message;
                     }
                     MessageBox.Show(message, this.Text, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 }
