@@ -647,7 +647,7 @@ namespace Cylevo.Sys.UI.Windows
         /// KeyPreview lets the form see keys first. The Marquee style is the busy marker, and keys
         /// are swallowed while it is on.
         /// </summary>
-        private void SqlConnectionDialog2_KeyDown(object sender, KeyEventArgs e)
+        private void SqlConnectionDialog_KeyDown(object sender, KeyEventArgs e)
         {
             if (this.progressBar.Style == ProgressBarStyle.Marquee)
             {
@@ -1014,7 +1014,7 @@ namespace Cylevo.Sys.UI.Windows
             this.ShowInTaskbar = false;
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "Соединение с SQL Server";
-            this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.SqlConnectionDialog2_KeyDown);
+            this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.SqlConnectionDialog_KeyDown);
             this.groupBoxAuth.ResumeLayout(false);
             this.groupBoxAuth.PerformLayout();
             this.panel_LoginPassword.ResumeLayout(false);
