@@ -336,8 +336,7 @@ namespace Cylevo.InterMap.Routing
 			while (_PriorityQueue.Count > 0)
 			{
 				// Выбор вершины с минимальным значением метки.
-				var its = _PriorityQueue.Dequeue();
-				var cur = its.Value;
+				var cur = _PriorityQueue.Dequeue().Value;
 				var cur_t = _Vertices[cur].T;
 				// Если это выбранная конечная вершина, то переход к дальнейшим действиям.
 				if (cur == endVertex) break;
@@ -420,8 +419,7 @@ namespace Cylevo.InterMap.Routing
 				while (_PriorityQueue.Count > 0)
 				{
 					// Выбор вершины с минимальным значением метки.
-					var its = _PriorityQueue.Dequeue();
-					var cur = its.Value;
+					var cur = _PriorityQueue.Dequeue().Value;
 					var cur_t = _Vertices[cur].T;
 					// Если это выбранная конечная вершина, то переход к дальнейшим действиям.
 					if (unvisitedEndVertices.Remove(cur))
