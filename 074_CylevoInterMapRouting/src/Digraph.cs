@@ -648,12 +648,10 @@ namespace Cylevo.InterMap.Routing
 			// flipped below.
 			while (cur_vertex != startVertex)
 				{
-				var pa = _Vertices[cur_vertex].PrevArc;
-				var prev_arc = _Arcs[pa];
+				var prev_arc = _Arcs[_Vertices[cur_vertex].PrevArc];
 				var prev_vertex = prev_arc.Start;
 				_SimplePathNodes.Add(new SimplePathNode(cur_vertex));
-				var k = prev_arc.Key;
-				_SimplePathSegments.Add(new SimplePathSegment(k, prev_vertex, cur_vertex));
+				_SimplePathSegments.Add(new SimplePathSegment(prev_arc.Key, prev_vertex, cur_vertex));
 				cur_vertex = prev_vertex;
 			}
 			_SimplePathNodes.Add(new SimplePathNode(cur_vertex));
