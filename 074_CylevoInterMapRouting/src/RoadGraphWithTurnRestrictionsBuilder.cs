@@ -250,8 +250,7 @@ namespace Cylevo.InterMap.Routing {
 
         // The forward arc key is twice the edge index, so halving it gives the slot in _RoadEdges
         // to update.
-        var i2 = edge.FwdArc / 2;
-        _RoadEdges[i2] = edge;
+        _RoadEdges[edge.FwdArc / 2] = edge;
       }
 
       for (int i = 0; i < conjunctionEdges.Length; i++) {
