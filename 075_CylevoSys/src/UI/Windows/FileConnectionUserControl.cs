@@ -598,8 +598,7 @@ namespace Cylevo.Sys.UI.Windows
 						size = file.Length / (1024 * 1024);
 						sizeType = "M";
 					}
-					string infoFile = string.Format("Размер: {0} {1}байт", size.ToString(), sizeType);
-					newItem.ToolTipText = infoFile;
+					newItem.ToolTipText = string.Format("Размер: {0} {1}байт", size.ToString(), sizeType);
 
 					this.listView.Items.Add(newItem);
 				}
