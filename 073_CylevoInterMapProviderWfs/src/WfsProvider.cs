@@ -269,8 +269,7 @@ namespace Cylevo.InterMap.Provider.Wfs {
                 }
                 // Rows without a geometry value are skipped.
                 if (p != null) {
-                    var mo = new MapObject(p, nr) { State = MapObjectState.Unmodified };
-                    geometryCollection.Add(mo);
+                    geometryCollection.Add(new MapObject(p, nr) { State = MapObjectState.Unmodified });
                 }
             }
             geometryCollection.DataTable.EndLoadData();
@@ -284,8 +283,7 @@ namespace Cylevo.InterMap.Provider.Wfs {
                 // In lazy mode no DescribeFeatureType is sent, and sources get no geometry column
                 // or type.
                 if (LazyLoad) {
-                    var s = new Source(lrs.Feature.Name) { CoordSystem = CoordinateSystem.FromCode(lrs.EpsgCode), DisplayName = lrs.Feature.Title };
-                    tables.Add(s);
+                    tables.Add(new Source(lrs.Feature.Name) { CoordSystem = CoordinateSystem.FromCode(lrs.EpsgCode), DisplayName = lrs.Feature.Title });
                 } else {
                     if (!lrs.IsFieldsReady)
                         WfsClient.DescribeFeatureType(lrs);
