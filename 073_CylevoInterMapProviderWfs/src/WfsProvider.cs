@@ -279,19 +279,19 @@ namespace Cylevo.InterMap.Provider.Wfs {
 
         public Source[] GetSources() {
             var tables = new List<Source>();
-            foreach (var lrs in Layers) {
+            foreach (var layer in Layers) {
                 // In lazy mode no DescribeFeatureType is sent, and sources get no geometry column
                 // or type.
                 if (LazyLoad) {
-                    tables.Add(new Source(lrs.Feature.Name) { CoordSystem = CoordinateSystem.FromCode(lrs.EpsgCode), DisplayName = lrs.Feature.Title });
+                    tables.Add(new Source(layer.Feature.Name) { CoordSystem = CoordinateSystem.FromCode(layer.EpsgCode), DisplayName = layer.Feature.Title });
                 } else {
-                    if (!lrs.IsFieldsReady)
-                        WfsClient.DescribeFeatureType(lrs);
-                    var spatialCol = lrs.NestedFields.FirstOrDefault(e => GmlConverter.IsGeometryType(e.Value));
+                    if (!layer.IsFieldsReady)
+                        WfsClient.DescribeFeatureType(layer);
+                    var spatialCol = layer.NestedFields.FirstOrDefault(e => GmlConverter.IsGeometryType(e.Value));
                     // FirstOrDefault on pairs returns a default pair with a null Value. This means
                     // the layer has no geometry field, and it is left out.
                     if (spatialCol.Value != null) {
-                        var source = new Source(lrs.Feature.Name) { GeometryColumn = spatialCol.Key, GeometryType = CylevoHelper.GetCylevoGeometryType(spatialCol.Value), CoordSystem = CoordinateSystem.FromCode(lrs.EpsgCode), DisplayName = lrs.Feature.Title };
+                        var source = new Source(layer.Feature.Name) { GeometryColumn = spatialCol.Key, GeometryType = CylevoHelper.GetCylevoGeometryType(spatialCol.Value), CoordSystem = CoordinateSystem.FromCode(layer.EpsgCode), DisplayName = layer.Feature.Title };
                         tables.Add(source);
                     }
                 }
