@@ -150,8 +150,7 @@ namespace Cylevo.InterMap.Provider.Wfs
             }
             // The namespace is found from the prefix as declared in scope at element; an
             // undeclared prefix compares as null and matches nothing.
-            var descendants = element.Descendants();
-            var candidates = from e in descendants
+            var candidates = from e in element.Descendants()
                      where e.Name.LocalName.Equals(prop, StringComparison.InvariantCultureIgnoreCase) &&
                      e.Name.NamespaceName.Equals(element.GetNamespaceOfPrefix(prefix)?.NamespaceName, StringComparison.InvariantCultureIgnoreCase)
                      select e;
