@@ -149,13 +149,13 @@ namespace Cylevo.InterMap.Routing
 								}
 
 								// The fromIn and toIn signs give which ends of the part lie inside
-								// the zone; halos is the number of intersection pieces, and each
+								// the zone; pieceCount is the number of intersection pieces, and each
 								// piece beyond the first costs one extra enter plus exit.
 								if (zoneObstacle.EnterZonePenalty > 0 || zoneObstacle.ExitZonePenalty > 0)
 								{
 									var fromIn = zoneObstacle.Geometry.Contains(line.First());
 									var toIn = zoneObstacle.Geometry.Contains(line.Last());
-									var halos = intersection.Count;
+									var pieceCount = intersection.Count;
 
 									// The part starts outside and ends inside: driven forwards
 									// this is an entry, driven backwards an exit.
@@ -170,9 +170,9 @@ namespace Cylevo.InterMap.Routing
 											penalty += zoneObstacle.EnterZonePenalty;
 										}
 
-										if (halos > 1)
+										if (pieceCount > 1)
 										{
-											penalty += (zoneObstacle.EnterZonePenalty + zoneObstacle.ExitZonePenalty) * (halos - 1);
+											penalty += (zoneObstacle.EnterZonePenalty + zoneObstacle.ExitZonePenalty) * (pieceCount - 1);
 										}
 									}
 									else if (fromIn && !toIn)    // +-
@@ -186,12 +186,12 @@ namespace Cylevo.InterMap.Routing
 											penalty += zoneObstacle.ExitZonePenalty;
 										}
 
-										if (halos > 1)
+										if (pieceCount > 1)
 										{
-											penalty += (zoneObstacle.EnterZonePenalty + zoneObstacle.ExitZonePenalty) * (halos - 1);
+											penalty += (zoneObstacle.EnterZonePenalty + zoneObstacle.ExitZonePenalty) * (pieceCount - 1);
 										}
 									}
-									else if (fromIn && toIn && halos > 1) // ++
+									else if (fromIn && toIn && pieceCount > 1) // ++
 									{
 										// Enter zone anyway
 										var fromToIntersection = Geometry.PrimitiveOp.Intersection(roadGeometry, zoneObstacle.Geometry);
@@ -200,10 +200,10 @@ namespace Cylevo.InterMap.Routing
 											penalty += (zoneObstacle.EnterZonePenalty + zoneObstacle.ExitZonePenalty) * fromToIntersection.Count;
 										}
 									}
-									else if (!fromIn && !toIn && halos > 0) // --
+									else if (!fromIn && !toIn && pieceCount > 0) // --
 									{
 										// Enter zone anyway
-										penalty += (zoneObstacle.EnterZonePenalty + zoneObstacle.ExitZonePenalty) * halos;
+										penalty += (zoneObstacle.EnterZonePenalty + zoneObstacle.ExitZonePenalty) * pieceCount;
 									}
 								}
 							}
@@ -406,7 +406,7 @@ namespace Cylevo.InterMap.Routing
                                 vertexContainsPointDictionary[vertexToIndex] = toIn;
                             }
                             
-							var halos = intersection.Count;
+							var pieceCount = intersection.Count;
 
 							// Forward travel enters the zone and backward travel exits it, so the
 							// two directions receive the opposite charges.
@@ -415,10 +415,10 @@ namespace Cylevo.InterMap.Routing
 								fwdPenalty += zoneObstacle.EnterZonePenalty;
 								bwdPenalty += zoneObstacle.ExitZonePenalty;
 
-								if (halos > 1)
+								if (pieceCount > 1)
 								{
-									fwdPenalty += (zoneObstacle.EnterZonePenalty + zoneObstacle.ExitZonePenalty) * (halos - 1);
-									bwdPenalty += (zoneObstacle.EnterZonePenalty + zoneObstacle.ExitZonePenalty) * (halos - 1);
+									fwdPenalty += (zoneObstacle.EnterZonePenalty + zoneObstacle.ExitZonePenalty) * (pieceCount - 1);
+									bwdPenalty += (zoneObstacle.EnterZonePenalty + zoneObstacle.ExitZonePenalty) * (pieceCount - 1);
 								}
 							}
 							else if (fromIn && !toIn)    // +-
@@ -426,13 +426,13 @@ namespace Cylevo.InterMap.Routing
 								fwdPenalty += zoneObstacle.ExitZonePenalty;
 								bwdPenalty += zoneObstacle.EnterZonePenalty;
 
-								if (halos > 1)
+								if (pieceCount > 1)
 								{
-									fwdPenalty += (zoneObstacle.EnterZonePenalty + zoneObstacle.ExitZonePenalty) * (halos - 1);
-									bwdPenalty += (zoneObstacle.EnterZonePenalty + zoneObstacle.ExitZonePenalty) * (halos - 1);
+									fwdPenalty += (zoneObstacle.EnterZonePenalty + zoneObstacle.ExitZonePenalty) * (pieceCount - 1);
+									bwdPenalty += (zoneObstacle.EnterZonePenalty + zoneObstacle.ExitZonePenalty) * (pieceCount - 1);
 								}
 							}
-							else if (fromIn && toIn && halos > 1) // ++
+							else if (fromIn && toIn && pieceCount > 1) // ++
 							{
 								// Въезжаем в зону всё равно
 								var fromToIntersection = Geometry.PrimitiveOp.Intersection(geometry, zoneObstacle.Geometry);
@@ -442,11 +442,11 @@ namespace Cylevo.InterMap.Routing
 									bwdPenalty += (zoneObstacle.EnterZonePenalty + zoneObstacle.ExitZonePenalty) * fromToIntersection.Count;
 								}
 							}
-							else if (!fromIn && !toIn && halos > 0) // --
+							else if (!fromIn && !toIn && pieceCount > 0) // --
 							{
 								// Въезжаем в зону всё равно
-								fwdPenalty += (zoneObstacle.EnterZonePenalty + zoneObstacle.ExitZonePenalty) * halos;
-								bwdPenalty += (zoneObstacle.EnterZonePenalty + zoneObstacle.ExitZonePenalty) * halos;
+								fwdPenalty += (zoneObstacle.EnterZonePenalty + zoneObstacle.ExitZonePenalty) * pieceCount;
+								bwdPenalty += (zoneObstacle.EnterZonePenalty + zoneObstacle.ExitZonePenalty) * pieceCount;
 							}
 						}
 					}
