@@ -114,7 +114,7 @@ namespace Cylevo.Sys.UI.Windows
             // dialog.
             foreach ( IConnectionUserControl userConrol in userControls )
             {
-                ( userConrol as IConnectionUserControl ).Accept -= connectionUserControl_Done;
+                userConrol.Accept -= connectionUserControl_Done;
             }
         }
 
