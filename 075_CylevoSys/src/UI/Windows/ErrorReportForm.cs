@@ -339,12 +339,12 @@ namespace Cylevo.Sys.UI.Windows
         {
             // Each message from the outermost exception inward goes on its own line. Only the
             // outermost stack trace is appended.
-            Exception tmpEx = exception;
-            string details = tmpEx.Message;
-            while (tmpEx.InnerException != null)
+            Exception currentException = exception;
+            string details = currentException.Message;
+            while (currentException.InnerException != null)
             {
-                tmpEx = tmpEx.InnerException;
-                details += Environment.NewLine + tmpEx.Message;
+                currentException = currentException.InnerException;
+                details += Environment.NewLine + currentException.Message;
             }
             details += Environment.NewLine + Environment.NewLine + "Стек вызовов:" + Environment.NewLine + exception.StackTrace;
             return details;
