@@ -295,7 +295,7 @@ namespace Cylevo.Sys.UI.Windows
 			{
 				this.Cursor = Cursors.WaitCursor;
 				this.tsiTreeComboBox_Directory.Control.TreeDropDown.Nodes.Clear();
-				TreeNode tmpTreeNode = null;
+				TreeNode computerNameTreeNode = null;
 				TreeNode domainNameTreeNode = null;
 
 				#region CreateMyNetworkEnviroment
@@ -314,19 +314,19 @@ namespace Cylevo.Sys.UI.Windows
 
 						if (this.networkComputerName != string.Empty)
 						{
-							tmpTreeNode = new TreeNode(this.networkComputerName);
-							tmpTreeNode.Tag = "ComputerName";
-							tmpTreeNode.SelectedImageIndex = tmpTreeNode.StateImageIndex = tmpTreeNode.ImageIndex = IMAGE_INDEX_WORKSTATION;
-							domainNameTreeNode.Nodes.Add(tmpTreeNode);
+							computerNameTreeNode = new TreeNode(this.networkComputerName);
+							computerNameTreeNode.Tag = "ComputerName";
+							computerNameTreeNode.SelectedImageIndex = computerNameTreeNode.StateImageIndex = computerNameTreeNode.ImageIndex = IMAGE_INDEX_WORKSTATION;
+							domainNameTreeNode.Nodes.Add(computerNameTreeNode);
 						}
 						myNetworkEnviromentTreeNode.Nodes.Add(domainNameTreeNode);
 					}
 					else if (this.networkComputerName != string.Empty)
 					{
-						tmpTreeNode = new TreeNode(this.networkComputerName);
-						tmpTreeNode.Tag = "ComputerName";
-						tmpTreeNode.SelectedImageIndex = tmpTreeNode.StateImageIndex = tmpTreeNode.ImageIndex = IMAGE_INDEX_WORKSTATION;
-						myNetworkEnviromentTreeNode.Nodes.Add(tmpTreeNode);
+						computerNameTreeNode = new TreeNode(this.networkComputerName);
+						computerNameTreeNode.Tag = "ComputerName";
+						computerNameTreeNode.SelectedImageIndex = computerNameTreeNode.StateImageIndex = computerNameTreeNode.ImageIndex = IMAGE_INDEX_WORKSTATION;
+						myNetworkEnviromentTreeNode.Nodes.Add(computerNameTreeNode);
 					}
 				}
 				this.tsiTreeComboBox_Directory.Control.TreeDropDown.Nodes.Add(myNetworkEnviromentTreeNode);
@@ -416,9 +416,9 @@ namespace Cylevo.Sys.UI.Windows
 
 						// Inside a share the branch hangs under the computer node, because the
 						// share root has no parent to look up.
-						if (this.isNetworkPath == true && tmpTreeNode != null)
+						if (this.isNetworkPath == true && computerNameTreeNode != null)
 						{
-							tmpTreeNode.Nodes.Add(tn);
+							computerNameTreeNode.Nodes.Add(tn);
 						}
 						else
 						{
@@ -462,13 +462,13 @@ namespace Cylevo.Sys.UI.Windows
 						// so the combo shows the level the list is showing.
 						if (this.isNetworkPath == true)
 						{
-							if ((domainNameTreeNode == null) && (tmpTreeNode == null))
+							if ((domainNameTreeNode == null) && (computerNameTreeNode == null))
 								this.tsiTreeComboBox_Directory.Control.SelectByTag(MY_NETWORK_ENVIRONMENT);
-							if ((domainNameTreeNode == null) && (tmpTreeNode != null))
+							if ((domainNameTreeNode == null) && (computerNameTreeNode != null))
 								this.tsiTreeComboBox_Directory.Control.SelectByTag("ComputerName");
-							if ((domainNameTreeNode != null) && (tmpTreeNode == null))
+							if ((domainNameTreeNode != null) && (computerNameTreeNode == null))
 								this.tsiTreeComboBox_Directory.Control.SelectByTag("DomainName");
-							if ((domainNameTreeNode != null) && (tmpTreeNode != null))
+							if ((domainNameTreeNode != null) && (computerNameTreeNode != null))
 								this.tsiTreeComboBox_Directory.Control.SelectByTag("ComputerName");
 						}
 					}
