@@ -24,35 +24,35 @@ namespace Cylevo.CS3.Report.Common
 			// compare digit by digit.
 			for (var index = 0; index < x.Length && index < y.Length;)
 			{
-				var temp = x[index];
-				var temp1 = y[index];
+				var xChar = x[index];
+				var yChar = y[index];
 
-				if (char.IsDigit(temp) && char.IsDigit(temp1))
+				if (char.IsDigit(xChar) && char.IsDigit(yChar))
 				{
-					var temp2 = index;
-					while (temp2 < x.Length && char.IsDigit(x[temp2])) temp2++;
-					var temp3 = index;
-					while (temp3 < y.Length && char.IsDigit(y[temp3])) temp3++;
+					var xRunEnd = index;
+					while (xRunEnd < x.Length && char.IsDigit(x[xRunEnd])) xRunEnd++;
+					var yRunEnd = index;
+					while (yRunEnd < y.Length && char.IsDigit(y[yRunEnd])) yRunEnd++;
 					// Run ends are absolute indices, valid only because both runs start at the
 					// same index.
-					if (temp2 < temp3)
+					if (xRunEnd < yRunEnd)
 						return -1;
-					if (temp2 > temp3)
+					if (xRunEnd > yRunEnd)
 						return 1;
 
-					for (; index < temp2; index++)
+					for (; index < xRunEnd; index++)
 					{
-						temp = x[index];
-						temp1 = y[index];
-						if (temp < temp1) return -1;
-						if (temp > temp1) return 1;
+						xChar = x[index];
+						yChar = y[index];
+						if (xChar < yChar) return -1;
+						if (xChar > yChar) return 1;
 					}
 				}
 				else
 				{
-					if (temp < temp1)
+					if (xChar < yChar)
 						return -1;
-					if (temp > temp1)
+					if (xChar > yChar)
 						return 1;
 					index++;
 				}
