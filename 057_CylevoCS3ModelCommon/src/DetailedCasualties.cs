@@ -61,8 +61,8 @@ namespace Cylevo.CS3.Model.Common
         /// <returns>Копия текущего экземпляра</returns>
         public override Casualties Clone()
         {
-            // MemberwiseClone keeps the runtime type, so the cast result is a DetailedCasualties.
-            return (Casualties)base.Clone();
+            // MemberwiseClone keeps the runtime type, so the result is a DetailedCasualties.
+            return base.Clone();
         }
 
         /// <summary>
