@@ -112,8 +112,8 @@ namespace Cylevo.CS3.Source.ReactorDestruction
 				return 0;
 
 			var doseRateOnAxis = this.GetDoseRateOnAxis(x, inputData);
-			var command2 = this.CalcAxleTrackCoefficient(x, y, inputData.Weather.AtmosphereState.Value);
-			var result = command2 * doseRateOnAxis;
+			var axleTrackCoeff = this.CalcAxleTrackCoefficient(x, y, inputData.Weather.AtmosphereState.Value);
+			var result = axleTrackCoeff * doseRateOnAxis;
 			return result;
 		}
 
