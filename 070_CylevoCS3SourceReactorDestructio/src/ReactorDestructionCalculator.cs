@@ -100,9 +100,7 @@ namespace Cylevo.CS3.Source.ReactorDestruction
 			var doseRateOnAxis = this.GetDoseRateOnAxis(x, inputData);
 			var timeAttenuationCoeff = this.GetTimeAttenuationFactor(fromTime: 1, toTime: time);
 			var axleTrackCoeff = this.CalcAxleTrackCoefficient(x, y, inputData.Weather.AtmosphereState.Value);
-			double k0 = shelterAttenuationCoefficient;
-			var doseRate = this.CalcDoseRate(doseRateOnAxis, timeAttenuationCoeff, axleTrackCoeff, K0: k0);
-			return doseRate;
+			return this.CalcDoseRate(doseRateOnAxis, timeAttenuationCoeff, axleTrackCoeff, K0: shelterAttenuationCoefficient);
 		}
 
 		protected double CalculateDoseRateOnFirstHour(double x, double y, RadiationSituationInPointInputData inputData)
@@ -113,8 +111,7 @@ namespace Cylevo.CS3.Source.ReactorDestruction
 
 			var doseRateOnAxis = this.GetDoseRateOnAxis(x, inputData);
 			var axleTrackCoeff = this.CalcAxleTrackCoefficient(x, y, inputData.Weather.AtmosphereState.Value);
-			var result = axleTrackCoeff * doseRateOnAxis;
-			return result;
+			return axleTrackCoeff * doseRateOnAxis;
 		}
 
 		/// <summary>
@@ -386,8 +383,7 @@ namespace Cylevo.CS3.Source.ReactorDestruction
 				throw new InvalidCaseException();
 
 			//from NormativeDocRefs\Cylevo CS3\Методические_указания_по_вычислению_параметров_радиационной_обстановки_CS-3.pdf
-			var zoneWidth = zoneDepth * tg_a;
-			return zoneWidth;
+			return zoneDepth * tg_a;
 		}
 
 		/// <summary>
@@ -399,8 +395,7 @@ namespace Cylevo.CS3.Source.ReactorDestruction
 		protected double CalculateZoneArea(double depth, double width)
 		{
 			//ПР.Фактическая = б * г * 0,8
-			var area = depth * width * 0.8;
-			return area;
+			return depth * width * 0.8;
 		}
 
 		private double _CalcIodineIrradiationDoseOnAxis(double x, ReactorDestructionInputData inputData)
