@@ -130,8 +130,7 @@ namespace Cylevo.CS3.Source.ReactorDestruction
 			double K0 = GetShelterAttenuationCoefficient(inputData.RadiationShieldType);
 			double sumLength = _CalcSumLength(route);
 			double sumDoseRate = _CalcSumDoseRateOnRoute(route, startTime, inputData);
-			double sumDose = _CalcSumDoseOnRoute(sumDoseRate, V, K0);
-			return sumDose;
+			return _CalcSumDoseOnRoute(sumDoseRate, V, K0);
 		}
 
 		private double _CalculateStartTimeByDose(double maxDose, EvacuationRouteInputData inputData)
