@@ -1117,7 +1117,7 @@ namespace Cylevo.CS3.Service.Web.HeliosHost.Extensions
 
             // ZOrder ranks radii within the ignition group only. People zones below are ranked
             // separately, so the two groups can share ZOrder values.
-            var ifDescizionOrderedRadiusList = internalTask.Result.FireZones.Select(z => z.Radius).OrderBy(d1 => d1).ToList();
+            var orderedFireRadiusList = internalTask.Result.FireZones.Select(z => z.Radius).OrderBy(d1 => d1).ToList();
             tempZones.AddRange(internalTask.Result.FireZones.Select(zone => new Service.Wcf.Jallavel.Model.Tasks.Results.Zone()
             {
                 DateTime = heliosTask.DateTime,
@@ -1126,7 +1126,7 @@ namespace Cylevo.CS3.Service.Web.HeliosHost.Extensions
                 Value = zone.Radius,
                 Units = "м",
                 Group = "Воспламенение материалов",
-                ZOrder = ifDescizionOrderedRadiusList.IndexOf(zone.Radius)
+                ZOrder = orderedFireRadiusList.IndexOf(zone.Radius)
             }));
 
             List<Double> orderedRadiusList = internalTask.Result.PeopleZones.Select(z => z.Radius).OrderBy(d2 => d2).ToList();
