@@ -239,9 +239,7 @@ namespace Cylevo.CS3.Source.ReactorDestruction
 			if (tn < tminFromCurve)
 				return 0;
 
-			double rezMaxDurationBecauseCurve = table.InterpolateDuration(eta, tn);
-
-			return rezMaxDurationBecauseCurve;
+			return table.InterpolateDuration(eta, tn);
 		}
 
 		#region IodineFormulasAliases
