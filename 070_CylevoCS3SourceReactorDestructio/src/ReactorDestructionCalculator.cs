@@ -205,9 +205,7 @@ namespace Cylevo.CS3.Source.ReactorDestruction
 			if (T > Tmax)
 				return double.PositiveInfinity; //мы не укроемся за нужное время (искомое)
 
-			var a = table.InterpolateStartTime(eta, T);
-
-			return a;
+			return table.InterpolateStartTime(eta, T);
 		}
 
 		/// <summary>
