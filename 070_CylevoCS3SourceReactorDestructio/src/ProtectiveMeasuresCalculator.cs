@@ -123,16 +123,16 @@ namespace Cylevo.CS3.Source.ReactorDestruction
             var peopleCategory = ProtectiveMeasuresDecisionCriteria.Instance.GetPeopleCategoryForProtectiveMeasure(protectiveMeasure);
 
             // A.1 Определяем поперечный размер зоны укрытия А (км) для доз от гамма-излучения
-            var doseA1 = GetGammaIrradiationZoneDepth(q1.LowerLimit, gammaDoseTime, inputData.ReactorType,
+            var gammaDepthA = GetGammaIrradiationZoneDepth(q1.LowerLimit, gammaDoseTime, inputData.ReactorType,
                 inputData.Weather.AtmosphereState.Value, inputData.Weather.Wind.Speed.Value);
             // A.2 Определяем поперечный размер зоны укрытия Б (км) для доз от гамма-излучения
-            var doseB1 = GetGammaIrradiationZoneDepth(q1.UpperLimit, gammaDoseTime, inputData.ReactorType,
+            var gammaDepthB = GetGammaIrradiationZoneDepth(q1.UpperLimit, gammaDoseTime, inputData.ReactorType,
                 inputData.Weather.AtmosphereState.Value, inputData.Weather.Wind.Speed.Value);
             // Б.1 Определяем поперечный размер зоны укрытия А (км) для доз от йода 131
-            var doseA2 = GetIodineIrradiationZoneDepth(q2.LowerLimit, inputData.ReactorType, peopleCategory, 
+            var iodineDepthA = GetIodineIrradiationZoneDepth(q2.LowerLimit, inputData.ReactorType, peopleCategory, 
                 inputData.Weather.AtmosphereState.Value, inputData.Weather.Wind.Speed.Value);
             // Б.2 Определяем поперечный размер зоны укрытия Б (км) для доз от йода
-            var doseB2 = GetIodineIrradiationZoneDepth(q2.UpperLimit, inputData.ReactorType, peopleCategory, 
+            var iodineDepthB = GetIodineIrradiationZoneDepth(q2.UpperLimit, inputData.ReactorType, peopleCategory, 
                 inputData.Weather.AtmosphereState.Value, inputData.Weather.Wind.Speed.Value);
 
             // В.1 Определяем наибольший из размеров пары зон
@@ -140,15 +140,15 @@ namespace Cylevo.CS3.Source.ReactorDestruction
             double depthA;
             // The larger depth decides the zone. On a tie gamma wins, and DoseA and
             // IrradiationTypeA record which criterion produced the boundary.
-            if (doseA1 >= doseA2)
+            if (gammaDepthA >= iodineDepthA)
             {
-                depthA = doseA1;
+                depthA = gammaDepthA;
                 result.DoseA = q1.LowerLimit;
                 result.IrradiationTypeA = IrradiationTypes.Gamma;
             }
             else
             {
-                depthA = doseA2;
+                depthA = iodineDepthA;
                 result.DoseA = q2.LowerLimit;
                 result.IrradiationTypeA = IrradiationTypes.Iodine;
             }
@@ -158,15 +158,15 @@ namespace Cylevo.CS3.Source.ReactorDestruction
             double depthB;
             // Level B uses the same rule with the upper limits. Because upper limits are at least
             // the lower ones, zone B normally lies inside zone A.
-            if (doseB1 >= doseB2)
+            if (gammaDepthB >= iodineDepthB)
             {
-                depthB = doseB1;
+                depthB = gammaDepthB;
                 result.DoseB = q1.UpperLimit;
                 result.IrradiationTypeB = IrradiationTypes.Gamma;
             }
             else
             {
-                depthB = doseB2;
+                depthB = iodineDepthB;
                 result.DoseB = q2.UpperLimit;
                 result.IrradiationTypeB = IrradiationTypes.Iodine;
             }
