@@ -20,13 +20,13 @@ namespace Cylevo.CS3.Model.Operations
 			{
 				// Number of digits before the decimal point. For example, 1234.5 gives 4, so it
 				// rounds to 1235. For 0.012345 it gives -1, which yields 0.0123.
-				var num1 = Math.Floor(Math.Log10(Math.Abs(number))) + 1.0;
-				if (num1 > digits)
+				var integerDigits = Math.Floor(Math.Log10(Math.Abs(number))) + 1.0;
+				if (integerDigits > digits)
 				{
 					return Math.Round(number);
 				}
-				var num2 = Math.Pow(10.0, num1);
-				return num2 * Math.Round(number / num2, digits);
+				var magnitude = Math.Pow(10.0, integerDigits);
+				return magnitude * Math.Round(number / magnitude, digits);
 			}
 			return number;
 		}
