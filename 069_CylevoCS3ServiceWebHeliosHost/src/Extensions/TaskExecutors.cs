@@ -446,7 +446,7 @@ namespace Cylevo.CS3.Service.Web.HeliosHost.Extensions
                         SnowCover = false,
                         Longitude = longitude,
                         Latitude = latitude,
-                        AirPressure = 760
+                        AirPressure = STANDARD_ATMOSPHERIC_PRESSURE
                     };
                     return;
                 }
