@@ -23,7 +23,7 @@ namespace Cylevo.CS3.Model.Common.GeoTimeZone
     }
     public static class TimeZoneLookup
     {
-        private const string TIMEZONEТ_NAME_FILE = "GeoTimeZone.TZL.dat"; 
+        private const string TIMEZONE_NAME_FILE = "GeoTimeZone.TZL.dat"; 
         /// <summary>
         /// The names list is read from the embedded resource once, on first use; Lazy with a
         /// factory is thread-safe by default.
@@ -191,7 +191,7 @@ namespace Cylevo.CS3.Model.Common.GeoTimeZone
         {
             var asm = typeof(TimeZoneLookup).Assembly;
             string assemblyName = asm.GetName().Name;
-            assemblyName += "." + TIMEZONEТ_NAME_FILE;
+            assemblyName += "." + TIMEZONE_NAME_FILE;
             using (var stream = asm.GetManifestResourceStream(assemblyName))
             {
                 if (stream == null)
