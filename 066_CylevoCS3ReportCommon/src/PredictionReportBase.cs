@@ -497,11 +497,10 @@ namespace Cylevo.CS3.Report.Common
         /// <summary>
         /// Установить объекты, попавшие в зону поражения
         /// </summary>
-        public void SetObjectsInWarningZone(IEnumerable<PopulatedLocalityInfo> оbjectsInWarningZone)
+        public void SetObjectsInWarningZone(IEnumerable<PopulatedLocalityInfo> objectsInWarningZone)
         {
-            // This sorts and groups the same way as SetPopulatedLocalities. The parameter name
-            // starts with a Cyrillic "о".
-            ObjectsInWarningZone = оbjectsInWarningZone.OrderBy(locality => locality.Order).ThenBy(locality => locality.Name).ToArray();
+            // This sorts and groups the same way as SetPopulatedLocalities.
+            ObjectsInWarningZone = objectsInWarningZone.OrderBy(locality => locality.Order).ThenBy(locality => locality.Name).ToArray();
             ObjectsInWarningZoneGroupsByDestrict = ObjectsInWarningZone
                 .GroupBy(locality => locality.Destrict)
                 .Select(group => new PopulatedLocalityGroupByDestrict
