@@ -303,8 +303,8 @@ namespace Cylevo.CS3.Provider.Geo.InterMap
 
             if (sourceCoordSystemCode != targetCoordSystemCode)
             {
-                var affinTransfom = GeoTransform.FromCodes(sourceCoordSystemCode, targetCoordSystemCode);
-                result = primitive.Transform(affinTransfom);
+                var geoTransform = GeoTransform.FromCodes(sourceCoordSystemCode, targetCoordSystemCode);
+                result = primitive.Transform(geoTransform);
             }
 
             return result;
