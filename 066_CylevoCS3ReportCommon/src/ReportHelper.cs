@@ -109,8 +109,8 @@ namespace Cylevo.CS3.Report.Common
             int d = (int)(total / 3600000L);
             int m = (int)(total / 60000L % 60L);
             int s = (int)(total / 1000L % 60L);
-            int sec = (int)(total % 1000L);
-            return $"{d}°{m:00}'{s:00}.{sec:000}\"";
+            int ms = (int)(total % 1000L);
+            return $"{d}°{m:00}'{s:00}.{ms:000}\"";
         }
     }
 }
