@@ -120,8 +120,7 @@ namespace Cylevo.CS3.Source.ReactorDestruction
 		/// </summary>
 		protected double GetDoseRateByMeasurement(double measuredDoseRate, double measurementTime, double toTime = 1)
 		{
-			double fromTime = measurementTime;
-			var timeAttenuationFactor = GetTimeAttenuationFactor(fromTime, toTime);
+			var timeAttenuationFactor = GetTimeAttenuationFactor(measurementTime, toTime);
 			return measuredDoseRate * timeAttenuationFactor;
 		}
 
