@@ -177,10 +177,10 @@ namespace Cylevo.InterMap.Commands
 
 		private static System.Reflection.Assembly CurrentDomain_AssemblyResolve(object sender, ResolveEventArgs args)
 		{
-			System.Reflection.AssemblyName foo = new System.Reflection.AssemblyName(args.Name);
+			System.Reflection.AssemblyName assemblyName = new System.Reflection.AssemblyName(args.Name);
 			foreach (System.Reflection.Assembly asm in AppDomain.CurrentDomain.GetAssemblies())
 			{
-				if (asm.GetName().Name == foo.Name)
+				if (asm.GetName().Name == assemblyName.Name)
 				{
 					return asm;
 				}
