@@ -198,7 +198,7 @@ namespace Cylevo.InterMap.Commands
 								return;
 							}
 
-							_fileName = (string)args.FileName;
+							_fileName = args.FileName;
 							break;
 					}
 				}
