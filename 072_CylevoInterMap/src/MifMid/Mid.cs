@@ -104,7 +104,7 @@ namespace Cylevo.InterMap.MifMid
         private void _FindOffset(long index)
         {
             // вычисляем смещение в mix-файле (для этого Magic = 37 - заголовок mix-файла, + (индекс записи + общее количество записей) * 4)
-            var offsetInMixFile = (long) (37 + (index + NumRecords) * 4L);
+            var offsetInMixFile = 37 + (index + NumRecords) * 4L;
 
             // если смещение оказалось за пределами - выкидываем exception
             if (offsetInMixFile >= _mixReader.BaseStream.Length)
