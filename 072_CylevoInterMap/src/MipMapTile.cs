@@ -186,20 +186,20 @@ namespace Cylevo.InterMap
 			if( bitmapData.Width < 2 || bitmapData.Height < 2 )
 				return;
 
-			int rightIndex = (int)bitmapData.Width - 1;
-			int bottomIndex = (int)bitmapData.Height - 1;
+			int rightIndex = bitmapData.Width - 1;
+			int bottomIndex = bitmapData.Height - 1;
 			// По горизонтали
 			for( uint x = 0; x < bitmapData.Width; x++ )
 			{
 				// По горизонтали
-				bitmapData.SetPixel( (int)x, (int)0, bitmapData.GetPixel( (int)x, (int)1 ) );
+				bitmapData.SetPixel( (int)x, 0, bitmapData.GetPixel( (int)x, 1 ) );
 				bitmapData.SetPixel( (int)x, bottomIndex, bitmapData.GetPixel( (int)x, bottomIndex - 1 ) );
 			}
 			// По вертикали
 			for( uint y = 0; y < bitmapData.Height; y++ )
 			{
 				// По вертикали
-				bitmapData.SetPixel( (int)0, (int)y, bitmapData.GetPixel( (int)1, (int)y ) );
+				bitmapData.SetPixel( 0, (int)y, bitmapData.GetPixel( 1, (int)y ) );
 				bitmapData.SetPixel( rightIndex, (int)y, bitmapData.GetPixel( rightIndex - 1, (int)y ) );
 			}
 		}
@@ -216,8 +216,8 @@ namespace Cylevo.InterMap
 
 			while( curWidth > 1 || curHeight > 1 )
 			{
-				curWidth = (int)( ( curWidth + 1 ) / 2 );
-				curHeight = (int)( ( curHeight + 1 ) / 2 );
+				curWidth = ( curWidth + 1 ) / 2;
+				curHeight = ( curHeight + 1 ) / 2;
 				count++;
 			}
 
