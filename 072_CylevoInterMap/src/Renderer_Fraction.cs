@@ -290,7 +290,7 @@ namespace Cylevo.InterMap
       sz1.Width += 10;
       // The extra 8 and the 10 above match the 5-pixel offset passed to drawFraction from
       // DrawObject.
-      sz1.Height += ((float)_lineWidth + 8);
+      sz1.Height += (_lineWidth + 8);
 
       return sz1;
     }
