@@ -375,14 +375,14 @@ namespace Cylevo.InterMap
 
 			base.GetObjectData(info, context);
 			info.AddValue("PenColor", _PenColor.ToArgb());
-			info.AddValue("PenWidth", (float)_PenWidth);
-			info.AddValue("RoundRadius", (float)_RoundRadius);
+			info.AddValue("PenWidth", _PenWidth);
+			info.AddValue("RoundRadius", _RoundRadius);
 			info.AddValue("TextColor", _TextColor.ToArgb());
 			info.AddValue("FillColor", _FillColor.ToArgb());
 			info.AddValue("LeaderTextFieldName", _LeaderTextFieldName);
 			info.AddValue("FontStyle", (int)_FontStyle);
 			info.AddValue("FontFamilyName", _FontFamilyName);
-			info.AddValue("FontSize", (float)_FontSize);
+			info.AddValue("FontSize", _FontSize);
 		}
 
 		public override RectangleF GetBounds(MapObject mapObject)
