@@ -490,7 +490,7 @@ namespace Cylevo.InterMap
                 {
                     for (int i = 0; i < c2; i++)
                     {
-                        MapObject tmapObject = (MapObject)cluster.Objects[i].Clone();
+                        MapObject tmapObject = cluster.Objects[i].Clone();
                         tmapObject.Geometry = PrimitiveFactory.Point(cluster.Center.ToPointF());
                         singleMapObjs[i] = tmapObject;
                     }
