@@ -335,8 +335,7 @@ namespace Cylevo.InterMap
         {
             // The copy starts with no handlers, a fresh extent cache and the same object
             // references.
-            var ret = new MapObjectsSet(this);                        
-            return ret;
+            return new MapObjectsSet(this);                        
         }
 
         public MapObject GetElement()
