@@ -222,8 +222,7 @@ namespace Cylevo.InterMap
                 _BitmapDataMask = null;
             }
 
-            PlacerState result = new BitmapPlacerState((Bitmap)_BitmapMask.Clone());
-            return result;
+            return new BitmapPlacerState((Bitmap)_BitmapMask.Clone());
         }
 
         public void RestoreState(PlacerState placerState)
