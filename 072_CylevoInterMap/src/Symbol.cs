@@ -357,8 +357,7 @@ namespace Cylevo.InterMap
 
         protected override Bitmap CreatePreview(Size size)
 		{
-            Bitmap image = CreatePreview(size, DrawMode.Preview, false, null);
-            return image;
+            return CreatePreview(size, DrawMode.Preview, false, null);
         }
         #endregion Protected members overrides
 
