@@ -334,8 +334,7 @@ namespace Cylevo.InterMap
 		/// </summary>
 		public double WorldToPixel(double len)
 		{
-			double pixelLen = len * _ScaleX;
-			return pixelLen;
+			return len * _ScaleX;
 		}
 
 		public PointF WorldToPixel(PointF point)
@@ -432,8 +431,7 @@ namespace Cylevo.InterMap
 
 		public double PixelToWorld(double len)
 		{
-			double pixelLen = len * _InvScaleX;
-			return pixelLen;
+			return len * _InvScaleX;
 		}
 
 		public PointF PixelToWorld(PointF point)
@@ -795,8 +793,7 @@ namespace Cylevo.InterMap
 			// fits.
 			double scaleX = _CalcScaleFromInvScaleX((worldExtent.XMax - worldExtent.XMin) / (_ViewRect.XMax - _ViewRect.XMin));
 			double scaleY = _CalcScaleFromInvScaleY((worldExtent.YMax - worldExtent.YMin) / (_ViewRect.YMax - _ViewRect.YMin));
-			double result = Math.Max(scaleX, scaleY);
-			return result;
+			return Math.Max(scaleX, scaleY);
 		}
 
 		/// <summary>
