@@ -598,8 +598,7 @@ namespace Cylevo.InterMap
         size.Width = (int)((double)height * aspect) + 1;
         size.Height = height;
       }
-      Bitmap result = new Bitmap(bitmap, size);
-      return result;
+      return new Bitmap(bitmap, size);
     }
     #endregion
   }
