@@ -83,8 +83,7 @@ namespace Cylevo.InterMap.Managers
         /// </summary>
         public static bool AssemblyMatch(AssemblyName assemblyName)
         {
-            var b = assemblyName.FullName.Contains("Cylevo");
-            return b;
+            return assemblyName.FullName.Contains("Cylevo");
         }
 
         /// <summary>
