@@ -62,8 +62,7 @@ namespace Cylevo.InterMap.Managers
 
 		public static string FormatWhereClause(string clause)
 		{
-			string _clause = clause.Replace(",", ".");
-			return _clause;
+			return clause.Replace(",", ".");
 		}
 
 		/// <summary>
