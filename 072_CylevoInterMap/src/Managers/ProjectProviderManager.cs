@@ -172,8 +172,7 @@ namespace Cylevo.InterMap.Managers
 			{
 				// Проверяем интерфейс типа.
 				IConnectionUserControlOwner controlOwner = (IConnectionUserControlOwner)provider;
-				IConnectionUserControl control = controlOwner.ConnectionUserControl;
-				return control;
+				return controlOwner.ConnectionUserControl;
 			}
 			return null;
 		}
