@@ -58,11 +58,11 @@ namespace Cylevo.InterMap.Commands
         {
             string property = getPropertyName(expr);
             object value1 = ((ConstantExpression)((MemberExpression)expr.Body).Expression).Value;
-            object destZ = ((FieldInfo)((MemberExpression)expr.Body).Member).GetValue(value1);
+            object dest = ((FieldInfo)((MemberExpression)expr.Body).Member).GetValue(value1);
 
             Type type = typeof(Layer);
             PropertyInfo _prop = type.GetProperty(property, BindingFlags.Default | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
-            _prop.SetValue(destZ, value);
+            _prop.SetValue(dest, value);
         }
 
         /// <summary>
