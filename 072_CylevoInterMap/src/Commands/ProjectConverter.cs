@@ -57,8 +57,8 @@ namespace Cylevo.InterMap.Commands
         private void setValue(Expression<Func<object>> expr, object value)
         {
             string property = getPropertyName(expr);
-            object value1 = ((ConstantExpression)((MemberExpression)expr.Body).Expression).Value;
-            object dest = ((FieldInfo)((MemberExpression)expr.Body).Member).GetValue(value1);
+            object closure = ((ConstantExpression)((MemberExpression)expr.Body).Expression).Value;
+            object dest = ((FieldInfo)((MemberExpression)expr.Body).Member).GetValue(closure);
 
             Type type = typeof(Layer);
             PropertyInfo _prop = type.GetProperty(property, BindingFlags.Default | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
