@@ -19,7 +19,6 @@ namespace Cylevo.InterMap.Commands
         {
             protected override Expression VisitConstant(ConstantExpression node)
             {
-                object val = node.Value;
                 return base.VisitConstant(node);
             }
         }
