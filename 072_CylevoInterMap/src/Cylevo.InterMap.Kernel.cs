@@ -545,11 +545,11 @@ namespace Cylevo.InterMap
             string text = "";
             IEnumerable<string> enumerable = _TextColumnName.Split(new char[] { ',', ';' }).Select(s => s.Trim());
             List<string> list = new List<string>();
-            foreach (string text2 in enumerable)
+            foreach (string textPart in enumerable)
             {
-                if (IsDataColumn(text2))
+                if (IsDataColumn(textPart))
                 {
-                    string columnName = GetColumnName(text2);
+                    string columnName = GetColumnName(textPart);
                     object value = semantics.TryGetValue(columnName);
                     if (value != null)
                     {
@@ -558,7 +558,7 @@ namespace Cylevo.InterMap
                     }
                     continue;
                 }
-                list.Add(text2);
+                list.Add(textPart);
             }
             if (!string.IsNullOrEmpty(_Format))
             {
