@@ -543,9 +543,9 @@ namespace Cylevo.InterMap
         protected string GetStringNew(IMapObjectSemantics semantics)
         {
             string text = "";
-            IEnumerable<string> enumerable = _TextColumnName.Split(new char[] { ',', ';' }).Select(s => s.Trim());
+            IEnumerable<string> textParts = _TextColumnName.Split(new char[] { ',', ';' }).Select(s => s.Trim());
             List<string> list = new List<string>();
-            foreach (string textPart in enumerable)
+            foreach (string textPart in textParts)
             {
                 if (IsDataColumn(textPart))
                 {
