@@ -132,13 +132,13 @@ namespace Cylevo.InterMap.Managers
 		public static InterMapObject[] GetFolderMembersRecourse(string folder, System.Collections.IEnumerable collection)
 		{
 			List<InterMapObject> list = new List<InterMapObject>();
-			string f = folder.ToLower();
-			string subfolderPrefix = f + "\\";
+			string lowerFolder = folder.ToLower();
+			string subfolderPrefix = lowerFolder + "\\";
 
 			foreach (InterMapObject o in collection)
 			{
 				string of = o.Folder.ToLower();
-				if (f == string.Empty || of == f || of.StartsWith(subfolderPrefix))
+				if (lowerFolder == string.Empty || of == lowerFolder || of.StartsWith(subfolderPrefix))
 				{
 					list.Add(o);
 				}
