@@ -137,8 +137,8 @@ namespace Cylevo.InterMap.Managers
 
 			foreach (InterMapObject o in collection)
 			{
-				string of = o.Folder.ToLower();
-				if (lowerFolder == string.Empty || of == lowerFolder || of.StartsWith(subfolderPrefix))
+				string lowerMemberFolder = o.Folder.ToLower();
+				if (lowerFolder == string.Empty || lowerMemberFolder == lowerFolder || lowerMemberFolder.StartsWith(subfolderPrefix))
 				{
 					list.Add(o);
 				}
