@@ -309,9 +309,7 @@ namespace Cylevo.InterMap.Commands
                 string code = jtoken.Value<string>();
                 string authorityCode = code.Split(':')[1];
                 string authority = code.Split(':')[0];
-                CoordinateSystem coord = CoordinateSystem.FromCode(int.Parse(authorityCode), (CoordinateSystemAuthority)Enum.Parse(typeof(CoordinateSystemAuthority), authority));
-
-                return coord;
+                return CoordinateSystem.FromCode(int.Parse(authorityCode), (CoordinateSystemAuthority)Enum.Parse(typeof(CoordinateSystemAuthority), authority));
             }
 
             if (objectType == typeof(Storage))
