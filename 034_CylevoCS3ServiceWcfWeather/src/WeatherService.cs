@@ -251,7 +251,7 @@ namespace Cylevo.CS3.Service.Wcf.Weather
                 {
                     // Each day adds T·(T − Td). Example: T = 20 and Td = 10 add 200.
                     // AirTemperature and DewPoint must have values here.
-                    comprehensive_indicator += (double)(item.AirTemperature.Value * (item.AirTemperature.Value - item.DewPoint.Value));
+                    comprehensive_indicator += item.AirTemperature.Value * (item.AirTemperature.Value - item.DewPoint.Value);
                     if (item.Precipitation != null && item.Precipitation.Volume > RAIN) break;
                 }
             }
@@ -271,7 +271,7 @@ namespace Cylevo.CS3.Service.Wcf.Weather
                     // The wind speed is truncated to a byte and weights the day's term. Speeds of
                     // 16 and above all get the top coefficient.
                     comprehensive_indicator += Kv((byte)weather_arr[i].Wind.Speed) *
-                    (double)(weather_arr[i].AirTemperature.Value * (weather_arr[i].AirTemperature.Value - weather_arr[i].DewPoint.Value));
+                    (weather_arr[i].AirTemperature.Value * (weather_arr[i].AirTemperature.Value - weather_arr[i].DewPoint.Value));
 
                     // A carried-over total of 3 or less does not count as rain, so the next day
                     // starts from zero.
@@ -718,7 +718,7 @@ namespace Cylevo.CS3.Service.Wcf.Weather
                     // Будет взято значение из первой записи, относительно которой делается выборка,
                     // из массива элементов. Так легче, чем брать в запросе, всеравно это набор декартовых значений
                     var t = intervals.Where(w => w.Key == p).OrderBy(
-                        w => Math.Abs((double)(w.Value.DateTime - utcDateTime).TotalMinutes)
+                        w => Math.Abs((w.Value.DateTime - utcDateTime).TotalMinutes)
                     ).FirstOrDefault();
                     if (t.Value != null)
                     {
