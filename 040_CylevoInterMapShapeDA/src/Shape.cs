@@ -945,7 +945,7 @@ namespace Cylevo.InterMap.ShapeDA
             m_ShapeRecordHeader.ContentLength = BitSwap(u / 2);
             m_ShapeRecordHeader.RecordNumber = BitSwap((uint)m_RecordCount);
 
-            m_IndexRecordHeader.ContentLength = BitSwap((uint)u / 2);
+            m_IndexRecordHeader.ContentLength = BitSwap(u / 2);
             m_IndexRecordHeader.offset = BitSwap(offset / 2);
 
             indexStream.Position = indexStream.Length;
