@@ -563,7 +563,7 @@ namespace Cylevo.InterMap.ShapeDA
                         else
                         {
                             DateTime dateTime;
-                            if (DateTime.TryParse((string) val, out dateTime))
+                            if (DateTime.TryParse(val, out dateTime))
                             {
                                 Record[colIndex] = dateTime;
                             }
