@@ -135,9 +135,7 @@ namespace Cylevo.CS3.Provider.Population
 
         private T GetValue<T>(MapObject mo, string layerName, string semanticFieldName, T defaultValue)
         {
-            var result = mo.Semantics.TryGetValue<T>(semanticFieldName, defaultValue);
-
-            return result;
+            return mo.Semantics.TryGetValue<T>(semanticFieldName, defaultValue);
         }        
     }
 }
