@@ -229,8 +229,7 @@ namespace Cylevo.CS3.Service.Wcf.Flood.Freshet
         {
             // The point's coordinate system is passed by the caller and is independent of the
             // service's own calculation system.
-            var floodDepth = FreshetModule.GetDepthOfFlooding(taskHash, pointInWkt, this._geoService, coordSystemCode);
-            return floodDepth;
+            return FreshetModule.GetDepthOfFlooding(taskHash, pointInWkt, this._geoService, coordSystemCode);
         }
 
         /// <summary>
