@@ -90,16 +90,12 @@ namespace Cylevo.CS3.Service.Wcf.ForestFire
 
         public ForestFireRequiredForces CalculateRequiredForcesAndEquipment(Weather.FireHazardClass fireHazardClass, ForestFireType forestFireType, double windSpeed, double area)
         {
-            var result = ForestFireRequiredForcesCalculator.Calculate(fireHazardClass, forestFireType, windSpeed, area);
-
-            return result;
+            return ForestFireRequiredForcesCalculator.Calculate(fireHazardClass, forestFireType, windSpeed, area);
         }
 
         public Operation[] PreparePreliminargOperationList(ForestFireTask forestFireTask, TimeSpan durationOperation)
         {
-            var result = ForestFireRequiredForcesCalculator.PreparePreliminaryOperationList(forestFireTask, _geoService, durationOperation);
-
-            return result;
+            return ForestFireRequiredForcesCalculator.PreparePreliminaryOperationList(forestFireTask, _geoService, durationOperation);
         }
 
         public AccidentZonePopulation[] EstimateAccidentZonePopulation(string zoneWkt, int coordSystemCode, DateTime accidentDateTime)
