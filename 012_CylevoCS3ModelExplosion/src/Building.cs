@@ -8,7 +8,7 @@ namespace Cylevo.CS3.Model.Explosion
 		private double _width;
 		private double? _height;
 		private readonly int _floors;
-		private readonly double _ahf;
+		private readonly double _floorHeight;
 
 		public Building(double area, double perimeter, int levelCount = 1, double height = 3.0)
 		{
@@ -18,7 +18,7 @@ namespace Cylevo.CS3.Model.Explosion
 			// Fewer than one floor is raised to one, so the default height is never below one
 			// floor's height.
 			_floors = levelCount < 1 ? 1 : levelCount;
-			_ahf = height;
+			_floorHeight = height;
 			// Length and Width are worked out only here; later changes to Area or Perimeter do not
 			// update them.
 			CalculateLengthAndWidth(perimeter, area, out _length, out _width);
@@ -60,7 +60,7 @@ namespace Cylevo.CS3.Model.Explosion
 		{
 			// An explicitly set height wins; otherwise floors times floor height, e.g. 5 floors *
 			// 3.0 = 15.
-			get { return _height ?? _floors*_ahf; }
+			get { return _height ?? _floors*_floorHeight; }
 			set { _height = value; }
 		}
 		public BuildingType Type { get; set; }
