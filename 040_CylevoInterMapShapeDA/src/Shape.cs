@@ -413,11 +413,11 @@ namespace Cylevo.InterMap.ShapeDA
 
 			this.dbf	        =	new Dbf(this.dataTable, dbfFileName, shapeId, null);
 
-			string baseName2	=	dir 
+			string basePath	=	dir 
 				+ SEPARATOR 
 				+ Path.GetFileNameWithoutExtension(filePath);
-			string shapeFileName =	baseName2 + ".shp";
-			string shapeIndexFileName = baseName2 + ".shx";
+			string shapeFileName =	basePath + ".shp";
+			string shapeIndexFileName = basePath + ".shx";
 
 			//.. СОЗДАЕМ ПОТОКИ ДЛЯ ЧТЕНИЯ SHX И SHP В ЗАВИСИМОСТИ ОТ РЕЖИМА ..//
 			if (this.memoryMode) 
