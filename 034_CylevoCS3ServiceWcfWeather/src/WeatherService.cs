@@ -55,7 +55,7 @@ namespace Cylevo.CS3.Service.Wcf.Weather
             if (_priorityList.Length == 0) _priorityList = _context.Providers.Select(n => n.Name).ToArray();
             _providers = new IWeatherProvider[_priorityList.Length];
             _ps = new Settings[_priorityList.Length];
-            var xsR = new XmlSerializer(typeof(Settings));
+            var settingsSerializer = new XmlSerializer(typeof(Settings));
             try
             {
                 for (int i = 0; i < _priorityList.Length; i++)
@@ -67,7 +67,7 @@ namespace Cylevo.CS3.Service.Wcf.Weather
                     // in the table. That exception is rethrown below with a general message.
                     _providers[i] = _context.Providers.Where(p => p.Name == providerName).Single().GetInstance();
                     var settings = _context.Providers.Where(p => p.Name == providerName).Single().Settings; ;
-                    _ps[i] = (Settings)xsR.Deserialize(new StringReader(settings));
+                    _ps[i] = (Settings)settingsSerializer.Deserialize(new StringReader(settings));
                 }
             }
             catch (InvalidOperationException ex)
