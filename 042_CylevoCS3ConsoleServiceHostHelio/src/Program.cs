@@ -73,7 +73,7 @@ namespace Cylevo.CS3.ConsoleServiceHost.Helios
                 // These are the PlatformID values Unix (4) and MacOSX (6), plus 128, the value
                 // older Mono runtimes used for Unix. A macOS host therefore also takes the Linux
                 // branch.
-                return (p == 4) || (p == 6) || (p == 128);
+                return (p == (int)PlatformID.Unix) || (p == (int)PlatformID.MacOSX) || (p == 128);
             }
         }
 
