@@ -280,7 +280,7 @@ namespace Cylevo.CS3.Engine.Flood.DamBreak
             // 9.80665 is standard gravity in m/s²; the same constant is passed to every Cf and V
             // formula below.
             double Vc = DamCalculator.Vc(
-                9.80665, Hc, ki);
+                DamBreakCalculator.g, Hc, ki);
             double Qc = DamCalculator.Qc(
                 Ap, ki, Vc, Hc);
             double Tc = DamCalculator.Tc(
@@ -300,7 +300,7 @@ namespace Cylevo.CS3.Engine.Flood.DamBreak
 
             wgr0.Hri = WaterGauge0Calculator.Hr0(wgr0.Hi, wgc0.Hbi);
             wgr0.Zri = WaterGauge0Calculator.Zr0(Zd0, wgr0.Hi);
-            wgr0.Cfi = WaterGauge0Calculator.Cf0(9.80665, wgr0.Hi, wgc0.Ki);
+            wgr0.Cfi = WaterGauge0Calculator.Cf0(DamBreakCalculator.g, wgr0.Hi, wgc0.Ki);
 
             task.Result.WaterGaugeResults.Add(wgr0);
 
@@ -316,7 +316,7 @@ namespace Cylevo.CS3.Engine.Flood.DamBreak
             // Расчитываем и присваеваем данному объекту значения параметорв
             wgr0 = new HydrologicalStationResultItem();
             //Cf1
-            wgr0.Cfi = WaterGauge1Calculator.Cf1(9.80665, wgc1.Hbi, wgc1.Ki);
+            wgr0.Cfi = WaterGauge1Calculator.Cf1(DamBreakCalculator.g, wgc1.Hbi, wgc1.Ki);
             //Tf1
             wgr0.Tfi = WaterGauge1Calculator.Tf1(wgr1.Tfi, wgc1.Li, wgr0.Cfi, wgr1.Cfi);
             //Tx1
@@ -349,7 +349,7 @@ namespace Cylevo.CS3.Engine.Flood.DamBreak
                 wgc = WaterGaugesCharacteristics[i];
                 WaterGaugeResult wgr = task.Result.WaterGaugeResults[i - 1]; ;
                 wgr0 = new HydrologicalStationResultItem();
-                wgr0.Cfi = WaterGaugeICalculator.Cfi(9.80665, wgc.Hbi, wgc.Ki);
+                wgr0.Cfi = WaterGaugeICalculator.Cfi(DamBreakCalculator.g, wgc.Hbi, wgc.Ki);
                 //Tfi
                 wgr0.Tfi = WaterGaugeICalculator.Tfi(wgr.Tfi, wgc.Li, wgr0.Cfi);
 
@@ -396,7 +396,7 @@ namespace Cylevo.CS3.Engine.Flood.DamBreak
                 WaterGaugeResult wgr = task.Result.WaterGaugeResults[i];
                 wgr.Bi = WaterGaugeICalculator.Bi(wgc.Ai, wgr.Hi, wgc.Ki);
                 wgr.Vri = WaterGaugeICalculator.Vri(wgc.Vbi, wgr.Hi, wgc.Hbi);
-                wgr.Vi = WaterGaugeICalculator.Vi(9.80665, wgr.Hi,
+                wgr.Vi = WaterGaugeICalculator.Vi(DamBreakCalculator.g, wgr.Hi,
                     wgc.Ki);
                 wgr.Ti = WaterGaugeICalculator.Ti(wgr.Txi, wgr.Tfi);
                 wgr.Distance = wgc.Distance;
