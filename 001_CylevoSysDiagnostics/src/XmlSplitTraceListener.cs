@@ -356,7 +356,7 @@ namespace Cylevo.Sys.Diagnostics
         private const string ARCHIVE_COUNT_ATTRIBUTE = "archiveCount";
         private const string DEFAULT_TRACE_FILE = "E2ETraces.svclog";
         private const long DEFAULT_MAX_QUOTA = 10000L;
-        private readonly bool _arhiveDaysInitialized;
+        private readonly bool _archiveCountInitialized;
         private DateTime _currentDay;
         private bool _maxQuotaInitialized;
         private static ArchivingStream _mStream;
@@ -393,7 +393,7 @@ namespace Cylevo.Sys.Diagnostics
         private void AccureStream()
         {
             // The archive count is reassigned on every trace because the flag is never set.
-            if(!_arhiveDaysInitialized)
+            if(!_archiveCountInitialized)
             {
                 _archivingStream.ArchiveCount = ArchivesCount;
             }
