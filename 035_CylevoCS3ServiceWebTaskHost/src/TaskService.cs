@@ -221,17 +221,17 @@ namespace Cylevo.CS3.Service.Web.TaskHost
                     Trace.TraceError(string.Format("Произошла ошибка при сохранении рассчитанной задачи. '{0}' ({1})", ex.Message, ex.StackTrace));
                 }
             }
-            catch (FaultException<ExceptionDetail> tfs)
+            catch (FaultException<ExceptionDetail> faultException)
             {
                 // For a fault from a called WCF service, the inner exception's message is
                 // preferred as the reason.
-                var message = tfs.Message;
-                if (tfs.Detail.InnerException != null)
+                var message = faultException.Message;
+                if (faultException.Detail.InnerException != null)
                 {
-                    Trace.TraceError(string.Format("{0} {1}", tfs.Detail.InnerException.Message, tfs.Detail.InnerException.StackTrace));
-                    message = tfs.Detail.InnerException.Message;
+                    Trace.TraceError(string.Format("{0} {1}", faultException.Detail.InnerException.Message, faultException.Detail.InnerException.StackTrace));
+                    message = faultException.Detail.InnerException.Message;
                 }
-                Trace.TraceError(string.Format("{0} {1}", tfs.Detail.Message, tfs.Detail.StackTrace));
+                Trace.TraceError(string.Format("{0} {1}", faultException.Detail.Message, faultException.Detail.StackTrace));
                 throw new FaultException(new FaultReason(message), new FaultCode("2"));
             }
             catch (AggregateException age)
