@@ -234,12 +234,12 @@ namespace Cylevo.CS3.Service.Web.TaskHost
                 Trace.TraceError(string.Format("{0} {1}", faultException.Detail.Message, faultException.Detail.StackTrace));
                 throw new FaultException(new FaultReason(message), new FaultCode("2"));
             }
-            catch (AggregateException age)
+            catch (AggregateException aggregateException)
             {
                 // Every inner exception is logged, and the reason carries the message of the last
                 // one.
                 string message = "";
-                foreach (var ex in age.InnerExceptions)
+                foreach (var ex in aggregateException.InnerExceptions)
                 {
                     Trace.TraceError(string.Format("{0} {1}", ex.Message, ex.StackTrace));
                     message = ex.Message;
