@@ -155,11 +155,11 @@ namespace Cylevo.CS3
                 if (startFieldRun == null || deletingRun == null)
                     throw new Exception("Не удалось собрать поле SimpleField из частей");
                 List<Run> runsInSplittedField = new List<Run>();
-                Run tr = startFieldRun;
-                while (tr != deletingRun)
+                Run currentRun = startFieldRun;
+                while (currentRun != deletingRun)
                 {
-                    runsInSplittedField.Add(tr);
-                    tr = tr.NextSibling<Run>();
+                    runsInSplittedField.Add(currentRun);
+                    currentRun = currentRun.NextSibling<Run>();
                 }
                 runsInSplittedField.Add(deletingRun);
                 string instructionString = "";
