@@ -835,7 +835,7 @@ namespace Cylevo.InterMap.ShapeDA
             // Content length in bytes is 44 (type, box and the two counts) plus 4 per part index
             // and 16 per point. For example, 1 part and 5 points give 44 + 4 + 80 = 128 bytes,
             // stored as 64 words.
-            uint u = 44 + 4 * (uint)ShpPolyline.Parts.Length + 16 * (uint)(ShpPolyline.thePoints.Length);
+            uint u = SHAPE_HEADER_SIZE + 4 * (uint)ShpPolyline.Parts.Length + 16 * (uint)(ShpPolyline.thePoints.Length);
             // The record is appended at the current end of the main file. Its byte offset is
             // halved because index offsets are stored in 16-bit words.
             uint offset = (uint)this.shapeStream.Length;
@@ -890,7 +890,7 @@ namespace Cylevo.InterMap.ShapeDA
         {
             m_RecordCount++;
 
-            uint u = 44 + 4 * (uint)ShpPolygon.Parts.Length + 16 * (uint)(ShpPolygon.thePoints.Length);
+            uint u = SHAPE_HEADER_SIZE + 4 * (uint)ShpPolygon.Parts.Length + 16 * (uint)(ShpPolygon.thePoints.Length);
             uint offset = (uint)this.shapeStream.Length;
 
             m_ShapeRecordHeader.ContentLength = BitSwap(u / 2);
