@@ -29,7 +29,7 @@ namespace Cylevo.CS3.Service.Wcf.Weather
         private const string CONNECTION_STRING_NAME = "WeatherDB";
 
         private IWeatherProvider[] _providers;
-        private Settings[] _ps;
+        private Settings[] _providerSettings;
         private String[] _priorityList;
         private WeatherContext _context;
 
@@ -38,7 +38,7 @@ namespace Cylevo.CS3.Service.Wcf.Weather
 
         /// <summary>
         /// Loads providers and their XML settings in the order given by the ProviderPriorityList
-        /// setting. _providers, _ps and _priorityList share the same index.
+        /// setting. _providers, _providerSettings and _priorityList share the same index.
         /// </summary>
         public WeatherService()
         {
@@ -54,7 +54,7 @@ namespace Cylevo.CS3.Service.Wcf.Weather
             _priorityList = Properties.Settings.Default.ProviderPriorityList.Split(',');
             if (_priorityList.Length == 0) _priorityList = _context.Providers.Select(n => n.Name).ToArray();
             _providers = new IWeatherProvider[_priorityList.Length];
-            _ps = new Settings[_priorityList.Length];
+            _providerSettings = new Settings[_priorityList.Length];
             var settingsSerializer = new XmlSerializer(typeof(Settings));
             try
             {
@@ -67,7 +67,7 @@ namespace Cylevo.CS3.Service.Wcf.Weather
                     // in the table. That exception is rethrown below with a general message.
                     _providers[i] = _context.Providers.Where(p => p.Name == providerName).Single().GetInstance();
                     var settings = _context.Providers.Where(p => p.Name == providerName).Single().Settings; ;
-                    _ps[i] = (Settings)settingsSerializer.Deserialize(new StringReader(settings));
+                    _providerSettings[i] = (Settings)settingsSerializer.Deserialize(new StringReader(settings));
                 }
             }
             catch (InvalidOperationException ex)
@@ -104,7 +104,7 @@ namespace Cylevo.CS3.Service.Wcf.Weather
                 var providerName = this._priorityList[i];
                 // The search window reaches back AvailabilityForecast + 1 days. Example: a value
                 // of 2 looks back 3 days from dateTimeUtc.
-                var previousPeriod = dateTimeUtc.AddDays((this._ps[i].AvailabilityForecast + 1) * -1);
+                var previousPeriod = dateTimeUtc.AddDays((this._providerSettings[i].AvailabilityForecast + 1) * -1);
                 var provides = this._context.MeteoDataTable.Where(s => s.Provider.Name == providerName
                     && s.DateTime >= previousPeriod && s.DateTime <= dateTimeUtc)
                     .Select(s => new { s.Longitude, s.Latitude }).Distinct().ToList();
@@ -678,8 +678,8 @@ namespace Cylevo.CS3.Service.Wcf.Weather
                         // A live observation is requested only when the requested time lies within
                         // DataUpdatePeriod hours of the current local time. A forecast is
                         // requested only for times not before now.
-                        if (dateTime > actualDate.AddHours(this._ps[pr].DataUpdatePeriod * -1) &&
-                            dateTime < actualDate.AddHours(this._ps[pr].DataUpdatePeriod)
+                        if (dateTime > actualDate.AddHours(this._providerSettings[pr].DataUpdatePeriod * -1) &&
+                            dateTime < actualDate.AddHours(this._providerSettings[pr].DataUpdatePeriod)
                         ) {
                             providerWeather = this._providers[pr].GetWeather(latitude, longitude);
                         }
