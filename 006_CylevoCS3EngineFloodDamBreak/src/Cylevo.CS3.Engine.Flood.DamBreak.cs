@@ -197,7 +197,7 @@ namespace Cylevo.CS3.Engine.Flood.DamBreak
             //ki, godd, gapThresholdHeight, damHeight, reservoirWaterMark, reservoirDepthInDestructionTime
             double ki = task.InputData.DamCharacteristics.GapFormFactor;
             // The same godd value is passed to H and Cr for every gauge from index 1 on, and to
-            // СorrectionCri as Nn.
+            // CorrectionCri as Nn.
             double godd = 1.51;
             double gapThresholdHeight = task.InputData.DamCharacteristics.GapThresholdHeight;
             double damHeight = task.InputData.DamCharacteristics.DamHeight;
@@ -328,7 +328,7 @@ namespace Cylevo.CS3.Engine.Flood.DamBreak
             //Cr1
             wgr0.Cri = WaterGauge1Calculator.Cr1(wgc1.Vbi, godd, wgc1.WaterGauge.RoughnessFactor, wgr0.Hi, wgc1.Hbi);
             //Correction Cr1
-            СorrectionCri(wgr0, wgc1, wgr1, Wb0, godd);
+            CorrectionCri(wgr0, wgc1, wgr1, Wb0, godd);
 
             //Tg1
             wgr0.Tgi = WaterGauge1Calculator.Tg1(wgr1.Tgi, wgc1.Li, wgr0.Cri);
@@ -560,7 +560,7 @@ namespace Cylevo.CS3.Engine.Flood.DamBreak
         /// <param name="wgr0"></param>
         /// <param name="Wc"></param>
         /// <param name="Nn"></param>
-        private static void СorrectionCri(this WaterGaugeResult wgr, WaterGaugeCharacteristics wgc1,
+        private static void CorrectionCri(this WaterGaugeResult wgr, WaterGaugeCharacteristics wgc1,
             WaterGaugeResult wgr0, double Wc, double Nn)
         {
             // This only changes the result for the gauge at index 1; gauges from index 2 on are
@@ -576,7 +576,7 @@ namespace Cylevo.CS3.Engine.Flood.DamBreak
                 wgr.Cri = WaterGauge1Calculator.Cr1(wgc1.Vbi, Nn, wgc1.WaterGauge.RoughnessFactor, wgr.Hi, wgc1.Hbi);
                 // Recurses until the crest speed Cri no longer exceeds the front speed Cfi; each
                 // pass sets Cfi to the last Cri and recomputes Tf1, Qr1, H1 and Cr1 from it.
-                СorrectionCri(wgr, wgc1, wgr0, Wc, Nn);
+                CorrectionCri(wgr, wgc1, wgr0, Wc, Nn);
             }
         }
 
