@@ -109,7 +109,7 @@ namespace Cylevo.CS3.Engine.WarningSystem
             else
             {
                 TraceInformation("Выполняем поиск муниципальных районов, попавших в зону ЧС.");
-                var mapObjectsMuniсipality = geoService.GetObjects(municipalityObjectsLayerName, accidentZone, coordSystemCode);
+                var mapObjectsMunicipality = geoService.GetObjects(municipalityObjectsLayerName, accidentZone, coordSystemCode);
 
                 var emergencyEvacuationZoneMuniсipalityNames = new List<string>();
                 var evacuationZoneLayerName = settings.EmergencyEvacuationZoneLayerName;
@@ -134,7 +134,7 @@ namespace Cylevo.CS3.Engine.WarningSystem
                     }
                     else
                     {
-                        emergencyEvacuationZoneMuniсipalityNames = mapObjectsMuniсipality.Select(
+                        emergencyEvacuationZoneMuniсipalityNames = mapObjectsMunicipality.Select(
                             mapObject => mapObject.Semantics.TryGetValue(WARNINGZONE_NAME_FIELD_NAME, string.Empty))
                             .Where(name => !string.IsNullOrEmpty(name)).ToList();
                     }
@@ -142,31 +142,31 @@ namespace Cylevo.CS3.Engine.WarningSystem
                     // With an evacuation layer configured, the level still comes from the
                     // municipal district count: one gives Territorial, several give Federal, and
                     // none leaves the previous value.
-                    if (mapObjectsMuniсipality.Count() == 1)
+                    if (mapObjectsMunicipality.Count() == 1)
                         warningZone.WarningSystemType = WarningSystemType.Territorial;
-                    else if (mapObjectsMuniсipality.Count() > 1)
+                    else if (mapObjectsMunicipality.Count() > 1)
                         warningZone.WarningSystemType = WarningSystemType.Federal;
                     warningZone.MuniсipalityNames = emergencyEvacuationZoneMuniсipalityNames.ToArray();
                 }
 
-                else if (mapObjectsMuniсipality.Length == 1)
+                else if (mapObjectsMunicipality.Length == 1)
                 {
                     warningZone.WarningSystemType = WarningSystemType.Territorial;
-                    warningZone.Wkt = mapObjectsMuniсipality[0].Geometry.ToWkt();
+                    warningZone.Wkt = mapObjectsMunicipality[0].Geometry.ToWkt();
                     warningZone.CoordSystemCode = coordSystemCode;
-                    var municipalityName = mapObjectsMuniсipality[0].Semantics.TryGetValue(WARNINGZONE_NAME_FIELD_NAME, "<без названия>");
+                    var municipalityName = mapObjectsMunicipality[0].Semantics.TryGetValue(WARNINGZONE_NAME_FIELD_NAME, "<без названия>");
                     warningZone.MuniсipalityNames = new[] { municipalityName };
                     TraceInformation(string.Format("Найден только один район '{0}' - необходимо задействовать местную систему оповещения", municipalityName));
                 }
-                else if (mapObjectsMuniсipality.Length > 1)
+                else if (mapObjectsMunicipality.Length > 1)
                 {
                     TraceInformation(string.Format("Найдено {0} районов - необходимо задействовать территориальный уровень систем оповещения в части указанных районов.",
-                        mapObjectsMuniсipality.Length));
+                        mapObjectsMunicipality.Length));
                     // Starts as null so the first district's geometry is taken as is and each
                     // later one is merged by union; for districts A, B, C the result is (A ∪ B) ∪
                     // C.
                     Primitive geometry = null;
-                    foreach (var mapObject in mapObjectsMuniсipality)
+                    foreach (var mapObject in mapObjectsMunicipality)
                     {
                         geometry = geometry == null ? mapObject.Geometry : PrimitiveOp.Union(geometry, mapObject.Geometry);
                         var municipalityName = mapObject.Semantics.TryGetValue(WARNINGZONE_NAME_FIELD_NAME, "<без названия>");
