@@ -111,7 +111,7 @@ namespace Cylevo.CS3.Engine.WarningSystem
                 TraceInformation("Выполняем поиск муниципальных районов, попавших в зону ЧС.");
                 var mapObjectsMunicipality = geoService.GetObjects(municipalityObjectsLayerName, accidentZone, coordSystemCode);
 
-                var emergencyEvacuationZoneMuniсipalityNames = new List<string>();
+                var emergencyEvacuationZoneMunicipalityNames = new List<string>();
                 var evacuationZoneLayerName = settings.EmergencyEvacuationZoneLayerName;
                 if (!string.IsNullOrEmpty(evacuationZoneLayerName))
                 {
@@ -121,7 +121,7 @@ namespace Cylevo.CS3.Engine.WarningSystem
                     if (mapObjectsEvacuation.Count() > 0)
                     {
                         zoneEvacuationZone = PrimitiveOp.Union(mapObjectsEvacuation.Select(mapObject => mapObject.Geometry));
-                        emergencyEvacuationZoneMuniсipalityNames = mapObjectsEvacuation.Select(
+                        emergencyEvacuationZoneMunicipalityNames = mapObjectsEvacuation.Select(
                             mapObject => mapObject.Semantics.TryGetValue(WARNINGZONE_NAME_FIELD_NAME, string.Empty))
                             .Where(name => !string.IsNullOrEmpty(name)).ToList();
                     }
@@ -134,7 +134,7 @@ namespace Cylevo.CS3.Engine.WarningSystem
                     }
                     else
                     {
-                        emergencyEvacuationZoneMuniсipalityNames = mapObjectsMunicipality.Select(
+                        emergencyEvacuationZoneMunicipalityNames = mapObjectsMunicipality.Select(
                             mapObject => mapObject.Semantics.TryGetValue(WARNINGZONE_NAME_FIELD_NAME, string.Empty))
                             .Where(name => !string.IsNullOrEmpty(name)).ToList();
                     }
@@ -146,7 +146,7 @@ namespace Cylevo.CS3.Engine.WarningSystem
                         warningZone.WarningSystemType = WarningSystemType.Territorial;
                     else if (mapObjectsMunicipality.Count() > 1)
                         warningZone.WarningSystemType = WarningSystemType.Federal;
-                    warningZone.MuniсipalityNames = emergencyEvacuationZoneMuniсipalityNames.ToArray();
+                    warningZone.MuniсipalityNames = emergencyEvacuationZoneMunicipalityNames.ToArray();
                 }
 
                 else if (mapObjectsMunicipality.Length == 1)
@@ -174,7 +174,7 @@ namespace Cylevo.CS3.Engine.WarningSystem
                         // name is itself an empty string.
                         if (!string.IsNullOrEmpty(municipalityName))
                         {
-                            emergencyEvacuationZoneMuniсipalityNames.Add(municipalityName);
+                            emergencyEvacuationZoneMunicipalityNames.Add(municipalityName);
                             WriteLine(string.Format("Запуск системы оповещения в '{0}'.", municipalityName));
                         }
                     }
@@ -182,7 +182,7 @@ namespace Cylevo.CS3.Engine.WarningSystem
                     warningZone.WarningSystemType = WarningSystemType.Federal;
                     warningZone.Wkt = geometry?.ToWkt();
                     warningZone.CoordSystemCode = coordSystemCode;
-                    warningZone.MuniсipalityNames = emergencyEvacuationZoneMuniсipalityNames.ToArray();
+                    warningZone.MuniсipalityNames = emergencyEvacuationZoneMunicipalityNames.ToArray();
                 }
             }
         }
