@@ -149,7 +149,7 @@ namespace Cylevo.CS3.Engine.Evacuation
             double[,] result = _Graph.CalcPathDistanceMatrix(
                 indFrom,
                 indTo,
-                arc => arc < 0 ? (additionalArcs[(int)arc].Length * OffroadDistanceWeight) : _Edges[arc].Length);
+                arc => arc < 0 ? (additionalArcs[arc].Length * OffroadDistanceWeight) : _Edges[arc].Length);
 
             // Points on the same edge can also be joined directly along that edge.
             for (int i = 0; i < pointsFrom.Count; i++)
@@ -201,7 +201,7 @@ namespace Cylevo.CS3.Engine.Evacuation
             // The off-road part is the straight distance from each point to its split point, which
             // is the first vertex of the tail.
             double offroadDistance =
-                    (double)offroadDistanceWeight *
+                    offroadDistanceWeight *
                     (_Dist(pointFrom, fromTail[0]) + _Dist(pointTo, toTail[0]));            
 
             // When both points lie on the same edge, the route runs along that edge only and the
