@@ -55,7 +55,7 @@ namespace Cylevo.CS3.Engine.Common
                     // must be set and must match the Data array.
                     for (int i = 0; i < this.Properties.SizeY; i++)
                         for (int j = 0; j < this.Properties.SizeX; j++)
-                            binWriter.Write((double)this.Data[i, j]);
+                            binWriter.Write(this.Data[i, j]);
                 }
 
                 return memStr.ToArray();
