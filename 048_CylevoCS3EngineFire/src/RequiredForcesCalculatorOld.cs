@@ -288,7 +288,7 @@ namespace Cylevo.CS3.Engine.Fire
             int S7A = S2 + S4B + S5B + S5C + S6B + S6D + 8;
             // 3% of the total, rounded up, never fewer than 8. The minimum holds while the total
             // is at most 266.
-            int S7B = (int)Math.Ceiling((double)0.03 * S7A);
+            int S7B = (int)Math.Ceiling(0.03 * S7A);
             if (S7B < 8)
             {
                 S7B = 8;
