@@ -589,8 +589,7 @@ namespace Cylevo.CS3.Engine.AhovRd90
         {
             // Spill area is volume (mass over liquid density, rounded) divided by the bund height;
             // a zero height gives infinity.
-            double result = Math.Round(Math.Round(massInTons / chemicalCharacteristics.DensityFluid, 2) / floodHeight, 2);
-            return result;
+            return Math.Round(Math.Round(massInTons / chemicalCharacteristics.DensityFluid, 2) / floodHeight, 2);
         }
 
         private double CalculateEvaporationRate(double floodArea, double storageTemperature, double windSpeed,
