@@ -105,8 +105,7 @@ namespace Cylevo.CS3.Engine.Common.MyMath
                         {
                             Double Low1 = FInterval(Argument1[i], ValueF[i][j],Argument1[i+1], ValueF[i + 1][j], arg1);
                             Double Low2 = FInterval(Argument1[i], ValueF[i][j+1], Argument1[i + 1], ValueF[i + 1][j + 1], arg1);
-                            Double returnValue = FInterval(Argument2[j], Low1,Argument2[j+1],Low2,arg2);
-                            return returnValue;
+                            return FInterval(Argument2[j], Low1,Argument2[j+1],Low2,arg2);
                         }
                     }
                     
