@@ -161,8 +161,7 @@ namespace Cylevo.CS3.Engine.Fire
         /// </summary>
         public static double DefeatProbability(double t, double q)
         {
-            double probability = -12.8 + 2.56 * Math.Log(t * Math.Pow(q, 4.0 / 3.0));
-            return probability;
+            return -12.8 + 2.56 * Math.Log(t * Math.Pow(q, 4.0 / 3.0));
         }
 
         /// <summary>
