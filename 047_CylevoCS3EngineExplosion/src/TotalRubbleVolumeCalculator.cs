@@ -51,7 +51,7 @@ namespace Cylevo.CS3.Engine.Explosion
             var area = primZoneB.IsEmpty ? primZoneA : primZoneB;
             var buildings = geoService.GetIntersection(taskSettings.BuildingsLayerName, area,
                       CommonSettings.Instance.DefaultCS, null).ToArray();
-            var result2 = new Rubbles();
+            var rubbles = new Rubbles();
             foreach (var building in buildings)
             {
                 // Buildings with no "Level" semantic default to 2 levels. Every building is given
@@ -74,9 +74,9 @@ namespace Cylevo.CS3.Engine.Explosion
 
                 // Each dimension is divided by 1000 before multiplying. For example, 1000 × 2000
                 // adds 1 × 2 = 2.
-                result2.TotalRubbleArea += (rubble.Length / 1000) * (rubble.Width / 1000);
-                result2.AverageStructureCoefficient += rubble.StructureCoefficient;
-                result2.ForcesRatioCoeff += rubble.ForcesRatioCoeff;
+                rubbles.TotalRubbleArea += (rubble.Length / 1000) * (rubble.Width / 1000);
+                rubbles.AverageStructureCoefficient += rubble.StructureCoefficient;
+                rubbles.ForcesRatioCoeff += rubble.ForcesRatioCoeff;
                 // The part of a building inside zone A counts fully, and the rest counts at half.
                 var inters = PrimitiveOp.Intersection(building.Geometry, primZoneA);
                 if (!inters.IsEmpty)
@@ -88,14 +88,14 @@ namespace Cylevo.CS3.Engine.Explosion
                     var volumeOutSide = rubble.Volume - volumeOfIntersectionA;
                     // Protective structures and rubble heights are summed only for buildings
                     // touching zone A.
-                    result2.LitteredProtectiveStructures += myBuilding.NumberOfProtectiveStructures;
-                    result2.AverageRubbleHeight += rubble.Height;
-                    result2.TotalRubbleVolume += volumeOfIntersectionA + (volumeOutSide * 0.5);
+                    rubbles.LitteredProtectiveStructures += myBuilding.NumberOfProtectiveStructures;
+                    rubbles.AverageRubbleHeight += rubble.Height;
+                    rubbles.TotalRubbleVolume += volumeOfIntersectionA + (volumeOutSide * 0.5);
                 }
                 else
                 {
                     // Buildings outside zone A add half their volume.
-                    result2.TotalRubbleVolume += rubble.Volume * 0.5;
+                    rubbles.TotalRubbleVolume += rubble.Volume * 0.5;
                 }
             }
 
@@ -103,13 +103,13 @@ namespace Cylevo.CS3.Engine.Explosion
             // defaults.
             if (buildings.Length != 0)
             {
-                result2.AverageStructureCoefficient = result2.AverageStructureCoefficient / buildings.Length;
+                rubbles.AverageStructureCoefficient = rubbles.AverageStructureCoefficient / buildings.Length;
                 // Rubble height is averaged per protective structure, not per building.
-                result2.AverageRubbleHeight = result2.LitteredProtectiveStructures != 0 ? result2.AverageRubbleHeight / result2.LitteredProtectiveStructures : 0;
-                result2.ForcesRatioCoeff = result2.ForcesRatioCoeff / buildings.Length;
+                rubbles.AverageRubbleHeight = rubbles.LitteredProtectiveStructures != 0 ? rubbles.AverageRubbleHeight / rubbles.LitteredProtectiveStructures : 0;
+                rubbles.ForcesRatioCoeff = rubbles.ForcesRatioCoeff / buildings.Length;
             }
 
-            return result2;
+            return rubbles;
         }
     }
 }
