@@ -429,7 +429,7 @@ namespace Cylevo.CS3.Engine.AhovRd90
 
             string gasMask = GetGasMask(chemicalAgentProvider, inputData.Storage.ChemicalAgentName);
 
-            var operation1 = new Operation()
+            var gasMaskOperation = new Operation()
                                  {
                                      Name = "Обеспечение населения противогазами",
                                      Amount = population,
@@ -439,11 +439,11 @@ namespace Cylevo.CS3.Engine.AhovRd90
 
             if (string.IsNullOrEmpty(gasMask))
             {
-                operation1.Description = string.Format("Вещество {0} отсутствует в списке веществ, поддерживаемых методикой.", task.InputData.Storage.ChemicalAgentName);
+                gasMaskOperation.Description = string.Format("Вещество {0} отсутствует в списке веществ, поддерживаемых методикой.", task.InputData.Storage.ChemicalAgentName);
             }
             else
             {
-                operation1.Resources.Add(new ResourceAmount()
+                gasMaskOperation.Resources.Add(new ResourceAmount()
                 {
                     Amount = population,
                     Type = new EquipmentType()
@@ -453,7 +453,7 @@ namespace Cylevo.CS3.Engine.AhovRd90
                 });
             }
 
-            opsList.Add(operation1);
+            opsList.Add(gasMaskOperation);
 
             #endregion
             return opsList.ToArray();
