@@ -50,9 +50,9 @@ namespace Cylevo.CS3.Engine.Common
             try
             {
                 // Waits at most 20 microseconds, so the timer callback stays short.
-                var part1 = s.Poll(20, SelectMode.SelectRead);
-                var part2 = (s.Available == 0);
-                if ((part1 && part2) == true)
+                var readable = s.Poll(20, SelectMode.SelectRead);
+                var noBytesAvailable = (s.Available == 0);
+                if ((readable && noBytesAvailable) == true)
                     return false;
                 else
                     return true;
