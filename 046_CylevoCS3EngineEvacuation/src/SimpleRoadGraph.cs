@@ -214,9 +214,9 @@ namespace Cylevo.CS3.Engine.Evacuation
                 {
                     if (pathBuffer != null)
                     {
-                        PointF[] tmp1, tmp2;
-                        LineDivider.DivideLine(out tmp1, out tmp2, toHead, pointFrom);
-                        pathBuffer.AddRange(tmp2);
+                        PointF[] headPart, tailPart;
+                        LineDivider.DivideLine(out headPart, out tailPart, toHead, pointFrom);
+                        pathBuffer.AddRange(tailPart);
                     }
                     // Both heads start at the same edge vertex, so their difference is the
                     // distance between the split points. For example, heads of 40 and 100 give 60.
@@ -226,10 +226,10 @@ namespace Cylevo.CS3.Engine.Evacuation
                 {
                     if (pathBuffer != null)
                     {
-                        PointF[] tmp1, tmp2;
-                        LineDivider.DivideLine(out tmp1, out tmp2, fromHead, pointTo);
-                        Array.Reverse(tmp2);
-                        pathBuffer.AddRange(tmp2);
+                        PointF[] headPart, tailPart;
+                        LineDivider.DivideLine(out headPart, out tailPart, fromHead, pointTo);
+                        Array.Reverse(tailPart);
+                        pathBuffer.AddRange(tailPart);
                     }
                     return offroadDistance + headLength - toHeadLength;
                 }                    
