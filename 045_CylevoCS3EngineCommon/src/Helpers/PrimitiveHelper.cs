@@ -103,14 +103,14 @@ namespace Cylevo.CS3.Engine.Common.Helpers
 
             var points = LineToPoints(line);
 
-            PointF[] res0, res1;
+            PointF[] headPart, tailPart;
             // The first split keeps the tail from beginPoint onward. The second split cuts that
             // tail at endPoint and keeps the head. So endPoint is expected to lie after beginPoint
             // along the line.
-            LineDivider.DivideLine(out res0, out res1, points, beginPoint);
-            LineDivider.DivideLine(out res0, out res1, res1, endPoint);
+            LineDivider.DivideLine(out headPart, out tailPart, points, beginPoint);
+            LineDivider.DivideLine(out headPart, out tailPart, tailPart, endPoint);
 
-            return ToLine(res0);
+            return ToLine(headPart);
         }
 
         /// <summary>
