@@ -1150,13 +1150,13 @@ namespace Cylevo.InterMap
             {
                 // Splitting is done in Web Mercator, because PrimitiveOp works in planar
                 // coordinates. Degrees would distort the nearest-point search.
-                var toWebMercator = GeoTransform.FromCodes(coordinateSystemCode, 3857);
-                var toWgs84 = GeoTransform.FromCodes(3857, coordinateSystemCode);
+                var toWebMercator = GeoTransform.FromCodes(coordinateSystemCode, WEB_MERCATOR);
+                var toWgs84 = GeoTransform.FromCodes(WEB_MERCATOR, coordinateSystemCode);
                 var splitPointWebMercator = toWebMercator.Transform(point);
                 Primitive projectedPrimitive;
                 // A line already in Web Mercator is used as it stands. A line with no code is
                 // assumed to be in the requested geodetic system.
-                if (line.CoordinateSystemCode == 3857)
+                if (line.CoordinateSystemCode == WEB_MERCATOR)
                 {
                     projectedPrimitive = line;
                 }
@@ -1166,12 +1166,12 @@ namespace Cylevo.InterMap
                 }
                 else
                 {
-                    projectedPrimitive = GeoTransform.FromCodes(line.CoordinateSystemCode, 3857).Transform(line);
+                    projectedPrimitive = GeoTransform.FromCodes(line.CoordinateSystemCode, WEB_MERCATOR).Transform(line);
                 }
                 result = PrimitiveOp.SplitLine(projectedPrimitive, splitPointWebMercator);
                 // The corrector is measured at the projected split point, not at the input point,
                 // because the scale factor expects Web Mercator coordinates.
-                meterizeCorrector = GetScaleCorrectionCoefficient(splitPointWebMercator, 3857);
+                meterizeCorrector = GetScaleCorrectionCoefficient(splitPointWebMercator, WEB_MERCATOR);
                 // Only the split point is carried back to the requested system. The index and
                 // ratio refer to segments, so they stay valid without conversion.
                 result.SplitPoint = toWgs84.Transform(result.SplitPoint);
