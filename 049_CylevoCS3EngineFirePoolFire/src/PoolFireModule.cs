@@ -38,8 +38,8 @@ namespace Cylevo.CS3.Engine.Fire.PoolFire
             double d = safeZoneRadius.HasValue ? safeZoneRadius.Value - distance : 0;
             double db = safeZoneRadiusBack.HasValue ? safeZoneRadiusBack.Value - distance : 0;
 
-            dynamic u0 = PoolFireCalculator.u0(context.Task.InputData.Weather.Wind.Speed, context.Characteristics.FuelBurnMassFlowRate, 9.81, S, context.Characteristics.FuelVaporDensity);
-            dynamic L = PoolFireCalculator.L(context.Characteristics.FuelBurnMassFlowRate, context.Task.InputData.AmbientAirDensity, 9.81, S, u0);
+            dynamic u0 = PoolFireCalculator.u0(context.Task.InputData.Weather.Wind.Speed, context.Characteristics.FuelBurnMassFlowRate, PoolFireCalculator.g, S, context.Characteristics.FuelVaporDensity);
+            dynamic L = PoolFireCalculator.L(context.Characteristics.FuelBurnMassFlowRate, context.Task.InputData.AmbientAirDensity, PoolFireCalculator.g, S, u0);
             dynamic Ef = context.Characteristics.IsOilProduct ? PoolFireCalculator.Ef(S) : PoolFireCalculator.Ef(context.Characteristics.FuelBurnMassFlowRate, context.Characteristics.HeatOfCombustion, L, S);
             dynamic teta = PoolFireCalculator.teta(u0);
 
@@ -97,11 +97,11 @@ namespace Cylevo.CS3.Engine.Fire.PoolFire
         private static void ExtendFireResult(this PoolFireResult result, PoolFireInputData inputData, Fuel fuel)
         {
             double S = PoolFireCalculator.d(inputData.StraitArea);
-            dynamic u0 = PoolFireCalculator.u0(inputData.Weather.Wind.Speed.Value, fuel.FuelBurnMassFlowRate, 9.81, S, fuel.FuelVaporDensity);
+            dynamic u0 = PoolFireCalculator.u0(inputData.Weather.Wind.Speed.Value, fuel.FuelBurnMassFlowRate, PoolFireCalculator.g, S, fuel.FuelVaporDensity);
             dynamic teta = PoolFireCalculator.teta(u0);
             // Radians to degrees, for example 0.5236 rad becomes 30.
             result.AngleOfFlame = teta * 180 / Math.PI;
-            dynamic L = PoolFireCalculator.L(fuel.FuelBurnMassFlowRate, inputData.AmbientAirDensity, 9.81, S, u0);
+            dynamic L = PoolFireCalculator.L(fuel.FuelBurnMassFlowRate, inputData.AmbientAirDensity, PoolFireCalculator.g, S, u0);
             result.FlameLength = L;
             // Mass divided by burn rate per unit area and then by area gives seconds; dividing by
             // 3600 gives hours. For example 36000 kg at 0.05 kg/(m²·s) over 200 m² gives 1 hour. A
@@ -208,7 +208,7 @@ namespace Cylevo.CS3.Engine.Fire.PoolFire
                 {
                     InputData = (FireInputData)task.InputData,
                     Fuel = fuel,
-                    g = 9.81,
+                    g = PoolFireCalculator.g,
                     d = PoolFireCalculator.d(task.InputData.StraitArea),
                 };
 
