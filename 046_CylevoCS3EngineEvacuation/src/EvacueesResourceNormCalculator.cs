@@ -166,7 +166,7 @@ namespace Cylevo.CS3.Engine.Evacuation
                     var match = monthRegex.Match(resourceNorm.Units);
                     string units = match.Groups["Units"].Value;
                     resourceNorm.Units = units;
-                    resourceNorm.Period = TimeSpan.FromDays(30);
+                    resourceNorm.Period = TimeSpan.FromDays(DAYS_PER_MONTH);
                 }
                 else if (daysRegex.IsMatch(resourceNorm.Units))
                 {
