@@ -151,7 +151,7 @@ namespace Cylevo.CS3.Engine.Fire
             });
             // Six firefighters per truck. Public order and reconnaissance below depend on this
             // count.
-            int S5B = 6 * S5A;
+            int S5B = FIRE_EXTINGUISHING_UNIT * S5A;
             op12.ForcesAndEquipment.Add(new ResourceAmount
             {
                 Amount = S5B,
