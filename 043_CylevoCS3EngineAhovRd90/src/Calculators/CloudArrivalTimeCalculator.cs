@@ -64,7 +64,7 @@ namespace Cylevo.CS3.Engine.AhovRd90.Calculators
                 }
 
                 // расстояние от центра выброса АХОВ до заданной точки (в километрах)
-                double distance = (Math.Sqrt((double)(centerEmissionPoint.X - targetPoint.X) *
+                double distance = (Math.Sqrt((centerEmissionPoint.X - targetPoint.X) *
                     (centerEmissionPoint.X - targetPoint.X) + (centerEmissionPoint.Y - targetPoint.Y) *
                     (centerEmissionPoint.Y - targetPoint.Y))) / 1000;
 
