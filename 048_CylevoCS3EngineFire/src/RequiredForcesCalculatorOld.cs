@@ -51,8 +51,8 @@ namespace Cylevo.CS3.Engine.Fire
             // Math.Round uses banker's rounding here, so .5 results go to the even integer. For 10
             // casualties, S1 = Round(2.8) = 3 and S2 = Round(8.0) = 8. For 0 casualties, S1 = 1
             // and S2 = 3.
-            int S1 = (int)Math.Round((double)(medicalLoss * 0.2 + 0.8));
-            int S2 = (int)Math.Round((double)(S1 * 2.5 + 0.5));
+            int S1 = (int)Math.Round(medicalLoss * 0.2 + 0.8);
+            int S2 = (int)Math.Round(S1 * 2.5 + 0.5);
             // These minimums apply only when there is more than one casualty.
             if (medicalLoss > 1)
             {
@@ -132,7 +132,7 @@ namespace Cylevo.CS3.Engine.Fire
             // For d = 20 m, PC ≈ 62.8, Ceiling gives 2, and Round(3.1) = 3 trucks. For d = 0 the
             // result is Round(0.5) = 0 trucks.
             double PC = fireDiametr * Math.PI;
-            int S5A = (int)Math.Round((double)((1.3 * Math.Ceiling(PC / 50)) + 0.5));
+            int S5A = (int)Math.Round((1.3 * Math.Ceiling(PC / 50)) + 0.5);
 
             Operation op12 = new Operation
             {
@@ -164,7 +164,7 @@ namespace Cylevo.CS3.Engine.Fire
             });
             // One pump per three trucks, at least one even when no trucks are needed. For 3
             // trucks, Round(1.6) = 2.
-            int S5D = (int)Math.Round((double)(S5A / 3d + 0.6));
+            int S5D = (int)Math.Round(S5A / 3d + 0.6);
             if (S5D < 1)
             {
                 S5D = 1;
@@ -182,7 +182,7 @@ namespace Cylevo.CS3.Engine.Fire
             });
 
             // One power station per five trucks, at least one. For 3 trucks, Round(1.2) = 1.
-            int S5E = (int)Math.Round((double)(S5A / 5d + 0.6));
+            int S5E = (int)Math.Round(S5A / 5d + 0.6);
             if (S5E < 1L)
             {
                 S5E = 1;
