@@ -173,8 +173,7 @@ namespace Cylevo.InterMap
                 if (!value.IsInternal)
                 {
                     byte[] buff = Serialize(value);
-                    int buffLenght = buff.Length;
-                    bw.Write(buffLenght);
+                    bw.Write(buff.Length);
                     bw.Write(buff);
                 }
             }
