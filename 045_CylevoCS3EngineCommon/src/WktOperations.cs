@@ -83,8 +83,7 @@ namespace Cylevo.CS3.Engine.Common
             if( primitive.Count == 1)
                 return new string[] {primitive.ToWkt()};
 
-            var results = PrimitiveOp.Split(primitive);
-            return results.Select(p => p.ToWkt()).ToArray();
+            return PrimitiveOp.Split(primitive).Select(p => p.ToWkt()).ToArray();
         }
 
         public static string ExtendAndUnionPoints(string[] geometries, float length)
