@@ -33,8 +33,7 @@ namespace Cylevo.CS3.Engine.Explosion
                     // Moves the centre into the default coordinate system so that it matches the
                     // building layer queried below.
                     loadPoint = geoService.Transform(loadPoint, result.CoordSystemCode, CommonSettings.Instance.DefaultCS);
-                    var s = explosionZone.DestructionDegree;
-                    switch (s)
+                    switch (explosionZone.DestructionDegree)
                     {
                         case BuildingDestructionDegree.Medium:
                             primZoneA = PrimitiveFactory.Circle(loadPoint, (float)explosionZone.Radius, GeometryType.Area);
