@@ -223,7 +223,7 @@ namespace Cylevo.CS3.Engine.Explosion
    Trace.TraceInformation("Вычисление коэффициента погодных условий.");
 
    // The channel is opened lazily on the first sample and then reused for later samples.
-   IWeatherService cacheUp = null;
+   IWeatherService weatherService = null;
 
    var coef = GetWeatherCoef(airTemperature);
    var hoursCount = 1;
@@ -234,13 +234,13 @@ namespace Cylevo.CS3.Engine.Explosion
     double t;
     try
     {
-     if (cacheUp == null)
+     if (weatherService == null)
      {
       var wf = new ChannelFactory<IWeatherService>("WeatherEndpoint");
-      cacheUp = wf.CreateChannel();
+      weatherService = wf.CreateChannel();
      }
 
-     var weather = cacheUp.GetWeather(p.Y, p.X, date.AddHours(interval * hoursCount));
+     var weather = weatherService.GetWeather(p.Y, p.X, date.AddHours(interval * hoursCount));
 
      // If the forecast is missing or has no temperature, the start temperature is used for that
      // sample.
