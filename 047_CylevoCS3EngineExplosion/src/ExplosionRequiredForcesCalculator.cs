@@ -344,8 +344,8 @@ namespace Cylevo.CS3.Engine.Explosion
 
    Trace.TraceInformation(string.Format("Коэффициент снижения производительности: {0}", perRedCoeff));
 
-   var temp = forcesInputData.AirTemperature ?? t;
-   var weatherCoeff = GetWeatherCoef(dt, end, tp, queryInterval, temp);
+   var airTemperature = forcesInputData.AirTemperature ?? t;
+   var weatherCoeff = GetWeatherCoef(dt, end, tp, queryInterval, airTemperature);
 
    Trace.TraceInformation(string.Format("Коэффициент погодных условий: {0}", weatherCoeff));
 
