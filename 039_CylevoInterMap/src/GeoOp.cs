@@ -248,7 +248,7 @@ namespace Cylevo.InterMap
                 // in the same-system branch and applies the scale correction there, so the result
                 // is in metres.
                 var toWebMercator = GeoTransform.FromCodes(coordinateSystemCode, WEB_MERCATOR);
-                var toWgs84 = GeoTransform.FromCodes(WEB_MERCATOR, coordinateSystemCode);
+                var fromWebMercator = GeoTransform.FromCodes(WEB_MERCATOR, coordinateSystemCode);
                 var webMercatorPoint = toWebMercator.Transform(point);
                 if (primitive.CoordinateSystemCode == 0)
                 {
@@ -269,7 +269,7 @@ namespace Cylevo.InterMap
                 {
                     // The nearest point comes back in the caller's geodetic system so that it
                     // matches the input point.
-                    nearestPoint = toWgs84.Transform(webMercatorPointOnPrimitive);
+                    nearestPoint = fromWebMercator.Transform(webMercatorPointOnPrimitive);
                 }
                 return webMercatorResult;
             }
@@ -1151,7 +1151,7 @@ namespace Cylevo.InterMap
                 // Splitting is done in Web Mercator, because PrimitiveOp works in planar
                 // coordinates. Degrees would distort the nearest-point search.
                 var toWebMercator = GeoTransform.FromCodes(coordinateSystemCode, WEB_MERCATOR);
-                var toWgs84 = GeoTransform.FromCodes(WEB_MERCATOR, coordinateSystemCode);
+                var fromWebMercator = GeoTransform.FromCodes(WEB_MERCATOR, coordinateSystemCode);
                 var splitPointWebMercator = toWebMercator.Transform(point);
                 Primitive projectedPrimitive;
                 // A line already in Web Mercator is used as it stands. A line with no code is
@@ -1174,7 +1174,7 @@ namespace Cylevo.InterMap
                 meterizeCorrector = GetScaleCorrectionCoefficient(splitPointWebMercator, WEB_MERCATOR);
                 // Only the split point is carried back to the requested system. The index and
                 // ratio refer to segments, so they stay valid without conversion.
-                result.SplitPoint = toWgs84.Transform(result.SplitPoint);
+                result.SplitPoint = fromWebMercator.Transform(result.SplitPoint);
             }
             else if (coordinateSystemCode == WEB_MERCATOR)
             {
