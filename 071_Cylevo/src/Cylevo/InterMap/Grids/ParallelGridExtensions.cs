@@ -127,8 +127,8 @@ namespace Cylevo.InterMap.Grids
         {
             // The extent is turned into half-open row and column index ranges by GridOp; an extent
             // outside the grid should give empty ranges.
-            IntervalI iCols = GridOp.GetColumnsInterval((IGrid)grid, extent);
-            IntervalI iRows = GridOp.GetRowsInterval((IGrid)grid, extent);
+            IntervalI iCols = GridOp.GetColumnsInterval(grid, extent);
+            IntervalI iRows = GridOp.GetRowsInterval(grid, extent);
 
             for (int i = iRows.Start; i < iRows.End; i++)
             {
@@ -155,8 +155,8 @@ namespace Cylevo.InterMap.Grids
         /// </param>
         public static IGridF ForEachCellDo(this IGridF grid, ExtentD extent, Action<Pos2I, PointD> action)
         {
-            IntervalI iCols = GridOp.GetColumnsInterval((IGrid)grid, extent);
-            IntervalI iRows = GridOp.GetRowsInterval((IGrid)grid, extent);
+            IntervalI iCols = GridOp.GetColumnsInterval(grid, extent);
+            IntervalI iRows = GridOp.GetRowsInterval(grid, extent);
 
             for (int i = iRows.Start; i < iRows.End; i++)
             {
@@ -183,8 +183,8 @@ namespace Cylevo.InterMap.Grids
         /// </param>
         public static IGridF Calculate(this IGridF grid, ExtentD extent, Func<Pos2I, Double> func)
         {
-            IntervalI iCols = GridOp.GetColumnsInterval((IGrid)grid, extent);
-            IntervalI iRows = GridOp.GetRowsInterval((IGrid)grid, extent);
+            IntervalI iCols = GridOp.GetColumnsInterval(grid, extent);
+            IntervalI iRows = GridOp.GetRowsInterval(grid, extent);
 
             for (int i = iRows.Start; i < iRows.End; i++)
             {
@@ -211,8 +211,8 @@ namespace Cylevo.InterMap.Grids
         /// </param>
         public static IGridF Calculate(this IGridF grid, ExtentD extent, Func<Pos2I, PointD, Double> func)
         {
-            IntervalI iCols = GridOp.GetColumnsInterval((IGrid)grid, extent);
-            IntervalI iRows = GridOp.GetRowsInterval((IGrid)grid, extent);
+            IntervalI iCols = GridOp.GetColumnsInterval(grid, extent);
+            IntervalI iRows = GridOp.GetRowsInterval(grid, extent);
 
             for (int i = iRows.Start; i < iRows.End; i++)
             {
@@ -352,8 +352,8 @@ namespace Cylevo.InterMap.Grids
         /// </param>
         public static IGridF ForEachCellDoInParallel(this IGridF grid, ExtentD extent, Action<Pos2I> action)
         {
-            IntervalI iCols = GridOp.GetColumnsInterval((IGrid)grid, extent);
-            IntervalI iRows = GridOp.GetRowsInterval((IGrid)grid, extent);
+            IntervalI iCols = GridOp.GetColumnsInterval(grid, extent);
+            IntervalI iRows = GridOp.GetRowsInterval(grid, extent);
             Parallel.For(
                 iRows.Start,
                 iRows.End,
@@ -382,8 +382,8 @@ namespace Cylevo.InterMap.Grids
         /// </param>
         public static IGridF ForEachCellDoInParallel(this IGridF grid, ExtentD extent, Action<Pos2I, PointD> action)
         {
-            IntervalI iCols = GridOp.GetColumnsInterval((IGrid)grid, extent);
-            IntervalI iRows = GridOp.GetRowsInterval((IGrid)grid, extent);
+            IntervalI iCols = GridOp.GetColumnsInterval(grid, extent);
+            IntervalI iRows = GridOp.GetRowsInterval(grid, extent);
             Parallel.For(
                 iRows.Start,
                 iRows.End,
@@ -412,8 +412,8 @@ namespace Cylevo.InterMap.Grids
         /// </param>
         public static IGridF CalculateInParallel(this IGridF grid, ExtentD extent, Func<Pos2I, Double> func)
         {
-            IntervalI iCols = GridOp.GetColumnsInterval((IGrid)grid, extent);
-            IntervalI iRows = GridOp.GetRowsInterval((IGrid)grid, extent);
+            IntervalI iCols = GridOp.GetColumnsInterval(grid, extent);
+            IntervalI iRows = GridOp.GetRowsInterval(grid, extent);
             Parallel.For(
                 iRows.Start,
                 iRows.End,
@@ -442,8 +442,8 @@ namespace Cylevo.InterMap.Grids
         /// </param>
         public static IGridF CalculateInParallel(this IGridF grid, ExtentD extent, Func<Pos2I, PointD, Double> func)
         {
-            IntervalI iCols = GridOp.GetColumnsInterval((IGrid)grid, extent);
-            IntervalI iRows = GridOp.GetRowsInterval((IGrid)grid, extent);
+            IntervalI iCols = GridOp.GetColumnsInterval(grid, extent);
+            IntervalI iRows = GridOp.GetRowsInterval(grid, extent);
             Parallel.For(
                 iRows.Start,
                 iRows.End,
