@@ -19,7 +19,7 @@ namespace Cylevo.InterMap.Grids.Rasterization
 		{
 			// Instances are reused. End must be called so the instance can go back to the cache.
 			var primitiveRasterizer = _GetRasterizer(rasterizationMode);
-			((IGridProcessor)primitiveRasterizer).Begin(grid);
+			primitiveRasterizer.Begin(grid);
 			return primitiveRasterizer;
 		}
 
