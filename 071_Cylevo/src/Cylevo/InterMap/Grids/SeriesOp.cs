@@ -92,7 +92,7 @@ namespace Cylevo.InterMap.Grids
                 var data = new float[n - 1];
 
                 for (int k = 0; k < n - 1; k++)
-                    data[k] = (float)((series[k + 1] - series[k]) * invStep);
+                    data[k] = (series[k + 1] - series[k]) * invStep;
 
                 // The resampled series has n - 1 values placed midway between source samples, so
                 // sample k lies at Start + (k + 0.5) * Step.
