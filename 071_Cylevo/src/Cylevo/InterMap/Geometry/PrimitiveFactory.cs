@@ -109,20 +109,17 @@ namespace Cylevo.InterMap.Geometry
 		/// </summary>
 		public static Primitive EmptyPoint(int coordinateSystem = 0)
 		{
-			Primitive result = new Primitive(GeometryType.Point, coordinateSystem);
-			return result;
+			return new Primitive(GeometryType.Point, coordinateSystem);
 		}
 
 		public static Primitive EmptyPolyline(int coordinateSystem = 0)
 		{
-			Primitive result = new Primitive(GeometryType.Polyline, coordinateSystem);
-			return result;
+			return new Primitive(GeometryType.Polyline, coordinateSystem);
 		}
 
 		public static Primitive EmptyPolygon(int coordinateSystem = 0)
 		{
-			Primitive result = new Primitive(GeometryType.Polygon, coordinateSystem);
-			return result;
+			return new Primitive(GeometryType.Polygon, coordinateSystem);
 		}
 
 		/// <summary>
@@ -768,8 +765,7 @@ namespace Cylevo.InterMap.Geometry
 			// sqrt(8·accuracy) = 2·√2·√accuracy; this uses the tighter step √2·√accuracy. Example:
 			// the default accuracy 0.01 gives a step of about 0.1414 rad, so a full circle gets
 			// ceil(6.2832 / 0.1414) = 45 vertices.
-			int n = (int)Math.Ceiling(sweepAngle / (SQRT2 * Math.Sqrt(accuracy)));
-			return n;
+			return (int)Math.Ceiling(sweepAngle / (SQRT2 * Math.Sqrt(accuracy)));
 		}
 
 		private static PointF _CalcOvalPoint(float t, float radX, float radY)
