@@ -220,8 +220,7 @@ namespace Cylevo.InterMap.Grids.Implementation
 
                 Double dx = (xMax - xMin) / (width - 1);
                 Double dy = (yMax - yMin) / (height - 1);
-                GridF result = new GridF(rawData, new PointD(xMin - dx * 0.5, yMin - dy * 0.5), new PointD(xMax + dx * 0.5, yMax + dy * 0.5), 0);
-                return result;
+                return new GridF(rawData, new PointD(xMin - dx * 0.5, yMin - dy * 0.5), new PointD(xMax + dx * 0.5, yMax + dy * 0.5), 0);
             }
         }
     }
