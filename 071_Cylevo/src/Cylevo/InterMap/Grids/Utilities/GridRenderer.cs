@@ -41,7 +41,7 @@ namespace Cylevo.InterMap.Grids.Utilities
 			double dk = lc / (maxValue - minValue);
 
 			int lastColorIndex = -1;
-			int ca1 = 0, ca2 = 0, ca3 = 0, ca4 = 0, ca5 = 0, ca6 = 0, ca7 = 0, ca8 = 0;
+			int baseR = 0, baseG = 0, baseB = 0, baseA = 0, deltaR = 0, deltaG = 0, deltaB = 0, deltaA = 0;
 			for (int y = 0; y < height; y++)
 			{
 				var rowPtr = (int*)((byte*)(void*)imageData.Scan0 + imageData.Stride * (y));
@@ -63,20 +63,20 @@ namespace Cylevo.InterMap.Grids.Utilities
 							lastColorIndex = zi;
 							var baseColor = colors[zi];
 							var targerColor = colors[zi + 1];
-							ca1 = baseColor.R;
-							ca2 = baseColor.G;
-							ca3 = baseColor.B;
-							ca4 = baseColor.A;
-							ca5 = (targerColor.R - ca1);
-							ca6 = (targerColor.G - ca2);
-							ca7 = (targerColor.B - ca3);
-							ca8 = (targerColor.A - ca4);
+							baseR = baseColor.R;
+							baseG = baseColor.G;
+							baseB = baseColor.B;
+							baseA = baseColor.A;
+							deltaR = (targerColor.R - baseR);
+							deltaG = (targerColor.G - baseG);
+							deltaB = (targerColor.B - baseB);
+							deltaA = (targerColor.A - baseA);
 						}
 
 						// Packs the colour as ARGB with alpha in the top byte, which is the
 						// Format32bppArgb memory order.
 						rowPtr[x] =
-							(((int)(ca4 + ca8 * dz) << 24) | ((int)(ca1 + ca5 * dz) << 16) | ((int)(ca2 + ca6 * dz) << 8) | (int)(ca3 + ca7 * dz));
+							(((int)(baseA + deltaA * dz) << 24) | ((int)(baseR + deltaR * dz) << 16) | ((int)(baseG + deltaG * dz) << 8) | (int)(baseB + deltaB * dz));
 					}
 				}
 			}
