@@ -153,7 +153,7 @@ namespace Cylevo.InterMap.Geometry
             var current = Empty;
             // Each step applies the code rule, so mixing two different nonzero codes anywhere in
             // the sequence throws.
-            return extents.Aggregate(current, (current1, extent) => Union(current1, extent));
+            return extents.Aggregate(current, (union, extent) => Union(union, extent));
         }
 
         /// <summary>
