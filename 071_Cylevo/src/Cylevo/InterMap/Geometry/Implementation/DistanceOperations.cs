@@ -390,10 +390,10 @@ namespace Cylevo.InterMap.Geometry.Implementation
         {
             double dx = e.X - s.X;
             double dy = e.Y - s.Y;
-            double length = dx * dx + dy * dy;
-            if (length == 0) return s;
+            double lengthSquared = dx * dx + dy * dy;
+            if (lengthSquared == 0) return s;
 
-            double t = ((point.X - s.X) * dx + (point.Y - s.Y) * dy) / length;
+            double t = ((point.X - s.X) * dx + (point.Y - s.Y) * dy) / lengthSquared;
             if (t <= 0) return s;
             if (t >= 1) return e;
             return new PointF((float)(s.X + t * dx), (float)(s.Y + t * dy));
