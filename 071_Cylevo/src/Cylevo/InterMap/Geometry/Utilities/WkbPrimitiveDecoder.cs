@@ -203,7 +203,7 @@ namespace Cylevo.InterMap.Geometry.Utilities
             var rings = new PointF[numRings][];
             for (int i = 0; i < numRings; i++)
             {
-                if (pos + 4 > wkb.Length) throw new InvalidGeometryFormatException();
+                if (pos + UINT32_SIZE > wkb.Length) throw new InvalidGeometryFormatException();
                 uint numPoints = BitConverter.ToUInt32(wkb, pos);
                 pos += sizeof(uint);
                 rings[i] = _ReadPoints(wkb, ref pos, numPoints);
@@ -316,7 +316,7 @@ namespace Cylevo.InterMap.Geometry.Utilities
             var rings = new PointF[numRings][];
             for (int i = 0; i < numRings; i++)
             {
-                if (pos + 4 > wkb.Length) throw new InvalidGeometryFormatException();
+                if (pos + UINT32_SIZE > wkb.Length) throw new InvalidGeometryFormatException();
                 uint numPoints = _ReadUInt32ReverseBytes(wkb, pos);
                 pos += sizeof(uint);
                 rings[i] = _ReadPointsReverseBytes(wkb, ref pos, numPoints);
@@ -541,7 +541,7 @@ namespace Cylevo.InterMap.Geometry.Utilities
                 int bytesRead = stream.Read(_Buffer, 0, 2 * sizeof(double));
                 if (bytesRead != 2 * sizeof(double)) throw new InvalidGeometryFormatException();
                 double x = BitConverter.ToDouble(_Buffer, 0);
-                double y = BitConverter.ToDouble(_Buffer, 8);
+                double y = BitConverter.ToDouble(_Buffer, DOUBLE_SIZE);
                 points[i] = new PointF((float)x, (float)y);
             }
             return points;
