@@ -341,11 +341,11 @@ namespace Cylevo.InterMap.Grids.Rasterization
                 {
                     for (; pi < bn; pi++)
                     {
-                        PointF tmpo = cp;
+                        PointF prevPoint = cp;
                         cp = this._PointsBuf[pi];
                         if (cp.Y > this._ClipSY)
                         {
-                            cp = this._GetCrossHorz(this._ClipSY, tmpo, cp);
+                            cp = this._GetCrossHorz(this._ClipSY, prevPoint, cp);
                             break;
                         }
                     }
@@ -357,11 +357,11 @@ namespace Cylevo.InterMap.Grids.Rasterization
                 {
                     for (; pi < bn; pi++)
                     {
-                        PointF tmpo = cp;
+                        PointF prevPoint = cp;
                         cp = this._PointsBuf[pi];
                         if (cp.Y < this._ClipEY)
                         {
-                            cp = this._GetCrossHorz(this._ClipEY, tmpo, cp);
+                            cp = this._GetCrossHorz(this._ClipEY, prevPoint, cp);
                             break;
                         }
                     }
@@ -373,11 +373,11 @@ namespace Cylevo.InterMap.Grids.Rasterization
                 {
                     for (; pi < bn; pi++)
                     {
-                        PointF tmpo = cp;
+                        PointF prevPoint = cp;
                         cp = this._PointsBuf[pi];
                         if (cp.X < this._ClipEX)
                         {
-                            cp = this._GetCrossVert(this._ClipEX, tmpo, cp);
+                            cp = this._GetCrossVert(this._ClipEX, prevPoint, cp);
                             break;
                         }
                     }
@@ -394,9 +394,9 @@ namespace Cylevo.InterMap.Grids.Rasterization
                     this._Left.Add(cp.Y);
                     for (; pi < bn; pi++)
                     {
-                        PointF tmpo = cp;
+                        PointF prevPoint = cp;
                         cp = this._PointsBuf[pi];
-                        if (cp.X > this._ClipSX) { cp = this._GetCrossVert(this._ClipSX, tmpo, cp); break; }
+                        if (cp.X > this._ClipSX) { cp = this._GetCrossVert(this._ClipSX, prevPoint, cp); break; }
                         if (cp.Y < this._ClipSY) { pi++; break; } // Дополнительно этот сегмент просто не добавляется при обработке сканирующих линий
                         if (cp.Y > this._ClipEY) { pi++; break; } // Дополнительно этот сегмент просто не добавляется при обработке сканирующих линий
                     }
