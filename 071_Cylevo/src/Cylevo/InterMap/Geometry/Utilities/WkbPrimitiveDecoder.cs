@@ -180,14 +180,14 @@ namespace Cylevo.InterMap.Geometry.Utilities
 
         private Primitive _DecodePoint(byte[] wkb)
         {
-            double x = BitConverter.ToDouble(wkb, 5);
+            double x = BitConverter.ToDouble(wkb, DATA_OFFSET);
             double y = BitConverter.ToDouble(wkb, 13);
             return PrimitiveFactory.Point((float)x, (float)y);
         }
 
         private Primitive _DecodeLineString(byte[] wkb)
         {
-            int pos = 5;
+            int pos = DATA_OFFSET;
             uint numPoints = _ReadUInt32(wkb, pos);
             pos += sizeof(uint);
             PointF[] points = _ReadPoints(wkb, ref pos, numPoints);
@@ -196,7 +196,7 @@ namespace Cylevo.InterMap.Geometry.Utilities
 
         private Primitive _DecodePolygon(byte[] wkb)
         {
-            int pos = 5;
+            int pos = DATA_OFFSET;
             uint numRings = _ReadUInt32(wkb, pos);
             pos += sizeof(uint);
             if (pos + (long)numRings * sizeof(uint) > wkb.Length) throw new InvalidGeometryFormatException();
@@ -213,7 +213,7 @@ namespace Cylevo.InterMap.Geometry.Utilities
 
         private Primitive _DecodeMultiPoint(byte[] wkb)
         {
-            int pos = 5;
+            int pos = DATA_OFFSET;
             uint numPoints = _ReadUInt32(wkb, pos);
             pos += sizeof(uint);
             if (pos + (long)numPoints * (1 + sizeof(uint) + 2 * sizeof(double)) > wkb.Length) throw new InvalidGeometryFormatException();
@@ -237,7 +237,7 @@ namespace Cylevo.InterMap.Geometry.Utilities
 
         private Primitive _DecodeMultiLineString(byte[] wkb)
         {
-            int pos = 5;
+            int pos = DATA_OFFSET;
             uint numParts = _ReadUInt32(wkb, pos);
             pos += sizeof(uint);
             if (pos + (long)numParts * (1 + 2 * sizeof(uint)) > wkb.Length) throw new InvalidGeometryFormatException();
@@ -260,7 +260,7 @@ namespace Cylevo.InterMap.Geometry.Utilities
 
         private Primitive _DecodeMultiPolygon(byte[] wkb)
         {
-            int pos = 5;
+            int pos = DATA_OFFSET;
             uint numPolygons = _ReadUInt32(wkb, pos);
             pos += sizeof(uint);
             var points = new List<PointF[]>();
@@ -292,14 +292,14 @@ namespace Cylevo.InterMap.Geometry.Utilities
 
         private Primitive _DecodePointReverseBytes(byte[] wkb)
         {
-            double x = _ReadDoubleReverseBytes(wkb, 5);
+            double x = _ReadDoubleReverseBytes(wkb, DATA_OFFSET);
             double y = _ReadDoubleReverseBytes(wkb, 13);
             return PrimitiveFactory.Point((float)x, (float)y);
         }
 
         private Primitive _DecodeLineStringReverseBytes(byte[] wkb)
         {
-            int pos = 5;
+            int pos = DATA_OFFSET;
             uint numPoints = _ReadUInt32ReverseBytes(wkb, pos);
             pos += sizeof(uint);
             if (numPoints > Int32.MaxValue) throw new InvalidGeometryFormatException();
@@ -309,7 +309,7 @@ namespace Cylevo.InterMap.Geometry.Utilities
 
         private Primitive _DecodePolygonReverseBytes(byte[] wkb)
         {
-            int pos = 5;
+            int pos = DATA_OFFSET;
             uint numRings = _ReadUInt32ReverseBytes(wkb, pos);
             pos += sizeof(uint);
             if (pos + (long)numRings * sizeof(uint) > wkb.Length) throw new InvalidGeometryFormatException();
