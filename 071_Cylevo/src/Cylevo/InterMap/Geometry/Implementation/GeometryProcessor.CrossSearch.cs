@@ -25,14 +25,14 @@ namespace Cylevo.InterMap.Geometry.Implementation
 
 		public GeometryProcessor()
 		{
-			_Vertices = new Vertex[0x2000];
-			_Crosses = new Cross[0x400];
-			_Contours = new Contour[0x100];
-			_PartPoints = new PointF[0x2000];
-			_ClipCrosses = new ClipCross[0x100];
-			_Points = new PointF[0x400];
-			_IndexA = new int[0x400];
-			_IndexB = new int[0x400];
+			_Vertices = new Vertex[VERTICES_INITAL_CAPACITY];
+			_Crosses = new Cross[CROSSES_INITAL_CAPACITY];
+			_Contours = new Contour[CONTOURS_INITAL_CAPACITY];
+			_PartPoints = new PointF[PART_POINTS_INITIAL_CAPACITY];
+			_ClipCrosses = new ClipCross[CLIP_CROSSES_INITIAL_CAPACITY];
+			_Points = new PointF[POINTS_INITIAL_CAPACITY];
+			_IndexA = new int[INDEX_INITIAL_SIZE];
+			_IndexB = new int[INDEX_INITIAL_SIZE];
 			_SortStack = new int[SORT_STACK_SIZE];
 
 			_Sync = new object();
