@@ -1038,7 +1038,7 @@ namespace Cylevo.InterMap.Geometry.Implementation {
 
 			//
 			// Проверка многопотового режима.
-			if (_IsParallel && (((ea - sa) > 32) || ((eb - sb) > 32))) {
+			if (_IsParallel && (((ea - sa) > MIN_VERTICES_TO_PARALLELLIZE) || ((eb - sb) > MIN_VERTICES_TO_PARALLELLIZE))) {
 				//
 				// Обработка левой \ верхней частей.
 				_Tasks.Add(Task.Run(() => { FindDegenerateCrossesStart(indexA, sa, ma, indexB, sb, smb, operandB); }));

@@ -168,7 +168,7 @@ namespace Cylevo.InterMap.Geometry.Implementation
 
 			ProcessDegenerateCrossesEnd(indexA, sa, ea, indexB, smb, emb, operandB);
 
-			if (_IsParallel && ((ea - sa) > 0x20 || (eb - sb) > 0x20))
+			if (_IsParallel && ((ea - sa) > MIN_VERTICES_TO_PARALLELLIZE || (eb - sb) > MIN_VERTICES_TO_PARALLELLIZE))
 				_Tasks.Add(Task.Run(() =>
 				                    {
 					                    // N * Log(N)
@@ -536,7 +536,7 @@ namespace Cylevo.InterMap.Geometry.Implementation
 				// Spawned tasks are only collected in _Tasks here. The caller must wait on them
 				// before the crosses are read. The 0x20 limit keeps small ranges inline so task
 				// overhead stays low.
-				if (_IsParallel && ((ea - sa) > 0x20 || (eb - sb) > 0x20))
+				if (_IsParallel && ((ea - sa) > MIN_VERTICES_TO_PARALLELLIZE || (eb - sb) > MIN_VERTICES_TO_PARALLELLIZE))
 					_Tasks.Add(Task.Run(() =>
 					                    {
 						                    FindCrosses(indexA, sa, sma, operandA,
@@ -583,7 +583,7 @@ namespace Cylevo.InterMap.Geometry.Implementation
 				ProcessCrosses(indexA, da, ea, operandA,
 				               indexB, smb, db, operandB);
 
-				if (_IsParallel && ((ea - sa) > 0x20 || (eb - sb) > 0x20))
+				if (_IsParallel && ((ea - sa) > MIN_VERTICES_TO_PARALLELLIZE || (eb - sb) > MIN_VERTICES_TO_PARALLELLIZE))
 					_Tasks.Add(Task.Run(() =>
 					                    {
 						                    FindCrosses(indexA, sa, sma, operandA,
@@ -652,7 +652,7 @@ namespace Cylevo.InterMap.Geometry.Implementation
 					}
 				}
 
-				if (_IsParallel && ((e - s) > 0x20))
+				if (_IsParallel && ((e - s) > MIN_VERTICES_TO_PARALLELLIZE))
 					_Tasks.Add(Task.Run(() =>
 					                    {
 						                    FindSelfCrosses(index, s, sm, operand,
@@ -699,7 +699,7 @@ namespace Cylevo.InterMap.Geometry.Implementation
 					}
 				}
 
-				if (_IsParallel && ((e - s) > 0x20))
+				if (_IsParallel && ((e - s) > MIN_VERTICES_TO_PARALLELLIZE))
 					_Tasks.Add(Task.Run(() =>
 					                    {
 						                    FindSelfCrosses(index, s, sm, operand,

@@ -273,7 +273,7 @@ namespace Cylevo.InterMap.Geometry.Implementation
             // Only the lower half may go to a task, and the two halves touch disjoint element
             // ranges. Tasks are only collected here, so callers must call _WaitForAllTasks before
             // reading any counts.
-            if (_IsParallel && (ea - sa > 32 || eb - sb > 32))
+            if (_IsParallel && (ea - sa > MIN_VERTICES_TO_PARALLELLIZE || eb - sb > MIN_VERTICES_TO_PARALLELLIZE))
             {
                 _Tasks.Add(Task.Run(() =>
                     {
