@@ -990,7 +990,7 @@ namespace Cylevo.InterMap.Geometry.Implementation {
 		private void FindDegenerateCrossesStart(int[] indexA, int sa, int ea, int[] indexB, int sb, int eb, Operand operandB) {
 			//
 			// В случае, если количество элементов мало, выполняем прямой перебор.
-			if ((ea - sa < 7) || (eb - sb < 7)) {
+			if ((ea - sa < MIN_VERTICES_TO_SPLIT) || (eb - sb < MIN_VERTICES_TO_SPLIT)) {
 				// Below 7 items on either side, splitting costs more than checking every pair
 				// directly.
 				ProcessDegenerateCrossesStart(indexA, sa, ea, indexB, sb, eb, operandB);

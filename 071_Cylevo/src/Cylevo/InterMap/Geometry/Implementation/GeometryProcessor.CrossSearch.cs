@@ -126,7 +126,7 @@ namespace Cylevo.InterMap.Geometry.Implementation
 		private void FindDegenerateCrossesEnd(int[] indexA, int sa, int ea,
 		                                      int[] indexB, int sb, int eb, Operand operandB)
 		{
-			if (ea - sa < 7 || (eb - sb < 7))
+			if (ea - sa < MIN_VERTICES_TO_SPLIT || (eb - sb < MIN_VERTICES_TO_SPLIT))
 			{
 				ProcessDegenerateCrossesEnd(indexA, sa, ea, indexB, sb, eb, operandB);
 				return;
@@ -499,7 +499,7 @@ namespace Cylevo.InterMap.Geometry.Implementation
 			int smb;
 
 			// Below 7 segments on either side, splitting costs more than the brute-force N*M test.
-			if (ea - sa < 7 || (eb - sb < 7))
+			if (ea - sa < MIN_VERTICES_TO_SPLIT || (eb - sb < MIN_VERTICES_TO_SPLIT))
 			{
 				ProcessCrosses(indexA, sa, ea, operandA, indexB, sb, eb, operandB);
 				return;
@@ -611,7 +611,7 @@ namespace Cylevo.InterMap.Geometry.Implementation
 		/// </summary>
 		private void FindSelfCrosses(int[] index, int s, int e, Operand operand, float minX, float minY, float maxX, float maxY)
 		{
-			if (e - s < 7)
+			if (e - s < MIN_VERTICES_TO_SPLIT)
 			{
 				ProcessSelfCrosses(index, s, e, operand);
 				return;

@@ -210,7 +210,7 @@ namespace Cylevo.InterMap.Geometry.Implementation
 
             // Below 7 items on either side, the partitioning work is not worth it, so every pair
             // is tested directly.
-            if (ea - sa < 7 || eb - sb < 7)
+            if (ea - sa < MIN_VERTICES_TO_SPLIT || eb - sb < MIN_VERTICES_TO_SPLIT)
             {
                 //параметры маленькие - досчитываем вручную
 
