@@ -1027,7 +1027,7 @@ namespace Cylevo.InterMap.Geometry.Implementation
             _ScanInternalPoint = internalPoint;
             _ScanResult = false;
             // 32 levels halve the box at most 32 times.
-            _ScanMaxLevel = 32;
+            _ScanMaxLevel = MAX_SCAN_LEVEL;
             _isScanFast = isScanFast;
             Scan(0, sv, 0, minX, minY, maxX, maxY);
 
