@@ -35,7 +35,7 @@ namespace Cylevo.InterMap.Geometry.Implementation
         /// </summary>
         private static bool _IsPtInContour(out bool isPtOnContour, float px, float py, PointF[] contour)
         {
-            bool f = false;
+            bool isInside = false;
 
             float cxj = contour[0].X;
             float cyj = contour[0].Y;
@@ -55,7 +55,7 @@ namespace Cylevo.InterMap.Geometry.Implementation
                         if (py < cyi)
                         {
                             // if the limiting ray intersects the boundary, it is considered external and the intersection is not taken into account
-                            f = !f;
+                            isInside = !isInside;
                         }
                         // A collinear point within the edge's y range lies on the edge.
                         if (det == 0)
@@ -73,7 +73,7 @@ namespace Cylevo.InterMap.Geometry.Implementation
                         if (py < cyj)
                         {
                             // if the limiting ray intersects the boundary, it is considered external and the intersection is not taken into account
-                            f = !f;
+                            isInside = !isInside;
                         }
                     }
                     else if (det == 0)
@@ -98,7 +98,7 @@ namespace Cylevo.InterMap.Geometry.Implementation
             }
 
             isPtOnContour = false;
-            return f;
+            return isInside;
         }
 
         private static double _Det2(double m11, double m12, double m21, double m22)
