@@ -688,10 +688,10 @@ namespace Cylevo.InterMap.Grids
 		/// <returns></returns>
 		public static Grid Truncate(Grid grid, double threshold)
 		{
-			int startX = grid.Height - 1;
-			int endX = 0;
-			int startY = grid.Width - 1;
-			int endY = 0;
+			int startRow = grid.Height - 1;
+			int endRow = 0;
+			int startCol = grid.Width - 1;
+			int endCol = 0;
 
 			for (int x = 0; x < grid.Width; x++)
 			{
@@ -699,27 +699,27 @@ namespace Cylevo.InterMap.Grids
 				{
 					if (grid[y, x] > threshold)
 					{
-						if (y < startX)
+						if (y < startRow)
 						{
-							startX = y;
+							startRow = y;
 						}
-						if (y > endX)
+						if (y > endRow)
 						{
-							endX = y;
+							endRow = y;
 						}
-						if (x < startY)
+						if (x < startCol)
 						{
-							startY = x;
+							startCol = x;
 						}
-						if (x > endY)
+						if (x > endCol)
 						{
-							endY = x;
+							endCol = x;
 						}
 					}
 				}
 			}
 
-			Grid ret = GetRectangle(grid, startX, startY, endX - startX + 1, endY - startY + 1);
+			Grid ret = GetRectangle(grid, startRow, startCol, endRow - startRow + 1, endCol - startCol + 1);
 			ret.SetModified();
 			return ret;
 		}
