@@ -287,7 +287,7 @@ namespace Cylevo.CS3.Provider.Flood.DamBreak.Geo.InterMap {
 				var srcCoordSystem = riverPrimitive.CoordinateSystemCode == 0 ? _ProjectionCoordSystem : riverPrimitive.CoordinateSystemCode;
 				// The river line is widened by the tolerance from settings into an area. Gauges
 				// are then looked up inside that area, not along the bare line.
-				var buf = PrimitiveOp.Buffer(riverPrimitive, Settings.Default.SearchWaterGaugesTolerance, 72);
+				var buf = PrimitiveOp.Buffer(riverPrimitive, Settings.Default.SearchWaterGaugesTolerance, PrimitiveOp.BufferHighQuality);
 				try {
 					// Each station takes the first point of its object's first geometry. The
 					// objects come back in the river's coordinate system, which is recorded in

@@ -70,7 +70,7 @@ namespace Cylevo.CS3.Provider.WaterSourcePollution.Geo.InterMap
 				Trace.TraceWarning(
 					"Не указан слой со створами (WaterPollutionTask.WaterGaugesLayerName).");
 
-			var buffer = PrimitiveOp.Buffer(riverPrimitive, (float) CommonSettings.Instance.TaskSettings.WaterPollutionTask.SearchWaterGaugesTolerance, 72);
+			var buffer = PrimitiveOp.Buffer(riverPrimitive, (float) CommonSettings.Instance.TaskSettings.WaterPollutionTask.SearchWaterGaugesTolerance, PrimitiveOp.BufferHighQuality);
 
 			var waterGauges =
 				(from o in GetObjects(CommonSettings.Instance.TaskSettings.WaterPollutionTask.WaterGaugesLayerName, buffer)
