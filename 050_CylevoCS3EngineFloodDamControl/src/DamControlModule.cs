@@ -329,8 +329,7 @@ namespace Cylevo.CS3.Engine.Flood.DamControl
                 }
             }
 
-            IValveController[] result2 = result;
-            return result2;
+            return result;
         }
 
         /// <summary>
