@@ -147,7 +147,7 @@ namespace Cylevo.CS3.Engine.Hydrology
                 case SlopeUnits.Degree:
                     // Converts degrees to radians, then the tangent gives the rise over run. For
                     // example, 1 degree gives about 17.455 promille.
-                    return 1000D * Math.Tan(slope * 3.141592653589793 / 180.0);
+                    return 1000D * Math.Tan(slope * Math.PI / 180.0);
                 case SlopeUnits.Radian:
                     return 1000D * Math.Tan(slope);
                 case SlopeUnits.Percent:
