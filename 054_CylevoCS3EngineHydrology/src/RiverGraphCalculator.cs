@@ -310,9 +310,9 @@ namespace Cylevo.CS3.Engine.Hydrology
 					Branch = baseIndex
 				});
 
-				var temp2 = _Vertices[previousIndex];
-				temp2.Branch = vertexIndex;
-				_Vertices[previousIndex] = temp2;
+				var previousVertex = _Vertices[previousIndex];
+				previousVertex.Branch = vertexIndex;
+				_Vertices[previousIndex] = previousVertex;
 
 				return;
 			}
