@@ -55,10 +55,10 @@ namespace Cylevo.CS3.Engine.ForestFire
 
 					// Degrees to radians, for example 90 becomes PI / 2; _cos and _sin are
 					// computed here but not read by any shown method.
-					var value2 = value.Wind.Direction.Value * Math.PI / 180;
+					var windDirectionRadians = value.Wind.Direction.Value * Math.PI / 180;
 
-					_cos = Math.Cos(value2);
-					_sin = Math.Sin(value2);
+					_cos = Math.Cos(windDirectionRadians);
+					_sin = Math.Sin(windDirectionRadians);
 				}
 
 				_weather = value;
