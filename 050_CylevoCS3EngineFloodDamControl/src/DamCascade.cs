@@ -335,8 +335,7 @@ namespace Cylevo.CS3.Engine.Flood.DamControl
             // Resources are found under "<AssemblyName>.TagilTables.<fileName>". If nothing
             // matches, GetManifestResourceStream returns null.
             var resourcePath = _ResourceAssembly.GetName().Name + ".TagilTables." + fileName;
-            var tableStream = _ResourceAssembly.GetManifestResourceStream(resourcePath);
-            return tableStream;
+            return _ResourceAssembly.GetManifestResourceStream(resourcePath);
         }
 
         private SpillwayType _ConvertSpillwayType(DamSpillwayType damSpillwayType)
