@@ -264,8 +264,7 @@ namespace Cylevo.CS3.Engine.Flood.DamControl
                                                                       MaxDuration = freshetDuration
                                                                   };
 
-            DamCascadeFillOptimizer.DamControlStrategy[] result = damCascadeFillOptimizer.Work();
-            return result;
+            return damCascadeFillOptimizer.Work();
         }
 
         /// <summary>
