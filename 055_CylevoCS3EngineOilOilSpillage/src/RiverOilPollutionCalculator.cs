@@ -86,8 +86,7 @@ namespace Cylevo.CS3.Engine.Oil.OilSpillage
             // the reciprocal, so a 5 m wide reach gives 0.5 per km. Widths below 5 m are held at
             // the 5 m value of 2.
             double width = Math.Max(2, 2 + 98 * (riverWidth - 5) / 45);
-            double coef = 1.0 / width;
-            return coef;
+            return 1.0 / width;
         }
     }
 }
