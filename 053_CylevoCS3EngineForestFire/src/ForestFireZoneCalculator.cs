@@ -168,9 +168,7 @@ namespace Cylevo.CS3.Engine.ForestFire
 		{
 			// Forest outline is the 0.5 level of the forest grid; Single throws unless exactly one
 			// primitive is returned.
-			var result = GridOp.GetLevelLines(forestGrid, new[] { 0.5 }, 0.1).Single();
-
-			return result;
+			return GridOp.GetLevelLines(forestGrid, new[] { 0.5 }, 0.1).Single();
 		}
 
 		private void _FillWeatherAndSpeeds(ForestFireZoneForSertification zone, ForestFireInputData inputData)
