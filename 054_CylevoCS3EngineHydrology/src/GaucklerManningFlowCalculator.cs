@@ -155,9 +155,7 @@ namespace Cylevo.CS3.Engine.Hydrology
             double _minLevel = riverCrossSection.Level - riverCrossSection.MaxDepth.Value;
             double _maxLevel = riverCrossSection.Level + _maxHeightGuess;
 
-            double l = ZeroCrossingSolver.Instance.FindZeroCross(_minLevel, _maxLevel, 0.001, level => FlowByLevel(riverCrossSection, level, gradient) - flow);
-
-            return l;
+            return ZeroCrossingSolver.Instance.FindZeroCross(_minLevel, _maxLevel, 0.001, level => FlowByLevel(riverCrossSection, level, gradient) - flow);
         }
 
         const double _maxHeightGuess = 10;
