@@ -1109,8 +1109,7 @@ namespace Cylevo.CS3.Engine.ForestFire
             // The first two terms of the arctan series, turned into degrees; accurate only for
             // small slopes, and it falls back for large ones. Example: slope 0.1 gives about 5.71
             // degrees.
-            var slope2 = slope;
-            var slope3 = slope2 * slope2 * slope2; // slope^3
+            var slope3 = slope * slope * slope; // slope^3
             var res = (slope - slope3 / 3) * 180 / Math.PI; // 180 / Math.PI ~= 57.3   ~60
             return res;
         }
