@@ -1110,8 +1110,7 @@ namespace Cylevo.CS3.Engine.ForestFire
             // small slopes, and it falls back for large ones. Example: slope 0.1 gives about 5.71
             // degrees.
             var slope3 = slope * slope * slope; // slope^3
-            var res = (slope - slope3 / 3) * 180 / Math.PI; // 180 / Math.PI ~= 57.3   ~60
-            return res;
+            return (slope - slope3 / 3) * 180 / Math.PI; // 180 / Math.PI ~= 57.3   ~60
         }
     }
 }
