@@ -288,7 +288,7 @@ namespace Cylevo.CS3.Engine.ForestFire
 
                 // The front length is measured from the zone transformed into the output system,
                 // in that system's units.
-                double icq = CalculateForestFireFrontLength(
+                double frontLength = CalculateForestFireFrontLength(
                     wkt,
                     perimeter,
                     windDirection);
@@ -299,7 +299,7 @@ namespace Cylevo.CS3.Engine.ForestFire
                     Description = "Тушение кромки низового пожара по фронту захлестыванием.",
                     Suboperations = new System.Collections.Generic.List<Operation>(),
                     Duration = durationOperation,
-                    Amount = icq,
+                    Amount = frontLength,
                     ForcesAndEquipment = new System.Collections.Generic.List<ResourceAmount>()
                 };
 
@@ -331,7 +331,7 @@ namespace Cylevo.CS3.Engine.ForestFire
                     Name = "Засыпка грунтом шириной 0,4-0,6 м.",
                     Description = "Засыпка кромки фронта зоны низового лесного пожара грунтом шириной 0,4-0,6 м.",
                     Suboperations = new System.Collections.Generic.List<Operation>(),
-                    Amount = icq,
+                    Amount = frontLength,
                     ForcesAndEquipment = new System.Collections.Generic.List<ResourceAmount>(),
                 };
 
@@ -340,7 +340,7 @@ namespace Cylevo.CS3.Engine.ForestFire
                     Name = "Засыпка грунтом звеньями сводной команды ГО",
                     Description = "Засыпка кромки низового лесного пожара грунтом " +
                     "по фронту звеньями сводной команды ГО 4-8 чел.",
-                    Amount = icq,
+                    Amount = frontLength,
                     Duration = durationOperation,
                     ForcesAndEquipment = new System.Collections.Generic.List<ResourceAmount>()
                 };
