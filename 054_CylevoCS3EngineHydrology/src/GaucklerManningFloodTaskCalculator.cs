@@ -105,7 +105,7 @@ namespace Cylevo.CS3.Engine.Hydrology
 
             _acceptableRiverCrossSections = _graphCalculator.CalculateGraph(_acceptableRiverCrossSections, _flowNet, _riverLines);
 
-            var _flopaths = _acceptableRiverCrossSections.Select(crossSection => new RiverCrossSectionState { RiverCrossSection = crossSection }).
+            var _riverCrossSectionStates = _acceptableRiverCrossSections.Select(crossSection => new RiverCrossSectionState { RiverCrossSection = crossSection }).
                 ToArray();
 
             foreach (var _measurementInPoint in task.InputData.FlowMeasurements)
@@ -117,21 +117,21 @@ namespace Cylevo.CS3.Engine.Hydrology
                 // First throws if the nearest downstream cross-section is not among the acceptable
                 // ones. When two measurements map to the same cross-section, the later one
                 // overwrites the earlier one.
-                _flopaths.First(state => state.RiverCrossSection == _nearestCrossSection).Flow = _measurementInPoint.Value;
+                _riverCrossSectionStates.First(state => state.RiverCrossSection == _nearestCrossSection).Flow = _measurementInPoint.Value;
             }
 
             // Flows must be accumulated downstream before levels are solved, since cross-sections
             // with no measurement still hold a null Flow, which is treated as zero.
-            RiverCrossSectionOperations.AccumulateFlow(_flopaths);
+            RiverCrossSectionOperations.AccumulateFlow(_riverCrossSectionStates);
 
             var _floodLevelCalculator = new GaucklerManningFloodCalculator();
 
-            _floodLevelCalculator.CalculateFlood(_flopaths);
+            _floodLevelCalculator.CalculateFlood(_riverCrossSectionStates);
 
             task.Result = new GaucklerManningFloodResult
             {
                 DateTime = task.InputData.DateTime,
-                RiverCrossSectionStates = _flopaths
+                RiverCrossSectionStates = _riverCrossSectionStates
             };
             task.IsResult = true;
 
