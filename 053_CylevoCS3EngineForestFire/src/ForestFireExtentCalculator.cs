@@ -70,29 +70,29 @@ namespace Cylevo.CS3.Engine.ForestFire
                     var coniferousSpeed = coniferousSpeedCalc.CalculateFireSpeed(i);
                     var fireSpeed = Math.Max(deciduousSpeed, coniferousSpeed);
 
-                    double tempDateTime;
+                    double periodEndHours;
                     // A period ends where the next one begins; the last one runs until the
                     // forecast time inputData.Time.
                     if (j + 1 < inputData.Weathers.Count)
                     {
-                        tempDateTime = (inputData.Weathers[j + 1].DateTime - inputData.DetectionDateTime).TotalHours;
+                        periodEndHours = (inputData.Weathers[j + 1].DateTime - inputData.DetectionDateTime).TotalHours;
                     }
                     else
                     {
-                        tempDateTime = inputData.Time.TotalHours;
+                        periodEndHours = inputData.Time.TotalHours;
                     }
                     // Stops summing once period boundaries stop increasing, so out-of-order
                     // weather or a forecast shorter than the last period start adds no negative
                     // distance.
-                    if (tempDateTime < tempPrevTime)
+                    if (periodEndHours < tempPrevTime)
                     {
                         break;
                     }
                     // Example: speed 200 per hour for 3 hours at bearing 0 gives temSumX +=
                     // 1*200*3 = 600 and temSumY += 0.
-                    temSumX += cos*fireSpeed*(tempDateTime - tempPrevTime);
-                    temSumY += sin*fireSpeed*(tempDateTime - tempPrevTime);
-                    tempPrevTime = tempDateTime;
+                    temSumX += cos*fireSpeed*(periodEndHours - tempPrevTime);
+                    temSumY += sin*fireSpeed*(periodEndHours - tempPrevTime);
+                    tempPrevTime = periodEndHours;
                 }
             
                 // The else-if is sound because minX starts at 0 and maxX never goes below 0: a
