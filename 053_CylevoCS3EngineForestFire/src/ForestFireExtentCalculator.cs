@@ -59,7 +59,7 @@ namespace Cylevo.CS3.Engine.ForestFire
                 double temSumY = 0d;
                 // Hours since detection at which the current weather period starts; the first
                 // period is taken to start at detection.
-                double tempPrevTime = 0d;
+                double periodStartHours = 0d;
 
                 // Считаем что ветер дует постоянно
                 for (int j = 0; j < inputData.Weathers.Count; j++)
@@ -84,15 +84,15 @@ namespace Cylevo.CS3.Engine.ForestFire
                     // Stops summing once period boundaries stop increasing, so out-of-order
                     // weather or a forecast shorter than the last period start adds no negative
                     // distance.
-                    if (periodEndHours < tempPrevTime)
+                    if (periodEndHours < periodStartHours)
                     {
                         break;
                     }
                     // Example: speed 200 per hour for 3 hours at bearing 0 gives temSumX +=
                     // 1*200*3 = 600 and temSumY += 0.
-                    temSumX += cos*fireSpeed*(periodEndHours - tempPrevTime);
-                    temSumY += sin*fireSpeed*(periodEndHours - tempPrevTime);
-                    tempPrevTime = periodEndHours;
+                    temSumX += cos*fireSpeed*(periodEndHours - periodStartHours);
+                    temSumY += sin*fireSpeed*(periodEndHours - periodStartHours);
+                    periodStartHours = periodEndHours;
                 }
             
                 // The else-if is sound because minX starts at 0 and maxX never goes below 0: a
