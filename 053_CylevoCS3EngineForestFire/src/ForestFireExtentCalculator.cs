@@ -55,8 +55,8 @@ namespace Cylevo.CS3.Engine.ForestFire
                 var cos = Math.Cos(i * Math.PI / 180);
                 var sin = Math.Sin(i * Math.PI / 180);
 
-                double temSumX = 0d;
-                double temSumY = 0d;
+                double sumX = 0d;
+                double sumY = 0d;
                 // Hours since detection at which the current weather period starts; the first
                 // period is taken to start at detection.
                 double periodStartHours = 0d;
@@ -88,31 +88,31 @@ namespace Cylevo.CS3.Engine.ForestFire
                     {
                         break;
                     }
-                    // Example: speed 200 per hour for 3 hours at bearing 0 gives temSumX +=
-                    // 1*200*3 = 600 and temSumY += 0.
-                    temSumX += cos*fireSpeed*(periodEndHours - periodStartHours);
-                    temSumY += sin*fireSpeed*(periodEndHours - periodStartHours);
+                    // Example: speed 200 per hour for 3 hours at bearing 0 gives sumX +=
+                    // 1*200*3 = 600 and sumY += 0.
+                    sumX += cos*fireSpeed*(periodEndHours - periodStartHours);
+                    sumY += sin*fireSpeed*(periodEndHours - periodStartHours);
                     periodStartHours = periodEndHours;
                 }
             
                 // The else-if is sound because minX starts at 0 and maxX never goes below 0: a
                 // value under minX can never also exceed maxX.
-                if (temSumX < minX)
+                if (sumX < minX)
                 {
-                    minX = temSumX;
+                    minX = sumX;
                 }
-                else if (temSumX > maxX)
+                else if (sumX > maxX)
                 {
-                    maxX = temSumX;
+                    maxX = sumX;
                 }
 
-                if (temSumY < minY)
+                if (sumY < minY)
                 {
-                    minY = temSumY;
+                    minY = sumY;
                 }
-                else if (temSumY > maxY)
+                else if (sumY > maxY)
                 {
-                    maxY = temSumY;
+                    maxY = sumY;
                 }
             }
 
