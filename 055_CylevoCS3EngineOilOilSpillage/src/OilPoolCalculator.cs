@@ -584,9 +584,7 @@ namespace Cylevo.CS3.Engine.Oil.OilSpillage
                 depthGrid[cell.Pos.Row + 1, cell.Pos.Col + 1] = level - cell.Z22;
             }
 
-            var tmpGrid = depthGrid.ToGridF();
-
-            return LevelLineBuilder.BuildLevelLine(tmpGrid, 0, LevelLineMode.Polygon, 0.25);
+            return LevelLineBuilder.BuildLevelLine(depthGrid.ToGridF(), 0, LevelLineMode.Polygon, 0.25);
         }
 
 
