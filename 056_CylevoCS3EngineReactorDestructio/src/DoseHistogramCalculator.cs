@@ -146,8 +146,7 @@ namespace Cylevo.CS3.Engine.ReactorDestruction
                 var range = _DoseRanges[i];
                 if (range.Zone != null)
                 {
-                    var tempPolygon = PrimitiveOp.Intersection(polygon, range.Zone);
-                    areaForDoseIndex[i] = PrimitiveOp.GetArea(tempPolygon);
+                    areaForDoseIndex[i] = PrimitiveOp.GetArea(PrimitiveOp.Intersection(polygon, range.Zone));
                 }
             }
 
