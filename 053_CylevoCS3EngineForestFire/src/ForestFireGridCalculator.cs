@@ -133,7 +133,7 @@ namespace Cylevo.CS3.Engine.ForestFire
         /// <summary>
         /// Текущий индекс погоды.
         /// </summary>
-        private int _сurWeatherIndex;
+        private int _curWeatherIndex;
 
         /// <summary>
         /// Created from the configured forest provider only when UseForestGrid is set; otherwise it
@@ -535,19 +535,19 @@ namespace Cylevo.CS3.Engine.ForestFire
                 // because dequeued times never decrease.
                 for (;;)
                 {
-                    if (_сurWeatherIndex + 1 >= _inputData.Weathers.Count)
+                    if (_curWeatherIndex + 1 >= _inputData.Weathers.Count)
                     {
                         break;
                     }
 
-                    var nextTimeSpan = _inputData.Weathers[_сurWeatherIndex + 1].DateTime - _inputData.DetectionDateTime;
+                    var nextTimeSpan = _inputData.Weathers[_curWeatherIndex + 1].DateTime - _inputData.DetectionDateTime;
                     if (timeRemoved < nextTimeSpan.TotalHours)  //если не достигли времени, на котором сменяется погода
                     {
                         break;
                     }
                     // Switching weather also rebuilds the extra wind-dependent directions, so
                     // their count can change between periods.
-                    SetWeather(_сurWeatherIndex + 1);
+                    SetWeather(_curWeatherIndex + 1);
 
                 }
 
@@ -704,7 +704,7 @@ namespace Cylevo.CS3.Engine.ForestFire
             double fireMoveDistance = 0;
 
             //задачи для ветра
-            var indexWeather = _сurWeatherIndex;
+            var indexWeather = _curWeatherIndex;
 
             //задачи для рельефа
             double reliefFactor;
@@ -919,7 +919,7 @@ namespace Cylevo.CS3.Engine.ForestFire
         /// <param name="weatherIndex">Индекс периода.</param>
         private void SetWeather(int weatherIndex)
         {
-            _сurWeatherIndex = weatherIndex;
+            _curWeatherIndex = weatherIndex;
             // Extra wind directions from the previous period are removed first so that their
             // indices can be reused from NUM_COMMON_DIRECTIONS.
             if (_moveDirections.Count > NUM_COMMON_DIRECTIONS)
@@ -927,7 +927,7 @@ namespace Cylevo.CS3.Engine.ForestFire
                 _moveDirections.RemoveRange(NUM_COMMON_DIRECTIONS, _moveDirections.Count - NUM_COMMON_DIRECTIONS);
             }
 
-            var curWeather = _inputData.Weathers[_сurWeatherIndex];
+            var curWeather = _inputData.Weathers[_curWeatherIndex];
 
             // A period without wind counts as calm, and a missing hazard class counts as the third
             // class.
@@ -983,7 +983,7 @@ namespace Cylevo.CS3.Engine.ForestFire
             }
 
             /*allocate memory for arrays of caches speed*/
-            var arrCache = _coniferousSpeedCache[_сurWeatherIndex];
+            var arrCache = _coniferousSpeedCache[_curWeatherIndex];
             // Each period's cache arrays must match the current direction count, since indices go
             // up to _moveDirections.Count - 1.
             if (arrCache == null)
@@ -996,9 +996,9 @@ namespace Cylevo.CS3.Engine.ForestFire
                 // indices may come from a different vector.
                 Array.Resize(ref arrCache, _moveDirections.Count);
             }
-            _coniferousSpeedCache[_сurWeatherIndex] = arrCache;
+            _coniferousSpeedCache[_curWeatherIndex] = arrCache;
 
-            arrCache = _deciduousSpeedCache[_сurWeatherIndex];
+            arrCache = _deciduousSpeedCache[_curWeatherIndex];
             if (arrCache == null)
             {
                 arrCache = new float[_moveDirections.Count];
@@ -1007,7 +1007,7 @@ namespace Cylevo.CS3.Engine.ForestFire
             {
                 Array.Resize(ref arrCache, _moveDirections.Count);
             }
-            _deciduousSpeedCache[_сurWeatherIndex] = arrCache;
+            _deciduousSpeedCache[_curWeatherIndex] = arrCache;
         }
 
         private void CleanUp()
