@@ -28,7 +28,7 @@ namespace Cylevo.CS3.Engine.Flood.DamControl.ValveControllers
             // (259,200 s) gives 10 m³/s less outflow than inflow.
             double volumeDelta = (volumeTable.VolumeByLevel(targetLevel) - DamState.Volume) / Period.TotalSeconds;
 
-            var mainTargetOutflow = ((HydroObjectState)DamState).Inflow - volumeDelta;
+            var mainTargetOutflow = DamState.Inflow - volumeDelta;
 
             var currentLevel = DamState.Level;
 
@@ -45,7 +45,7 @@ namespace Cylevo.CS3.Engine.Flood.DamControl.ValveControllers
                 // Below a gate's minimum level the gates only pass the inflow, split equally,
                 // instead of chasing the target.
                 if (currentLevel < valveState.Valve.MinLevel)
-                    targetOutflow = ((HydroObjectState)valveState.DamState).Inflow / valveStates.Count;
+                    targetOutflow = valveState.DamState.Inflow / valveStates.Count;
                 else
                     targetOutflow = mainTargetOutflow / valveStates.Count;
 
