@@ -140,11 +140,11 @@ namespace Cylevo.CS3.Engine.ForestFire
             string wkt = zone.FireZoneWkt;
             Primitive zonePrimitive = Primitive.FromWkt(wkt, 0);
 
-            if (((Zone)zone).CoordSystemCode != outputCoorSys)
+            if (zone.CoordSystemCode != outputCoorSys)
             {
                 zonePrimitive = geoService.Transform(
                     zonePrimitive,
-                    ((Zone)zone).CoordSystemCode,
+                    zone.CoordSystemCode,
                     outputCoorSys);
                 wkt = zonePrimitive.ToWkt();
             }
