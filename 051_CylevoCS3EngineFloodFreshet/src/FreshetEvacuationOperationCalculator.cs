@@ -435,15 +435,15 @@ namespace Cylevo.CS3.Engine.Flood.Freshet
                 double waterTransportVolumeHoursRequired = route.NumPeople * waterJourneyTimeHours * TRANSPORT_OPERATING_FACTOR / waterTransportCapacity;
                 double offroadTransportVolumeHoursRequired = route.NumPeople * offroadJourneyTimeHours * TRANSPORT_OPERATING_FACTOR / offroadTransportCapacity;
                 
-                // Despite its name, this holds the hours available for the evacuation. For
+                // This holds the hours available for the evacuation. For
                 // example, 180 minutes gives 3.
-                double evacueeCountTotal = evacuationTime / MINUTES_PER_HOUR;
+                double availableHours = evacuationTime / MINUTES_PER_HOUR;
 
                 // Vehicles equal vehicle-hours divided by available hours, rounded up. Cycles
                 // equal vehicle-hours divided by vehicles, rounded up. For example, 6 / 3 gives 2
                 // craft, and 6 / 2 gives 3 cycles.
-                int floatingCraftCount = (int)Math.Ceiling(waterTransportVolumeHoursRequired / evacueeCountTotal);
-                int vehicleCount = (int)Math.Ceiling(offroadTransportVolumeHoursRequired / evacueeCountTotal);
+                int floatingCraftCount = (int)Math.Ceiling(waterTransportVolumeHoursRequired / availableHours);
+                int vehicleCount = (int)Math.Ceiling(offroadTransportVolumeHoursRequired / availableHours);
                 int waterJourneyCount = (int)Math.Ceiling(waterTransportVolumeHoursRequired / floatingCraftCount);
                 int offroadJourneyCount = (int)Math.Ceiling(offroadTransportVolumeHoursRequired / vehicleCount);
 
