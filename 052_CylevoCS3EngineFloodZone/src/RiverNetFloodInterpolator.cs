@@ -286,22 +286,22 @@ namespace Cylevo.CS3.Engine.FloodZone
             //Уровень паводка и дальний радиус в пересекаемой вершине
             double tunnelFloodHeight = _FloodHeightVector[tunnelVertexIndex];
             double tunnelRadius = _RadiusVector[tunnelVertexIndex];
-            double floodHeightStep, radiusStep;
+            double radiusStep, floodHeightStep;
             // With no level at the head, the height is held constant and the radius shrinks by one
             // unit per unit of distance, e.g. radius 500 over 120 gives 380 at the head.
             if (double.IsNaN(tailFloodHeight))
             {
                 tailFloodHeight = tunnelFloodHeight;
                 tailRadius = _RadiusVector[tunnelVertexIndex] - segmentLength;
-                floodHeightStep = -1d;
+                radiusStep = -1d;
             }
             else
             {
-                // Despite the names, floodHeightStep holds the radius slope and radiusStep the
+                // radiusStep holds the radius slope and floodHeightStep the
                 // height slope per unit of distance.
-                floodHeightStep = (tailRadius - tunnelRadius) / segmentLength;
+                radiusStep = (tailRadius - tunnelRadius) / segmentLength;
             }
-            radiusStep = (tailFloodHeight - tunnelFloodHeight) / segmentLength;
+            floodHeightStep = (tailFloodHeight - tunnelFloodHeight) / segmentLength;
             double floodHeight = tailFloodHeight;
             double lastHeight = _RiverVertices[tail].Level + floodHeight;
             // A NaN start level is replaced by infinity so that the first vertex always passes the
@@ -319,8 +319,8 @@ namespace Cylevo.CS3.Engine.FloodZone
                 lastDistance = _DistanceVector[pathVertexIndex];
                 // Values are interpolated linearly from the head back toward the known vertex,
                 // using each vertex's distance from the route start.
-                floodHeight -= radiusStep * (oldDistance - lastDistance);
-                radius -= floodHeightStep * (oldDistance - lastDistance);
+                floodHeight -= floodHeightStep * (oldDistance - lastDistance);
+                radius -= radiusStep * (oldDistance - lastDistance);
                 int mergingVertexIndex = pathVertexIndex;
                 do
                 {
