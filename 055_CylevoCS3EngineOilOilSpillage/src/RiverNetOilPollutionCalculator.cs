@@ -45,7 +45,7 @@ namespace Cylevo.CS3.Engine.Oil.OilSpillage
         public PollutedRiverNetJoint[] Calculate(RiverNetSegment[] riverNetSegments,
             RiverNetJoint pollutionStartJoint, double oilVolume)
         {
-            double distance = 0;
+            double negatedVolume = 0;
             PollutedRiverNetJoint riverNetJoint = null;
 
             try
@@ -59,13 +59,12 @@ namespace Cylevo.CS3.Engine.Oil.OilSpillage
                 };
 
                 // Priority is the negated volume, so the queue order follows volume rather than
-                // distance; the dequeued key lands in a variable named distance but is only the
-                // negated volume.
+                // distance; the dequeued key lands in negatedVolume.
                 _Queue.Enqueue(-pollutedJoint.OilPollutionPoint.Volume, pollutedJoint);
 
                 while (_Queue.Count > 0)
                 {
-                    _Queue.Dequeue(out distance, out riverNetJoint);
+                    _Queue.Dequeue(out negatedVolume, out riverNetJoint);
 
                     if (riverNetJoint.OutflowSegments == null)
                     {
