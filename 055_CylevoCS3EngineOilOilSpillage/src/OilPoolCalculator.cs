@@ -680,7 +680,7 @@ namespace Cylevo.CS3.Engine.Oil.OilSpillage
             float oldZ11 = oilGrid[row, col], oldZ12 = oilGrid[row, col + 1], oldZ21 = oilGrid[row + 1, col], oldZ22 = oilGrid[row + 1, col + 1];
 
 
-            var minZ = _Max(z11, z12, z21, z22, level);
+            var maxZ = _Max(z11, z12, z21, z22, level);
 
             // The room taken by oil already lying in the cell is subtracted from the running
             // volume estimate.
@@ -688,7 +688,7 @@ namespace Cylevo.CS3.Engine.Oil.OilSpillage
 
             var volumeAbs = _FloodPoolCalculator.CalculateFloodedCellVolume(level, z11, z12, z21, z22, cellSize);
 
-            var volumeRel = _FloodPoolCalculator.CalculateFloodedCellVolume(minZ, z11, z12, z21, z22, cellSize);
+            var volumeRel = _FloodPoolCalculator.CalculateFloodedCellVolume(maxZ, z11, z12, z21, z22, cellSize);
 
             sumVolume += (volumeAbs - (volumeRel - volumeAbs) - volumeDelta);
 
