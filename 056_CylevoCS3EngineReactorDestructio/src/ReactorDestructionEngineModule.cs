@@ -855,17 +855,17 @@ namespace Cylevo.CS3.Engine.ReactorDestruction
                 throw new ArgumentNullException(nameof(inputData));
             }
 
-            var pgs = Primitive.FromWkt(pointWkt);
+            var geometry = Primitive.FromWkt(pointWkt);
             var point = PointF.Empty;
             // For a multipolygon, such as a settlement outline, its center is used. For other
             // geometries the first point is used.
-            if (pgs.GeometryType == GeometryType.MultiPolygon)
+            if (geometry.GeometryType == GeometryType.MultiPolygon)
             {
-                point = PrimitiveOp.GetCenter(pgs);
+                point = PrimitiveOp.GetCenter(geometry);
             }
             else
             {
-                point = pgs[0].Points[0];
+                point = geometry[0].Points[0];
             }
 
             try
