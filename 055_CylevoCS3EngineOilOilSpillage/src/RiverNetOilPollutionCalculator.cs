@@ -74,7 +74,7 @@ namespace Cylevo.CS3.Engine.Oil.OilSpillage
                     foreach (var segment in riverNetJoint.OutflowSegments)
                     {
                         double riverWidth = GetRiverWidth(segment);
-                        double getSpeed = GetRiverSpeed(segment);
+                        double riverSpeed = GetRiverSpeed(segment);
 
                         double kk = _GetAdsorptionCoefficient(riverWidth);
                         // Absorption uses kilometres, while travel time and position use the raw
@@ -100,7 +100,7 @@ namespace Cylevo.CS3.Engine.Oil.OilSpillage
 
                             // A zero speed from the semantics is replaced by the default, so this
                             // divides by the default speed if that is zero.
-                            time += segment.Length / getSpeed;//sum time;
+                            time += segment.Length / riverSpeed;//sum time;
                             pos += segment.Length;//sum  total distance;
 
                             var nextJoint = _GetOrCreatePollutedRiverNetJoint(segment.End);
