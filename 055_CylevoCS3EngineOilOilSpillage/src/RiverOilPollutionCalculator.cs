@@ -85,8 +85,8 @@ namespace Cylevo.CS3.Engine.Oil.OilSpillage
             // Maps a width of 5 m to 2 and 50 m to 100, linearly. The per-kilometre coefficient is
             // the reciprocal, so a 5 m wide reach gives 0.5 per km. Widths below 5 m are held at
             // the 5 m value of 2.
-            double width = Math.Max(2, 2 + 98 * (riverWidth - 5) / 45);
-            return 1.0 / width;
+            double denominator = Math.Max(2, 2 + 98 * (riverWidth - 5) / 45);
+            return 1.0 / denominator;
         }
     }
 }
