@@ -829,10 +829,8 @@ namespace Cylevo.CS3.Engine.ReactorDestruction
 
                 var evacuationIrradiationCalculator = new EvacuationIrradiationCalculator();
 
-                var result = evacuationIrradiationCalculator
+                return evacuationIrradiationCalculator
                     .CalculateEvacuationIrradiation(evacuationIrradiationInputData);
-
-                return result;
             }
             catch (Exception e)
             {
