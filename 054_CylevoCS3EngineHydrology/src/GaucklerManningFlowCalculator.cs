@@ -173,7 +173,7 @@ namespace Cylevo.CS3.Engine.Hydrology
 
             // The depth is searched between 0.1 and ten times the width. A parabola is refitted
             // for each trial depth so that its top width stays b.
-            double depth = ZeroCrossingSolver.Instance.FindZeroCross(0.1, b * 10.0, 0.001, h =>
+            return ZeroCrossingSolver.Instance.FindZeroCross(0.1, b * 10.0, 0.001, h =>
                 {
                     double a = _QuadricCoefficientByWidthAndDepth(b, h);
 
@@ -183,8 +183,6 @@ namespace Cylevo.CS3.Engine.Hydrology
                     return CalcFlow(_area, _wettedPerimeter, roughness, I) - Q;
                 }
             );
-
-            return depth;
         }
 
         /// <summary>
