@@ -16,7 +16,7 @@ namespace Cylevo.CS3.Engine.Oil.OilSpillage
         /// </summary>
         public static List<ResourceAmount> SumResources(IEnumerable<Operation> operations)
         {
-            var resources = operations.Where(operation => operation.Resources != null)
+            return operations.Where(operation => operation.Resources != null)
                 .SelectMany(operation => operation.Resources)
                 .GroupBy(resource => resource.Type.Name)
                 .Select(group => new ResourceAmount
@@ -25,7 +25,6 @@ namespace Cylevo.CS3.Engine.Oil.OilSpillage
                     Amount = group.Sum(resource => resource.Amount),
                 })
                 .ToList();
-            return resources;
         }
 
         /// <summary>
@@ -33,7 +32,7 @@ namespace Cylevo.CS3.Engine.Oil.OilSpillage
         /// </summary>
         public static List<ResourceAmount> SumForcesAndEquipment(IEnumerable<Operation> operations)
         {
-            var forsAndEquipment = operations.Where(operation => operation.ForcesAndEquipment != null)
+            return operations.Where(operation => operation.ForcesAndEquipment != null)
                 .SelectMany(operation => operation.ForcesAndEquipment)
                 .GroupBy(resource => resource.Type.Name)
                 .Select(group => new ResourceAmount
@@ -42,7 +41,6 @@ namespace Cylevo.CS3.Engine.Oil.OilSpillage
                     Amount = group.Sum(resource => resource.Amount),
                 })
                 .ToList();
-            return forsAndEquipment;
         }
     }
 }
