@@ -137,7 +137,7 @@ namespace Cylevo.CS3.Engine.Oil.OilSpillage
             // ForcesAndEquipment is listed explicitly here rather than summed from the children,
             // so personnel is counted once at this level. For example, 100 m3 spilled with contact
             // points of 30 and 10 gives an Amount of 60 m3.
-            var operation = new Operation
+            return new Operation
             {
                 Name = "Удаление нефтепродуктов с поверхности грунта",
                 Amount = groundOilVolume,
@@ -151,7 +151,6 @@ namespace Cylevo.CS3.Engine.Oil.OilSpillage
                 },
                 ForcesAndEquipment = new[] { bulldozerResourceAmount, excavatorResourceAmount, personnelResourceAmount },
             };
-            return operation;
         }
 
         /// <summary>
