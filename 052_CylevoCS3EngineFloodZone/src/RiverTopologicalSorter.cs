@@ -46,7 +46,7 @@ public class RiverTopologicalSorter
             // Each unvisited vertex starts a new depth-first search, so disconnected parts of the
             // network are covered too.
             if (_VertexStates[i] == VertexStates.White)
-                _Go(i);
+                _DepthFirstSearch(i);
         }
         return _Buffer.ToArray();
     }
@@ -72,7 +72,7 @@ public class RiverTopologicalSorter
     /// </summary>
     /// <param name="start">Оиндекс стартовой вершины.</param>
     /// <remarks><see href="http://algolist.manual.ru/graphs/dfs.php"/></remarks>
-    private void _Go(int start)
+    private void _DepthFirstSearch(int start)
     {
         _Stack.Clear();
         _Stack.Push(new VertexVisit { VertexIndex = start });
