@@ -36,7 +36,7 @@ namespace Cylevo.CS3.Engine.Hydrology
 				for (var i = 0; i < n; i++)
 				{
 					if (_JointStates[i] == JointStates.White)
-						_Go(i);
+						_DepthFirstSearch(i);
 				}
 
 				// Only segments from the caller's list are written back; outflow segments of the
@@ -99,7 +99,7 @@ namespace Cylevo.CS3.Engine.Hydrology
 				for (var i = 0; i < n; i++)
 				{
 					if (_JointStates[i] == JointStates.White)
-						_Go(i);
+						_DepthFirstSearch(i);
 				}
 
 				for (var i = 0; i < n; i++)
@@ -146,7 +146,7 @@ namespace Cylevo.CS3.Engine.Hydrology
 		/// pushed twice: first to expand its inflows, then with IsVisited set so the joint is
 		/// emitted after all of them.
 		/// </summary>
-		private void _Go(int start)
+		private void _DepthFirstSearch(int start)
 		{
 			_Stack.Clear();
 			_Stack.Push(new JointVisit() { VertexIndex = start, IsVisited = false });
