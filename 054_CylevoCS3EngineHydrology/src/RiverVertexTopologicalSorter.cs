@@ -32,12 +32,12 @@ namespace Cylevo.CS3.Engine.Hydrology
 			for (var i = 0; i < n; i++)
 			{
 				if (_VertexStates[i] == VertexStates.White)
-					_Go(i);
+					_DepthFirstSearch(i);
 			}
 			return _Buffer.ToArray();
 		}
 
-		private void _Go(int start)
+		private void _DepthFirstSearch(int start)
 		{
 			_Stack.Clear();
 			_Stack.Push(new VertexVisit() { VertexIndex = start, IsVisited = false });
