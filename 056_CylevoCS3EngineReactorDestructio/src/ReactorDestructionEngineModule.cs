@@ -112,7 +112,7 @@ namespace Cylevo.CS3.Engine.ReactorDestruction
                 gammaIrradiationZoneInputData.EndTime = TimeSpan.FromHours(task.InputData.EndTime);
 
                 // Holds the largest zone depth in km. It later sets the length of the plume axis.
-                var maxEllipseZoneWideth = 0.0;
+                var maxEllipseZoneDepth = 0.0;
 
                 // Result is created before any zone is added. An earlier result does not survive a
                 // recalculation.
@@ -132,9 +132,9 @@ namespace Cylevo.CS3.Engine.ReactorDestruction
                     // An empty zone has no Depth, so it cannot lengthen the plume axis.
                     if (groupEllipseZone.Depth != null)
                     {
-                        if (groupEllipseZone.Depth > maxEllipseZoneWideth)
+                        if (groupEllipseZone.Depth > maxEllipseZoneDepth)
                         {
-                            maxEllipseZoneWideth = groupEllipseZone.Depth.Value;
+                            maxEllipseZoneDepth = groupEllipseZone.Depth.Value;
                         }
                     }
 
@@ -248,9 +248,9 @@ namespace Cylevo.CS3.Engine.ReactorDestruction
                     {
                         reactorLocation,
                         new PointF(
-                            reactorLocation.X + (float)(maxEllipseZoneWideth * 1000 *
+                            reactorLocation.X + (float)(maxEllipseZoneDepth * 1000 *
                                 Math.Cos(rotationAngle)),
-                            reactorLocation.Y + (float)(maxEllipseZoneWideth * 1000 *
+                            reactorLocation.Y + (float)(maxEllipseZoneDepth * 1000 *
                                 Math.Sin(rotationAngle))),
                     });
 
