@@ -400,11 +400,11 @@ namespace Cylevo.CS3.Engine.Flood.Freshet
             // The prepare methods always set Speed, BoardingTime and Capacity, so these fallbacks
             // apply only if those values are null.
             double waterSpeedKmPerHour = floatingCraft.Speed ?? DEFAULT_WATER_TRANSPORT_SPEED;
-            double waterBoardingTimeHours = floatingCraft.BoardingTime ?? DEFAULT_WATER_TRANSPORT_BOARDING_TIME;
+            double waterBoardingTimeMinutes = floatingCraft.BoardingTime ?? DEFAULT_WATER_TRANSPORT_BOARDING_TIME;
             double waterTransportCapacity = floatingCraft.Capacity ?? DEFAULT_WATER_TRANSPORT_CAPACITY;
             
             double offroadSpeedKmPerHour = landTransport.Speed ?? DEFAULT_LAND_TRANSPORT_SPEED;
-            double offroadBoardingTimeHours = landTransport.BoardingTime ?? DEFAULT_LAND_TRANSPORT_BOARDING_TIME;
+            double offroadBoardingTimeMinutes = landTransport.BoardingTime ?? DEFAULT_LAND_TRANSPORT_BOARDING_TIME;
             double offroadTransportCapacity = landTransport.Capacity ?? DEFAULT_LAND_TRANSPORT_CAPACITY;
 
             double maxTransportationTimeHours = 0;
@@ -421,8 +421,8 @@ namespace Cylevo.CS3.Engine.Flood.Freshet
                 // Water distance is stretched by 1.45 before dividing by speed. Boarding time is
                 // in minutes and is converted to hours. For example, 6 km × 1.45 / 9 km/h + 5/60 h
                 // ≈ 1.05 h.
-                double waterJourneyTimeHours = waterJourneyLengthKm * 1.45d / waterSpeedKmPerHour + waterBoardingTimeHours / MINUTES_PER_HOUR;
-                double offroadJourneyTimeHours = offroadJourneyLengthKm / offroadSpeedKmPerHour + offroadBoardingTimeHours / MINUTES_PER_HOUR;
+                double waterJourneyTimeHours = waterJourneyLengthKm * 1.45d / waterSpeedKmPerHour + waterBoardingTimeMinutes / MINUTES_PER_HOUR;
+                double offroadJourneyTimeHours = offroadJourneyLengthKm / offroadSpeedKmPerHour + offroadBoardingTimeMinutes / MINUTES_PER_HOUR;
 
                 // Both cycle times are scaled by 1.875, which equals DAT_TIME_COEFFICIENT ×
                 // UNDERWATER_CONDITIONS_COEFFICIENT (1.5 × 1.25).
