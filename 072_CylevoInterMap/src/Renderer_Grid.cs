@@ -23,7 +23,7 @@ namespace Cylevo.InterMap
     /// <summary>
     /// Цвета, используемые для отрисовки матрицы.
     /// </summary>
-    private Color[] _сolors;
+    private Color[] _colors;
 
     /// <summary>
     /// Наименование поля, содержащего матрицу.
@@ -93,7 +93,7 @@ namespace Cylevo.InterMap
 
       setDefaultFieldValue();
 
-      information.TryGetValue("Colors", ref this._сolors);
+      information.TryGetValue("Colors", ref this._colors);
       information.TryGetValue("GridFieldName", ref this._gridFieldName);
       information.TryGetValue("LevelsFieldName", ref this._levelsFieldName);
       information.TryGetValue("ToleranceFieldName", ref this._toleranceFieldName);
@@ -111,13 +111,13 @@ namespace Cylevo.InterMap
     {
       get
       {
-        return _сolors;
+        return _colors;
       }
       set
       {
-        if (_сolors != value)
+        if (_colors != value)
         {
-          _сolors = value;
+          _colors = value;
           OnRendererPropertyChanged();
         }
       }
@@ -313,7 +313,7 @@ namespace Cylevo.InterMap
 
     private void setDefaultFieldValue()
     {
-      _сolors = new Color[] { Color.FromArgb(0, Color.Red), Color.FromArgb(200, Color.Red) };
+      _colors = new Color[] { Color.FromArgb(0, Color.Red), Color.FromArgb(200, Color.Red) };
 
       _gridFieldName = "grid";
       _levelsFieldName = "levels";
@@ -364,11 +364,11 @@ namespace Cylevo.InterMap
       if (_isLog)
       {
         // The log mode ignores minZ and maxZ and uses its own fixed arguments.
-        image = GridDrawer.RenderLog(grid, 1, -3, 3, this._сolors);
+        image = GridDrawer.RenderLog(grid, 1, -3, 3, this._colors);
       }
       else
       {
-        image = GridDrawer.Render(grid, minZ, maxZ, this._сolors);
+        image = GridDrawer.Render(grid, minZ, maxZ, this._colors);
       }
 
       graphics.SmoothingMode = SmoothingMode.AntiAlias;
@@ -410,7 +410,7 @@ namespace Cylevo.InterMap
     public override void GetObjectData(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context)
     {
       base.GetObjectData(info, context);
-      info.AddValue("Colors", this._сolors);
+      info.AddValue("Colors", this._colors);
       info.AddValue("GridFieldName", this._gridFieldName);
       info.AddValue("LevelsFieldName", this._levelsFieldName);
       info.AddValue("ToleranceFieldName", this._toleranceFieldName);
@@ -524,7 +524,7 @@ namespace Cylevo.InterMap
       base.CopyPropertiesFrom(source);
       Renderer_Grid renderer = source as Renderer_Grid;
       if (renderer == null) throw new Exception("Источник не является объектом Renderer_Grid");
-      this._сolors = renderer._сolors;
+      this._colors = renderer._colors;
       this._gridFieldName = renderer._gridFieldName;
       this._levelsFieldName = renderer._levelsFieldName;
       this._toleranceFieldName = renderer._toleranceFieldName;
