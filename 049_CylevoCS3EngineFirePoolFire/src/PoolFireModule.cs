@@ -14,7 +14,7 @@ namespace Cylevo.CS3.Engine.Fire.PoolFire
 {
     public static class PoolFireModule
     {
-        private static ThermalRadiationValue сalculateThermalRadiationValue(double distance, dynamic context, double? safeZoneRadius, double? safeZoneRadiusBack)
+        private static ThermalRadiationValue calculateThermalRadiationValue(double distance, dynamic context, double? safeZoneRadius, double? safeZoneRadiusBack)
         {
             var result =
                 new ThermalRadiationValue
@@ -154,11 +154,11 @@ namespace Cylevo.CS3.Engine.Fire.PoolFire
             if (double.IsNaN(task.InputData.AmbientAirDensity))
                 task.InputData.AmbientAirDensity = CommonSettings.Instance.TaskSettings.PoolFireTask.AmbientAirDensity;
 
-            // The anonymous object becomes the dynamic context of сalculateThermalRadiationValue,
+            // The anonymous object becomes the dynamic context of calculateThermalRadiationValue,
             // so its member names Task and Characteristics must match what that method reads.
             task.Result = new PoolFireResult(
                 FireCalculator.CreateResult(
-                    сalculateThermalRadiationValue,
+                    calculateThermalRadiationValue,
                     new { Task = task, Characteristics = fuel },
                     task.InputData,
                     geoService,

@@ -97,7 +97,7 @@ namespace Cylevo.Tests.Engines
             task.InputData.Weather.Wind.Direction = 0;
             var wave = (Func<double, object, double?, double?, ThermalRadiationValue>)Delegate.CreateDelegate(
                 typeof(Func<double, object, double?, double?, ThermalRadiationValue>),
-                typeof(PoolFireModule).GetMethod("сalculateThermalRadiationValue", BindingFlags.NonPublic | BindingFlags.Static));
+                typeof(PoolFireModule).GetMethod("calculateThermalRadiationValue", BindingFlags.NonPublic | BindingFlags.Static));
             Func<double?, FireResult> calculate = windDirection => FireCalculator.CreateResult(wave, new PoolFireContext { Task = task, Characteristics = Petrol },
                 task.InputData, geoService, new MaterialProvider(), new PeopleDamageProvider(), PoolFireCalculator.d(100) / 2,
                 (result, safeZone) => new AccidentZonePopulationCalculator().GetAccidentZonePopulation(result, safeZone, geoService, 1000, task.InputData.AccidentDateTime),
