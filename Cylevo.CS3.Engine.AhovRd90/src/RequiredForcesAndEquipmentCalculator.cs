@@ -366,7 +366,7 @@ namespace Cylevo.CS3.Engine.AhovRd90
 
                         if (waterCurtain.NeutralizerQuantity > 0)
                         {
-                            FillOperation(op as CyclicOperation, waterCurtain);
+                            FillOperation(op, waterCurtain);
 
                             curtainOperation.Suboperations.Add(op);
                         }
