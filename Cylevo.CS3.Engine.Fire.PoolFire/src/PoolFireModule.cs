@@ -165,7 +165,7 @@ namespace Cylevo.CS3.Engine.Fire.PoolFire
                     materialProvider,
                     peopleDamageProvider,
                     maxRadius,
-                    (result, extendedData) => new AccidentZonePopulationCalculator().GetAccidentZonePopulation(result, extendedData, geoService, task.InputData.OpenSpacePopulationDensity, ((FireInputData)task.InputData).AccidentDateTime),
+                    (result, extendedData) => new AccidentZonePopulationCalculator().GetAccidentZonePopulation(result, extendedData, geoService, task.InputData.OpenSpacePopulationDensity, task.InputData.AccidentDateTime),
                     CommonSettings.Instance.TaskSettings.PoolFireTask.CalcWorstVariant ? null : task.InputData.Weather.Wind.Direction));
             // Must run after task.Result is assigned, since it extends that result.
             task.Result.ExtendFireResult(task.InputData, fuel);
@@ -206,7 +206,7 @@ namespace Cylevo.CS3.Engine.Fire.PoolFire
 
                 var model = new CalculationModel
                 {
-                    InputData = (FireInputData)task.InputData,
+                    InputData = task.InputData,
                     Fuel = fuel,
                     g = PoolFireCalculator.g,
                     d = PoolFireCalculator.d(task.InputData.StraitArea),
