@@ -119,7 +119,7 @@ namespace Cylevo.CS3.Service.Wcf.Flood.DamBreak
 
             // The configured geo provider must also implement IGeoService. Otherwise this cast
             // throws InvalidCastException on every call, not at construction.
-            return FreshetRequiredForces.GetRequiredForces(floodZoneWkt, coordSystemId, (IGeoService)_geoProvider, _populationProvider,
+            return FreshetRequiredForces.GetRequiredForces(floodZoneWkt, coordSystemId, _geoProvider, _populationProvider,
                 CommonSettings.Instance.DefaultCS,
                 floatingCrafts, landTransports, researchTime, researchForRiverTime, evacuationTime,
                 aerialReconnaissanceTime);
