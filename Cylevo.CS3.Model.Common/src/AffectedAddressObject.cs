@@ -160,9 +160,9 @@ namespace Cylevo.CS3.Model.Common
             {
                 cas = new DetailedCasualties()
                 {
-                    Killed = (int?)childs.Sum(o => o.AffectedPeopleInfo.Casualties.Killed),
-                    SeriouslyInjured = (int?)childs.Sum(o => o.AffectedPeopleInfo.Casualties.SeriouslyInjured),
-                    SlightlyInjured = (int?)childs.Sum(o => o.AffectedPeopleInfo.Casualties.SlightlyInjured)
+                    Killed = childs.Sum(o => o.AffectedPeopleInfo.Casualties.Killed),
+                    SeriouslyInjured = childs.Sum(o => o.AffectedPeopleInfo.Casualties.SeriouslyInjured),
+                    SlightlyInjured = childs.Sum(o => o.AffectedPeopleInfo.Casualties.SlightlyInjured)
                 };
             }
 
