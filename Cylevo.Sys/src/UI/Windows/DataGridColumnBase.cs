@@ -306,7 +306,7 @@ namespace Cylevo.Sys.UI.Windows
       base.SetDataGridInColumn(datagrid);
       if (CBox.Parent != null)
       {
-        CBox.Parent.Controls.Remove((Control)CBox);
+        CBox.Parent.Controls.Remove(CBox);
       }
       if (datagrid != null)
       {
