@@ -62,7 +62,7 @@ namespace Proj4Net
             string wkt = Proj4Parameters.ToWkt(name, proj4, out projection);
             try
             {
-                var coordinateSystem = (ProjNet.CoordinateSystems.CoordinateSystem)_Factory.CreateFromWkt(wkt);
+                var coordinateSystem = _Factory.CreateFromWkt(wkt);
                 return new CoordinateReferenceSystem(name, projection, coordinateSystem);
             }
             catch (Exception e)
