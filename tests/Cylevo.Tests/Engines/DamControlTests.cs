@@ -41,7 +41,7 @@ namespace Cylevo.Tests.Engines
             Assert.Equal(200, dams[0].MaxOutflow);        // правый нижний угол таблицы водосброса
             Assert.Same(dams[1], dams[0].Next);
 
-            var initialStates = dams.Select(d => (HydroObjectState)d.CreateState()).ToArray();
+            var initialStates = dams.Select(d => d.CreateState()).ToArray();
             var start = new DateTime(2024, 4, 20, 6, 0, 0);
             foreach (var (state, level) in initialStates.Cast<DamState>().Zip(new[] { 102.5, 101.5 }, (s, l) => (s, l)))
             {
