@@ -462,7 +462,7 @@ namespace Cylevo.Sys.UI.Windows
             }
             else
             {
-                string newLine = Environment.NewLine;
+                string NEWLINE = Environment.NewLine;
 
                 string systemInfo = GetSystemInfo();
 
@@ -474,7 +474,7 @@ namespace Cylevo.Sys.UI.Windows
                 mailText += NextLine;
                 // ExceptionInfo text holds real newlines. They are turned into the encoded form so
                 // the whole body stays one mailto URI.
-                mailText = mailText.Replace(newLine, NextLine);
+                mailText = mailText.Replace(NEWLINE, NextLine);
 
                 try
                 {
@@ -487,11 +487,11 @@ namespace Cylevo.Sys.UI.Windows
                 catch (Exception ex)
                 {
                     string message = "Не удалось запустить почтовое приложение.";
-                    message += newLine + newLine + "Дополнительные сведения:";
+                    message += NEWLINE + NEWLINE + "Дополнительные сведения:";
                     // The messages from the whole inner-exception chain are shown, one per line.
                     for (Exception exc = ex; exc != null; exc = exc.InnerException)
                     {
-                        message += newLine + exc.Message;
+                        message += NEWLINE + exc.Message;
                     }
                     MessageBox.Show(message, this.Text, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 }
