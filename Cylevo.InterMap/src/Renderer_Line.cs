@@ -100,8 +100,7 @@ namespace Cylevo.InterMap
             // example, an offset of 3 gives 4 + 6 = 10, and an offset of -2.5 gives 9 after
             // truncation.
             int fp = (int)(4 + 2 * Math.Abs(lineOffset));
-            PointF[][] result = LineUtilities.ShiftLine(pts, lineOffset, fp);
-            return result;
+            return LineUtilities.ShiftLine(pts, lineOffset, fp);
         }
 
         /// <summary>
