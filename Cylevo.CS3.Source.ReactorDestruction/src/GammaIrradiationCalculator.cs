@@ -270,8 +270,7 @@ namespace Cylevo.CS3.Source.ReactorDestruction
         /// </summary>
         private double _CalcDoseRateOnFirstHourByDose(double dose, double Kd, double K0)
         {
-            double P1 = dose*K0/Kd;
-            return P1;
+            return dose*K0/Kd;
         }
 
         /// <summary>
@@ -295,8 +294,7 @@ namespace Cylevo.CS3.Source.ReactorDestruction
         /// </summary>
         private double _CalcDoseRateOnFirstHourByDoseRate(double Pt, double Kt, double K0)
         {
-            double P1 = Pt * K0/Kt;
-            return P1;
+            return Pt * K0/Kt;
         }
     }
 }
