@@ -379,7 +379,7 @@ namespace Cylevo.CS3.Engine.Explosion
     new ResourceAmount
     {
      // Three scouts per five units of qty.
-     Amount = Math.Ceiling(qty / 5 * 3),
+     Amount = Math.Ceiling(qty / 5 * EXPLORATORY_UNIT),
      Type =
       new ResourceType
       {
@@ -418,7 +418,7 @@ namespace Cylevo.CS3.Engine.Explosion
    result.FireExtinguishing.ForcesAndEquipment.Add(
     new ResourceAmount
     {
-     Amount = Math.Ceiling(qty / 5 * 6),
+     Amount = Math.Ceiling(qty / 5 * FIRE_EXTINGUISHING_UNIT),
      Type =
       new ResourceType
       {
