@@ -61,14 +61,14 @@ namespace Cylevo.CS3.Engine.Flood.Freshet
             // Gauges are processed by distance from the first input gauge along the merged river
             // line; the nearest one seeds the calculation and each later gauge uses its
             // predecessor's result.
-            var array = task.Result.WaterGaugesResult.OrderBy(g => g.Distance).ToArray();
+            var waterGauges = task.Result.WaterGaugesResult.OrderBy(g => g.Distance).ToArray();
             var stringBuilder = new System.Text.StringBuilder();
-            FreshetCalculator.CalculateForFirstWaterGauge(array[0], task.InputData.MaximumDailyPrecipitation, task.InputData.RainwaterIrrigatedFactor,
+            FreshetCalculator.CalculateForFirstWaterGauge(waterGauges[0], task.InputData.MaximumDailyPrecipitation, task.InputData.RainwaterIrrigatedFactor,
                 task.InputData.FormValleysFactor, roughnessFactorValue, task.InputData.WaveTailLagTimeInFirstWaterGauge,
                 task.InputData.FlowRateInFirstWaterGauge, task.InputData.MaximumFlowRateInFirstWaterGauge, stringBuilder);
-            for (int i = 1; i < array.Length; i++)
+            for (int i = 1; i < waterGauges.Length; i++)
             {
-                FreshetCalculator.CalculateForWaterGauge(array[i], array[i - 1], task.InputData.MaximumDailyPrecipitation,
+                FreshetCalculator.CalculateForWaterGauge(waterGauges[i], waterGauges[i - 1], task.InputData.MaximumDailyPrecipitation,
                     task.InputData.RainwaterIrrigatedFactor, task.InputData.FormValleysFactor, roughnessFactorValue, stringBuilder);
             }
             // Sections pair gauges in input order, not in the distance order used above, so
@@ -119,7 +119,7 @@ namespace Cylevo.CS3.Engine.Flood.Freshet
             var floodGridCalculator = new FloodGridCalculator();
             var heightSystem = isBalticSystem ? HeightSystem.Baltic : HeightSystem.Canonical;
             var maxRadius = CommonSettings.Instance.TaskSettings.FreshetTask.CalculationDistance;
-            FloodPoint[] array = task.InputData.MeasuringPoints.Select(measuringPoint =>
+            FloodPoint[] floodPoints = task.InputData.MeasuringPoints.Select(measuringPoint =>
                 {
                     PointD z = new PointD(measuringPoint.Longitude, measuringPoint.Latitude);
                     PointD pointD = GeoTransform.FromCodes(measuringPoint.CoordSystemCode, reliefService.CoordSystemCode)
@@ -133,18 +133,18 @@ namespace Cylevo.CS3.Engine.Flood.Freshet
             // interpolator's output.
             if (IsInterpolateFloodPoints)
             {
-                array = interpolateFloodPoints(reliefService, geoProvider, array);
+                floodPoints = interpolateFloodPoints(reliefService, geoProvider, floodPoints);
             }
-            Grid grid = floodGridCalculator.CalcFloodGrid(reliefService, array);
+            Grid grid = floodGridCalculator.CalcFloodGrid(reliefService, floodPoints);
             if (grid != null)
             {
-                double num = GridOp.Max(grid);
-                task.Result.MaxDepth = num;
+                double maxDepth = GridOp.Max(grid);
+                task.Result.MaxDepth = maxDepth;
                 IGeoTransform geoTransform = GeoTransform.FromCodes(reliefService.CoordSystemCode, task.InputData.CoordSystemCode);
                 double criticalWaterLayer = CommonSettings.Instance.TaskSettings.FreshetTask.CriticalWaterLayer;
                 // When even the deepest cell is shallower than the critical layer, both zones are
                 // empty polygons and no bands are built; IsResult stays unset on this path.
-                if (criticalWaterLayer > num)
+                if (criticalWaterLayer > maxDepth)
                 {
                     task.Result.FloodZoneWkt = "POLYGON EMPTY";
                     task.Result.EmergencyZoneWkt = "POLYGON EMPTY";
@@ -152,19 +152,19 @@ namespace Cylevo.CS3.Engine.Flood.Freshet
                 }
                 // One zone per 0.5 m step from the critical layer up to the maximum depth; with a
                 // critical layer of 0.5 and maximum 1.7 the bands are 0.5, 1.0 and 1.5.
-                for (double num2 = criticalWaterLayer; num2 <= num; num2 += 0.5)
+                for (double depth = criticalWaterLayer; depth <= maxDepth; depth += 0.5)
                 {
                     // Each band is the area where depth reaches the band threshold, so deeper
                     // bands lie inside shallower ones.
-                    Primitive primitive = GridHelper.ToPrimitive(grid, num2);
+                    Primitive primitive = GridHelper.ToPrimitive(grid, depth);
                     primitive = primitive.Transform(geoTransform);
                     PrimitiveOp.FullNormalize(primitive);
                     ProbabilityZone item = new ProbabilityZone
                     {
                         CoordSystemCode = task.InputData.CoordSystemCode,
-                        Value = num2,
+                        Value = depth,
                         Wkt = primitive.ToWkt(),
-                        Title = $"Зона с глубиной затопления {num2} м"
+                        Title = $"Зона с глубиной затопления {depth} м"
                     };
                     task.Result.FloodZones.Add(item);
                 }
@@ -268,26 +268,26 @@ namespace Cylevo.CS3.Engine.Flood.Freshet
             MapObject[] objects = geoService.GetObjects(riverLayerName, empty, reliefService.CoordSystemCode);
             RiverNetCalculator riverNetCalculator = new RiverNetCalculator();
             riverNetCalculator.Begin(reliefService.GetReliefBlockGrid());
-            foreach (MapObject objects2 in objects)
+            foreach (MapObject riverObject in objects)
             {
-                riverNetCalculator.AddRiver(objects2.Geometry);
+                riverNetCalculator.AddRiver(riverObject.Geometry);
             }
-            RiverVertex[] array = riverNetCalculator.End();
+            RiverVertex[] riverVertices = riverNetCalculator.End();
             // Topology correction, when enabled in settings, adjusts river vertex levels before
             // interpolation.
             if (isCorrectRiverLevelByTopology)
             {
                 TopologyRiverLevelCorrector topologyRiverLevelCorrector = new TopologyRiverLevelCorrector();
-                topologyRiverLevelCorrector.Correct(array);
+                topologyRiverLevelCorrector.Correct(riverVertices);
             }
             RiverNetFloodInterpolator riverNetFloodInterpolator = new RiverNetFloodInterpolator
             {
                 Radius = radius
             };
-            riverNetFloodInterpolator.Begin(array);
-            foreach (FloodPoint floodPoint2 in floodPoints)
+            riverNetFloodInterpolator.Begin(riverVertices);
+            foreach (FloodPoint floodPoint in floodPoints)
             {
-                riverNetFloodInterpolator.AddFloodPoint(floodPoint2);
+                riverNetFloodInterpolator.AddFloodPoint(floodPoint);
             }
             return riverNetFloodInterpolator.End();
         }
