@@ -87,8 +87,8 @@ namespace Cylevo.CS3.Engine.Flood.Freshet
                     w.WaterGauge.CoordSystemCode, CommonSettings.Instance.DefaultCS);
                 return new FloodPoint(f.X, f.Y, w.WaterLevelAtMaximumFloodingDepth);
             }).ToArray();
-            var primitive2 = GridHelper.ToPrimitive(floodGridCalculator.CalcFloodGrid(reliefService, floodPoints), 0.0);
-            task.Result.FloodZoneWkt = geoService.Transform(primitive2, CommonSettings.Instance.DefaultCS, task.InputData.CoordSystemCode).ToWkt();
+            var floodZone = GridHelper.ToPrimitive(floodGridCalculator.CalcFloodGrid(reliefService, floodPoints), 0.0);
+            task.Result.FloodZoneWkt = geoService.Transform(floodZone, CommonSettings.Instance.DefaultCS, task.InputData.CoordSystemCode).ToWkt();
             task.Result.EmergencyZoneWkt = task.Result.FloodZoneWkt;
             task.Result.CoordSystemCode = task.InputData.CoordSystemCode;
             task.Journal = stringBuilder.ToString();
@@ -174,15 +174,15 @@ namespace Cylevo.CS3.Engine.Flood.Freshet
                 grid.SaveAsGSSurfer(path);
                 // The total flood zone uses threshold 0, so it covers every flooded cell
                 // regardless of the critical layer.
-                Primitive primitive2 = GridHelper.ToPrimitive(grid, 0.0);
-                task.Result.FloodZoneWkt = primitive2.Transform(geoTransform).ToWkt();
+                Primitive floodZone = GridHelper.ToPrimitive(grid, 0.0);
+                task.Result.FloodZoneWkt = floodZone.Transform(geoTransform).ToWkt();
                 task.Result.EmergencyZoneWkt = task.Result.FloodZoneWkt;
                 task.Result.CoordSystemCode = task.InputData.CoordSystemCode;
                 // Area and perimeter are taken on the untransformed primitive, in relief units;
                 // dividing by 10^6 turns square metres into square kilometres and multiplying by
                 // 0.001 turns metres into kilometres when those units are metres.
-                task.Result.TotalFloodingArea = AreaOp.CalcArea(primitive2) / Math.Pow(10.0, 6.0);
-                task.Result.TotalFloodingPerimeter = PrimitiveOp.GetPerimeter(primitive2) * 0.001;
+                task.Result.TotalFloodingArea = AreaOp.CalcArea(floodZone) / Math.Pow(10.0, 6.0);
+                task.Result.TotalFloodingPerimeter = PrimitiveOp.GetPerimeter(floodZone) * 0.001;
                 FreshetTaskElement freshetTask = CommonSettings.Instance?.TaskSettings.FreshetTask;
                 if (freshetTask != null)
                 {
