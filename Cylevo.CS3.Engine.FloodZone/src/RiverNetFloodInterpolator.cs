@@ -286,7 +286,7 @@ namespace Cylevo.CS3.Engine.FloodZone
             //Уровень паводка и дальний радиус в пересекаемой вершине
             double tunnelFloodHeight = _FloodHeightVector[tunnelVertexIndex];
             double tunnelRadius = _RadiusVector[tunnelVertexIndex];
-            double radiusStep, floodHeightStep;
+            double floodHeightStep, radiusStep;
             // With no level at the head, the height is held constant and the radius shrinks by one
             // unit per unit of distance, e.g. radius 500 over 120 gives 380 at the head.
             if (double.IsNaN(tailFloodHeight))
@@ -297,8 +297,7 @@ namespace Cylevo.CS3.Engine.FloodZone
             }
             else
             {
-                // radiusStep holds the radius slope and floodHeightStep the
-                // height slope per unit of distance.
+                // Both steps are slopes per unit of distance.
                 radiusStep = (tailRadius - tunnelRadius) / segmentLength;
             }
             floodHeightStep = (tailFloodHeight - tunnelFloodHeight) / segmentLength;
