@@ -435,8 +435,7 @@ namespace Cylevo.CS3.Engine.Flood.Freshet
                 double waterTransportVolumeHoursRequired = route.NumPeople * waterJourneyTimeHours * TRANSPORT_OPERATING_FACTOR / waterTransportCapacity;
                 double offroadTransportVolumeHoursRequired = route.NumPeople * offroadJourneyTimeHours * TRANSPORT_OPERATING_FACTOR / offroadTransportCapacity;
                 
-                // This holds the hours available for the evacuation. For
-                // example, 180 minutes gives 3.
+                // Hours available for the evacuation; for example, 180 minutes gives 3.
                 double availableHours = evacuationTime / MINUTES_PER_HOUR;
 
                 // Vehicles equal vehicle-hours divided by available hours, rounded up. Cycles
