@@ -239,7 +239,7 @@ namespace Cylevo.CS3.Engine.Flood.DamBreak
                     waterGauge.LeftBankFirstHorisontalMark,
                     waterGCharacteristics.ZDi,
                     waterGauge.Depth);
-                waterGCharacteristics.Ai = DamBreakCalculator.Ai(waterGauge.WaterStreamWidth, waterGauge.Depth);
+                waterGCharacteristics.Ai = DamBreakCalculator.Ai(waterGauge.WaterStreamWidth, waterGauge.Depth, waterGCharacteristics.Ki);
                 PointF wgProjectionLocation = geoProvider.ConvertToProjection(
                     new PointF((float)waterGauge.Longitude, (float)waterGauge.Latitude), waterGauge.CoordinateSystemId);
                 Primitive wgSubline = PrimitiveHelper.Subline(river, damLocation, wgProjectionLocation);

@@ -26,9 +26,9 @@ namespace Cylevo.CS3.Engine.Flood.DamBreak.Calculators
             return Math.Log(B1i / Bmi) / Math.Log((Z1i - Zdi) / Hmi);
         }
 
-        public static double Ai(double Bmi, double Hmi)
+        public static double Ai(double Bmi, double Hmi, double Ki)
         {
-            return Bmi / Hmi;
+            return Bmi / Math.Pow(Hmi, Ki);
         }
 
         public static double Hbi(double Hmi, double Hg)

@@ -78,6 +78,17 @@ namespace Cylevo.Tests.Engines
         }
 
         [Fact]
+        public void WidthLawPassesThroughGaugeWidth()
+        {
+            // Створ: Hm = 3, Bm = 100, B1 = 300 на глубине 8; K = ln(3)/ln(8/3) = 1,120085, A = Bm/Hm^K,
+            // так что ширина B = A·H^K на глубине створа равна Bm, а на глубине 8 - B1.
+            double k = DamBreakCalculator.Ki(300, 100, 85, 77, 3);
+            double a = DamBreakCalculator.Ai(100, 3, k);
+            Assert.Equal(100, WaterGaugeICalculator.Bi(a, 3, k), 9);
+            Assert.Equal(300, WaterGaugeICalculator.Bi(a, 8, k), 9);
+        }
+
+        [Fact]
         public void ServiceTaskRefusesWithoutLicence()
         {
             string relief = FloodZoneTests.WriteValleyRelief(100);
