@@ -507,7 +507,7 @@ namespace Cylevo.CS3.Service.Wcf.Weather
                         var lat = geoPoints[index].Latitude;
                         var lon = geoPoints[index].Longitude;
 
-                        var meteoDataCollection = this._context.MeteoDataTable.Where(
+                        var meteoDataCollection = this._context.MeteoDataTable.AsNoTracking().Where(
                             w => w.Provider.Name == providerName && w.Latitude == lat && w.Longitude == lon
                             && w.DateTime.Year == dateTime.Year
                         ).ToList();
@@ -569,8 +569,8 @@ namespace Cylevo.CS3.Service.Wcf.Weather
                             (method == CalcMethod.Nesterov || (method == CalcMethod.Sverlova && utcTodayMeteoData.WindSpeed != null))
                         ) {
 
-                            // This overwrites the stored entity's precipitation and time in memory
-                            // with the day's total and local time.
+                            // The records are read untracked, so this overwrites only this copy's
+                            // precipitation and time with the day's total and local time.
                             utcTodayMeteoData.PrecipitationVolume = (float)precipitation;
                             Trace.TraceInformation("Добавление сохранённых метеоданных из БД на " +
                                 today.AddDays(days).ToString("d") + " в список для вычисления КП от провайдера " + _priorityList[index]);
