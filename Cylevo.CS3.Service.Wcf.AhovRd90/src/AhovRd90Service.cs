@@ -239,9 +239,14 @@ namespace Cylevo.CS3.Service.Wcf.AhovRd90
                 throw new ArgumentNullException("task");
             }
 
-            // Unlike ExecuteTask, no unit conversion or agent-name check is done here. Each
-            // storage's Mass is passed to the module as given, so the multi-task defaults state
-            // their StorageUnit explicitly as tonnes.
+            // As in ExecuteTask, each storage's Mass is converted to tonnes in place and its
+            // StorageUnit set to "т"; the module takes every storage as liquid, so a volume is
+            // converted with the liquid density. Unlike ExecuteTask, no agent-name check is done.
+            foreach (var storage in task.InputData.Storages)
+            {
+                storage.Mass = GetSubstanceValue(new AhovRd90Task { InputData = new AhovRd90InputData { Storage = storage } });
+                storage.StorageUnit = "т";
+            }
             AhovRd90Module.Calculate(task, _geoService, _chemicalAgentProvider);
 
             return task;

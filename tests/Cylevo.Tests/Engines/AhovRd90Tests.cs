@@ -89,6 +89,23 @@ namespace Cylevo.Tests.Engines
         }
 
         [Fact]
+        public void MultiTaskConvertsStorageAmountsToTonnes()
+        {
+            var service = new AhovRd90Service();
+            var task = service.CreateMultiTask();
+            // Хлор 30 000 кг -> 30 т; нитрил акриловой кислоты 100 м3 при плотности жидкости 0,806 -> 80,6 т.
+            task.InputData.Storages[0].Mass = 30000;
+            task.InputData.Storages[0].StorageUnit = "кг";
+            task.InputData.Storages[2].Mass = 100;
+            task.InputData.Storages[2].StorageUnit = "м3";
+
+            // Пересчет выполняется до расчета, который останавливает проверка лицензии.
+            Assert.Throws<UnauthorizedAccessException>(() => service.ExecuteMultiTask(task));
+            Assert.Equal(new[] { 30.0, 150.0, 80.6 }, task.InputData.Storages.Select(s => Math.Round(s.Mass, 6)));
+            Assert.All(task.InputData.Storages, s => Assert.Equal("т", s.StorageUnit));
+        }
+
+        [Fact]
         public void PrepareOperationListGivesCurtainAndGasMasks()
         {
             var service = new AhovRd90Service();
