@@ -572,9 +572,9 @@ namespace Cylevo.CS3.Engine.AhovRd90
             var partOfDay = daylight.GetDayPart(accidentDateTime.TimeOfDay);
             const double open = 2.0;
             const double dark = 1.0;
-            // Dawn and dusk give 2, every other part of day gives 1; this factor only scales the
+            // Dawn (morning) and day give 2, evening and night give 1; this factor only scales the
             // machine count for curtains.
-            return (partOfDay == DayPart.Dawn || partOfDay == DayPart.Dusk) ? open : dark;
+            return (partOfDay == DayPart.Dawn || partOfDay == DayPart.Day) ? open : dark;
         }
 
         /// <summary>

@@ -106,6 +106,17 @@ namespace Cylevo.Tests.Engines
         }
 
         [Fact]
+        public void CurtainConditionFactorIsTwoInMorningAndDayOneInEveningAndNight()
+        {
+            // Kусл: 2 - утренние и дневные часы, 1 - вечерние и ночные. 1 июля у выброса восход около 3:26,
+            // заход около 21:22: 4:00 - утро, 10:00 - день, 22:00 - вечер, 1:00 - ночь.
+            var kusl = typeof(AhovRd90OperationsCalculator).GetMethod("Kusl", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            var calculator = new AhovRd90OperationsCalculator();
+            Assert.Equal(new[] { 2.0, 2.0, 1.0, 1.0 }, new[] { 4, 10, 22, 1 }.Select(hour =>
+                (double)kusl.Invoke(calculator, new object[] { Latitude, Longitude, new DateTime(2021, 7, 1, hour, 0, 0) })));
+        }
+
+        [Fact]
         public void PrepareOperationListGivesCurtainAndGasMasks()
         {
             var service = new AhovRd90Service();
