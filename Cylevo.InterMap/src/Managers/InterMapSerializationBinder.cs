@@ -2,6 +2,7 @@ namespace Cylevo.InterMap.Managers
 {
 	using System;
 	using System.Collections.Generic;
+	using System.Linq;
 	using System.Runtime.Serialization;
 
 	/// <summary>
@@ -9,6 +10,17 @@ namespace Cylevo.InterMap.Managers
 	/// </summary>
 	internal class InterMapSerializationBinder : System.Runtime.Serialization.SerializationBinder
 	{
+		/// <summary>
+		/// Generic system types that projects and symbol files hold: lists, dictionaries and the
+		/// equality comparers a dictionary keeps with its entries.
+		/// </summary>
+		private static readonly string[] SystemGenericTypes =
+		{
+			"System.Collections.Generic.List`1", "System.Collections.Generic.Dictionary`2",
+			"System.Collections.Generic.GenericEqualityComparer`1", "System.Collections.Generic.EnumEqualityComparer`1",
+			"System.Collections.Generic.ObjectEqualityComparer`1"
+		};
+
 		/// <summary>
 		/// Maps type names from older saved projects onto current types; the old namespace is
 		/// rewritten first and the lookup runs again.
@@ -35,9 +47,28 @@ namespace Cylevo.InterMap.Managers
 			{
 				return typeof(Unit);
 			}
-			// Any other type is looked up only in this assembly and yields null if it is not
-			// there.
-			return this.GetType().Assembly.GetType(typeName);
+			// Any other type is looked up in this assembly, then by its assembly name; a type of
+			// neither this program nor the plain system types that projects hold is refused.
+			Type type = this.GetType().Assembly.GetType(typeName) ?? Type.GetType(typeName + ", " + assemblyName);
+			if (type == null || !IsAllowed(type))
+			{
+				throw new SerializationException(string.Format("Недопустимый тип данных: {0}, {1}", typeName, assemblyName));
+			}
+			return type;
+		}
+
+		private static bool IsAllowed(Type type)
+		{
+			if (type.HasElementType)
+			{
+				return IsAllowed(type.GetElementType());
+			}
+			if (type.IsGenericType && !type.GetGenericArguments().All(IsAllowed))
+			{
+				return false;
+			}
+			return type.Assembly.GetName().Name.StartsWith("Cylevo") || type.IsValueType || type == typeof(string) ||
+				type.IsGenericType && type.Assembly == typeof(object).Assembly && SystemGenericTypes.Contains(type.GetGenericTypeDefinition().FullName);
 		}
 	}
 }

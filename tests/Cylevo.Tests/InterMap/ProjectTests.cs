@@ -1,11 +1,15 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
 using Cylevo.InterMap;
 using Cylevo.InterMap.Commands;
 using Cylevo.InterMap.Managers;
+using Cylevo.Sys.IO;
 using Newtonsoft.Json;
 using Xunit;
 
@@ -43,6 +47,37 @@ namespace Cylevo.Tests.InterMap
             command.Error += (sender, e) => throw e.Exception;
             command.Execute();
             return command.Project;
+        }
+
+        /// <summary>
+        /// Дописывает к данным объекта посторонний Hashtable: конструктор объекта при чтении
+        /// лишнюю запись пропускает, так что данные без неё читаются так же.
+        /// </summary>
+        private class HashtableEntrySurrogate : ISerializationSurrogate
+        {
+            public void GetObjectData(object obj, SerializationInfo info, StreamingContext context)
+            {
+                ((ISerializable)obj).GetObjectData(info, context);
+                info.AddValue("Extra", new Hashtable());
+            }
+
+            public object SetObjectData(object obj, SerializationInfo info, StreamingContext context, ISurrogateSelector selector) => throw new NotSupportedException();
+        }
+
+        /// <summary>
+        /// Сериализует <paramref name="graph"/>; при <paramref name="withHashtableIn"/> к данным
+        /// объектов этого типа дописывается посторонний Hashtable.
+        /// </summary>
+        private static byte[] Serialize(object graph, Type withHashtableIn = null)
+        {
+            var selector = new SurrogateSelector();
+            if (withHashtableIn != null)
+                selector.AddSurrogate(withHashtableIn, new StreamingContext(StreamingContextStates.All), new HashtableEntrySurrogate());
+            using (var stream = new MemoryStream())
+            {
+                new BinaryFormatter { SurrogateSelector = selector }.Serialize(stream, graph);
+                return stream.ToArray();
+            }
         }
 
         /// <summary>
@@ -133,6 +168,41 @@ namespace Cylevo.Tests.InterMap
             Assert.Equal("Город", loaded.Name);
             AssertStorageWithObjectClass(loaded);
             Assert.Same(loaded, ((Storage)loaded.Storages.Cast<InterMapObject>().Single()).OwnerProject);
+        }
+
+        [Fact]
+        public void SymbolsFileIsOpenedAndForeignTypeInItIsRefused()
+        {
+            Symbol[] OpenSymbols(string fileName)
+            {
+                var command = new OpenSymbolsCommand { FileName = fileName };
+                command.Error += (sender, e) => throw e.Exception;
+                command.Execute();
+                return command.LoadedSymbols;
+            }
+
+            string saved = Path.Combine(_folder, "saved.sym");
+            var save = new SaveSymbolsCommand { FileName = saved, OutputSymbols = new Symbol[] { new PointSymbol { Name = "Дом" } } };
+            save.Error += (sender, e) => throw e.Exception;
+            save.Execute();
+            Assert.Equal("Дом", OpenSymbols(saved).Single().Name);
+
+            // Тот же формат, что пишет SaveSymbolsCommand, но в данных знака лежит Hashtable.
+            string foreign = Path.Combine(_folder, "foreign.sym");
+            using (var buffer = new MemoryStream())
+            {
+                using (var writer = new BinaryWriter(buffer, Encoding.UTF8, true))
+                {
+                    writer.Write("Cylevo.InterMap.Symbols");
+                    writer.Write(1);
+                    writer.Write(1);
+                    writer.Write(Serialize(new Symbol[] { new PointSymbol { Name = "Дом" } }, typeof(PointSymbol)));
+                }
+                buffer.Position = 0;
+                using (var file = File.Create(foreign))
+                    Archiver.Pack(buffer, file);
+            }
+            Assert.ThrowsAny<Exception>(() => OpenSymbols(foreign));
         }
     }
 }
