@@ -410,7 +410,7 @@ namespace Cylevo.InterMap.Commands
             if (objectType == typeof(Renderer))
             {
                 Renderer rend = null;
-                BinaryFormatter formatter = new BinaryFormatter();
+                BinaryFormatter formatter = new BinaryFormatter { Binder = new Managers.InterMapSerializationBinder() };
                 using (var memStream = new MemoryStream(((byte[])jobj["data"])))
                 {
                     rend = (Renderer)formatter.Deserialize(memStream);

@@ -171,6 +171,27 @@ namespace Cylevo.Tests.InterMap
         }
 
         [Fact]
+        public void ItmjRendererDataOfProjectTypesIsReadAndForeignTypeIsRefused()
+        {
+            // Данные отрисовщика ProjectConverter пишет BinaryFormatter'ом.
+            string ProjectWithRenderer(string name, byte[] data)
+            {
+                string fileName = Path.Combine(_folder, name);
+                string renderers = $@"""renderers"": [ {{ ""name"": ""Заливка"", ""data"": ""{Convert.ToBase64String(data)}"" }} ]";
+                File.WriteAllText(fileName, PROJECT_JSON.Replace(@"""renderers"": []", renderers), Encoding.UTF8);
+                return fileName;
+            }
+
+            var renderer = new Renderer_Fill { BrushColor = System.Drawing.Color.Red };
+            Project project = Open(ProjectWithRenderer("plain.itmj", Serialize(renderer)));
+            Renderer_Fill loaded = (Renderer_Fill)((Symbol)project.Symbols.Cast<InterMapObject>().Single()).Renderers.Cast<Renderer>().Single();
+            Assert.Equal(System.Drawing.Color.Red.ToArgb(), loaded.BrushColor.ToArgb());
+
+            string foreign = ProjectWithRenderer("foreign.itmj", Serialize(renderer, typeof(Renderer_Fill)));
+            Assert.ThrowsAny<SerializationException>(() => Open(foreign));
+        }
+
+        [Fact]
         public void SymbolsFileIsOpenedAndForeignTypeInItIsRefused()
         {
             Symbol[] OpenSymbols(string fileName)
