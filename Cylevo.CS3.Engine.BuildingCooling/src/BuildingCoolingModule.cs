@@ -620,7 +620,7 @@ namespace Cylevo.CS3.Engine.BuildingCooling
 
         // normalize the geometry
         var geom = ((Primitive)settlement.Semantics[FULL_GEOMETRY_FIELD_NAME]);
-        PrimitiveOp.FastNormalize(geom);
+        geom?.FastNormalize();
         if (geom != null)
         {
           // AffectedArea is the clipped area divided by the full area, capped at 1. For example, 2

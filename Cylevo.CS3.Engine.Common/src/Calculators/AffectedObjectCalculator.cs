@@ -246,9 +246,8 @@ namespace Cylevo.CS3.Engine.Common.Calculators
             var nameCommon = settlement.Semantics.TryGetValue<string>(CommonSettings.Instance.TaskSettings.AccidentZonePopulationTask.NameFieldName, "");
             double commonArea = 0;
             var settlementGeometry = (Primitive)settlement.Semantics[FULL_GEOMETRY_FIELD_NAME];
-            // Normalisation runs before the null check, so a missing OriginalGeometry fails here
-            // rather than leaving commonArea at 0.
-            PrimitiveOp.FastNormalize(settlementGeometry);
+            // A missing OriginalGeometry leaves commonArea at 0.
+            settlementGeometry?.FastNormalize();
             if (settlementGeometry != null)
             {
                 var areaGeometry = PrimitiveOp.GetArea(settlementGeometry);
@@ -451,7 +450,7 @@ namespace Cylevo.CS3.Engine.Common.Calculators
                 if (considerAffectedArea)
                 {
                     var settlementGeometry = (Primitive)mapObject.Semantics[FULL_GEOMETRY_FIELD_NAME];
-                    PrimitiveOp.FastNormalize(settlementGeometry);
+                    settlementGeometry?.FastNormalize();
                     if (settlementGeometry != null)
                     {
                         var areaGeometry = PrimitiveOp.GetArea(settlementGeometry);

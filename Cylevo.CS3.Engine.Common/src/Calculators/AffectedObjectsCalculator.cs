@@ -96,7 +96,7 @@ namespace Cylevo.CS3.Engine.Common.Calculators
                 // A direct cast: a value in this field that is not a Primitive throws
                 // InvalidCastException.
                 Primitive fullGeometry = (Primitive)settlement.Semantics[FULL_GEOMETRY_FIELD_NAME];
-                fullGeometry.FastNormalize();
+                fullGeometry?.FastNormalize();
 
                 if (fullGeometry != null)
                 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Cylevo.CS3.Engine.Common.Calculators;
+using Cylevo.CS3.Engine.Common.Services;
 using Cylevo.CS3.Model.Common;
 using Cylevo.CS3.Provider.Geo.InterMap;
 using Cylevo.InterMap;
@@ -72,6 +73,28 @@ namespace Cylevo.Tests.EngineCommon
             var house = (AffectedAddressObject)result.Single(o => o.Name == "Ближнее").ChildObjects.Single();
             Assert.Equal(AddressObjectType.House, house.Type);
             Assert.Equal(30, house.PopulationInAccidentZone);
+        }
+
+        // Поставщик, у которого поле полного контура объектов пусто.
+        private class NoOutlineGeoService : InterMapGeoService, IGeoService
+        {
+            public new IEnumerable<MapObject> GetIntersection(string layerName, Primitive geometryFilter, int? coordSystemCode = null,
+                string filter = null, string originalGeometryFieldName = null) =>
+                base.GetIntersection(layerName, geometryFilter, coordSystemCode, filter, originalGeometryFieldName)
+                    .Select(o => { o.Semantics[originalGeometryFieldName] = null; return o; }).ToArray();
+        }
+
+        [Fact]
+        public void SettlementWithoutFullOutlineHasNoAreaShare()
+        {
+            // Без полного контура доля пункта в зоне не определена: 0, и его 1000 жителей по доле площади - 0.
+            LoadTown();
+            var result = AffectedObjectsCalculator.Calculate(new NoOutlineGeoService(), "НП", "Дома", Zone, 3857, DateTime.Now)
+                .Cast<AffectedAddressObject>().ToList();
+
+            var far = result.Single(o => o.Name == "Дальнее");
+            Assert.Equal(0, far.AffectedArea);
+            Assert.Equal(0, far.PopulationInAccidentZone);
         }
 
         [Fact]
