@@ -200,15 +200,15 @@ namespace Cylevo.CS3.Engine.Common
                     {
                         DistanceGrid[pos] = dist;
                         double distcp;
-                        // With IsOrientedDistance the callback gets the unsigned distance;
-                        // otherwise it gets the signed side offset.
+                        // With IsOrientedDistance the callback gets the signed side offset;
+                        // otherwise it gets the unsigned distance.
                         if (IsOrientedDistance)
                         {
-                            distcp = func(pos, dist, slope_x);
+                            distcp = func(pos, slope_y, slope_x);
                         }
                         else
                         {
-                            distcp = func(pos, slope_y, slope_x);
+                            distcp = func(pos, dist, slope_x);
                         }
                         ValueGrid[pos] = (float)distcp;
                     }

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using Cylevo.CS3.Engine.Common;
 using Cylevo.CS3.Engine.Common.MyMath;
+using Cylevo.InterMap.Geometry;
+using Cylevo.InterMap.Grids;
 using Xunit;
 
 namespace Cylevo.Tests.EngineCommon
@@ -52,6 +54,28 @@ namespace Cylevo.Tests.EngineCommon
             Assert.Equal(1.5, matrix.F(0.5, 1), 12);
             // a = 5 прижимается к 1
             Assert.Equal(2, matrix.F(5, 1), 12);
+        }
+
+        [Fact]
+        public void OrientedNearestGridKeepsTheSideOfTheSegment()
+        {
+            // Отрезок (50 100)-(150 100) на сетке 200x200 м с шагом 10 м: центры клеток (95 75) и (95 125) лежат
+            // в 25 м от него по разные стороны. Ориентированное расстояние справа по ходу отрезка положительно, слева - отрицательно.
+            foreach (var oriented in new[] { false, true })
+            {
+                var calculator = new NearestGridCalculator
+                {
+                    MaxDistance = 30,
+                    IsOrientedDistance = oriented,
+                    DistanceGrid = new GridF(new ExtentD(0, 0, 200, 200), 10),
+                    ValueGrid = new GridF(new ExtentD(0, 0, 200, 200), 10)
+                };
+                GridOp.Set(calculator.DistanceGrid, float.MaxValue);
+                calculator.MarkLineSegment(new PointD(50, 100), new PointD(150, 100), (pos, dist, u) => dist);
+
+                Assert.Equal(25, calculator.ValueGrid[7, 9]);
+                Assert.Equal(oriented ? -25 : 25, calculator.ValueGrid[12, 9]);
+            }
         }
     }
 }
