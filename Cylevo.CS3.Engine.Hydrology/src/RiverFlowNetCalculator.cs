@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
+using Cylevo.CS3.Configurations;
 using Cylevo.CS3.Engine.Common;
 using Cylevo.CS3.Engine.Common.Services;
 using Cylevo.CS3.Model.Hydrology;
@@ -36,7 +37,7 @@ namespace Cylevo.CS3.Engine.Hydrology
         /// </summary>
         public double? MaxSumLength { get; set; } = 100000.0;
 
-        public int CoordinateSystemCode { get; set; } = 4326;
+        public int CoordinateSystemCode { get; set; } = CommonSettings.Instance.DefaultCS;
 
         public bool IsSplitStartSegment { get; set; } = false;
 

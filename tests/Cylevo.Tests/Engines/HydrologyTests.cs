@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Cylevo.CS3.Engine.Hydrology;
 using Cylevo.CS3.Model.Hydrology;
+using Cylevo.CS3.Provider.Geo.InterMap;
 using Cylevo.InterMap;
 using Cylevo.InterMap.Geometry;
 using Xunit;
@@ -69,6 +70,21 @@ namespace Cylevo.Tests.Engines
             var flowCalculator = new GaucklerManningFlowCalculator();
             Assert.Equal(47.94491, flowCalculator.FlowByLevel(states[0].RiverCrossSection, 100), 4);
             Assert.Equal(100, flowCalculator.LevelByFlow(states[0].RiverCrossSection, 47.94491), 3);
+        }
+
+        [Fact]
+        public void RiverFlowNetTracesInTheCalculationCoordinateSystem()
+        {
+            // Без явной системы координат трасса строится в системе расчётов (EPSG:3857): от точки (1000 0) на реке
+            // (0 0)-(5000 0)-(10000 0) начало первого участка в 1000 м выше, узлы ниже - в 4000 и 9000 м.
+            LoadSettings(new Dictionary<string, MapObject[]>
+            {
+                ["Реки"] = new[] { Object("LINESTRING(0 0, 5000 0)"), Object("LINESTRING(5000 0, 10000 0)") }
+            });
+
+            var joints = new RiverFlowNetCalculator { RiverLayerName = "Реки" }.CalculateRiverOutflowNet(new PointD(1000, 0), new InterMapGeoService());
+
+            Assert.Equal(new double?[] { -1000, 4000, 9000 }, joints.Select(joint => joint.Offset));
         }
     }
 }
