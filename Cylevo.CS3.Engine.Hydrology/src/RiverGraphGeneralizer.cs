@@ -95,6 +95,8 @@ namespace Cylevo.CS3.Engine.Hydrology
 					int v = -1;
 
 					_Queue.Dequeue(out headLength, out v);
+					// Устаревшая запись: длина головы вершины с тех пор изменилась, обход продолжит её новая запись
+					if (headLength != _VerticesHeadLength[v]) continue;
 
 					var vs = _Vertices[v];
 

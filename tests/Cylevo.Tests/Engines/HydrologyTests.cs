@@ -86,5 +86,19 @@ namespace Cylevo.Tests.Engines
 
             Assert.Equal(new double?[] { -1000, 4000, 9000 }, joints.Select(joint => joint.Offset));
         }
+
+        [Fact]
+        public void GeneralizerKeepsTheLongestHeadAsMainChannel()
+        {
+            // Истоки 0, 1, 4 и 6; 1 -> 3 -> 2, 0 -> 2 -> 5, 4 -> 5 -> 7, 6 -> 7 -> 8 (устье). Длина головы в 2: через 3 - 11, через 0 - 5;
+            // в 5 - 12 (через 2) против 2; в 7 - 13 (через 5) против 10 (от 6). Основное русло от устья - 8, 7, 5, 2, 3, 1.
+            var links = new[] { (2, 5f), (3, 1f), (5, 1f), (2, 10f), (5, 2f), (7, 1f), (7, 10f), (8, 1f), (-1, 0f) };
+            var vertices = links.Select((link, i) => new RiverVertex
+                { Point = new PointD(i, 0), Next = link.Item1, Branch = -1, DistanceToNext = link.Item2 }).ToArray();
+
+            var generalized = new RiverGraphGeneralizer().Generalize(vertices);
+
+            Assert.Equal(new[] { 1.0, 2, 3, 5, 7, 8 }, generalized.Select(vertex => vertex.Point.X));
+        }
     }
 }
