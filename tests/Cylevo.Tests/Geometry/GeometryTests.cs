@@ -2,6 +2,8 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
 using Cylevo.InterMap.Geometry;
 using Cylevo.InterMap.Geometry.Utilities;
 using Xunit;
@@ -128,6 +130,28 @@ namespace Cylevo.Tests.Geometry
             Assert.Equal(new[] { new PointF(0, 0), new PointF(4, 0) }, LineGeneralizator.GeneralizeLine(line, 0.1f));
             // With 0.001 only (2,0), which lies on the chord (1,0.01)-(3,-0.01), goes.
             Assert.Equal(new[] { line[0], line[1], line[3], line[4] }, LineGeneralizator.GeneralizeLine(line, 0.001f));
+        }
+
+        [Fact]
+        public void SimplifyFallbackWithOnePermitLeft()
+        {
+            // The right side of the triangle is drawn twice; simplifying it fails, and the fallback
+            // normalizes a copy. Only one semaphore permit is left, as on a single-core machine.
+            var semaphore = (SemaphoreSlim)typeof(PrimitiveOp).GetField("_Semaphore", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            int held = Environment.ProcessorCount - 1;
+            for (int i = 0; i < held; i++)
+                semaphore.Wait();
+            try
+            {
+                var task = Task.Run(() => PrimitiveOp.Simplify(Primitive.FromWkt("POLYGON((0 0, 3 0, 3 3, 3 0, 3 3, 0 0))"), 2));
+                Assert.True(task.Wait(10000));
+                Assert.Equal("POLYGON ((0 0, 3 0, 3 3, 0 0))", task.Result.ToWkt());
+            }
+            finally
+            {
+                if (held > 0)
+                    semaphore.Release(held);
+            }
         }
 
         [Fact]

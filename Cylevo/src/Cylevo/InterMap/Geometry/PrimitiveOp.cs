@@ -1044,11 +1044,14 @@ namespace Cylevo.InterMap.Geometry
 			catch (Exception ex)
 			{
 				Trace.TraceWarning("Simplify operation failed: " + ex.Message);
+				// The permit is returned first, because FullNormalize takes one of its own.
+				_EndProcessGeometry(p);
+				p = null;
 				Primitive x = polygon.Clone();
 				FullNormalize(x);
 				return x;
 			}
-			finally { _EndProcessGeometry(p); }
+			finally { if (p != null) _EndProcessGeometry(p); }
 		}
 
 		/// <summary>
@@ -1070,11 +1073,14 @@ namespace Cylevo.InterMap.Geometry
 			catch (Exception ex)
 			{
 				Trace.TraceWarning("Simplify operation failed: " + ex.Message);
+				// The permit is returned first, because FullNormalize takes one of its own.
+				_EndProcessGeometry(p);
+				p = null;
 				Primitive x = polygon.Clone();
 				FullNormalize(x);
 				return x;
 			}
-			finally { _EndProcessGeometry(p); }
+			finally { if (p != null) _EndProcessGeometry(p); }
 		}
 
 		#endregion
