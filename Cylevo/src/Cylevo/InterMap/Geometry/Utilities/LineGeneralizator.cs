@@ -67,8 +67,8 @@ namespace Cylevo.InterMap.Geometry.Utilities
             }
             finally
             {
-                _Mutex.ReleaseMutex();
                 _Line = null;
+                _Mutex.ReleaseMutex();
             }
         }
 
@@ -99,8 +99,8 @@ namespace Cylevo.InterMap.Geometry.Utilities
             }
             finally
             {
-                _Mutex.ReleaseMutex();
                 _Line = null;
+                _Mutex.ReleaseMutex();
             }
         }
 
