@@ -66,5 +66,26 @@ namespace Cylevo.Tests.Grids
             Assert.Equal(new ExtentD(995, 1985, 1025, 2005, 32637), grid.Extent);
             Assert.Equal(1, grid.GetNearest(new PointD(1000, 2000)));
         }
+
+        [Fact]
+        public void GeoTiffIsClosedAfterLoading()
+        {
+            // Пока файл открыт в процессе, Mono не даёт открыть его монопольно.
+            string path = Path.GetTempFileName();
+            try
+            {
+                File.Copy(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "Grids", "Data", "dem.tif"), path, true);
+                Grid.Load(path);
+                object decoder = typeof(Grid).Assembly.GetType("Cylevo.InterMap.GeoTiff.GeoTiffDecoder").GetProperty("Default").GetValue(null);
+                decoder.GetType().GetMethod("LoadGeoTiff").Invoke(decoder, new object[] { path, 0 });
+                using (new FileStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                {
+                }
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
     }
 }

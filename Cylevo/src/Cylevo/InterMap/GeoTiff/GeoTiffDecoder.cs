@@ -35,7 +35,7 @@ namespace Cylevo.InterMap.GeoTiff
 		/// <returns>Загруженный GeoTiff в виде слоя.</returns>
 		public GridF LoadGeoTiff(string fileName, int channel = 0)
 		{
-			Tiff tiff = Tiff.Open(fileName, "r");
+			using Tiff tiff = Tiff.Open(fileName, "r");
 			// BitDepth
 			int bitDepth = tiff.GetField(TiffTag.BITSPERSAMPLE)[0].ToInt();
 			// Data type
@@ -171,7 +171,7 @@ namespace Cylevo.InterMap.GeoTiff
 
 		public Grid LoadGeoTiffAsGrid(string fileName, int channel = 0)
 		{
-			Tiff tiff = Tiff.Open(fileName, "r");
+			using Tiff tiff = Tiff.Open(fileName, "r");
 			// BitDepth
 			int bitDepth = tiff.GetField(TiffTag.BITSPERSAMPLE)[0].ToInt();
 			// Data type
