@@ -635,9 +635,8 @@ namespace Cylevo.Sys.UI.Windows
 				MemoryStream mStream = new MemoryStream ();
 				data.WriteXml (mStream);
 				
-				// Uses machine-store protection, so any account on the same machine can decrypt
-				// the file; the per-user part is only the file name.
-				DataProtection dataProtection = new DataProtection (ProtectedDataStore.MachineStore);
+				// Uses user-store protection, so only the account that wrote the file can decrypt it.
+				DataProtection dataProtection = new DataProtection (ProtectedDataStore.UserStore);
 				byte[] protectedStream = dataProtection.Encrypt (mStream.ToArray());
 				
 				FileStream fStream = null;
@@ -661,7 +660,7 @@ namespace Cylevo.Sys.UI.Windows
 
 			public static DataSet LoadData ()
 			{
-				DataProtection dataProtection = new DataProtection (ProtectedDataStore.MachineStore);
+				DataProtection dataProtection = new DataProtection (ProtectedDataStore.UserStore);
 				string fileName = Application.StartupPath + 
 								  @"\" + 
 								  String.Format (FILE_NAME_TEMPLATE, Environment.UserName);
