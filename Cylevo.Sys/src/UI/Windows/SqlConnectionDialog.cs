@@ -1042,7 +1042,7 @@ namespace Cylevo.Sys.UI.Windows
 				MemoryStream memoryStream = new MemoryStream();
 				data.WriteXml(memoryStream);
 				
-				DataProtection DP = new DataProtection(ProtectedDataStore.MachineStore);
+				DataProtection DP = new DataProtection(ProtectedDataStore.UserStore);
 				byte[] Buffer = DP.Encrypt(memoryStream.ToArray());
 
 				FileStream fileStream = null;
@@ -1064,7 +1064,7 @@ namespace Cylevo.Sys.UI.Windows
 			
 			public static DataSet LoadData()
 			{
-				DataProtection DP = new DataProtection(ProtectedDataStore.MachineStore);
+				DataProtection DP = new DataProtection(ProtectedDataStore.UserStore);
 				string fileName = Application.StartupPath + @"\" + string.Format(FILE_NAME_TEMPLATE, Environment.UserName);
 				// A missing file yields null, and callers treat null as no stored settings.
 				if (!File.Exists(fileName))
