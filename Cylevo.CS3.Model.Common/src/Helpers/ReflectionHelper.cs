@@ -91,13 +91,13 @@ namespace Cylevo.CS3.Model.Common.Helpers
         {
             var list = new List<object>();
 
-            foreach (object obj in Enum.GetValues(enumType))
+            foreach (FieldInfo field in enumType.GetFields())
             {
-                list.Add(obj);
+                list.Add(field.GetValue(Activator.CreateInstance(enumType)));
             }
 
-            // Always drops the first value returned, in the order Enum.GetValues gives. An enum
-            // with no members throws here.
+            // Drops the first field returned by GetFields, the hidden value__ field, as the generic
+            // overload does.
             list.RemoveAt(0);
 
             return list.ToArray();

@@ -1,7 +1,9 @@
 using System;
 using System.IO;
+using System.Linq;
 using Cylevo.CS3.Model.Common;
 using Cylevo.CS3.Model.Common.GeoTimeZone;
+using Cylevo.CS3.Model.Common.Helpers;
 using Cylevo.CS3.Model.Explosion;
 using Xunit;
 
@@ -67,6 +69,15 @@ namespace Cylevo.Tests.Models
             Assert.Equal(TimeSpan.FromHours(2), TimeZoneLookup.GetTimeZone(54.71, 20.51).Offset);
             // Вне индекса — пояс по долготе: -100° даёт UTC-7.
             Assert.Equal(TimeSpan.FromHours(-7), TimeZoneLookup.GetTimeZone(40, -100).Offset);
+        }
+
+        [Fact]
+        public void EnumFieldsListEveryMemberInBothOverloads()
+        {
+            var all = new object[] { DayOfWeek.Sunday, DayOfWeek.Monday, DayOfWeek.Tuesday, DayOfWeek.Wednesday,
+                                     DayOfWeek.Thursday, DayOfWeek.Friday, DayOfWeek.Saturday };
+            Assert.Equal(all, ReflectionHelper.GetEnumFields(typeof(DayOfWeek)));
+            Assert.Equal(all, ReflectionHelper.GetEnumFields<DayOfWeek>().Cast<object>());
         }
 
         [Fact]
