@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using Cylevo.CS3.Model.Common;
 using Cylevo.CS3.Model.Common.GeoTimeZone;
 using Cylevo.CS3.Model.Common.Helpers;
@@ -78,6 +79,24 @@ namespace Cylevo.Tests.Models
                                      DayOfWeek.Thursday, DayOfWeek.Friday, DayOfWeek.Saturday };
             Assert.Equal(all, ReflectionHelper.GetEnumFields(typeof(DayOfWeek)));
             Assert.Equal(all, ReflectionHelper.GetEnumFields<DayOfWeek>().Cast<object>());
+        }
+
+        [Fact]
+        public void WarningZoneExRoundTripsWithDataContractSerializer()
+        {
+            var zone = new WarningZoneEx { Wkt = "POINT (39.85 57.63)", CoordSystemCode = 4326, MuniсipalityNames = new[] { "город Ярославль" } };
+            zone.Sirens.Add(new Siren { Id = "1", Address = "ул. Свободы, 1" });
+            var serializer = new DataContractSerializer(typeof(WarningZoneEx));
+            using (var stream = new MemoryStream())
+            {
+                serializer.WriteObject(stream, zone);
+                stream.Position = 0;
+                var copy = (WarningZoneEx)serializer.ReadObject(stream);
+                Assert.Equal("POINT (39.85 57.63)", copy.Wkt);
+                Assert.Equal(4326, copy.CoordSystemCode);
+                Assert.Equal(new[] { "город Ярославль" }, copy.MuniсipalityNames);
+                Assert.Equal("ул. Свободы, 1", Assert.Single(copy.Sirens).Address);
+            }
         }
 
         [Fact]
