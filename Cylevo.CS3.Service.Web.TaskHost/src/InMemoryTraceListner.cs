@@ -131,13 +131,14 @@ namespace Cylevo.CS3.Service.Web.TaskHost
         }
 
         /// <summary>
-        /// The from bound is exclusive and the to bound is inclusive.
+        /// The from bound is exclusive and the to bound is inclusive. A TraceLevel name in level keeps
+        /// only records no more detailed than it; null or empty keeps all.
         /// </summary>
         public List<TraceRecord> GetRecords(DateTime from, DateTime to, string level)
         {
             lock (_queue.SyncRoot)
             {
-                return _queue.Where(l=> l.Time> from & l.Time <= to).ToList();
+                return _queue.Where(l=> l.Time> from & l.Time <= to & (string.IsNullOrEmpty(level) || TaskService.GetTraceLevel(l.Level) <= (TraceLevel)Enum.Parse(typeof(TraceLevel), level, true))).ToList();
             }
         }
     }

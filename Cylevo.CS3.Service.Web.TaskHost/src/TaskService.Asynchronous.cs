@@ -111,7 +111,7 @@ namespace Cylevo.CS3.Service.Web.TaskHost
         /// <summary>
         /// Уровень записи журнала: TraceEventType записи или "Trace" (Write/WriteLine, подробный).
         /// </summary>
-        private static TraceLevel GetTraceLevel(string level)
+        internal static TraceLevel GetTraceLevel(string level)
         {
             switch (level)
             {

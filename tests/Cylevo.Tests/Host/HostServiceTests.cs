@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -8,6 +9,7 @@ using System.Text;
 using System.Xml.Linq;
 using Cylevo.CS3.ConsoleServiceHost.Helios;
 using Cylevo.CS3.Service.Web.HeliosHost;
+using Cylevo.CS3.Service.Web.TaskHost;
 using Cylevo.InterMap;
 using Cylevo.InterMap.Geometry;
 using Cylevo.InterMap.Grids;
@@ -197,6 +199,21 @@ namespace Cylevo.Tests.Host
             Assert.Contains("Ошибка асинхронного выполнения задачи '22222222-2222-3333-4444-666666666666': Компонент с кодом 'ШСКД.00013.02-01' не лицензирован", log);
             Assert.DoesNotContain("Warning:", log);
             Assert.Equal("false", _client.GetStringAsync(Url("TaskService/CancelTask?taskId=22222222-2222-3333-4444-666666666666")).Result);
+        }
+
+        [Fact]
+        public void TraceListenerReturnsRecordsUpToTheGivenLevel()
+        {
+            var listener = new InMemoryTraceListner();
+            var from = DateTime.Now.AddTicks(-1);
+            var source = Guid.NewGuid().ToString();
+            listener.TraceEvent(null, source, TraceEventType.Error, 0, source + " ошибка");
+            listener.TraceEvent(null, source, TraceEventType.Warning, 0, source + " предупреждение");
+            listener.TraceEvent(null, source, TraceEventType.Information, 0, source + " сведения");
+            // Записи не подробнее заданного уровня; без уровня - все записи.
+            Assert.Equal(new[] { "Error", "Warning" },
+                listener.GetRecords(from, DateTime.MaxValue, "Warning").Where(r => r.Message.StartsWith(source)).Select(r => r.Level));
+            Assert.Equal(3, listener.GetRecords(from, DateTime.MaxValue, null).Count(r => r.Message.StartsWith(source)));
         }
     }
 }
