@@ -89,12 +89,13 @@ namespace Cylevo.CS3.Service.Web.TaskHost
 
         public override void TraceEvent(TraceEventCache eventCache, string source, TraceEventType eventType, int id, string format, params object[] args)
         {
-            base.TraceEvent(eventCache, source, eventType, id, format, args);
+            AddRecord(args == null ? format : string.Format(System.Globalization.CultureInfo.InvariantCulture, format, args), eventType.ToString());
         }
 
         /// <summary>
-        /// Only this TraceEvent overload records directly. The other overloads go through the base
-        /// class, which formats the text and calls Write and WriteLine.
+        /// This overload and the formatting one above record directly, with the event type as the
+        /// level. The other overloads go through the base class, which formats the text and calls
+        /// Write and WriteLine.
         /// </summary>
         public override void TraceEvent(TraceEventCache eventCache, string source, TraceEventType eventType, int id, string message)
         {

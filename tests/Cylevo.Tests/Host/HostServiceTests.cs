@@ -210,10 +210,12 @@ namespace Cylevo.Tests.Host
             listener.TraceEvent(null, source, TraceEventType.Error, 0, source + " ошибка");
             listener.TraceEvent(null, source, TraceEventType.Warning, 0, source + " предупреждение");
             listener.TraceEvent(null, source, TraceEventType.Information, 0, source + " сведения");
+            // Ошибка с аргументами формата (как в Trace.TraceError("{0}", ...)) сохраняет свой уровень.
+            listener.TraceEvent(null, source, TraceEventType.Error, 0, "{0} ошибка {1}", source, 2);
             // Записи не подробнее заданного уровня; без уровня - все записи.
-            Assert.Equal(new[] { "Error", "Warning" },
+            Assert.Equal(new[] { "Error", "Warning", "Error" },
                 listener.GetRecords(from, DateTime.MaxValue, "Warning").Where(r => r.Message.StartsWith(source)).Select(r => r.Level));
-            Assert.Equal(3, listener.GetRecords(from, DateTime.MaxValue, null).Count(r => r.Message.StartsWith(source)));
+            Assert.Equal(4, listener.GetRecords(from, DateTime.MaxValue, null).Count(r => r.Message.StartsWith(source)));
         }
     }
 }
