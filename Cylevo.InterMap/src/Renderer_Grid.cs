@@ -459,15 +459,15 @@ namespace Cylevo.InterMap
 
       var grid = (Grid)mapObject[_gridFieldName];
 
-      drawGrid(graphics, grid, true);
-
-      //Рисуем уровни
       _useMinMaxValue = mapObject.Semantics.TryGetValue("useMinMaxValue", false);
       if (_useMinMaxValue)
       {
         _maxValue = (double)mapObject["maxValue"];
         _minValue = (double)mapObject["minValue"];
       }
+      drawGrid(graphics, grid, true);
+
+      //Рисуем уровни
       if (_levelLineSymbol != null)
       {
         // The levels are stored as raw bytes holding doubles; the tolerance must be a boxed

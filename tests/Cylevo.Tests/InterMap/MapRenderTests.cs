@@ -177,6 +177,30 @@ namespace Cylevo.Tests.InterMap
             placer.Dispose();
         }
 
+        [Fact]
+        public void GridIsColouredByItsOwnFixedMinMax()
+        {
+            // Грид из значений 5 со шкалой от 0 до 10, заданной семантикой объекта: середина шкалы
+            // чёрный -> белый - серый цвет, а не нижний (чёрный) край шкалы по данным грида.
+            var grid = new Cylevo.InterMap.Grids.Grid(new double[,] { { 5, 5 }, { 5, 5 } }, new PointD(0, 0), new PointD(200, 200), 0);
+            var zone = new MapObject(PrimitiveFactory.Point(100, 100));
+            zone["grid"] = grid;
+            zone["useMinMaxValue"] = true;
+            zone["minValue"] = 0.0;
+            zone["maxValue"] = 10.0;
+            var renderer = new Renderer_Grid { Colors = new[] { Color.Black, Color.White } };
+            using (var bitmap = new Bitmap(200, 200))
+            {
+                using (var graphics = Graphics.FromImage(bitmap))
+                {
+                    renderer.BeginDraw(new ThematicLayer(), new RenderContext(graphics, Color.Empty, null, new TrivialViewTransform(200, 200)));
+                    renderer.Draw(zone, DrawMode.Standard);
+                    renderer.EndDraw();
+                }
+                Assert.InRange(bitmap.GetPixel(100, 100).R, 120, 135);
+            }
+        }
+
         internal static int CountDark(Bitmap bitmap, Rectangle rect)
         {
             return Count(bitmap, rect, c => c.R < 80 && c.G < 80 && c.B < 80 && c.A > 200);
