@@ -46,8 +46,8 @@ namespace Cylevo.InterMap
         public DatumTransformPreference() { }
 
         /// <summary>
-        /// Goes through the code-only base constructor, so Name becomes "EPSG:&lt;code&gt;" while
-        /// Code stays -1 and Authority stays Custom.
+        /// Goes through the code-only base constructor, so Name becomes "EPSG:&lt;code&gt;", with
+        /// that code and EPSG authority.
         /// </summary>
         public DatumTransformPreference(
             int code, int sourceDatumCode, int destDatumCode, int datumTransformCode) 

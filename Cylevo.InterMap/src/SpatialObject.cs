@@ -67,8 +67,7 @@ namespace Cylevo.InterMap
 
         public SpatialObject(string name, int code, CoordinateSystemAuthority authority = CoordinateSystemAuthority.EPSG)
         {
-            // Zero and negative codes are rejected here. Only the name-only constructors may
-            // produce Code -1.
+            // Zero and negative codes are rejected here, unlike in the code-only constructor.
             if (code <= 0)
             {
                 throw new ArgumentOutOfRangeException(nameof(code));
@@ -83,12 +82,14 @@ namespace Cylevo.InterMap
         }
 
         /// <summary>
-        /// This chains to the name-only constructor, so the code is used only to build the name,
-        /// for example "EPSG:4326". The resulting Code stays -1 and Authority stays Custom.
+        /// The name is built from the code, for example "EPSG:4326"; the code and authority are
+        /// kept as given.
         /// </summary>
         public SpatialObject(int code, CoordinateSystemAuthority authority = CoordinateSystemAuthority.EPSG)
             : this($"{authority}:{code}")
         {
+            Code = code;
+            Authority = authority;
         }
 
         public SpatialObject(string name)

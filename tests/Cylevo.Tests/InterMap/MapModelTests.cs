@@ -113,5 +113,18 @@ namespace Cylevo.Tests.InterMap
 
             Assert.Equal(new[] { blocks, rivers, houses }, thematicMap.ThematicLayers.ToArray());
         }
+
+        [Fact]
+        public void DatumTransformPreferenceIsFoundByItsEpsgCode()
+        {
+            // Предпочтение перехода Пулково 1942 -> WGS 84 по EPSG:15865 хранится под своим кодом.
+            var dictionary = new DatumTransformPreferenceDictionary(System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.Guid.NewGuid().ToString("N") + ".dat"));
+            dictionary.Add(new DatumTransformPreference(15865, 6284, 6326, 15865));
+
+            var preference = (DatumTransformPreference)dictionary[15865];
+            Assert.NotNull(preference);
+            Assert.Equal(CoordinateSystemAuthority.EPSG, preference.Authority);
+            Assert.Equal(6284, preference.SourceDatumCode);
+        }
     }
 }
