@@ -502,6 +502,8 @@ namespace Cylevo.InterMap.MifMid
             while (curChar != '\r' && curChar != '\n')
             {
                 sb.Append(curChar);
+                if (this._BinaryReader.BaseStream.Position >= this._BinaryReader.BaseStream.Length)
+                    break;
                 curChar = this._BinaryReader.ReadChar();
             }
 

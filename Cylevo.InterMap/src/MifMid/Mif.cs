@@ -458,6 +458,8 @@ namespace Cylevo.InterMap.MifMid
             while (sym != '\r' && sym != '\n')
             {
                 stringBuilder.Append(sym);
+                if (reader.BaseStream.Position >= reader.BaseStream.Length)
+                    break;
                 sym = reader.ReadChar();
             }
 

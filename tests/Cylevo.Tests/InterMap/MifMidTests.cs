@@ -47,6 +47,21 @@ namespace Cylevo.Tests.InterMap
         }
 
         [Fact]
+        public void LastMifLineWithoutTerminatorIsRead()
+        {
+            string path = WriteFiles("MIFNOEOL",
+                "Version 300\nCharset \"Neutral\"\nDelimiter \",\"\nCoordSys Earth Projection 1, 104\n" +
+                "Columns 1\n  ID Integer\nData\n\nPline 2\n30 50\n31 51\nPline 2\n32 50\n33 52", "7\n8\n");
+            using (var mif = new Mif())
+            {
+                mif.Open(path);
+                // Последняя строка MIF без перевода строки входит и в охват, и во вторую полилинию.
+                Assert.Equal(new ExtentD(30, 50, 33, 52), mif.Extent);
+                Assert.Equal(1, mif.GetPrimitive(2).Count);
+            }
+        }
+
+        [Fact]
         public void HeaderWithoutDelimiterIsRead()
         {
             // Предложение Delimiter необязательно: за кодировкой сразу идёт система координат.
