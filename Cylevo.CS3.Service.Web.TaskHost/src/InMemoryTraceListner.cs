@@ -137,9 +137,10 @@ namespace Cylevo.CS3.Service.Web.TaskHost
         /// </summary>
         public List<TraceRecord> GetRecords(DateTime from, DateTime to, string level)
         {
+            var maxLevel = string.IsNullOrEmpty(level) ? TraceLevel.Verbose : (TraceLevel)Enum.Parse(typeof(TraceLevel), level, true);
             lock (_queue.SyncRoot)
             {
-                return _queue.Where(l=> l.Time> from & l.Time <= to & (string.IsNullOrEmpty(level) || TaskService.GetTraceLevel(l.Level) <= (TraceLevel)Enum.Parse(typeof(TraceLevel), level, true))).ToList();
+                return _queue.Where(l=> l.Time> from & l.Time <= to & TaskService.GetTraceLevel(l.Level) <= maxLevel).ToList();
             }
         }
     }

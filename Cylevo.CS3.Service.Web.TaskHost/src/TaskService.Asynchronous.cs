@@ -102,8 +102,7 @@ namespace Cylevo.CS3.Service.Web.TaskHost
                 to = asynchronousTask.EndTime.Value;
             }
 
-            return _traceListner.GetRecords(from, to, null)
-                .Where(record => GetTraceLevel(record.Level) <= logLevel)
+            return _traceListner.GetRecords(from, to, logLevel.ToString())
                 .Select(record => $"{record.Time:yyyy-MM-dd HH:mm:ss.fff} {record.Level}: {record.Message}")
                 .ToList();
         }
