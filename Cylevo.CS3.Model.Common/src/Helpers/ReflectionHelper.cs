@@ -90,10 +90,11 @@ namespace Cylevo.CS3.Model.Common.Helpers
         public static object[] GetEnumFields(Type enumType)
         {
             var list = new List<object>();
+            object instance = Activator.CreateInstance(enumType);
 
             foreach (FieldInfo field in enumType.GetFields())
             {
-                list.Add(field.GetValue(Activator.CreateInstance(enumType)));
+                list.Add(field.GetValue(instance));
             }
 
             // Drops the first field returned by GetFields, the hidden value__ field, as the generic
