@@ -32,9 +32,12 @@ namespace Cylevo.CS3.Engine.Common.MyMath
             set
             {
                 _function = value;
-                // Cached values belong to the previous function, so they must be dropped when it
-                // changes.
+                // Cached values and a detected direction belong to the previous function, so they
+                // must be dropped when it changes; a direction set by the caller is kept.
                 hash.Clear();
+                if (typeFunctionDetected)
+                    TypeFunctionAscending = null;
+                typeFunctionDetected = false;
             }
         }
 
@@ -69,6 +72,9 @@ namespace Cylevo.CS3.Engine.Common.MyMath
         /// </summary>
         Dictionary<double, double> hash = new Dictionary<double, double>();
 
+        // TypeFunctionAscending was detected from the current function, not set by the caller.
+        bool typeFunctionDetected;
+
         /// <summary>
         /// Модуль рассчета значения обратной ф-ции, с известным значением
         /// </summary>
@@ -95,7 +101,7 @@ namespace Cylevo.CS3.Engine.Common.MyMath
             if (TypeFunctionAscending == null)
             {
                 // Direction is detected once from the two start points and then kept for later
-                // calls, until it is reset to null.
+                // calls, until it is reset to null or a new function is assigned.
                 CalculateTypeFunction();
             }
 
@@ -232,6 +238,7 @@ namespace Cylevo.CS3.Engine.Common.MyMath
             double maxF = CalculateFunction(MaxStartArgFuncation);
             // Equal values at both ends count as decreasing.
             TypeFunctionAscending = minF < maxF;
+            typeFunctionDetected = true;
         }
 
     }

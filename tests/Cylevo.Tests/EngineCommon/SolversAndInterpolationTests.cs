@@ -25,6 +25,19 @@ namespace Cylevo.Tests.EngineCommon
         }
 
         [Fact]
+        public void DecisionFunctionDetectsTheDirectionOfANewFunction()
+        {
+            // Направление определяется для каждой новой функции: после x убывающая -x даёт -0.5.
+            var decision = new DecisionFunction { Function = x => x };
+            Assert.InRange(decision.InverseFunction(0.5), 0.495, 0.505);
+            decision.Function = x => -x;
+            Assert.InRange(decision.InverseFunction(0.5), -0.505, -0.495);
+            // Заданное явно направление сохраняется: на [-1; 1] функция постоянна.
+            var ascending = new DecisionFunction { TypeFunctionAscending = true, Function = x => Math.Max(0, x - 2) };
+            Assert.InRange(ascending.InverseFunction(1), 2.995, 3.005);
+        }
+
+        [Fact]
         public void LinearAndLogarithmicInterpolation()
         {
             var linear = new LinearInterpolation(new[] { new PointFunction(0, 0), new PointFunction(2, 10), new PointFunction(4, 30) });
