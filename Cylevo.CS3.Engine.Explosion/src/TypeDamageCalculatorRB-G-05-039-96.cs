@@ -59,6 +59,7 @@ namespace Cylevo.CS3.Engine.Explosion
         /// <summary>
         /// Определение типа разрушения относительно величины давления
         /// </summary>
+        /// <returns>Описание разрушения; null, если давление ниже первого порога таблицы.</returns>
         public string CalculateTypeDamageConstruction(double overpressure)
         {
             // The table must stay sorted by ascending Overpressure. Each entry covers the range
@@ -78,9 +79,14 @@ namespace Cylevo.CS3.Engine.Explosion
             {
                 return _typeDamages.Last().TypeDamage;
             }
+            else if (overpressure >= 0)
+            {
+                // Below the first threshold of 0.01, including zero, the table names no damage.
+                return null;
+            }
             else
             {
-                // Reached for values below 0.01, including zero, negative values and NaN.
+                // Reached for negative values and NaN.
                 throw new Exception("Не возможное состояние или давление отрицательно что не соотвествует физике");
             }
 

@@ -171,6 +171,16 @@ namespace Cylevo.Tests.Engines
         }
 
         [Fact]
+        public void TypeDamageBelowTheFirstThresholdIsNone()
+        {
+            // Ниже 0.01 таблица разрушений не называет, а отрицательное давление - ошибка.
+            var calculator = new TypeDamageCalculatorRB_G_05_039_96();
+            Assert.Null(calculator.CalculateTypeDamageConstruction(0.005));
+            Assert.Equal("Разрушение опор", calculator.CalculateTypeDamageConstruction(0.35));
+            Assert.Throws<Exception>(() => calculator.CalculateTypeDamageConstruction(-0.005));
+        }
+
+        [Fact]
         public void RequiredForcesForRubble()
         {
             LoadShippedSettings();
