@@ -835,8 +835,13 @@ namespace Cylevo.InterMap.Helpers
             dblN2 = (pointF_B.X - pointF_A.X) * (pointF_C.Y - pointF_A.Y) -
                     (pointF_B.Y - pointF_A.Y) * (pointF_C.X - pointF_A.X);
 
+            // A zero determinant with a non-zero k numerator means parallel, distinct lines, which
+            // never meet.
+            if (dblDiv == 0 && dblN1 != 0)// parallel case
+                return false;
+
             // Rays need only k >= 0 and l >= 0, so only the sign of each numerator is compared
-            // with the sign of dblDiv. There is no upper bound and no separate parallel test.
+            // with the sign of dblDiv. There is no upper bound.
             if (dblDiv >= 0)
             {
                 if (dblN1 < 0 || dblN2 < 0)// k and l

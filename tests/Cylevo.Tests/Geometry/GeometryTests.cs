@@ -222,5 +222,13 @@ namespace Cylevo.Tests.Geometry
             Assert.Equal("MULTIPOINT ((0 0), (2 2))", PrimitiveOp.SymmetricDifference(Primitive.FromWkt("MULTIPOINT((0 0), (1 1))"), Primitive.FromWkt("MULTIPOINT((1 1), (2 2))")).ToWkt());
             Assert.Equal("MULTILINESTRING ((0 0, 4 0, 4 4, 0 4, 0 0), (1 1, 1 3, 3 3, 3 1, 1 1))", PrimitiveOp.BuildContours(Holed).ToWkt());
         }
+
+        [Fact]
+        public void ParallelRaysDoNotCross()
+        {
+            // Лучи вдоль y = 0 и y = 1 в одну сторону не встречаются; луч из (0, -1) через (1, 1) пересекает y = 0.
+            Assert.False(Cylevo.InterMap.Helpers.PointsHelper.IsCrossingRays(new PointF(0, 0), new PointF(1, 0), new PointF(0, 1), new PointF(1, 1)));
+            Assert.True(Cylevo.InterMap.Helpers.PointsHelper.IsCrossingRays(new PointF(0, 0), new PointF(1, 0), new PointF(0, -1), new PointF(1, 1)));
+        }
     }
 }
