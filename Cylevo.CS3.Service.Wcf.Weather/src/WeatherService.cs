@@ -552,10 +552,10 @@ namespace Cylevo.CS3.Service.Wcf.Weather
                             // Without a 24-hour record, shorter-period records from the following
                             // day are added up. Only those whose UTC hour falls on a multiple of
                             // their period are counted, so overlapping periods are not counted
-                            // twice.
+                            // twice. Records without a period are counted as they are.
                             var localInUTCTomorrow = localInUTCToday.AddDays(1);
                             foreach (var t in meteoDataCollection.Where(dt => dt.DateTime > localInUTCToday && dt.DateTime <= localInUTCTomorrow && dt.PrecipitationVolume.HasValue &&
-                                    (dt.PrecipitationPeriod.Value < 24)
+                                    (!dt.PrecipitationPeriod.HasValue || dt.PrecipitationPeriod.Value < 24)
                                 ).OrderBy(dt => dt.DateTime)
                             ) 
                             {

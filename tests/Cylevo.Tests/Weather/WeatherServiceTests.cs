@@ -1,4 +1,9 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Data.Entity;
+using System.Linq;
+using System.Linq.Expressions;
 using System.Reflection;
 using System.Runtime.Serialization;
 using Cylevo.CS3.Model.Weather;
@@ -107,6 +112,52 @@ namespace Cylevo.Tests.Meteo
 
             Assert.Null(weather.Precipitation);
             Assert.Equal(4, weather.Wind.Speed);
+        }
+
+        [Fact]
+        public void FireHazardCountsStoredRainWithoutPeriod()
+        {
+            // Ключа Google нет - пояс берётся местный. Вчера по местному времени в базе: показание в 13:00
+            // (25 °C, 0,3, ветер 3 м/с) и дождь 5 мм в 18:00 без периода наблюдения, суточной записи нет.
+            // Сверлова: 1,07·25·(25 - 6,208) = 502,7 - класс II.
+            var offset = TimeZoneInfo.Local.GetUtcOffset(DateTime.Now);
+            var yesterday = (DateTime.UtcNow + offset).Date.AddDays(-1);
+            var provider = new Provider { Name = "P" };
+            Func<int, float, float?, MeteoData> row = (hour, temperature, rain) => new MeteoData
+            {
+                Provider = provider, Latitude = 55.5, Longitude = 37.5, DateTime = yesterday.AddHours(hour) - offset,
+                AirTemperature = temperature, AirHumidity = 0.3f, WindSpeed = 3, PrecipitationVolume = rain
+            };
+            var context = (WeatherContext)FormatterServices.GetUninitializedObject(typeof(WeatherContext));
+            context.MeteoDataTable = new MeteoSet(row(13, 25, null), row(18, 18, 5));
+            var service = ServiceWithoutDatabase();
+            Action<string, object> set = (name, value) =>
+                typeof(WeatherService).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(service, value);
+            set("_context", context);
+            set("_priorityList", new[] { "P" });
+            set("_providerSettings", new[] { new Settings() });
+            set("_definitionOfTimeZone", new GoogleMapsTimeZoneApi(null));
+
+            Assert.Equal(C.Weather.FireHazardClass.Low, service.GetFireHazard(yesterday.AddHours(13), 55.5, 37.5));
+        }
+
+        /// <summary>
+        /// Таблица метеоданных в памяти вместо базы.
+        /// </summary>
+        private class MeteoSet : DbSet<MeteoData>, IQueryable<MeteoData>
+        {
+            private readonly IQueryable<MeteoData> _rows;
+
+            public MeteoSet(params MeteoData[] rows)
+            {
+                _rows = rows.AsQueryable();
+            }
+
+            Type IQueryable.ElementType => _rows.ElementType;
+            Expression IQueryable.Expression => _rows.Expression;
+            IQueryProvider IQueryable.Provider => _rows.Provider;
+            IEnumerator<MeteoData> IEnumerable<MeteoData>.GetEnumerator() => _rows.GetEnumerator();
+            IEnumerator IEnumerable.GetEnumerator() => _rows.GetEnumerator();
         }
 
         private static C.Weather Day(int day, double temperature, double humidity, double windSpeed, double rain)
