@@ -51,7 +51,7 @@ namespace Cylevo.CS3.Service.Wcf.Weather
             Trace.TraceInformation("Провайдер БД \"" + cssettings.ProviderName +
                                    "\"");
 
-            _priorityList = Properties.Settings.Default.ProviderPriorityList.Split(',');
+            _priorityList = Properties.Settings.Default.ProviderPriorityList.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             if (_priorityList.Length == 0) _priorityList = _context.Providers.Select(n => n.Name).ToArray();
             _providers = new IWeatherProvider[_priorityList.Length];
             _providerSettings = new Settings[_priorityList.Length];
