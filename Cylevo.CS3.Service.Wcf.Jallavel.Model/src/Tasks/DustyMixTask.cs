@@ -5,7 +5,7 @@ using System.Runtime.Serialization;
 namespace Cylevo.CS3.Service.Wcf.Jallavel.Model.Tasks
 {
 	/// <summary>
-	/// ParticipationRateDustCombustion carries no DataMember, so it is never sent in the contract.
+	/// The dust participation coefficient is optional and travels with the task like the other members.
 	/// </summary>
 	[DataContract]
 	public class DustyMixTask:BlastTask
@@ -13,6 +13,7 @@ namespace Cylevo.CS3.Service.Wcf.Jallavel.Model.Tasks
 		/// <summary>
 		/// Коэффициент участия пыли в горении
 		/// </summary>
+		[DataMember]
 		public double? ParticipationRateDustCombustion { get; set; }
 
 		/// <summary>

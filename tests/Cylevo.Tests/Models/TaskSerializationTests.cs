@@ -65,6 +65,16 @@ namespace Cylevo.Tests.Models
             Assert.Equal("т", fromXml.VehicleCharacteristics.Unit);
         }
 
+        [Fact]
+        public void DustyMixTaskKeepsDustParticipationRate()
+        {
+            // Коэффициент участия пыли в горении передаётся вместе с задачей.
+            var task = new DustyMixTask { ParticipationRateDustCombustion = 0.25 };
+            var soap = new DataContractSerializer(typeof(DustyMixTask));
+            var fromXml = (DustyMixTask)_Read(soap, _Write(soap, task));
+            Assert.Equal(0.25, fromXml.ParticipationRateDustCombustion);
+        }
+
         private static string _Write(XmlObjectSerializer serializer, Task task)
         {
             using (var stream = new MemoryStream())
