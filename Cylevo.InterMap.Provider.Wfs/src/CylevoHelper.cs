@@ -18,12 +18,12 @@ namespace Cylevo.InterMap.Provider.Wfs
 
         private static void AddPart(this Primitive primitive, LineStringType source)
         {
-            primitive.AddPart(CreatePart(source.posList, 2));
+            primitive.AddPart(CreatePart(source.posList, (int)(source.srsDimension ?? 2)));
         }
 
         private static void AddPart(this Primitive primitive, LinearRingType source)
         {
-            primitive.AddPart(CreatePart(source.posList, 2));
+            primitive.AddPart(CreatePart(source.posList, (int)(source.srsDimension ?? 2)));
         }
 
         /// <summary>
@@ -33,12 +33,12 @@ namespace Cylevo.InterMap.Provider.Wfs
         private static void AddPart(this Primitive primitive, PolygonType source)
         {
             if (source.exterior._Ring is LinearRingType ring)
-                primitive.AddPart(CreatePart(ring.posList, 2));
+                primitive.AddPart(CreatePart(ring.posList, (int)(ring.srsDimension ?? source.srsDimension ?? 2)));
 
             if (source.interior != null)
                 foreach (AbstractRingPropertyType item in source.interior)
                     if (item._Ring is LinearRingType linearRing)
-                        primitive.AddPart(CreatePart(linearRing.posList, 2));
+                        primitive.AddPart(CreatePart(linearRing.posList, (int)(linearRing.srsDimension ?? source.srsDimension ?? 2)));
         }
 
         private static void AddPart(this Primitive primitive, PointArrayPropertyType source)

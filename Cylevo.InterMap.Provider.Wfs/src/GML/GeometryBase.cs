@@ -118,16 +118,19 @@ namespace Cylevo.InterMap.Provider.Wfs.GML {
         }
 
         /// <summary>
-        /// This string is the only serialized form of the coordinates. The setter fills the list
-        /// that already exists, so posList must stay non-null before deserializing.
+        /// This element is the only serialized form of the coordinates. The setter fills the list
+        /// that already exists, so posList must stay non-null before deserializing. An srsDimension
+        /// given on posList becomes the line's own.
         /// </summary>
         [XmlElement( "posList" )]
-        public string XMLposList {
+        public DirectPositionListType XMLposList {
             get {
-                return _posList.ToString();
+                return new DirectPositionListType { Value = _posList.ToString() };
             }
             set {
-                _posList.Parse( value );
+                _posList.Parse( value.Value );
+                if ( value.srsDimension != null )
+                    XMLsrsDimension = value.srsDimension;
             }
         }
     }
@@ -156,15 +159,17 @@ namespace Cylevo.InterMap.Provider.Wfs.GML {
 
         /// <summary>
         /// Serialized form of the ring coordinates. As in LineStringType, the setter parses into
-        /// the current list, which must not be null.
+        /// the current list, which must not be null, and takes over an srsDimension given on posList.
         /// </summary>
         [XmlElement( "posList" )]
-        public string XMLposList {
+        public DirectPositionListType XMLposList {
             get {
-                return _posList.ToString();
+                return new DirectPositionListType { Value = _posList.ToString() };
             }
             set {
-                _posList.Parse( value );
+                _posList.Parse( value.Value );
+                if ( value.srsDimension != null )
+                    XMLsrsDimension = value.srsDimension;
             }
         }
     }

@@ -40,4 +40,17 @@ namespace Cylevo.InterMap.Provider.Wfs.GML {
         }
 
     }
+
+    /// <summary>
+    /// A posList element: the coordinate text and the srsDimension attribute, the number of values
+    /// in each position.
+    /// </summary>
+    [XmlType(Namespace = "http://www.opengis.net/gml"), Serializable]
+    public class DirectPositionListType {
+        [XmlAttribute("srsDimension", DataType = "positiveInteger")]
+        public string srsDimension { get; set; }
+
+        [XmlText]
+        public string Value { get; set; }
+    }
 }

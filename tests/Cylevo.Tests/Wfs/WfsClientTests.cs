@@ -105,6 +105,31 @@ namespace Cylevo.Tests.Wfs
         }
 
         [Fact]
+        public void ThreeOrdinatePositionsKeepTheirFirstTwo()
+        {
+            // Высота - третье значение каждой позиции; srsDimension у posList (так пишет MapServer) или у полигона.
+            const string gml = "xmlns:gml=\"http://www.opengis.net/gml\"";
+            var line = (LineStringType)Read(typeof(LineStringType),
+                "<gml:LineString " + gml + "><gml:posList srsDimension=\"3\">59.5 30.25 10 59.5 30.5 12</gml:posList></gml:LineString>");
+            var polygon = (PolygonType)Read(typeof(PolygonType),
+                "<gml:Polygon " + gml + " srsDimension=\"3\"><gml:exterior><gml:LinearRing>" +
+                "<gml:posList>59 30 1 59.25 30 2 59.25 30.25 3 59 30 1</gml:posList></gml:LinearRing></gml:exterior></gml:Polygon>");
+
+            Primitive road = CylevoHelper.ToPrimitive(line, 4326);
+            Assert.Equal(2, road[0].Count);
+            Assert.Equal(new PointD(59.5, 30.5), road[0][1]);
+            Primitive lake = CylevoHelper.ToPrimitive(polygon, 4326);
+            Assert.Equal(4, lake[0].Count);
+            Assert.Equal(new PointD(59.25, 30.25), lake[0][2]);
+        }
+
+        private static object Read(System.Type type, string xml)
+        {
+            using (var reader = new System.IO.StringReader(xml))
+                return new System.Xml.Serialization.XmlSerializer(type).Deserialize(reader);
+        }
+
+        [Fact]
         public void ServerErrorIsReportedWithStatus()
         {
             var client = new WfsClient(_server.Url.Replace("mapserv", "missing"), WfsVersion.WFS_1_1_0);
