@@ -452,7 +452,7 @@ namespace Cylevo.CS3.Service.Wcf.Weather
                     var precipations = this._context.MeteoDataTable.Where(w =>
                         w.Provider.Name == _priorityList[index] && w.Latitude == geoPoints[index].Latitude && w.Longitude == geoPoints[index].Longitude
                         && w.DateTime >= utcToday
-                        && w.PrecipitationPeriod != null
+                        && w.PrecipitationPeriod != null && w.PrecipitationVolume != null
                     ).ToArray();
                     double precipitation = 0, q = 0;
                     // q keeps the largest volume seen since the last 3-hour mark. At each local
@@ -536,7 +536,7 @@ namespace Cylevo.CS3.Service.Wcf.Weather
                         var localInUTCYesterday = localInUTCToday.AddDays(-1);
                         var precipitationData = meteoDataCollection.Where(w => 
                             w.DateTime > localInUTCYesterday && w.DateTime <= localInUTCToday
-                            && w.PrecipitationPeriod.HasValue && w.PrecipitationPeriod.Value == 24
+                            && w.PrecipitationPeriod.HasValue && w.PrecipitationPeriod.Value == 24 && w.PrecipitationVolume.HasValue
                         );
                         // A full 24-hour precipitation record found for one provider is kept for
                         // the rest of this day's provider loop.

@@ -115,30 +115,36 @@ namespace Cylevo.Tests.Meteo
         }
 
         [Fact]
-        public void FireHazardCountsStoredRainWithoutPeriod()
+        public void FireHazardReadsPartialStoredPrecipitation()
         {
-            // Ключа Google нет - пояс берётся местный. Вчера по местному времени в базе: показание в 13:00
-            // (25 °C, 0,3, ветер 3 м/с) и дождь 5 мм в 18:00 без периода наблюдения, суточной записи нет.
-            // Сверлова: 1,07·25·(25 - 6,208) = 502,7 - класс II.
+            // Ключа Google нет - пояс берётся местный. Вчера по местному времени в базе показание в 13:00
+            // (25 °C, 0,3, ветер 3 м/с); Сверлова: 1,07·25·(25 - 6,208) = 502,7 - класс II.
             var offset = TimeZoneInfo.Local.GetUtcOffset(DateTime.Now);
             var yesterday = (DateTime.UtcNow + offset).Date.AddDays(-1);
             var provider = new Provider { Name = "P" };
-            Func<int, float, float?, MeteoData> row = (hour, temperature, rain) => new MeteoData
+            Func<int, float, float?, byte?, MeteoData> row = (hour, temperature, rain, period) => new MeteoData
             {
                 Provider = provider, Latitude = 55.5, Longitude = 37.5, DateTime = yesterday.AddHours(hour) - offset,
-                AirTemperature = temperature, AirHumidity = 0.3f, WindSpeed = 3, PrecipitationVolume = rain
+                AirTemperature = temperature, AirHumidity = 0.3f, WindSpeed = 3, PrecipitationVolume = rain, PrecipitationPeriod = period
             };
-            var context = (WeatherContext)FormatterServices.GetUninitializedObject(typeof(WeatherContext));
-            context.MeteoDataTable = new MeteoSet(row(13, 25, null), row(18, 18, 5));
-            var service = ServiceWithoutDatabase();
-            Action<string, object> set = (name, value) =>
-                typeof(WeatherService).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(service, value);
-            set("_context", context);
-            set("_priorityList", new[] { "P" });
-            set("_providerSettings", new[] { new Settings() });
-            set("_definitionOfTimeZone", new GoogleMapsTimeZoneApi(null));
+            Func<MeteoData, C.Weather.FireHazardClass> hazard = precipitation =>
+            {
+                var context = (WeatherContext)FormatterServices.GetUninitializedObject(typeof(WeatherContext));
+                context.MeteoDataTable = new MeteoSet(row(13, 25, null, null), precipitation);
+                var service = ServiceWithoutDatabase();
+                Action<string, object> set = (name, value) =>
+                    typeof(WeatherService).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(service, value);
+                set("_context", context);
+                set("_priorityList", new[] { "P" });
+                set("_providerSettings", new[] { new Settings() });
+                set("_definitionOfTimeZone", new GoogleMapsTimeZoneApi(null));
+                return service.GetFireHazard(yesterday.AddHours(13), 55.5, 37.5);
+            };
 
-            Assert.Equal(C.Weather.FireHazardClass.Low, service.GetFireHazard(yesterday.AddHours(13), 55.5, 37.5));
+            // Дождь 5 мм в 18:00 без периода наблюдения, суточной записи нет.
+            Assert.Equal(C.Weather.FireHazardClass.Low, hazard(row(18, 18, 5, null)));
+            // Суточная запись на начало дня без количества осадков.
+            Assert.Equal(C.Weather.FireHazardClass.Low, hazard(row(0, 18, null, 24)));
         }
 
         /// <summary>
