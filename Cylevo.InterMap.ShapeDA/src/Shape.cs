@@ -535,12 +535,14 @@ namespace Cylevo.InterMap.ShapeDA
                 shapeHeader.FileLength = (uint)(shapeStream.Length / 2);
                 _WriteShapeHeader();
                 m_BinaryWriterShape.Close();
+                m_BinaryWriterShape = null;
             }
             if (m_BinaryWriterIndex != null)
             {
                 indexHeader.FileLength = (uint)(indexStream.Length / 2);
                 _WriteIndexHeader();
                 m_BinaryWriterIndex.Close();
+                m_BinaryWriterIndex = null;
             }
             if (shapeReader != null)
                 shapeReader.Close();

@@ -115,5 +115,22 @@ namespace Cylevo.Tests.ShapeDA
                 Assert.Equal("Колодец", well.DataRow["name"]);
             }
         }
+
+        [Fact]
+        public void WrittenShapeClosedTwiceKeepsItsHeader()
+        {
+            string path = Path.Combine(_dir, "wells.shp");
+            using (var shape = new Shape())
+            {
+                shape.Create(path);
+                shape.ShapeType = Shape.ShapeFileType.TypePoint;
+                shape.putXYPoint(new Shape.ShpPoint { ShapeType = Shape.ShapeFileType.TypePoint, thePoint = new Shape.Point { X = 30.25, Y = 59.5 } });
+                // Close, затем Dispose в конце using: заголовки уже дописаны, второе закрытие ничего не пишет
+                shape.Close();
+            }
+            // длина файла в заголовке (байты 24-27, big-endian) - в 16-битных словах
+            byte[] shp = File.ReadAllBytes(path);
+            Assert.Equal(shp.Length / 2, (shp[24] << 24) | (shp[25] << 16) | (shp[26] << 8) | shp[27]);
+        }
     }
 }
