@@ -818,7 +818,7 @@ namespace Cylevo.InterMap
 		{
 			get
 			{
-				return _isEmpty;
+				return _mapObjects.Count == 0;
 			}
 		}
 

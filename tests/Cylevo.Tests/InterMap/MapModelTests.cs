@@ -49,6 +49,21 @@ namespace Cylevo.Tests.InterMap
         }
 
         [Fact]
+        public void GeometryCollectionIsEmptyOnlyWithoutObjects()
+        {
+            var table = new DataTable();
+            table.Columns.Add("ID", typeof(int));
+            table.Columns.Add("NAME", typeof(string));
+            table.Columns.Add("POP", typeof(int));
+            var houses = new GeometryCollection(table);
+            Assert.True(houses.IsEmpty);
+            houses.Add(House(table, 1, 1, "Школа", 10));
+            Assert.False(houses.IsEmpty);
+            houses.Remove("1");
+            Assert.True(houses.IsEmpty);
+        }
+
+        [Fact]
         public void SemanticsConvertValuesAndReportMissingFields()
         {
             var table = new DataTable();
