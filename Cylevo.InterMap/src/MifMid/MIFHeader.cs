@@ -80,22 +80,22 @@ namespace Cylevo.InterMap.MifMid
             /// <summary>
             /// Смещение по X.
             /// </summary>
-            public int XDisplacement;
+            public double XDisplacement;
 
             /// <summary>
             /// Множитель по X.
             /// </summary>
-            public int XMultiplier;
+            public double XMultiplier;
 
             /// <summary>
             /// Смещение по Y.
             /// </summary>
-            public int YDisplacement;
+            public double YDisplacement;
 
             /// <summary>
             /// Множитель по Y.
             /// </summary>
-            public int YMultiplier;
+            public double YMultiplier;
 
             /// <summary>
             /// Конструктор.
@@ -104,7 +104,7 @@ namespace Cylevo.InterMap.MifMid
             /// <param name="yMultiplier">Множитель по Y.</param>
             /// <param name="xDisplacement">Смещение по X.</param>
             /// <param name="yDisplacement">Смещение по Y.</param>
-            public Transform(int xMultiplier, int yMultiplier, int xDisplacement, int yDisplacement)
+            public Transform(double xMultiplier, double yMultiplier, double xDisplacement, double yDisplacement)
             {
                 this.XMultiplier = xMultiplier;
                 this.YMultiplier = yMultiplier;

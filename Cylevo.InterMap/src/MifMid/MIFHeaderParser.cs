@@ -527,10 +527,10 @@ namespace Cylevo.InterMap.MifMid
 
             // Values that fail to parse become 0 here, not the identity values, so a bad
             // multiplier gives 0.
-            int.TryParse(lexemes[1], out transform.XMultiplier);
-            int.TryParse(lexemes[2], out transform.YMultiplier);
-            int.TryParse(lexemes[3], out transform.XDisplacement);
-            int.TryParse(lexemes[4], out transform.YDisplacement);
+            transform.XMultiplier = this._ParseDouble(lexemes[1]);
+            transform.YMultiplier = this._ParseDouble(lexemes[2]);
+            transform.XDisplacement = this._ParseDouble(lexemes[3]);
+            transform.YDisplacement = this._ParseDouble(lexemes[4]);
 
             return true;
         }

@@ -1,4 +1,7 @@
+using System;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Text;
 using Cylevo.InterMap.Geometry;
 using Cylevo.InterMap.MifMid;
@@ -73,6 +76,23 @@ namespace Cylevo.Tests.InterMap
                 mif.Open(path);
                 Assert.Equal(4326, mif.CoordSys.Code);
                 Assert.Equal(1, mif.Count);
+            }
+        }
+
+        [Fact]
+        public void FractionalTransformIsRead()
+        {
+            string path = WriteFiles("TRANSF",
+                "Version 300\nCharset \"Neutral\"\nCoordSys Earth Projection 1, 104\nTransform 0.5, 0.5, 10.25, -2.5\n" +
+                "Columns 1\n  ID Integer\nData\n\nPline 2\n30 50\n31 51\n", "7\n");
+            using (var mif = new Mif())
+            {
+                mif.Open(path);
+                // Заголовок MIF внутренний: множители и смещения берутся через отражение.
+                object header = typeof(Mif).GetField("_mifHeader", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(mif);
+                object transform = header.GetType().GetField("Transformation").GetValue(header);
+                Assert.Equal(new[] { 0.5, 0.5, 10.25, -2.5 }, new[] { "XMultiplier", "YMultiplier", "XDisplacement", "YDisplacement" }
+                    .Select(name => Convert.ToDouble(transform.GetType().GetField(name).GetValue(transform))));
             }
         }
 
