@@ -128,6 +128,8 @@ namespace Cylevo.InterMap
             : base(information, context)
         {
             information.TryGetValue("Symbol", ref symbol);
+            information.TryGetValue("Distance", ref distance);
+            alignment = (PolylineLabelAlignment)information.TryGetValue("Alignment", 0);
         }
         #endregion
 
@@ -303,6 +305,8 @@ namespace Cylevo.InterMap
         {
             base.GetObjectData(info, context);
             info.AddValue("Symbol", symbol);
+            info.AddValue("Distance", distance);
+            info.AddValue("Alignment", (int)alignment);
         }
 
         /// <summary>

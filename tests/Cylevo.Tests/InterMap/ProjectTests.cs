@@ -192,6 +192,20 @@ namespace Cylevo.Tests.InterMap
         }
 
         [Fact]
+        public void LineDynamicSymbolKeepsAlignmentAndDistance()
+        {
+            var renderer = new Renderer_Line_DynamicSymbol();
+            // Выравнивание и расстояние задаёт команда: свойства отрисовщика меняются только изнутри сборки.
+            new SetRenderer_Line_DynamicSymbolPropertiesCommand { Renderer = renderer, NewAlignment = PolylineLabelAlignment.BelowLine, NewDistance = 1.5f }.Execute();
+            using (var stream = new MemoryStream(Serialize(renderer)))
+            {
+                var loaded = (Renderer_Line_DynamicSymbol)new BinaryFormatter().Deserialize(stream);
+                Assert.Equal(PolylineLabelAlignment.BelowLine, loaded.Alignment);
+                Assert.Equal(1.5f, loaded.Distance);
+            }
+        }
+
+        [Fact]
         public void SymbolsFileIsOpenedAndForeignTypeInItIsRefused()
         {
             Symbol[] OpenSymbols(string fileName)
