@@ -570,12 +570,12 @@ namespace Cylevo.InterMap.MifMid
             if (Mid != null)
                 Mid.Dispose();
 
-            // Throws NullReferenceException if Open was never called, and so does Dispose.
-            _mifReader.Close();
-            _mixReader.Close();
+            // Open may have failed or never run, so readers and streams it did not create are skipped.
+            _mifReader?.Close();
+            _mixReader?.Close();
 
-            _mifStream.Close();
-            _mixStream.Close();
+            _mifStream?.Close();
+            _mixStream?.Close();
         }
 
 

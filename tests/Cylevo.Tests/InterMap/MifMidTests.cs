@@ -97,6 +97,20 @@ namespace Cylevo.Tests.InterMap
         }
 
         [Fact]
+        public void MissingFileErrorIsNotMaskedByDispose()
+        {
+            // Файл ищется и в подкаталогах, поэтому каталог - пустой.
+            string path = Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "intermap-mif-" + Path.GetRandomFileName())).FullName, "NONE.MIF");
+            // Dispose в конце using не должен подменять ошибку открытия.
+            Exception error = Record.Exception(() =>
+            {
+                using (var mif = new Mif())
+                    mif.Open(path);
+            });
+            Assert.IsType<FileNotFoundException>(error);
+        }
+
+        [Fact]
         public void LastMidLineWithoutTerminatorIsRead()
         {
             string path = WriteFiles("NOEOL",
