@@ -71,12 +71,11 @@ namespace Cylevo.CS3.Engine.Flood.Freshet
                 FreshetCalculator.CalculateForWaterGauge(waterGauges[i], waterGauges[i - 1], task.InputData.MaximumDailyPrecipitation,
                     task.InputData.RainwaterIrrigatedFactor, task.InputData.FormValleysFactor, roughnessFactorValue, stringBuilder);
             }
-            // Sections pair gauges in input order, not in the distance order used above, so
-            // adjacent entries here are neighbours along the river only if the gauges were
-            // supplied in downstream order.
-            for (int i = 1; i < task.Result.WaterGaugesResult.Count; i++)
+            // Sections pair neighbouring gauges in the same distance order as above, whatever
+            // order the gauges were supplied in.
+            for (int i = 1; i < waterGauges.Length; i++)
             {
-                task.Result.RiverSectionsResult.Add(FreshetCalculator.CalculateForRiverSection(task.Result.WaterGaugesResult[i - 1], task.Result.WaterGaugesResult[i],
+                task.Result.RiverSectionsResult.Add(FreshetCalculator.CalculateForRiverSection(waterGauges[i - 1], waterGauges[i],
                     task.InputData.FormValleysFactor, stringBuilder));
             }
             task.Result.TotalFloodingArea = task.Result.RiverSectionsResult.Aggregate(0.0, (a, s) => a + s.FloodAreas);

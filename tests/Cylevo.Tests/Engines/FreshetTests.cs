@@ -106,6 +106,38 @@ namespace Cylevo.Tests.Engines
         }
 
         [Fact]
+        public void SectionsJoinNeighbouringGaugesWhateverTheInputOrder()
+        {
+            // Те же створы, что выше, но створ в 2,5 км задан раньше створа в 1 км: участки 0-1 и 1-2, площадь 0,20768 км2.
+            string relief = FloodZoneTests.WriteValleyRelief(100);
+            try
+            {
+                LoadFloodSettings(new Dictionary<string, MapObject[]> { ["Реки"] = new[] { Object("LINESTRING(1650 0, 1650 3200)") } },
+                    relief, "<freshetTask riverLayerName=\"Реки\"/>");
+                var task = new FreshetTask();
+                task.InputData.CoordSystemCode = 3857;
+                task.InputData.MaximumDailyPrecipitation = 50;
+                task.InputData.RainwaterIrrigatedFactor = 0.5;
+                task.InputData.FormValleysFactor = 1;
+                task.InputData.RoughnessFactorName = Taiga;
+                task.InputData.FlowRateInFirstWaterGauge = 10;
+                task.InputData.MaximumFlowRateInFirstWaterGauge = 5000;
+                task.InputData.WaterGauges.Add(Gauge("0", 250, 2, 50, 1.0, 100.5, 100));
+                task.InputData.WaterGauges.Add(Gauge("2", 2750, 2.5, 70, 0.7, 100.3, 150));
+                task.InputData.WaterGauges.Add(Gauge("1", 1250, 2, 60, 0.8, 100.4, 120));
+
+                task = new FreshetService().ExecuteTask(task);
+
+                Assert.Equal(new[] { "0-1", "1-2" }, task.Result.RiverSectionsResult.Select(s => s.FirstWaterGauge.Code + "-" + s.LastWaterGauge.Code));
+                Assert.Equal(0.20768, task.Result.TotalFloodingArea, 5);
+            }
+            finally
+            {
+                File.Delete(relief);
+            }
+        }
+
+        [Fact]
         public void ZoneTaskRefusesWithoutLicence()
         {
             string relief = FloodZoneTests.WriteValleyRelief(100);
