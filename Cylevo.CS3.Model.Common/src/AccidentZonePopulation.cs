@@ -169,28 +169,28 @@ namespace Cylevo.CS3.Model.Common
                 var addInfo = GetAffectedPeopleInfo(addedChilds);
                 if (addInfo.AffectedPeople != null)
                 {
-                    // If the stored AffectedPeople is null, the lifted += leaves it null.
-                    _affectedPeopleInfo.AffectedPeople += addInfo.AffectedPeople.Value;
+                    // A null stored AffectedPeople counts as 0, so the children's value is not lost.
+                    _affectedPeopleInfo.AffectedPeople = (_affectedPeopleInfo.AffectedPeople ?? 0) + addInfo.AffectedPeople.Value;
                 }
                 if (addInfo.Casualties != null)
                 {
                     if (addInfo.Casualties.Killed != null)
                     {
-                        _affectedPeopleInfo.Casualties.Killed += addInfo.Casualties.Killed.Value;
+                        _affectedPeopleInfo.Casualties.Killed = (_affectedPeopleInfo.Casualties.Killed ?? 0) + addInfo.Casualties.Killed.Value;
                     }
                 }
                 if (addInfo.Casualties != null)
                 {
                     if (addInfo.Casualties.SeriouslyInjured != null)
                     {
-                        _affectedPeopleInfo.Casualties.SeriouslyInjured += addInfo.Casualties.SeriouslyInjured.Value;
+                        _affectedPeopleInfo.Casualties.SeriouslyInjured = (_affectedPeopleInfo.Casualties.SeriouslyInjured ?? 0) + addInfo.Casualties.SeriouslyInjured.Value;
                     }
                 }
                 if (addInfo.Casualties != null)
                 {
                     if (addInfo.Casualties.SlightlyInjured != null)
                     {
-                        _affectedPeopleInfo.Casualties.SlightlyInjured += addInfo.Casualties.SlightlyInjured.Value;
+                        _affectedPeopleInfo.Casualties.SlightlyInjured = (_affectedPeopleInfo.Casualties.SlightlyInjured ?? 0) + addInfo.Casualties.SlightlyInjured.Value;
                     }
                 }
             }

@@ -100,6 +100,26 @@ namespace Cylevo.Tests.Models
         }
 
         [Fact]
+        public void AddedChildrenCountIntoStoredSummaryWithEmptyFields()
+        {
+            // Сводка пункта (и зоны) задана, но без чисел; дом с 5 пострадавшими, 1 погибшим, 2 тяжело и 3 легко раненными.
+            var house = new AffectedPeopleBrief
+            {
+                AffectedPeople = 5, Casualties = new DetailedCasualties { Killed = 1, SeriouslyInjured = 2, SlightlyInjured = 3 }
+            };
+            var settlement = new AffectedAddressObject { AffectedPeopleInfo = new AffectedPeopleBrief() };
+            settlement.AddChilds(new[] { new AffectedAddressObject { AffectedPeopleInfo = house } });
+            var zone = new AccidentZonePopulation { AffectedPeopleInfo = new AffectedPeopleBrief() };
+            zone.AddChilds(new[] { new AccidentZonePopulation { AffectedPeopleInfo = house } });
+
+            foreach (var info in new[] { settlement.AffectedPeopleInfo, zone.AffectedPeopleInfo })
+            {
+                Assert.Equal(new int?[] { 5, 1, 2, 3 },
+                             new[] { info.AffectedPeople, info.Casualties.Killed, info.Casualties.SeriouslyInjured, info.Casualties.SlightlyInjured });
+            }
+        }
+
+        [Fact]
         public void LicenseWithoutKeyRefusesComponents()
         {
             // Свой каталог: файлы лицензий ищутся и в родительских каталогах, а временный каталог может быть
