@@ -23,7 +23,7 @@ namespace Cylevo.CS3.Model.Operations
 			else {
 				s += $"{minimum} - {maximum}";
 			}
-			if (!string.IsNullOrEmpty(this.Type.Units)) s += " " + this.Type.Units;
+			if (!string.IsNullOrEmpty(this.Units)) s += " " + this.Units;
 			if (this.Period.HasValue)
 			{
 				// The period uses the default TimeSpan format, for example "01:00:00".
