@@ -155,6 +155,20 @@ namespace Cylevo.Tests.Geometry
         }
 
         [Fact]
+        public void FailedRetryWithInfiniteCoordinateReturnsPermit()
+        {
+            // An infinite coordinate fails the first attempt, and the noise for the retry cannot be
+            // computed. As many such operations as there are permits must leave others free to run.
+            var infinite = new Primitive(GeometryType.Polygon);
+            infinite.AddPart(new[] { new PointF(0, 0), new PointF(float.PositiveInfinity, 0), new PointF(0, 1) });
+            for (int i = 0; i < Environment.ProcessorCount; i++)
+                Assert.ThrowsAny<Exception>(() => PrimitiveOp.Union(A, infinite));
+            var task = Task.Run(() => PrimitiveOp.Intersection(A, B));
+            Assert.True(task.Wait(10000));
+            Assert.Equal(1, task.Result.GetArea(), 6);
+        }
+
+        [Fact]
         public void PointInPolygonOverlayCheck()
         {
             // As the task service checks a point against the licensed area.

@@ -1396,15 +1396,13 @@ namespace Cylevo.InterMap.Geometry
 		/// <summary>
 		/// Acquires a processor for one operation. It must always be paired with
 		/// _EndProcessGeometry in a finally block, because that call returns the processor to the
-		/// pool and releases the semaphore permit. The semaphore is entered first, so a caller
-		/// blocks here whenever Environment.ProcessorCount operations are already running. The
-		/// shift and noise are handed to the pool together with the coordinate system code.
+		/// pool and releases the semaphore permit. The semaphore is entered after the shift and
+		/// noise are computed, so a throw there holds no permit, and a caller blocks here whenever
+		/// Environment.ProcessorCount operations are already running. The shift and noise are
+		/// handed to the pool together with the coordinate system code.
 		/// </summary>
 		private static GeometryProcessor _BeginProcessGeometry(int coordinateSystemCode, int attempt = 0, ExtentF extent = default(ExtentF), bool isOffset = true)
 		{
-			// wait for finishing of one of remaining operations
-			_Semaphore.Wait();
-
 			PointF shift;
 			if (isOffset)
 				shift = _CalcCheatOffset(extent);
@@ -1421,6 +1419,9 @@ namespace Cylevo.InterMap.Geometry
 				noise = 0;
 			else
 				noise = (float)(_GetMaxCoordinate(extent) * HACK_NOISE_RATIO * Math.Pow(2, attempt - 1));
+
+			// wait for finishing of one of remaining operations
+			_Semaphore.Wait();
 
 			return GeometryProcessorPool.BeginProcessGeometry(coordinateSystemCode, shift, noise);
 		}
@@ -1471,8 +1472,8 @@ namespace Cylevo.InterMap.Geometry
 
 		/// <summary>
 		/// Gives the largest distance of any extent bound from zero along an axis. For XMin = -50,
-		/// XMax = 20, YMin = 0, YMax = 30 the result is 50. An infinite result throws, which the
-		/// retry loops treat like any other failed attempt.
+		/// XMax = 20, YMin = 0, YMax = 30 the result is 50. An infinite result throws; it comes from
+		/// _BeginProcessGeometry, outside the retry loops' try, so the operation ends with it.
 		/// </summary>
 		private static float _GetMaxCoordinate(ExtentF extent)
 		{
