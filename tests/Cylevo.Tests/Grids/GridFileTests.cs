@@ -68,6 +68,29 @@ namespace Cylevo.Tests.Grids
         }
 
         [Fact]
+        public void GeoTiffWithoutScaleZIsReadUnscaled()
+        {
+            // Data/dem.tif с ModelPixelScale из двух значений (10, 10): счётчик тега 33550 равен 2.
+            byte[] bytes = File.ReadAllBytes(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "Grids", "Data", "dem.tif"));
+            Assert.Equal(3, bytes[0x92]);
+            bytes[0x92] = 2;
+            string path = Path.GetTempFileName();
+            try
+            {
+                File.WriteAllBytes(path, bytes);
+                Assert.Equal(new double[,] { { 4, 5, 6 }, { 1, 2, 3 } }, Grid.Load(path).Data);
+                object decoder = typeof(Grid).Assembly.GetType("Cylevo.InterMap.GeoTiff.GeoTiffDecoder").GetProperty("Default").GetValue(null);
+                var gridF = (GridF)decoder.GetType().GetMethod("LoadGeoTiff").Invoke(decoder, new object[] { path, 0 });
+                Assert.Equal(new ExtentD(995, 1985, 1025, 2005, 32637), gridF.Extent);
+                Assert.Equal(4f, gridF.Data[0, 0]);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
         public void GeoTiffIsClosedAfterLoading()
         {
             // Пока файл открыт в процессе, Mono не даёт открыть его монопольно.

@@ -155,8 +155,8 @@ namespace Cylevo.InterMap.GeoTiff
 				if (pixScale != null)
 				{
 					double[] pixSizes = pixScale[1].ToDoubleArray();
-					// ScaleZ = 0 (двумерные файлы по спецификации GeoTIFF, так пишет GDAL) - без масштаба
-					if (pixSizes[2] != 0)
+					// ScaleZ = 0 (двумерные файлы по спецификации GeoTIFF, так пишет GDAL) или его нет - без масштаба
+					if (pixSizes.Length > 2 && pixSizes[2] != 0)
 						unitsPerMeter *= pixSizes[2];
 				}
 
@@ -291,8 +291,8 @@ namespace Cylevo.InterMap.GeoTiff
 				if (pixScale != null)
 				{
 					double[] pixSizes = pixScale[1].ToDoubleArray();
-					// ScaleZ = 0 (двумерные файлы по спецификации GeoTIFF, так пишет GDAL) - без масштаба
-					if (pixSizes[2] != 0)
+					// ScaleZ = 0 (двумерные файлы по спецификации GeoTIFF, так пишет GDAL) или его нет - без масштаба
+					if (pixSizes.Length > 2 && pixSizes[2] != 0)
 						unitsPerMeter *= pixSizes[2];
 				}
 
