@@ -41,6 +41,33 @@ namespace Cylevo.Tests.Engines
             };
         }
 
+        /// <summary>
+        /// Задача половодья по реке на дне долины (x = 1650) со створами 0, 1 и 2 в 0, 1 и 2,5 км ниже первого,
+        /// заданными в порядке <paramref name="codes"/>.
+        /// </summary>
+        private static FreshetTask ExecuteInValley(string relief, params string[] codes)
+        {
+            LoadFloodSettings(new Dictionary<string, MapObject[]> { ["Реки"] = new[] { Object("LINESTRING(1650 0, 1650 3200)") } },
+                relief, "<freshetTask riverLayerName=\"Реки\"/>");
+            var gauges = new Dictionary<string, WaterGauge>
+            {
+                ["0"] = Gauge("0", 250, 2, 50, 1.0, 100.5, 100),
+                ["1"] = Gauge("1", 1250, 2, 60, 0.8, 100.4, 120),
+                ["2"] = Gauge("2", 2750, 2.5, 70, 0.7, 100.3, 150)
+            };
+            var task = new FreshetTask();
+            task.InputData.CoordSystemCode = 3857;
+            task.InputData.MaximumDailyPrecipitation = 50;
+            task.InputData.RainwaterIrrigatedFactor = 0.5;
+            task.InputData.FormValleysFactor = 1;
+            task.InputData.RoughnessFactorName = Taiga;
+            task.InputData.FlowRateInFirstWaterGauge = 10;
+            task.InputData.MaximumFlowRateInFirstWaterGauge = 5000;
+            foreach (var code in codes)
+                task.InputData.WaterGauges.Add(gauges[code]);
+            return new FreshetService().ExecuteTask(task);
+        }
+
         [Fact]
         public void ServiceCalculatesWaveAlongGaugesAndFloodZone()
         {
@@ -48,21 +75,7 @@ namespace Cylevo.Tests.Engines
             string relief = FloodZoneTests.WriteValleyRelief(100);
             try
             {
-                LoadFloodSettings(new Dictionary<string, MapObject[]> { ["Реки"] = new[] { Object("LINESTRING(1650 0, 1650 3200)") } },
-                    relief, "<freshetTask riverLayerName=\"Реки\"/>");
-                var task = new FreshetTask();
-                task.InputData.CoordSystemCode = 3857;
-                task.InputData.MaximumDailyPrecipitation = 50;
-                task.InputData.RainwaterIrrigatedFactor = 0.5;
-                task.InputData.FormValleysFactor = 1;
-                task.InputData.RoughnessFactorName = Taiga;
-                task.InputData.FlowRateInFirstWaterGauge = 10;
-                task.InputData.MaximumFlowRateInFirstWaterGauge = 5000;
-                task.InputData.WaterGauges.Add(Gauge("0", 250, 2, 50, 1.0, 100.5, 100));
-                task.InputData.WaterGauges.Add(Gauge("1", 1250, 2, 60, 0.8, 100.4, 120));
-                task.InputData.WaterGauges.Add(Gauge("2", 2750, 2.5, 70, 0.7, 100.3, 150));
-
-                task = new FreshetService().ExecuteTask(task);
+                var task = ExecuteInValley(relief, "0", "1", "2");
 
                 Assert.True(task.IsResult);
                 var gauges = task.Result.WaterGaugesResult;
@@ -112,21 +125,7 @@ namespace Cylevo.Tests.Engines
             string relief = FloodZoneTests.WriteValleyRelief(100);
             try
             {
-                LoadFloodSettings(new Dictionary<string, MapObject[]> { ["Реки"] = new[] { Object("LINESTRING(1650 0, 1650 3200)") } },
-                    relief, "<freshetTask riverLayerName=\"Реки\"/>");
-                var task = new FreshetTask();
-                task.InputData.CoordSystemCode = 3857;
-                task.InputData.MaximumDailyPrecipitation = 50;
-                task.InputData.RainwaterIrrigatedFactor = 0.5;
-                task.InputData.FormValleysFactor = 1;
-                task.InputData.RoughnessFactorName = Taiga;
-                task.InputData.FlowRateInFirstWaterGauge = 10;
-                task.InputData.MaximumFlowRateInFirstWaterGauge = 5000;
-                task.InputData.WaterGauges.Add(Gauge("0", 250, 2, 50, 1.0, 100.5, 100));
-                task.InputData.WaterGauges.Add(Gauge("2", 2750, 2.5, 70, 0.7, 100.3, 150));
-                task.InputData.WaterGauges.Add(Gauge("1", 1250, 2, 60, 0.8, 100.4, 120));
-
-                task = new FreshetService().ExecuteTask(task);
+                var task = ExecuteInValley(relief, "0", "2", "1");
 
                 Assert.Equal(new[] { "0-1", "1-2" }, task.Result.RiverSectionsResult.Select(s => s.FirstWaterGauge.Code + "-" + s.LastWaterGauge.Code));
                 Assert.Equal(0.20768, task.Result.TotalFloodingArea, 5);

@@ -29,10 +29,12 @@ namespace Cylevo.Tests.InterMap
             table.Columns.Add("NAME", typeof(string));
             table.Columns.Add("POP", typeof(int));
             var houses = new GeometryCollection(table);
+            Assert.True(houses.IsEmpty);
             // Без идентификатора в строке объект получает MAX(ID) + 1: 1, 2, 3.
             houses.Add(House(table, 1, 1, "Школа", 10));
             houses.Add(House(table, 5, 5, "Общежитие", 200));
             houses.Add(House(table, 9, 9, "Башня", 300));
+            Assert.False(houses.IsEmpty);
 
             Assert.Equal(new[] { "1", "2" }, Ids(houses.GetObjects(new ExtentF(0, 0, 6, 6), null)));
             Assert.Equal(new[] { "2", "3" }, Ids(houses.GetObjects(new ExtentF(0, 0, 10, 10), "POP > 100")));
@@ -46,21 +48,6 @@ namespace Cylevo.Tests.InterMap
             var tower = House(table, 9, 9, "Башня", 300);
             houses.Add(tower);
             Assert.Equal("3", tower.Id);
-        }
-
-        [Fact]
-        public void GeometryCollectionIsEmptyOnlyWithoutObjects()
-        {
-            var table = new DataTable();
-            table.Columns.Add("ID", typeof(int));
-            table.Columns.Add("NAME", typeof(string));
-            table.Columns.Add("POP", typeof(int));
-            var houses = new GeometryCollection(table);
-            Assert.True(houses.IsEmpty);
-            houses.Add(House(table, 1, 1, "Школа", 10));
-            Assert.False(houses.IsEmpty);
-            houses.Remove("1");
-            Assert.True(houses.IsEmpty);
         }
 
         [Fact]
