@@ -620,9 +620,9 @@ namespace Cylevo.CS3.Engine.BuildingCooling
 
         // normalize the geometry
         var geom = ((Primitive)settlement.Semantics[FULL_GEOMETRY_FIELD_NAME]);
-        geom?.FastNormalize();
         if (geom != null)
         {
+          geom.FastNormalize();
           // AffectedArea is the clipped area divided by the full area, capped at 1. For example, 2
           // km² clipped from an 8 km² settlement gives 0.25.
           double totalArea = PrimitiveOp.GetArea(geom);

@@ -247,9 +247,9 @@ namespace Cylevo.CS3.Engine.Common.Calculators
             double commonArea = 0;
             var settlementGeometry = (Primitive)settlement.Semantics[FULL_GEOMETRY_FIELD_NAME];
             // A missing OriginalGeometry leaves commonArea at 0.
-            settlementGeometry?.FastNormalize();
             if (settlementGeometry != null)
             {
+                settlementGeometry.FastNormalize();
                 var areaGeometry = PrimitiveOp.GetArea(settlementGeometry);
                 // The share of the settlement inside the zone is the clipped area over the full
                 // area, capped at 1 because normalising or clipping can push the ratio slightly
@@ -450,9 +450,9 @@ namespace Cylevo.CS3.Engine.Common.Calculators
                 if (considerAffectedArea)
                 {
                     var settlementGeometry = (Primitive)mapObject.Semantics[FULL_GEOMETRY_FIELD_NAME];
-                    settlementGeometry?.FastNormalize();
                     if (settlementGeometry != null)
                     {
+                        settlementGeometry.FastNormalize();
                         var areaGeometry = PrimitiveOp.GetArea(settlementGeometry);
                         commonArea = PrimitiveOp.GetArea(mapObject.Geometry) / areaGeometry;
                         if (commonArea > 1)

@@ -96,10 +96,9 @@ namespace Cylevo.CS3.Engine.Common.Calculators
                 // A direct cast: a value in this field that is not a Primitive throws
                 // InvalidCastException.
                 Primitive fullGeometry = (Primitive)settlement.Semantics[FULL_GEOMETRY_FIELD_NAME];
-                fullGeometry?.FastNormalize();
-
                 if (fullGeometry != null)
                 {
+                    fullGeometry.FastNormalize();
                     var area = fullGeometry.GetArea();
                     // Share of the settlement inside the zone, e.g. 2 km² clipped out of 8 km²
                     // full gives 0.25. Capped at 1 because the clipped area can come out slightly
