@@ -205,7 +205,8 @@ namespace Cylevo.InterMap.Provider.Wfs
             foreach (XElement element in complexType.Descendants(XmlHelper.XSD + "element"))
             {
                 string name = element.Attribute("name").Value;
-                string type = element.Attribute("type").Value;
+                // A field without a type attribute defines its type inline, by a restriction base.
+                string type = element.Attribute("type")?.Value ?? element.Descendants(XmlHelper.XSD + "restriction").First().Attribute("base").Value;
                 // The first definition of a duplicate name wins. With several geometry fields, the
                 // last one becomes SpatialField.
                 if (!NestedFields.ContainsKey(name))

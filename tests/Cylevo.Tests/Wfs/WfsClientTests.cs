@@ -123,6 +123,23 @@ namespace Cylevo.Tests.Wfs
             Assert.Equal(new PointD(59.25, 30.25), lake[0][2]);
         }
 
+        [Fact]
+        public void FieldWithInlineTypeTakesItsRestrictionBase()
+        {
+            // Так описывают строковые поля с длиной многие WFS-серверы: тип задан внутри элемента.
+            var layer = new WfsLayer(WfsVersion.WFS_1_1_0) { Feature = new FeatureTypeType { Name = "ms:roads" } };
+            layer.LoadFields(System.Xml.Linq.XDocument.Parse(
+                "<schema xmlns=\"http://www.w3.org/2001/XMLSchema\"><element name=\"roads\" type=\"ms:roadsType\" substitutionGroup=\"gml:_Feature\"/>" +
+                "<complexType name=\"roadsType\"><sequence><element name=\"msGeometry\" type=\"gml:LineStringPropertyType\"/>" +
+                "<element name=\"name\"><simpleType><restriction base=\"string\"><maxLength value=\"80\"/></restriction></simpleType></element>" +
+                "<element name=\"lanes\" type=\"integer\"/></sequence></complexType></schema>"));
+
+            Assert.True(layer.IsFieldsReady);
+            Assert.Equal(typeof(string), layer.NestedFields["name"]);
+            Assert.Equal(typeof(long), layer.NestedFields["lanes"]);
+            Assert.Equal("msGeometry", layer.SpatialField);
+        }
+
         private static object Read(System.Type type, string xml)
         {
             using (var reader = new System.IO.StringReader(xml))
