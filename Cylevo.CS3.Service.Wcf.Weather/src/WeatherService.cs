@@ -496,7 +496,8 @@ namespace Cylevo.CS3.Service.Wcf.Weather
                 MeteoData utcTodayMeteoData = null;
                 // Walks back one day at a time and stops at the first day for which no provider
                 // has a usable stored midday reading. The index therefore only ever covers an
-                // unbroken run of days.
+                // unbroken run of days. The provider loop leaves index within the list only when
+                // it breaks on a usable reading.
                 do
                 {
                     MeteoData utcTomorrowMeteoData = null;
@@ -587,7 +588,7 @@ namespace Cylevo.CS3.Service.Wcf.Weather
 
                     days--;
                 }
-                while (utcTodayMeteoData != null);
+                while (index < _priorityList.Length);
             }
 
             var comprehensive_indicator = GetComprehensiveIndicator(weatherItems.ToArray(), method);

@@ -127,10 +127,10 @@ namespace Cylevo.Tests.Meteo
                 Provider = provider, Latitude = 55.5, Longitude = 37.5, DateTime = yesterday.AddHours(hour) - offset,
                 AirTemperature = temperature, AirHumidity = 0.3f, WindSpeed = 3, PrecipitationVolume = rain, PrecipitationPeriod = period
             };
-            Func<MeteoData, C.Weather.FireHazardClass> hazard = precipitation =>
+            Func<MeteoData, MeteoData, C.Weather.FireHazardClass> hazard = (midday, precipitation) =>
             {
                 var context = (WeatherContext)FormatterServices.GetUninitializedObject(typeof(WeatherContext));
-                context.MeteoDataTable = new MeteoSet(row(13, 25, null, null), precipitation);
+                context.MeteoDataTable = new MeteoSet(midday, precipitation);
                 var service = ServiceWithoutDatabase();
                 Action<string, object> set = (name, value) =>
                     typeof(WeatherService).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(service, value);
@@ -142,9 +142,13 @@ namespace Cylevo.Tests.Meteo
             };
 
             // Дождь 5 мм в 18:00 без периода наблюдения, суточной записи нет.
-            Assert.Equal(C.Weather.FireHazardClass.Low, hazard(row(18, 18, 5, null)));
+            Assert.Equal(C.Weather.FireHazardClass.Low, hazard(row(13, 25, null, null), row(18, 18, 5, null)));
             // Суточная запись на начало дня без количества осадков.
-            Assert.Equal(C.Weather.FireHazardClass.Low, hazard(row(0, 18, null, 24)));
+            Assert.Equal(C.Weather.FireHazardClass.Low, hazard(row(13, 25, null, null), row(0, 18, null, 24)));
+            // Вчера в полдень нет влажности: ряд дней прерван, показание позавчера не берётся.
+            var withoutHumidity = row(13, 25, null, null);
+            withoutHumidity.AirHumidity = null;
+            Assert.Equal(C.Weather.FireHazardClass.NotApplicable, hazard(withoutHumidity, row(-11, 25, null, null)));
         }
 
         /// <summary>
