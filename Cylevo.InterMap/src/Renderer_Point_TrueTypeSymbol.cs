@@ -59,6 +59,7 @@ namespace Cylevo.InterMap
         {
 			_Transform = DeserializeMatrix(information);
             _RotateSettings = DeserializeRotateSettings(information, rotateSettingsField, rotateField);
+            information.TryGetValue("FillColorFieldName", ref _FillColorFieldName);
 		}
 		#endregion
 
@@ -328,6 +329,7 @@ namespace Cylevo.InterMap
             base.GetObjectData(info, context);
 
             info.AddValue(rotateSettingsField, _RotateSettings);
+            info.AddValue("FillColorFieldName", _FillColorFieldName);
             SerializeMatrix(_Transform, info);
         }
         /// <summary>

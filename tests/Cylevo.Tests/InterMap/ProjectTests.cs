@@ -206,6 +206,16 @@ namespace Cylevo.Tests.InterMap
         }
 
         [Fact]
+        public void TrueTypeSymbolKeepsFillColorFieldName()
+        {
+            var renderer = new Renderer_Point_TrueTypeSymbol { FillColorFieldName = "Цвет" };
+            using (var stream = new MemoryStream(Serialize(renderer)))
+            {
+                Assert.Equal("Цвет", ((Renderer_Point_TrueTypeSymbol)new BinaryFormatter().Deserialize(stream)).FillColorFieldName);
+            }
+        }
+
+        [Fact]
         public void SymbolsFileIsOpenedAndForeignTypeInItIsRefused()
         {
             Symbol[] OpenSymbols(string fileName)
