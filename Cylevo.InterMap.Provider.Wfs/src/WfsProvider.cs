@@ -34,12 +34,13 @@ namespace Cylevo.InterMap.Provider.Wfs {
         /// </summary>
         public String InitString {
             // Keys are written here with the "lasyLoad" spelling, and the setter accepts both that
-            // and "lazyLoad", so strings saved earlier still load.
-            get => $"url={Url};user={User};password={Password};version={Version};trace={IsTrace};authMode={AuthMode};lasyLoad={LazyLoad}";
+            // and "lazyLoad", so strings saved earlier still load. A value with a separator or a
+            // quote is written in quotes.
+            get => $"url={QuoteValue(Url)};user={QuoteValue(User)};password={QuoteValue(Password)};version={Version};trace={IsTrace};authMode={AuthMode};lasyLoad={LazyLoad}";
             set {
                 if (string.IsNullOrEmpty(value))
                     return;
-                var reg = new System.Text.RegularExpressions.Regex("(?<key>[^=;,]+)=(?<val>[^;,]+(,\\d+)?)", System.Text.RegularExpressions.RegexOptions.Singleline);
+                var reg = new System.Text.RegularExpressions.Regex("(?<key>[^=;,]+)=(\"(?<quoted>([^\"]|\"\")*)\"|(?<val>[^;,]+(,\\d+)?))", System.Text.RegularExpressions.RegexOptions.Singleline);
                 var col = reg.Matches(value);
                 // Only Url, User, Password and Version are reset. When their keys are absent,
                 // trace, authMode and lazy-load keep their previous values.
@@ -54,15 +55,16 @@ namespace Cylevo.InterMap.Provider.Wfs {
                     foreach (System.Text.RegularExpressions.Match mt in col) {
                         // Keys are matched case-insensitively, and unknown keys are ignored.
                         var key = mt.Groups["key"].Value.ToLower();
+                        var val = mt.Groups["quoted"].Success ? mt.Groups["quoted"].Value.Replace("\"\"", "\"") : mt.Groups["val"].Value;
                         switch (key) {
                             case "url":
-                                Url = mt.Groups["val"].Value;
+                                Url = val;
                                 break;
                             case "user":
-                                User = mt.Groups["val"].Value;
+                                User = val;
                                 break;
                             case "password":
-                                Password = mt.Groups["val"].Value;
+                                Password = val;
                                 break;
                             case "version":
                                 // Enum.Parse is case-sensitive and throws on an unknown name, so
@@ -100,6 +102,12 @@ namespace Cylevo.InterMap.Provider.Wfs {
         /// </summary>
         internal bool LazyLoad { get; set; } = true;
         public bool IsTrace { get; set; }
+        /// <summary>
+        /// Заключает в кавычки значение, в котором есть разделитель или кавычка; кавычки внутри удваиваются.
+        /// </summary>
+        static String QuoteValue(String value) {
+            return value != null && value.IndexOfAny(new[] { ';', ',', '"' }) >= 0 ? "\"" + value.Replace("\"", "\"\"") + "\"" : value;
+        }
         public WfsProvider() {
             // The licence check runs before any other initialisation.
             Cylevo.Sys.Protect.License.ValidateComponent(COMPONENT_CODE);

@@ -124,6 +124,22 @@ namespace Cylevo.Tests.Wfs
         }
 
         [Fact]
+        public void SavedProviderKeepsPasswordAndAddressWithSeparators()
+        {
+            // Конструктор поставщика проверяет лицензию; сохранение и загрузка идут через InitString.
+            var provider = (WfsProvider)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(WfsProvider));
+            provider.Url = _server.Url + "?map=a.map;layers=roads,lakes";
+            provider.User = "gis";
+            provider.Password = "p;a,s\"s";
+            var loaded = (WfsProvider)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(WfsProvider));
+            loaded.Deserialize(provider.Serialize());
+
+            Assert.Equal(provider.Url, loaded.Url);
+            Assert.Equal("gis", loaded.User);
+            Assert.Equal("p;a,s\"s", loaded.Password);
+        }
+
+        [Fact]
         public void FieldWithInlineTypeTakesItsRestrictionBase()
         {
             // Так описывают строковые поля с длиной многие WFS-серверы: тип задан внутри элемента.
