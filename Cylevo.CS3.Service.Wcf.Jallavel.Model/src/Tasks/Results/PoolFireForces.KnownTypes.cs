@@ -4,7 +4,6 @@ namespace Cylevo.CS3.Service.Wcf.Jallavel.Model.Tasks.Results
     /// Repeats the Forces KnownType list, so sibling subclasses can also be resolved where
     /// PoolFireForces is declared.
     /// </summary>
-    [System.Runtime.Serialization.DataContractAttribute]
     [System.Runtime.Serialization.KnownType(typeof(FreshetForces))]
     [System.Runtime.Serialization.KnownType(typeof(ForestFireForces))]
     [System.Runtime.Serialization.KnownType(typeof(WaterCurtainForces))]
@@ -12,7 +11,7 @@ namespace Cylevo.CS3.Service.Wcf.Jallavel.Model.Tasks.Results
     [System.Runtime.Serialization.KnownType(typeof(PoolFireForces))]
     [System.Runtime.Serialization.KnownType(typeof(ExplosiveForces))]
     [System.Runtime.Serialization.KnownType(typeof(AhovRdForces))]
-    public class PoolFireForces : Forces
+    public partial class PoolFireForces : Forces
     {
         
     }

@@ -3,7 +3,7 @@ using System.Runtime.Serialization;
 namespace Cylevo.CS3.Service.Wcf.Jallavel.Model.Tasks.Results
 {
     [DataContract]
-    public class PoolFireForces : Forces
+    public partial class PoolFireForces : Forces
     {        
         /// <summary>
         /// The constructor body is empty; every count starts at zero, so zero can mean "none
