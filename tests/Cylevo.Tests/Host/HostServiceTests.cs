@@ -90,6 +90,8 @@ namespace Cylevo.Tests.Host
         {
             _host = host;
             _client.DefaultRequestHeaders.Add(Service.CONFIGURATION_HEADER, "area");
+            // Каждый запрос - в новом соединении: следующий запрос в открытом соединении Mono ждет лишь 15 с.
+            _client.DefaultRequestHeaders.ConnectionClose = true;
         }
 
         private string Url(string path) => $"http://127.0.0.1:{_host.Port}/{path}";
